@@ -27,7 +27,7 @@ namespace WeiXinApi
                 return false;
             }
             WxWebUtils webUtils = new WxWebUtils();
-            string postData = "industry_id1=" + industry_id1 + "&industry_id2=" + industry_id2 + "";
+            string postData = JsonConvert.SerializeObject(new { industry_id1, industry_id2 });
             string result = webUtils.PostRequestData("https://api.weixin.qq.com/cgi-bin/template/api_set_industry?access_token=" + access_token + "", postData, out rMsg);
             // Every method in this class treats a missing errcode or errcode "0" as success and
             // puts the raw body in rMsg otherwise.
@@ -102,7 +102,7 @@ namespace WeiXinApi
                 return false;
             }
             WxWebUtils webUtils = new WxWebUtils();
-            string postData = "template_id_short=" + template_id_short + "";
+            string postData = JsonConvert.SerializeObject(new { template_id_short });
             string result = webUtils.PostRequestData("https://api.weixin.qq.com/cgi-bin/template/api_add_template?access_token=" + access_token + "", postData, out rMsg);
             if (rMsg != "")
             {
