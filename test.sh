@@ -7,7 +7,8 @@ runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tool
 out=$(mktemp -d)
 status=0
 mono "$runner" tests/*/bin/*.Tests.dll -noshadow -xml "$out/results.xml" || status=$?
-passed=$(grep -o ' passed="[0-9]*"' "$out/results.xml" | grep -o '[0-9]*' | paste -sd+ | bc)
-failed=$(grep -o ' failed="[0-9]*"' "$out/results.xml" | grep -o '[0-9]*' | paste -sd+ | bc)
+count() { grep -o '<assembly [^>]*' "$out/results.xml" | grep -o " $1=\"[0-9]*\"" | grep -o '[0-9]*' | paste -sd+ | bc; }
+passed=$(count passed)
+failed=$(count failed)
 echo "${passed:-0} passed, ${failed:-0} failed"
 exit $status

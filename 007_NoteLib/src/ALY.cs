@@ -5,7 +5,8 @@ using Aliyun.Acs.Core.Http;
 using Aliyun.Acs.Core.Exceptions;
 using Aliyun.Acs.Core.Profile;
 using Newtonsoft.Json;
-using NoteLib.ALIYUN;
+using ALIYUNSendOUT = NoteLib.NoteSendout;
+using ALIYUNQUERYOUT = NoteLib.Querymessageout;
 
 namespace NoteLib
 {

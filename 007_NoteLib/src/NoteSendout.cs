@@ -21,6 +21,17 @@ namespace NoteLib
         public string msgGroup;
         public bool success;
 
+        /// <summary>
+        /// Reply status of the MAS gateways (YMAS, YUNMAS); "success" is success.
+        /// </summary>
+        public string rspcod;
+
+        /// <summary>
+        /// Reply status and text of ROHEYUNXIN; resultcode "0" is success.
+        /// </summary>
+        public string resultcode;
+        public string resultmsg;
+
         public string ChannelId { get; set; }
 
         public string RequestBranchCode { get; set; }

@@ -1,6 +1,6 @@
 using System;
 using Newtonsoft.Json;
-using NoteLib.Shuzhouhuaxia;
+using SZHXOUT = NoteLib.NoteSendout;
 
 namespace NoteLib
 {

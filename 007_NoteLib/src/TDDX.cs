@@ -2,6 +2,7 @@ using System.Linq;
 using System.Text;
 using System.Xml;
 using Newtonsoft.Json;
+using TDDXOUT = NoteLib.NoteSendout;
 
 namespace NoteLib
 {

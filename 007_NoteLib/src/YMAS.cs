@@ -51,7 +51,7 @@ namespace NoteLib
             
             // If the response is empty or not valid JSON, deserialization throws or yields null,
             // and nothing here catches it.
-            var obj = Newtonsoft.Json.JsonConvert.DeserializeObject<FYGM.YMASOUT>(Result);
+            var obj = Newtonsoft.Json.JsonConvert.DeserializeObject<NoteSendout>(Result);
             // Only the exact string "success" counts as accepted; any other rspcod returns false
             // with the provider's msgGroup as the message.
             if (obj.rspcod == "success")

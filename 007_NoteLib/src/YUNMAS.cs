@@ -1,4 +1,4 @@
-using NoteLib.QHXN;
+using YUNMASOUT = NoteLib.NoteSendout;
 using Newtonsoft.Json;
 
 namespace NoteLib

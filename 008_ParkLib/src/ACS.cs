@@ -132,5 +132,45 @@ namespace ParkLib
             }
         }
         #endregion
+
+        public bool GetBillInfo(PaymentInfo paymentInfo, out PayfinishInfo payfinishInfo, out string rMsg)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool LoginToken(PaymentInfo paymentInfo, out JHTYParkInfoRes infoRes, out string rMsg)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool PayNote(PayNoteReqBody paramInfo, out PayNoteRes responinfo, out string rMsg)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool QueryCharge(ReqQueryChargeBody reqCouponInfo, out ResQueryCharge responseInfo, out string rMsg)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool UnlicensedCarsIn(ReqBillInfo reqBillInfo, out BillInfo billInfo, out string rMsg)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool UnlicensedCarsOut(ReqBillInfo reqBillInfo, out BillInfo billInfo, out string rMsg)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool findPunitInfo(FindParkInfoReq findParkInfoReq, out FindParkInfoRes findPark, out string rMsg)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool parkingFeeSale(PaymentInfo parkInfoReq, out string rMsg)
+        {
+            throw new NotImplementedException();
+        }
     }
 }

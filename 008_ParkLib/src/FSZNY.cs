@@ -213,7 +213,7 @@ namespace ParkLib
             throw new NotSupportedException();
         }
 
-        bool IPark.cancelSale(FindParkInfoReq parkInfoReq, out FindParkInfoRes parkInfoRes, out string rMsg)
+        public bool cancelSale(FindParkInfoReq parkInfoReq, out FindParkInfoRes parkInfoRes, out string rMsg)
         {
             throw new NotSupportedException();
         }

@@ -167,5 +167,40 @@ namespace ParkLib
                 return _log;
             }
         }
+
+        public bool GetBillInfo(PaymentInfo paymentInfo, out PayfinishInfo payfinishInfo, out string rMsg)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool GetBillInfo(ReqBillInfo reqBillInfo, out BillInfo billInfo, out string rMsg)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool PayNote(PayNoteReqBody paramInfo, out PayNoteRes responinfo, out string rMsg)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool QueryCharge(ReqQueryChargeBody reqCouponInfo, out ResQueryCharge responseInfo, out string rMsg)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool UnlicensedCarsIn(ReqBillInfo reqBillInfo, out BillInfo billInfo, out string rMsg)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool UnlicensedCarsOut(ReqBillInfo reqBillInfo, out BillInfo billInfo, out string rMsg)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool findPunitInfo(FindParkInfoReq findParkInfoReq, out FindParkInfoRes findPark, out string rMsg)
+        {
+            throw new NotImplementedException();
+        }
     }
 }

@@ -5,7 +5,6 @@ using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using System.Net.Sockets;
 using System.Net;
-using ParkLibAPP;
 using ParkLib.ketuo;
 
 namespace ParkLib
@@ -167,6 +166,46 @@ namespace ParkLib
         void IPark.SetParkBase(ParkBase parkBase)
         {
             this._parkBase = parkBase;
+        }
+
+        public bool GetBillInfo(PaymentInfo paymentInfo, out PayfinishInfo payfinishInfo, out string rMsg)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool LoginToken(PaymentInfo paymentInfo, out JHTYParkInfoRes infoRes, out string rMsg)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool PayNote(PayNoteReqBody paramInfo, out PayNoteRes responinfo, out string rMsg)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool QueryCharge(ReqQueryChargeBody reqCouponInfo, out ResQueryCharge responseInfo, out string rMsg)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool UnlicensedCarsIn(ReqBillInfo reqBillInfo, out BillInfo billInfo, out string rMsg)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool UnlicensedCarsOut(ReqBillInfo reqBillInfo, out BillInfo billInfo, out string rMsg)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool findPunitInfo(FindParkInfoReq findParkInfoReq, out FindParkInfoRes findPark, out string rMsg)
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool parkingFeeSale(PaymentInfo parkInfoReq, out string rMsg)
+        {
+            throw new NotImplementedException();
         }
     }
 }
