@@ -7,19 +7,18 @@ namespace EVVONEX.Pub
     /// </summary>
     public class MyDbException : Exception
     {
-        public bool IsConnectError { get; private set; }
-        public string SqlText { get; private set; }
+        public bool IsConnError { get; private set; }
+        public string Sql { get; private set; }
 
-        public MyDbException(string message, bool isConnectError) : base(message)
+        public MyDbException(string message, bool isConnError) : base(message)
         {
-            IsConnectError = isConnectError;
-            SqlText = string.Empty;
+            IsConnError = isConnError;
+            Sql = string.Empty;
         }
 
-        // The SQL text goes into the message, so a log of e.Message shows the failing statement.
-        public MyDbException(string message, string sqlText) : base(message + "\r\n SQL=" + sqlText)
+        public MyDbException(string message, string sql) : base(message)
         {
-            SqlText = sqlText;
+            Sql = sql ?? string.Empty;
         }
     }
 }

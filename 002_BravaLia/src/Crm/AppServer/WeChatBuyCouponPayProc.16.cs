@@ -759,78 +759,9 @@ namespace BravaLia.Crm.AppServer
             AppInterfaceData.data = "处理成功！";
         }
 
-        /// <summary>
-        /// Quotes are doubled for literals built by concatenation, and null becomes an empty
-        /// literal.
-        /// </summary>
-        private static string EscapeSqlText(string value)
-        {
-            return (value ?? string.Empty).Replace("'", "''");
-        }
-
         public partial class WeChatPayBuyCouponRule
         {
-            public string code { get; set; }
-
-            public int billId { get; set; }
-
-            public int couponId { get; set; }
-
-            public int lx { get; set; }
-
-            public int payMoney { get; set; }
-
-            public double couponMoney { get; set; }
-
-            public DateTime validDate { get; set; }
-
-            public string couponName { get; set; }
-
-            public string showName { get; set; }
-
-            public string couponImg { get; set; }
-
-            public string couponBrief { get; set; }
-
-            public int cardType { get; set; }  // 卡券类型(0为通用类型又称CASH_COUPON,1为团购券又称GROUP_COUPON,2为兑换券又称DISCOUNT_COUPON)
-
-            public int canRecieve { get; set; } //  是否允许用户领取,1领取
-
-            public int limitNumber { get; set; }  //主卡领取卡券次数限制
-
-            public string limitContent { get; set; }
-
-            public int limitNumber_Day { get; set; } // 每卡每天领取卡券次数限制
-
-            public string limitContent_Day { get; set; } // 每卡每天领取卡券次数限制
-
-            public int limitNumberVip { get; set; }  // 会员卡领取卡券次数限制
-
-            public string limitContentVip { get; set; }
-
-            public int limitNumber_VipType { get; set; }  //主卡类型领取卡券次数限制
-
-            public string limitContent_VipType { get; set; }
-
-            public int BMQFFGZID { get; set; }
-
-            public string brief { get; set; }
-
-            public string ruleDetail { get; set; }
-
-            public DateTime beginDate { get; set; } // '送券期限开始
-
-            public DateTime endDate { get; set; }  // '送券期限截止时间
-
-            public int endTime { get; set; }   //'赠品发放有效期限（天数）'
-
-            public int quantity { get; set; }   //每次送券张数
-
-            public int storeId { get; set; }
-
             public int BJ_ZS { get; set; }
-
-            public int payType { get; set; }  //兑换权益类型 0-积分兑换 1-在线购买 
         }
 
     }

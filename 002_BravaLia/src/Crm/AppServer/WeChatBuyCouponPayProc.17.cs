@@ -18,13 +18,13 @@ namespace BravaLia.Crm.AppServer
     /// <summary>
     /// 优惠券购买
     /// </summary>
-    public class WeChatBuyCouponPayProc
+    public partial class WeChatBuyCouponPayProc
     {
         /// <summary>
         /// Request and response shape for buying one coupon; lx picks whether a coupon code or a
         /// coupon template is bought.
         /// </summary>
-        public class WeChatPayBuyCouponRule
+        public partial class WeChatPayBuyCouponRule
         {
             public string code { get; set; }//(string) - 优惠券码 
             public int billId { get; set; }//(int) - 优惠券单据编号 

@@ -746,7 +746,7 @@ namespace BravaLia.Crm.AppServer
             return value == null ? null : value.Replace("'", "''");
         }
 
-        public  class WeChatPayBuyCouponRule
+        public  partial class WeChatPayBuyCouponRule
         {
             //文件头部
             private string GetCouponRuleSql = $@" select a.*,b.MDJH,c.XM as XDYJY from MYKRULE a 

@@ -21,7 +21,7 @@ using BravaLia.Crm.LSBus;
 
 namespace BravaLia.Crm.AppServer
 {
-    public class WeChatBuyGiftCardProc
+    public partial class WeChatBuyGiftCardProc
     {
         /// <summary>
         /// Handles a successful mobile-store payment for a gift-card order. It checks that the

@@ -844,10 +844,5 @@ namespace BravaLia.Crm.AppServer
             object result = cmd.ExecuteScalar();
             return result != null && result != DBNull.Value && Convert.ToInt32(result) > 0;
         }
-
-        private static string EscapeSqlText(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
     }
 }

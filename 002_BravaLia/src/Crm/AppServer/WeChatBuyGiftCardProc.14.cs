@@ -9,7 +9,7 @@ using System.Text.RegularExpressions;
 
 namespace BravaLia.Crm.AppServer
 {
-    public class WeChatBuyGiftCardProc
+    public partial class WeChatBuyGiftCardProc
     {
         #region 加解密protected static function
         /// <summary>

@@ -20,7 +20,7 @@ using BravaLia.Crm.CrmWeChatIfmLib;
 
 namespace BravaLia.Crm.AppServer
 {
-    public class WeChatBuyGiftCardProc
+    public partial class WeChatBuyGiftCardProc
     {
         /// <summary>
         /// crm 微信礼品卡转增
