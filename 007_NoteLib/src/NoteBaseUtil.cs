@@ -152,6 +152,7 @@ namespace NoteLib
             request.ContentLength = payload.Length;
             Stream writer = request.GetRequestStream();
             writer.Write(payload, 0, payload.Length);
+            writer.Close();
 
             HttpWebResponse response = (HttpWebResponse)request.GetResponse();
             string encoding = response.ContentEncoding;
@@ -162,6 +163,9 @@ namespace NoteLib
             }
             StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.GetEncoding(encoding));
             string retString = reader.ReadToEnd();
+            // The response holds its connection until closed; left open, the third post to one
+            // host waits for the two-connection limit and times out.
+            response.Close();
 
             return retString;
         }

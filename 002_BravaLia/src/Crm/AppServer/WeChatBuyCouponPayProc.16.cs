@@ -85,7 +85,7 @@ namespace BravaLia.Crm.AppServer
                         double totalMoney = Math.Round(condition.totalMoney / 100d, 2);
                         double total_fee = Math.Round(totalMoney, 2);
                         UnifiedOrderSucccesss unifiedOrderSucccesss = new UnifiedOrderSucccesss();
-                        WXZFConfig wxZFConfig = new WXZFConfig();
+                        WeChatPay.WxPayConfig.WXZFConfig wxZFConfig = new WeChatPay.WxPayConfig.WXZFConfig();
                         // The payment account is picked by the member's public account id, matched
                         // against each config's storeId. If nothing matches, wxZFConfig keeps its
                         // default fields and the unified order goes out with an empty appId, key

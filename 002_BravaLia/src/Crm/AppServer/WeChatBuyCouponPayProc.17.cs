@@ -243,6 +243,7 @@ namespace BravaLia.Crm.AppServer
             public string openId = string.Empty; //用户ID
             public int totalMoney = 0; //支付金额
             public int payType = 0; //支付方式--1.微信
+            public int buyStatus = 0;
         }
 
         /// <summary>
