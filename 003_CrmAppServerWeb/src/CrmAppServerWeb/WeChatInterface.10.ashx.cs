@@ -50,11 +50,6 @@ namespace CrmAppServerWeb
         public const string WeChatGetVipGroupInfo = "WeChat.GetVipCaradGroupInfo";
         #endregion
 
-        private const string WeChatGetOrderListForBplateForm = "WeChat.getOrderListForBplateForm";
-        private const string WeChatGetOrderInfoForBplateForm = "WeChat.getOrderInfoForBplateForm";
-        private const string WeChatGetFlyInfoForBplateForm = "WeChat.GetFlyInfoForBplateForm";
-        private const string WeChatUpdateFlyInfoForBplateForm = "WeChat.UpdateFlyInfoForBplateForm";
-        private const string WeChatGetFlyHistoryInfoForBplateForm = "WeChat.GetFlyHistoryInfoForBplateForm";
 
         /// <summary>
         /// 是否已领取会员卡

@@ -6,8 +6,6 @@ using System.Data.Common;
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using BravaLia.Crm.AppServer;
-using BFPubInterfaceCls;
-using BFCyPubFactory;
 using CRMAppServerProc.src.Crm.Server;
 using Newtonsoft.Json;
 

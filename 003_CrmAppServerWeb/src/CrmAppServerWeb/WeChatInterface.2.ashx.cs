@@ -3,7 +3,6 @@ using System.Web.Configuration;
 using System.Collections.Concurrent;
 using System.Web;
 
-using SalesClient;
 using Newtonsoft.Json;
 using BFLogFactory;
 

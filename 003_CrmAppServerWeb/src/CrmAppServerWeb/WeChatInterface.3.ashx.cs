@@ -3,24 +3,13 @@ using System.Web;
 using System.Web.Services;
 using BravaLia.Crm.AppServer;
 using System.Data.SqlClient;
-using BravaLia.Crm.AppServer.ServiceReference1;
 using System.Web.Configuration;
 using Newtonsoft.Json;
-using CRMAppServerProc.src.Crm.Access;
-using Crm.Library.Data.BravaLiaConnFactory;
-using CRMAppServerProc.src.Komect.Access;
 using System.Xml.Serialization;
 using System.Security.Cryptography;
 using CRMAppServerProc.src.Crm.Server;
-using Crm.Library.Helper;
-using CRMAppServerProc.src.Komect.Server;
-using Crm.Library.Model;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
-using Crm.LogSys;
-using CRMAppServerProc.src.Crm.Server.WeChat;
-using Crm.Library.AutoConfig;
-using CRMAppServerProc.src.Crm.Common;
 namespace CrmAppServerWeb
 {
     /// <summary>

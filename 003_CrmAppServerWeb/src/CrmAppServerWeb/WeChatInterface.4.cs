@@ -2,12 +2,8 @@ using System;
 using System.Linq;
 using System.Web;
 using System.Web.SessionState;
-using CrmAppServerProc;
-using BravaLia.Crm.BFM;
-using BravaLia.Crm.BFLogFactory;
 using BravaLia.Crm.AppServer;
 using Newtonsoft.Json;
-using CyPub;
 
 namespace CrmAppServerWeb
 {

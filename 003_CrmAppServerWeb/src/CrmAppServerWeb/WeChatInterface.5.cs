@@ -822,7 +822,7 @@ namespace CrmAppServerWeb
                 return;
             }
 
-            WeChatGiftByCentProc.WeChatSubmitSetCentPayPsw(out SearchInterface, WeChatSubmitCentPayPswData, AppRecogData);
+            WeChatBuyGiftCardProc.WeChatSubmitSetCentPayPsw(out SearchInterface, WeChatSubmitCentPayPswData, AppRecogData);
             respJsonStr = CrmAppServerPlatform.Json_ToShortDateString(SearchInterface).Replace("\r\n", "");
         }
 

@@ -9,25 +9,6 @@ namespace CrmAppServerWeb
 {
     public partial class WeChatInterface : IHttpHandler
     {
-        //微信
-        const string WeChatGetMyRecoRecords = "WeChat.getMyRecoRecords";
-        const string WeChatSubmitUpdateCentPayPsw = "WeChat.submitUpdateCentPayPsw";
-
-        const string WeChatGetCouponByCentVerifyCode = "WeChat.getCouponByCentVerifyCode";
-
-        const string WeChatGetNavSwapImg = "WeChat.getNavSwapImg";
-        const string WeChatGetCentPayPswValid = "WeChat.getCentPayPswValid";
-
-        const string WeChatGetCarNote = "WeChat.getCarNote";
-        const string WeChatGetMyCarNumber = "WeChat.getMyCarNumber";
-        const string WeChatSubmitMyCarNumber = "WeChat.submitMyCarNumber";
-        const string WeChatUpdateMyCarNumber = "WeChat.updateMyCarNumber";
-        const string WeChatSubmitParkingPaymentSucccess = "WeChat.submitParkingPaymentSucccess";
-        const string WeChatfindJifenMoney = "WeChat.findJifenMoney";
-        const string WeChatSubmitParkingPaymentJifen = "WeChat.submitParkingPaymentJifen";
-        const string WeChatSubmitParkingPaymentJifenFail = "WeChat.submitParkingPaymentJifenFail";
-        const string WeChatSubmitParkingPaymentFail = "WeChat.submitParkingPaymentFail";
-        const string WeChatSubmitParkingPaymentFailed = "WeChat.submitParkingPaymentFailed";
         private void WeChatServerSubmitUpdateCentPayPsw(string reqJsonStr, out string respJsonStr)
         {
             respJsonStr = string.Empty;
@@ -75,7 +56,7 @@ namespace CrmAppServerWeb
                 return;
             }
 
-            WeChatGiftByCentProc.WeChatSubmitUpdateCentPayPsw(out appInterface,paramCon, appHtml5Interface);
+            WeChatBuyGiftCardProc.WeChatSubmitUpdateCentPayPsw(out appInterface,paramCon, appHtml5Interface);
             respJsonStr = CrmAppServerPlatform.Json_ToShortDateString(appInterface).Replace("\r\n","");
         }
 

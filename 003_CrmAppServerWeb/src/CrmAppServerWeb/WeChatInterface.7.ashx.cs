@@ -4,7 +4,6 @@ namespace CrmAppServerWeb
     using System.Web;
     using System.Web.SessionState;
     using BravaLia.Crm.AppServer;
-    using DraveNix;
     using Newtonsoft.Json;
 
     /// <summary>
@@ -605,7 +604,7 @@ namespace CrmAppServerWeb
                 respJsonStr = this.SpellFailJson(2, checkResult);
                 return;
             }
-            WeChatVipCalcRSaleBillCent.VipCalcRSaleBillCent(out respInterface, reqData,tt);
+            CRMAppServerProc.src.Crm.Server.WeChatSDProc.VipCalcRSaleBillCent(out respInterface, reqData,tt);
             respJsonStr = CrmAppServerPlatform.Json_ToShortDateString(respInterface);
             respJsonStr = respJsonStr.Replace(Environment.NewLine, "");
         }

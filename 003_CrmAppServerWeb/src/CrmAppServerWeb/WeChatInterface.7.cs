@@ -2,13 +2,10 @@ using System;
 using System.Web;
 using System.Web.SessionState;
 
-using BravaLia.Crm.ComponentModel;
 using BravaLia.Crm.AppServer;
 
 using Newtonsoft.Json;
-using BF.File;
 using Newtonsoft.Json.Linq;
-using BravaLia.Crm.Server;
 using Microsoft.SqlServer.Server;
 using CRMAppServerProc.src.Crm.Server;
 using Newtonsoft.Json.Bson;

@@ -2,7 +2,6 @@ using System;
 using System.Web;
 using System.Data.Common;
 using System.Text;
-using CrmAppServerProc;
 using Newtonsoft.Json.Converters;
 
 namespace CrmAppServerWeb

@@ -5,7 +5,7 @@ using System.Data.Common;
 using System.Text;
 namespace BravaLia.Crm.AppServer
 {
-	public class PromProc
+	public partial class PromProc
 	{
 		/// <summary>
 		/// Doubles single quotes so the value can sit inside a quoted SQL literal. null passes

@@ -13,7 +13,7 @@ namespace BravaLia.Crm.AppServer
     /// Works out game entries from member receipts. Every query runs on the caller's command and
     /// connection, and each reader is closed before the next query runs on that command.
     /// </summary>
-    public class PromProc
+    public partial class PromProc
     {
         /// <summary>
         /// 计算一笔有效完整计数数据

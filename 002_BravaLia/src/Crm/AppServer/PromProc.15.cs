@@ -23,15 +23,6 @@ namespace BravaLia.Crm.AppServer
         private static byte[] DesKey = { 0, 0, 0, 0, 0, 0, 0, 0 };
 
         /// <summary>
-        /// Doubles single quotes so a value can sit inside a quoted SQL literal. Null is returned
-        /// unchanged, and appending it to a StringBuilder adds nothing, giving ''.
-        /// </summary>
-        private static string EscapeSqlText(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
-
-        /// <summary>
         /// Runs one sales-lottery draw for a user: checks the campaign dates and limits, picks a
         /// prize, and saves the win and its gifts. Members get the gift now; non-members have it
         /// kept for later. Returns true only if msg is empty. On failure prize may be set but has

@@ -10,7 +10,7 @@ namespace BravaLia.Crm.AppServer
     /// <summary>
     /// 特殊促销
     /// </summary>
-    public class PromProc
+    public partial class PromProc
     {
         /// <summary>
         /// 处理账户积分

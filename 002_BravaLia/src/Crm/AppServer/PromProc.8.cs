@@ -699,15 +699,5 @@ namespace BravaLia.Crm.AppServer
             }
             return false;
         }
-
-        /// <summary>
-        /// Doubles single quotes so the value can sit inside a quoted SQL literal. Null is returned
-        /// as null, and StringBuilder.Append of a null string adds nothing, which leaves an empty
-        /// literal.
-        /// </summary>
-        private static string EscapeSqlText(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
     }
 }

@@ -7,8 +7,6 @@ using System.IO;
 using Newtonsoft.Json;
 
 using BravaLia.Crm.AppServer;
-using BravaLia.Crm.DataProc;
-using BravaLia.Crm.CommStruckClass;
 
 
 /// <summary>
@@ -987,7 +985,7 @@ namespace BravaLia.Crm.AppServer.Interactive
                 return;
             }
 
-            WeChatSendMessageProc.WeChatGetSendMessageUrl(out apiObj, int.Parse(reqJsonStr));
+            WeChatSendMessageProc.WeChatGetSendMessageUrl(out apiObj, new getSendPram { publicId = int.Parse(reqJsonStr) });
 
             //-------------------------输出转成Json------------------
             respJsonStr = CrmAppServerPlatform.Json_ToShortDateString(apiObj).Replace("\r\n", "");
@@ -1123,8 +1121,8 @@ namespace BravaLia.Crm.AppServer.Interactive
                 return;
             }
 
-            CouponUpdateData SendCouponMessageList = new CouponUpdateData();
-            SendCouponMessageList = JsonConvert.DeserializeObject<CouponUpdateData>(reqJsonStr);
+            postdatajlbh SendCouponMessageList = new postdatajlbh();
+            SendCouponMessageList = JsonConvert.DeserializeObject<postdatajlbh>(reqJsonStr);
 
             if (responseText.Length == 0 && SendCouponMessageList == null)
             {

@@ -1,5 +1,3 @@
-using BravaLia.Crm.Base;
-using DraveNix.Utils;
 using Newtonsoft.Json;
 using System;
 using System.IO;

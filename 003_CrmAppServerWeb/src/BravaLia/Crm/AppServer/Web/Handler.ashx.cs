@@ -1,11 +1,7 @@
 using System;
 using System.Web;
 using System.Web.SessionState;
-using CyPub;
 using Newtonsoft.Json;
-using BravaLia.Crm.AppServer.Web.XSB;
-using BravaLia.Crm.AppServer.Web.ZM;
-using BravaLia.Crm.AppServer.Web.XSB.Handle;
 
 namespace BravaLia.Crm.AppServer.Web
 {

@@ -6,8 +6,6 @@ using System.Web;
 using System.Web.UI;
 using Newtonsoft.Json;
 
-using BF;
-using BravaLia.Crm.Procs;
 
 namespace BravaLia.Crm.AppServer.Web
 {

@@ -1,5 +1,3 @@
-using BravaLia.Crm.AppServer.Proc;
-using CrmWeb;
 using Newtonsoft.Json;
 using System;
 using System.Web;
@@ -339,7 +337,7 @@ namespace BravaLia.Crm.AppServer.Web
                 respJsonStr = SpellFailJson(CprmRedPubNameCollection.TypeData, errorMsg);
                 return;
             }
-            WeChatVipInfoProc.WeChatGetVipUpGradeInfo(ref crmRespData, reqObject);
+            WeChatVipInfoProc.WeChatGetVipUpGradeInfo(out crmRespData, reqObject);
             respJsonStr = CrmAppServerPlatform.Json_ToShortDateString(crmRespData).Replace("\r\n", "");
         }
 

@@ -1,16 +1,4 @@
-using BravaLia.Crm.AppServer.Proc.CRM.SalesAssociate;
-using BravaLia.Crm.AppServer.Proc.CRM.SalesAssociate.Task;
-using BravaLia.Crm.AppServer.Proc.Expend;
-using BravaLia.Crm.AppServer.Proc.JinTiChou;
-using BravaLia.Crm.AppServer.Proc.WeChatProc.Common;
-using BravaLia.Crm.AppServer.Proc.WeChatProc.ParkingPayment;
-using BravaLia.Crm.AppServer.Proc.WeChatProc.WeChatVip;
-using BravaLia.Crm.AppServer.Proc.WeChatSurveyProc.Protocol;
-using BravaLia.Crm.AppServer.Proc.WeChatVipProc;
-using BravaLia.Crm.AppServer.Proc.WeChatVipProc.Protocol;
 using System.Web;
-using BF.LogFactory.DiskLogTool;
-using BF.LogFactory;
 
 namespace BravaLia.Crm.AppServer.Web
 {

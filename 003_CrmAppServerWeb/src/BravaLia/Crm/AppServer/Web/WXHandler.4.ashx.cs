@@ -5,7 +5,6 @@ using System.Web.SessionState;
 using System.Security.Cryptography;
 using BFLogFactory;
 using Newtonsoft.Json;
-using NewCrm;
 
 namespace BravaLia.Crm.AppServer.Web
 {    

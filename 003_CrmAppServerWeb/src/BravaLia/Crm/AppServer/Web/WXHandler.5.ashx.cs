@@ -1,17 +1,12 @@
 using System;
 using System.Web;
 using System.Web.SessionState;
-using BF.PF.Logger;
-using BF.PF.Logger.Factory;
 using Newtonsoft.Json;
-using CyPub.Crm.Server.Proc;
-using CyPub.CRM.App.Web;
 
 namespace BravaLia.Crm.AppServer.Web
 {
     public partial class WXHandler : IHttpHandler
     {
-        const string WeChatGetComplaintRecord = "WeChat.getComplaintRecord";
 
         const string WeChatSubmitGiftByCent = "WeChat.submitGiftByCent";//兑换礼品
         const string WeChatGetGiftByCentDetailMC = "WeChat.getGiftByCentDetailMC";//礼品详情--三个兑换页面通用

@@ -1,10 +1,6 @@
 using System;
 using Newtonsoft.Json;
 using System.Web.SessionState;
-using BravaLia.Crm.AppServer.Core;
-using BravaLia.Cache.DataAccess.RedisCache;
-using CyPub;
-using BravaLia.Crm.UsService.Core;
 namespace BravaLia.Crm.AppServer.Web
 {
     public partial class WXHandler : System.Web.IHttpHandler

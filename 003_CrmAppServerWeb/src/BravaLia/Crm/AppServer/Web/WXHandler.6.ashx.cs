@@ -3,8 +3,6 @@ using System.Web;
 using System.Web.Services;
 using BFLogFactory;
 using Newtonsoft.Json;
-using BFLogFactory.log;
-using ProcsCRMApp.src.Crm.Server;
 using System.Web.Script.Serialization;
 
 namespace BravaLia.Crm.AppServer.Web {
@@ -487,7 +485,7 @@ namespace BravaLia.Crm.AppServer.Web {
                 return;
             }
 
-            WeChatGiftByCentProc.WeChatSubmitSetCentPayPsw(out crmAppResultObj, WeChatRepCon, htmlReqObj);
+            WeChatBuyGiftCardProc.WeChatSubmitSetCentPayPsw(out crmAppResultObj, WeChatRepCon, htmlReqObj);
 
             respJsonStr = CrmAppServerPlatform.Json_ToShortDateString(crmAppResultObj).Replace("\r\n", "");
         }
@@ -531,7 +529,7 @@ namespace BravaLia.Crm.AppServer.Web {
                 return;
             }
 
-            WeChatGiftByCentProc.WeChatSubmitUpdateCentPayPsw(out crmAppResultObj, WeChatRepCon, htmlReqObj);
+            WeChatBuyGiftCardProc.WeChatSubmitUpdateCentPayPsw(out crmAppResultObj, WeChatRepCon, htmlReqObj);
 
             respJsonStr = CrmAppServerPlatform.Json_ToShortDateString(crmAppResultObj).Replace("\r\n", "");
         }

@@ -16,44 +16,6 @@ namespace BravaLia.Crm.AppServer.Web
         /// 微信开会员卡
         /// </summary>
         private const string WeChatOpenCodeCard = "WeChat.openCodeCard";
-        private const string WeChatCheckIsGetCard = "WeChat.CheckIsGetCard";
-        private const string WeChatSubmitNewCodeRecord = "WeChat.submitGetNewCodeRecord";
-        private const string WeChatGetNewCodeRuleList = "WeChat.getNewCodeRuleList";
-        private const string WeChatGetNewCodeGiftNumber = "WeChat.getNewCodeGiftNumber";
-        private const string WeChatSubmitCouponNewCode = "WeChat.SubmitCouponNewCode";
-        private const string WeChatGetCashCardRuleInfo = "WeChat.GetCashCardRuleInfo";
-        private const string WeChatSubmitReCharge = "WeChat.SubmitReCharge";
-        private const string WeChatGetCashCard = "WeChat.GetCashCardInfo";
-
-        #region 签到
-        /// <summary>
-        /// checkGuest
-        /// </summary>
-        public const string WeChatcheckGuest = "WeChat.checkGuest";
-        /// <summary>
-        /// SubmitGuestSign
-        /// </summary>
-        public const string WeChatSubmitGuestSign = "WeChat.SubmitGuestSign";
-        /// <summary>
-        /// AddCustomer
-        /// </summary>
-        public const string WeChatAddCustomer = "WeChat.AddCustomer";
-        #endregion
-
-        /// <summary>
-        /// 注册
-        /// </summary>
-        public const string WeChatRegister = "WeChat.RegisterServer";
-
-        //*********************消息****************************
-        /// <summary>
-        /// 消息列表
-        /// </summary>
-        public const string WeChatGetMessageList = "WeChat.GeMessageList";
-        /// <summary>
-        /// 消息/专属优惠卷
-        /// </summary>
-        public const string WeChatGetMessageInfo = "WeChat.GetMessageInfo";
 
         #region 领新码
         /// <summary>

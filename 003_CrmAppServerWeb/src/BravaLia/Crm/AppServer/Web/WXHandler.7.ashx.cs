@@ -1,7 +1,6 @@
 using System;
 using System.Web;
 using System.Web.SessionState;
-using BravaLia.Crm.AppServer.SQL;
 using Newtonsoft.Json;
 
 namespace BravaLia.Crm.AppServer.Web

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Web;
 using CRMAppServerProc;
 using CRMAppServerProc.src.Crm.Server;
-using CyPub;
 using Newtonsoft.Json;
 
 namespace BravaLia.Crm.AppServer.Web

@@ -1,11 +1,9 @@
 using System;
-using CrmAppServerProc;
 using System.Text;
 using System.Web;
 using System.Data;
 using System.Configuration;
 using System.Data.Common;
-using BF;
 using System.Data.OleDb;
 using Newtonsoft.Json;
 using System.IO;
@@ -14,7 +12,6 @@ using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Converters;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.Security;
-using CyPub;
 
 namespace BravaLia.Crm.AppServer.Web
 {
@@ -29,7 +26,6 @@ namespace BravaLia.Crm.AppServer.Web
         const string WeChatUnBindCard = "WeChat.unbindCard";
         const string WeChatBindCardAPP = "WeChat.bindCardAPP";
         const string WeChatOpenCardAPP = "WeChat.openCardAPP";
-        const string WeChatOpenCodeCard = "WeChat.openCodeCard";
         const string WeChatBindCodeCard = "WeChat.bindCodeCard";
         const string WeChatChangeCardBySamePhone = "WeChat.changeCardBySamePhone";
         const string WeChatCheckIsGetCard = "WeChat.CheckIsGetCard";
@@ -105,30 +101,10 @@ namespace BravaLia.Crm.AppServer.Web
         const string WeChatSubmitTryMyLuck = "WeChat.submitTryMyLuck";
         const string WeChatGetGiftByCentRule = "WeChat.getGiftByCentRule";
         const string WeChatGetGiftByCentDetail = "WeChat.getGiftByCentDetail";
-        const string WeChatSubmitGiftByCent = "WeChat.submitGiftByCent";
         const string WeChatGetGiftByCentRuleMC = "WeChat.getGiftByCentRuleMC";
-        const string WeChatGetGiftByCentDetailMC = "WeChat.getGiftByCentDetailMC";
-        const string WeChatSubmitGiftByCentMC = "WeChat.submitGiftByCentMC";
         const string WeChatGetGamePrizeRecords = "WeChat.GetGamePrizeRecords";
 
-        const string WeChatGetBrandShow = "WeChat.getBrandShow";
-        const string WeChatGetBrandDetail = "WeChat.getBrandDetail";
-        const string WeChatSubmitBrandAttention = "WeChat.submitBrandAttention";
-        const string WeChatGetCategoryBrand = "WeChat.getCategoryBrand";
-        const string WeChatGetLittleCategory = "WeChat.getLittleCategory";
-        const string WeChatGetCategoryList = "WeChat.getCategoryList";
-        const string WeChatGetBrandListLetter = "WeChat.BrandListLetter";
-        const string WeChatGetCategoryBrandDetail = "WeChat.getCategoryBrandDetail";
-        const string WeChatGetBrandProductDetail = "WeChat.getBrandProductDetail";
-        const string WeChatGetProductDetail = "WeChat.getProductDetail";
 
-        const string WeChatGetStoreFloorList = "WeChat.getStoreFloorList";
-        const string WeChatSubmitGiftLove = "WeChat.submitGiftLove";
-        const string WeChatGetBrandAttention = "WeChat.getBrandAttention";
-        const string WeChatGetGiftLove = "WeChat.getGiftLove";
-        const string WeChatGetCouponByCentRule = "WeChat.getCouponByCentRule";
-        const string WeChatSubmitCouponByCent = "WeChat.submitCouponByCent";
-        const string WeChatGetCentExchangeRecord = "WeChat.getCentExchangeRecord";
         const string WeChatGetGiftInfoDetail = "WeChat.getGiftInfoDetail";
         const string WeChatSubmitParkingPayment = "WeChat.submitParkingPayment";
 
@@ -278,7 +254,6 @@ namespace BravaLia.Crm.AppServer.Web
         const string WeChatExchangeGiftDetail = "WeChat.getExchangeGiftDetail";
         const string WeChatSubmitGiftChangeByCent = "WeChat.submitGiftChangeByCent";
         const string WeChatGetCodeCouponGiftQrCode = "WeChat.getCodeCouponGiftQrCode";
-        const string WeChatGetGiftExchangeRecord = "WeChat.getGiftExchangeRecord";
         const string WeChatZSGJItem = "WeChat.GetZSGJItem";
         const string WeChatGetCouponCenter = "WeChat.getCouponCenter";
         const string WeChatGetBuyCouponRuleListNew = "WeChat.getBuyCouponRuleListNew";
@@ -314,18 +289,6 @@ namespace BravaLia.Crm.AppServer.Web
         public const string WeChatWorkerSeachCustomer = "WeChat.WorkerSeachCustomer";
 
         public const string WeChatGetBaiDuOcr= "WeChat.GetBaiDuOcr";
-        #endregion
-
-        #region 2.获取数据库连接串的类和方法定义
-
-        class WeChatDbConnSettings
-        {
-            public string ConnName { get; set; }
-            public string ProviderName { get; set; }
-            public DbProviderFactory ProviderFactory { get; set; }
-            public string ConnStr { get; set; }
-        }
-
         #endregion
 
         //注册 微信会员 data:{"UserId":"074024","GetReasonCode":"5","OpenId":"123456789234567"} json

@@ -2,13 +2,10 @@ using System;
 using System.Web;
 using BFLogFactory;
 using CRMAppServerProc;
-using BravaLia.Crm.AppServer.Web.WeChat.WxPayAPI.src;
 using System.Data.SqlClient;
-using BravaLia.Crm.AppServer.Web.WeChat.wxProc.src.Crm.Server;
 using Newtonsoft.Json;
 using CRMAppServerProc.src.Crm;
 using CRMAppServerProc.src.Crm.Server;
-using DordavoCore;
 
 namespace BravaLia.Crm.AppServer.Web
 {
@@ -65,6 +62,48 @@ namespace BravaLia.Crm.AppServer.Web
                 {
                     errMsg = "签名失败";
                 }
+            }
+            if (errMsg.Length > 0)
+            {
+                respJsonStr = SpellFailJson(2, errMsg);
+                return;
+            }
+            WeChatParkProcNew.WeChatGetReduceParkingFeeNew(out dataObject, data, param);
+            respJsonStr = CrmAppServerPlatform.Json_ToShortDateString(dataObject).Replace("\r\n", "");
+        }
+
+        /// <summary>
+        /// 查询停车缴费金额（车牌号的计费信息，由停车场系统计算，含减免）
+        /// </summary>
+        /// <param name="respJsonStr"></param>
+        private void WeChatServerGetParkPay(string reqJsonStr, out string respJsonStr)
+        {
+            respJsonStr = String.Empty;
+            CrmAppInterface dataObject = new CrmAppInterface();
+            string errMsg = String.Empty;
+            if (reqJsonStr == null || reqJsonStr.Length == 0)
+            {
+                errMsg = "非法请求：缺少必要参数";
+                respJsonStr = SpellFailJson(2, errMsg);
+                return;
+            }
+            AppHtml5Interface param = JsonConvert.DeserializeObject<AppHtml5Interface>(reqJsonStr);
+            WeChatCarNo data = null;
+            if (param != null && param.data != null)
+            {
+                data = JsonConvert.DeserializeObject<WeChatCarNo>(param.data.ToString());
+            }
+            if (data == null)
+            {
+                errMsg = "非法请求：缺少必要参数data";
+            }
+            if (errMsg.Length == 0 && !CrmPubUtils.CheckSign(data, param.timestamp, param.sign, out errMsg))
+            {
+                errMsg = "签名失败";
+            }
+            if (errMsg.Length == 0 && string.IsNullOrEmpty(data.carNo))
+            {
+                errMsg = "非法请求：缺少必要参数 车牌号";
             }
             if (errMsg.Length > 0)
             {

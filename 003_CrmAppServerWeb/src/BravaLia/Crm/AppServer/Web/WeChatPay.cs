@@ -7,9 +7,6 @@ using System.Web;
 using System.Web.Security;
 using System.Configuration;
 using Newtonsoft.Json;
-using BravaLia.Crm.Base;
-using DraveNix.Utils;
-using BravaLia.Crm.WeChatPay.WxPayConfig;
 using BravaLia.Crm.WeChatPay;
 
 namespace BravaLia.Crm.AppServer.Web

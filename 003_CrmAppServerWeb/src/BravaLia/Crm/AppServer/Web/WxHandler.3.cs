@@ -1,7 +1,3 @@
-using BF.Logging;
-using CA.Crm.AppServer.DataBase;
-using BravaLia.Crm.AppServer.Proc;
-using BravaLia.Crm.AppServer.Proc.WeChat;
 using Newtonsoft.Json;
 using System;
 using System.Security.Cryptography;
