@@ -41,7 +41,12 @@ if [ -s "$state/fastcgi.pid" ] && kill -0 "$(cat "$state/fastcgi.pid")" 2>/dev/n
   echo "already running on http://127.0.0.1:8080/ (./start.sh stop first)"; exit 0
 fi
 
-# 1. database
+# 1. database (the SQL names some tables in lower or mixed case: table names are case-insensitive)
+cnf=/etc/mysql/mariadb.conf.d/99-crm-backend.cnf
+if [ ! -f "$cnf" ]; then
+  printf '[mysqld]\nlower_case_table_names=1\n' > "$cnf"
+  if mysqladmin ping --silent >/dev/null 2>&1; then /etc/init.d/mariadb restart >/dev/null; fi
+fi
 if ! mysqladmin ping --silent >/dev/null 2>&1; then
   /etc/init.d/mariadb start >/dev/null
   touch "$state/mariadb.started"
