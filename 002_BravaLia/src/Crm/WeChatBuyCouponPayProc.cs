@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using CyPub;
 using BravaLia.Pub;
 using EVVONEX.Pub;
 using System.Data;

@@ -769,7 +769,7 @@ namespace CrmAppServerWeb
                 return;
             }
 
-            WeChatGiftByCentProc.WeChatSubmitCentPaySendVerifyCode(out SearchInterface, AppRecogData);
+            WeChatCouponByCentProc.WeChatGetCouponByCentVerifyCode(out SearchInterface, AppRecogData);
             respJsonStr = CrmAppServerPlatform.Json_ToShortDateString(SearchInterface).Replace("\r\n", "");
         }
 

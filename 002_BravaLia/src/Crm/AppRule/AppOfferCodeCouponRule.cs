@@ -1,6 +1,5 @@
 using EVVONEX.Pub;
 using BravaLia.Crm.AppServer;
-using BravaLia.Crm.AppServer.CrmAppServerPlatform;
 using BravaLia.Pub;
 using System;
 using System.Collections.Generic;

@@ -5,7 +5,6 @@ using System.Text;
 using BravaLia.Pub;
 using BravaLia.Crm.AppServer;
 using EVVONEX.Pub;
-using BravaLia.Crm.DefineV2;
 using System.Data;
 using System.Data.Common;
 

@@ -1,10 +1,6 @@
 using System;
-using BF.Data;
 using NoteLib;
 using System.Net.Mail;
-using BF.BFConfigCenter.SDK;
-using BF.BFConfigCenter;
-using BF.BFConfigCenter.Entity;
 
 namespace BravaLia.Crm.AppServer
 {

@@ -3,7 +3,6 @@ using System.Web;
 using System.Threading;
 using EVVONEX.Pub;
 
-using CyPub;
 
 namespace BravaLia.Crm.AppServer {
     public class BackgroundProc{

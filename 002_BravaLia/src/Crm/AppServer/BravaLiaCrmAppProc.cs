@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 
 using LitJson;
 
-using CyPub;
 
 using EVVONEX.Pub;
 

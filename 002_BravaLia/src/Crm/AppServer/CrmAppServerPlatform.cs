@@ -9,19 +9,21 @@ using System.Security.Cryptography;
 using System.Data;
 using System.Data.Common;
 
-using BravaLia.Crm.Pub;
 using BravaLia.Pub;
-using BravaLia.ZT.TelvoTix.BFPLATZTManager;
 using BravaLia.ZT.TelvoTix;
-using BravaLia.CRMAppServerProc.Cache;
+using CRMAppServerProc.Cache;
 using BFLogFactory;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
-using Park_Lib.Proc;
 using EVVONEX.Pub;
 
 namespace BravaLia.Crm.AppServer {
-    public class CrmAppServerPlatform {
+    public partial class CrmAppServerPlatform {
+        /// <summary>
+        /// 操作结果类型（apiStatus）：0-成功 1-失败 2-参数错误
+        /// </summary>
+        public enum OperateResultType { success = 0, fail = 1, paraErr = 2 }
+
         private static object sync1 = new object();
         private static object sync2 = new object();
         private static int currentDbId = 0;

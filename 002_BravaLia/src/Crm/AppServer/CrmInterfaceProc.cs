@@ -11,28 +11,15 @@ using System.Xml.Serialization;
 using System.Linq;
 
 using EVVONEX.Pub;
-using BF.Log.Factory;
-using EVVONEX.Pub.PubBll;
 using BravaLia.Pub;
 
-using BF.MideMexWeChatProccess;
 using LitJson;
-using BravaLia.Crm.AppServerData;
-using BravaLia.Crm.CommonData;
 using System.Data.SqlClient;
-using BravaLia.CommonProc;
-using BravaLia.Crm.BLLProc;
 using BravaLia.Crm.WeChatPay;
-using BravaLia.Crm.PaymentProcService;
-using BravaLia.Crm.AppServer.WeChatPayOtherProc;
 
 using Newtonsoft.Json;
 
-using BravaLia.iCrm;
-using BravaLia.Crm.CommonData.Common;
-using BravaLia.Crm.BasicPlatmInterface;
 using System.Data.Common;
-using BravaLia.ShemManager;
 using System.Data.OleDb;
 using System.Web.UI;
 

@@ -7,7 +7,6 @@ using ICrmLib.Model.Cent;
 using ICrmLib.Model.Coupon;
 using ICrmLib.Model.CouponCode;
 using ICrmLib.Model.Sale;
-using BF.Log4Platform.Factory;
 using System.Security.Cryptography;
 using CRMAppServerProc.src.Crm.Server;
 using System.IO.Compression;

@@ -28,7 +28,7 @@ namespace BravaLia.Crm.AppServer
         /// <param name="title">日志标题名称</param>
         /// <param name="functionName">日志函数名称</param>
         /// <param name="obj">日志记录内容,可以传入多个值</param>
-        public static void Info(string title, string functionName, params Object[] obj)
+        public static bool Info(string title, string functionName, params Object[] obj)
         {
             // Example: title "Order" and functionName "Save" give the header 业务处理--Order--Save.
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
@@ -38,6 +38,7 @@ namespace BravaLia.Crm.AppServer
             _bllProcLog.Info(sb.ToString(), obj);
             sb.Clear(); 
             sb = null; 
+            return true;
         }
 
         /// <summary>

@@ -27,7 +27,7 @@ namespace BravaLia.Crm.AppServer
         /// <param name="title">日志标题名称</param>
         /// <param name="functionName">日志函数名称</param>
         /// <param name="obj">日志记录内容,可以传入多个值</param>
-        public static void Info(string title, string functionName, params Object[] obj)
+        public static bool Info(string title, string functionName, params Object[] obj)
         {
             // Example: title "Parse" and functionName "Read" give the header 程序错误异常--Parse--Read.
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
@@ -37,6 +37,7 @@ namespace BravaLia.Crm.AppServer
             _errorLog.Info(sb.ToString(), obj);
             sb.Clear(); 
             sb = null; 
+            return true;
         }
 
         /// <summary>

@@ -3,10 +3,9 @@ using System.Data;
 using System.Data.Common;
 using System.Text;
 
-using CrmAppServerPlatform;
+using static BravaLia.Crm.AppServer.CrmAppServerPlatform;
 
 using BravaLia.Crm.AppRule;
-using BravaLia.Crm.DbSet;
 using BravaLia.Pub;
 
 namespace BravaLia.Crm.AppServer

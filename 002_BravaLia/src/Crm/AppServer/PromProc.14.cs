@@ -9,25 +9,10 @@ using System.Runtime.Serialization.Json;
 using Newtonsoft.Json;
 using BravaLia.Crm.AppServer;
 using BravaLia.Crm.AppRule;
-using BravaLia.NetProcDbAccess;
 
-using BF.VelreToCustom.CyMessageProj.MessageLib;
-using BF.IISBLL.HB;
-using BF.IISDBAccess;
 
-using BF.IISNoteLib.SoapMessageClass.List;
-using BF.IISNoteLib.SoapMessageClass.CmdParam;
-using BF.IISMessageBll.MessageClientBLL;
 
-using BF.IISNoteLib.SoapMessageClass.MessageServerSoapClass.Command;
-using BF.IISNoteLib.SoapMessageClass.MessageServerSoapClass.DataRecord;
 
-using BF.IISTools;
-using BF.IISParkLib.Park;
-using BF.IISParkLib.Payment;
-using ICrmLib.ICrmCmd;
-using ICrmLib.ICrmEntity;
-using ICrmLib.ICrmMessage;
 
 namespace BravaLia.Crm.AppServer
 {

@@ -1,14 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
-using BravaLia.Crm.CyPubClass;
 using BravaLia.Crm.AppRule;
 using System.Text;
-using BravaLia.Crm.BusiOrderSvr.Entity;
-using BravaLia.Crm.BusiOrderSvr.Service;
 using System.Data.SqlClient;
 using BravaLia.Pub;
-using BravaLia.Pub.Payment;
 using System.Linq;
 using NoteLib;
 

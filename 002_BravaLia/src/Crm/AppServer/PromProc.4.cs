@@ -1,14 +1,11 @@
-using BravaLia.Crm.Rule;
 using System;
 using System.Collections.Generic;
 using System.Web;
-using BravaLia.Crm.CrmLib;
 using BravaLia.Pub;
 using System.Data.Common;
 using System.Text;
 using BravaLia.Crm.AppRule;
 using System.Data;
-using BravaLia.Crm.Card.CrmLib;
 
 namespace BravaLia.Crm.AppServer
 {

@@ -8,14 +8,11 @@ using System.Net;//HttpWebRequest
 using System.IO;//Stream
 using System.Security.Cryptography;
 using BravaLia.Pub;
-using BravaLia.Crm.PubLib;
-using BravaLia.Crm.DbLib;
 using BravaLia.Crm.AppServer;
 using Newtonsoft.Json;
 using System.ServiceModel;
 
 using System.Configuration;
-using BravaLia.Crm.BfLogLib;
 
 namespace BravaLia.Crm.AppServer
 {

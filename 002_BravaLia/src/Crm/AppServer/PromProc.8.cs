@@ -4,15 +4,10 @@ using System.Data.Common;
 using System.Collections.Generic;
 
 using BravaLia.Pub;
-using BravaLia.Crm.EntityServer;
-using BravaLia.Crm.EntityServer.Interface;
 using BravaLia.Crm.AppServer;
 
 using BravaLia.Crm.AppRule;
-using BravaLia.TheConst;
 
-using BravaLia.crmbll;
-using BravaLia.crmbll.exportBill;
 namespace BravaLia.Crm.AppServer
 {
     public partial class PromProc

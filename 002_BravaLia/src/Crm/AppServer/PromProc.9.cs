@@ -1,13 +1,10 @@
 using System;
 using System.Linq;
 using System.Text;
-using BravaLia.Crm.ClientServices;
 using BravaLia.Pub;
 using System.Data;
 using BravaLia.Crm.AppRule;
 using System.Data.Common;
-using BravaLia.Crm.AppServerPlatform;
-using BravaLia.Crm.AppServer.Mobi;
 
 namespace BravaLia.Crm.AppServer
 {

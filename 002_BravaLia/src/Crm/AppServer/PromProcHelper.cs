@@ -1,15 +1,6 @@
-using BravaLia.AppService;
 using BravaLia.Crm.AppRule;
 using BravaLia.Crm.Lib;
 using BravaLia.Pub;
-using BravaLia.Uti.Lib;
-using BravaLia.WebService;
-using Lib.Data;
-using Lib.Data.Clien;
-using Lib.Data.Middle;
-using Lib.Data.Middle.Imp;
-using Lib.Data.Serve;
-using Lib.WebService;
 using Newtonsoft.Json;
 using System;
 using System.Data;

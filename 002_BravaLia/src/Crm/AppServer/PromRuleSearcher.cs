@@ -5,16 +5,8 @@ using System.Data;
 using System.Data.Common;
 
 using BravaLia.Pub;
-using BravaLia.Base;
-using BravaLia.Securitize;
 using BravaLia.Crm.AppServer;
-using BravaLia.Crm.Entity;
-using BravaLia.Crm.Entity.Control;
-using BravaLia.Crm.SaleEntity;
-using BravaLia.Crm.SaleRule;
-using BravaLia.Entity;
 
-using CrmAppServerPlatform;
 using System.Configuration;
 using BravaLia.Crm.AppRule;
 

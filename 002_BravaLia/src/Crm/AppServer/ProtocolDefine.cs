@@ -1,4 +1,3 @@
-using CyPub;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using Newtonsoft.Json;

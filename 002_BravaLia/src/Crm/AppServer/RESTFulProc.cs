@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.Common;
 using BravaLia.Pub;
-using NetNote;
-using ParkingSystem;
-using MyCustPayPlatform;
 
 
 namespace BravaLia.Crm.AppServer

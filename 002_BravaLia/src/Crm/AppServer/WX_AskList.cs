@@ -2,17 +2,8 @@ using System.Collections.Generic;
 using System.Web;
 using System.Data.Common;
 using BravaLia.Pub;
-using BF.Xml.Main;
 using EVVONEX.Pub;
-using CyPubPro;
 using BravaLia.Crm.AppServer;
-using BF.Library.Config;
-using BravaLia.PayMent.ZCBCPT.Item;
-using BF.XmlDbCmd;
-using BravaLia.PubCyStore;
-using BravaLia.Pub.BFPayMent;
-using CyPubPro.PubOrder;
-using CyPubPro.PubStore;
 using Newtonsoft.Json.Linq;
 using LitJson;
 

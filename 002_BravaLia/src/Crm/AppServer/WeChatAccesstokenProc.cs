@@ -6,12 +6,9 @@ using System.Data.OleDb;
 using System.Data.SqlClient;
 using System.Data.Common;
 
-using BF.Data.DbManager;
 using EVVONEX.Pub;
 using BravaLia.Pub;
-using BravaLia.Agency.Lib.Const;
 
-using CrmAppServerPlatform;
 using System.IO;
 using System.Xml;
 

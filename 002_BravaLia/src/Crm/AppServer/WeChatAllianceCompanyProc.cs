@@ -2,20 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Text;
-using BF.Library.Config;
 using EVVONEX.Pub;
-using BF.XmlDbCmd;
-using BF.Xml.Main;
 using BravaLia.Crm.AppServer;
-using BravaLia.PayMent.ZCBCPT.Item;
 using BravaLia.Pub;
-using BravaLia.Pub.BFPayMent;
-using BravaLia.PubCyStore;
-using CyPubPro.PubStore;
 using LitJson;
 using Newtonsoft.Json.Linq;
-using CyPubPro;
-using CyPubPro.PubOrder;
 
 namespace BravaLia.Crm.AppServer
 {

@@ -7,7 +7,6 @@ using PaymentLib.Wx;
 using Newtonsoft.Json;
 using PaymentLib;
 using System.Data.Common;
-using BravaLia.Jy;
 
 namespace BravaLia.Crm.AppServer
 {

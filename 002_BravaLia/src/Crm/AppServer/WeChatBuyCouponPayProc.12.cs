@@ -5,7 +5,6 @@ using System.Text;
 using System.Data.Common;
 using BravaLia.Pub;
 using BravaLia.Crm.WeChatPay;
-using BravaLia.Crm.WeChatPay.WxPayConfig;
 using EVVONEX.Pub;
 
 using Newtonsoft.Json;

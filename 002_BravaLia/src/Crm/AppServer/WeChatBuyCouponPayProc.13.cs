@@ -1,12 +1,7 @@
 using EVVONEX.Pub;
-using BF.Security;
-using BravaLia.Crm.BLL;
 using BravaLia.Pub;
-using CrmAppServerPlatform;
-using CrmLib;
-using CyPub;
+using static BravaLia.Crm.AppServer.CrmAppServerPlatform;
 using Newtonsoft.Json;
-using PayLib;
 using System;
 using System.Collections.Generic;
 using System.Data;

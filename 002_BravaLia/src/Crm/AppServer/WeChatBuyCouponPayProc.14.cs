@@ -5,14 +5,7 @@ using System.Text;
 
 using BravaLia.Pub;
 using Newtonsoft.Json;
-using BravaLia.Crm.MemberCardLib;
-using BravaLia.Crm.MemberCardImplement;
-using BravaLia.Crm.ProductLib;
-using BravaLia.Crm.ProductImplement;
-using BravaLia.Crm.QCConsume;
 using BravaLia.Crm.WeChatPay;
-using BravaLia.Crm.BillNotes;
-using BravaLia.Crm.CouponFeeding;
 
 namespace BravaLia.Crm.AppServer
 {

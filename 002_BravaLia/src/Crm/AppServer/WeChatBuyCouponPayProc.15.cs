@@ -4,7 +4,7 @@ using System.Data.Common;
 using System.Text;
 using BravaLia.Pub;
 using ICrmLib;
-using CrmAppServerPlatform;
+using static BravaLia.Crm.AppServer.CrmAppServerPlatform;
 using PaymentLib;
 
 namespace BravaLia.Crm.AppServer

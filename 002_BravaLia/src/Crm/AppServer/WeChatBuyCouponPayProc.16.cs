@@ -6,7 +6,6 @@ namespace BravaLia.Crm.AppServer
     using System.Data.Common;
     using System.Text;
     using BravaLia.Crm.WeChatPay;
-    using BravaLia.Crm.WeChatPay.WxPayConfig;
     using System.Collections.Generic;
     using Newtonsoft.Json;
 

@@ -2,16 +2,8 @@ using System;
 using System.Data.Common;
 using System.Web;
 using EVVONEX.Pub;
-using BF.Lib.Bus;
-using BravaLia.Crm.ICrmLib;
-using BravaLia.Crm.ICrmLib.Interface;
 using BravaLia.Pub;
-using BravaLia.Lib;
-using BravaLia.Crm.App;
-using BravaLia.Lib.Interface;
-using BravaLia.Park.ICrmLib;
 using Newtonsoft.Json;
-using BravaLia.Pub.Interface;
 
 namespace BravaLia.Crm.AppServer
 {

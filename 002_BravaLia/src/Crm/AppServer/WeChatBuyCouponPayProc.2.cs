@@ -1,4 +1,3 @@
-using BravaLia.CouponCardInter;
 using BravaLia.Pub;
 using BravaLia.Crm.AppRule;
 using System;
@@ -8,7 +7,6 @@ using System.Linq;
 using CRMAppServerProc;
 using CRMAppServerProc.src.Crm.Server;
 using Newtonsoft.Json;
-using PAYMENTBLL;
 using System.Text;
 using BravaLia.Crm.TelvoTix;
 
@@ -238,7 +236,7 @@ namespace BravaLia.Crm.AppServer
 
                 WeiXinOpenCardRuleBillItem ruleItems = new WeiXinOpenCardRuleBillItem();
                 ruleItems.couponMoney = giftpoint;
-                ruleItems.giftType = (int)CrmAppServerPlatform.Config.GiftType.EnumGiftType_Dym;
+                ruleItems.giftType = (int)EnumGiftType.point;
                 ruleItems.giftId = 0;
                 ruleItems.vipType = hyklx;
                 ruleItems.jflxid = 0;
@@ -529,7 +527,7 @@ namespace BravaLia.Crm.AppServer
 
                 WeiXinOpenCardRuleBillItem ruleItems = new WeiXinOpenCardRuleBillItem();
                 ruleItems.couponMoney = (-jfdh);
-                ruleItems.giftType = (int)CrmAppServerPlatform.Config.GiftType.EnumGiftType_Dym;//礼品类型是抵用卷类型
+                ruleItems.giftType = (int)EnumGiftType.point;//礼品类型是积分（积分抵用）
                 ruleItems.giftId = dhid;
                 ruleItems.vipType = vip_type;
                 WeChatBillPrimaryKey BillPk = new WeChatBillPrimaryKey();

@@ -2,8 +2,6 @@ using System;
 using System.Data.Common;
 using System.Text;
 
-using CrmLib;
-using CrmLib.XML;
 
 using Newtonsoft.Json;
 

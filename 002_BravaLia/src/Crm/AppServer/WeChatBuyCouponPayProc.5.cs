@@ -3,24 +3,13 @@ using System.Text;
 using System.Data;
 using System.Data.Common;
 using System.Collections.Generic;
-using BF.Log;
-using BF.XmlConfig;
-using BF.Encrypt;
-using BF.Crypt;
 using EVVONEX.Pub;
-using BF.File;
 using BravaLia.Pub;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
-using CrmBizMemberInterface;
-using CrmBllMemberInterface;
-using CrmApiMemberInterface;
-using CrmAppFunction;
-using CrmAppServerPlatform;
+using static BravaLia.Crm.AppServer.CrmAppServerPlatform;
 using NoteLib;
-using CrmPayInterface;
-using CrmPayFunction;
 /// <summary>
 /// 12 购券支付(购买优惠券)
 /// </summary>

@@ -1,5 +1,4 @@
 using EVVONEX.Pub;
-using EVVONEX.Pub.CodeGenerator;
 using BravaLia.Pub;
 using Newtonsoft.Json;
 using ParkLib;

@@ -8,7 +8,6 @@ using System.Text;
 using BravaLia.Pub;
 using EVVONEX.Pub;
 using LitJson;
-using BravaLia.CouponProc;
 using Newtonsoft.Json;
 using BravaLia.Crm.WeChatPay;
 using CRMAppServerProc.src.Crm.Server;

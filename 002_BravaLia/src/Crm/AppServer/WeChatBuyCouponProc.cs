@@ -6,14 +6,7 @@ using System.Data;
 using System.Data.Common;
 using System.Web;
 using EVVONEX.Pub;
-using BF.Lib.Bus;
-using BravaLia.Crm.ICrmLib;
-using BravaLia.Crm.ICrmLib.Interface;
 using BravaLia.Pub;
-using BravaLia.Lib;
-using BravaLia.Crm.App;
-using BravaLia.Park.ICrmLib;
-using BravaLia.Lib.Interface;
 
 namespace BravaLia.Crm.AppServer
 {

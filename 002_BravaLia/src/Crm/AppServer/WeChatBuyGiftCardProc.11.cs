@@ -12,12 +12,6 @@ using BravaLia.Pub;
 using BravaLia.Crm.AppRule;
 using System.Data.Common;
 using System.Data.SqlClient;
-using BravaLia.Crm.Data;
-using BF.N801Debug;
-using BravaLia.Crm.DTO.Data;
-using BravaLia.Crm.Service.Interface;
-using BravaLia.Crm.ChengOuBus;
-using BravaLia.Crm.LSBus;
 
 namespace BravaLia.Crm.AppServer
 {
@@ -160,7 +154,7 @@ namespace BravaLia.Crm.AppServer
                         AppInterfaceData.info = varError;
                         return;
                     }
-                    WeChatConfig weChatbfconfigConfig = CrmPubUtils.GetWechatBfconfig(dbComm);
+                    CrmConfig weChatbfconfigConfig = CrmPubUtils.GetWechatBfconfig(dbComm);
                     int storeid = weChatbfconfigConfig.storeId;
                     string storecode = string.Empty;
                     dbComm.Parameters.Clear();

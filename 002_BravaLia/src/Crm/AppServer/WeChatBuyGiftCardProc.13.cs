@@ -6,7 +6,6 @@ using System.Data;
 using System.Data.Common;
 using BravaLia.Pub;
 using BravaLia.Crm;
-using BravaLia.CyPacket;
 
 namespace BravaLia.Crm.AppServer
 {

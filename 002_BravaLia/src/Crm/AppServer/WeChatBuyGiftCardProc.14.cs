@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Text;
-using BravaLia.Crm.AppServer.DataStruct;
 using System.Text.RegularExpressions;
 
 namespace BravaLia.Crm.AppServer

@@ -5,7 +5,6 @@ using System.Data.Common;
 using System.Collections.Generic;
 using LitJson;
 using BravaLia.Pub;
-using CyPub.GlobalPay;
 using System.ServiceModel;
 
 public partial class WeChatBuyGiftCardProc

@@ -6,17 +6,11 @@ using System.Runtime.Serialization.Json;
 using ParkLib;
 using System.Text;
 using System.Linq;
-using BF.DbPub;
 using BravaLia.Pub;
 using LitJson;
-using ParkLib.DBDef;
-using BravaLia.Crm.CrmAppServer;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using BravaLia.Crm.CommonLib;
 using BravaLia.Crm.TelvoTix;
-using ICrmApi;
-using BravaLia.Crm.CrmWeChatIfmLib;
 
 namespace BravaLia.Crm.AppServer
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Data.Common;
 using System.Data;
-using BF.DB;
 using EVVONEX.Pub;
 using BravaLia.Pub;
 using BravaLia.Crm.TelvoTix;

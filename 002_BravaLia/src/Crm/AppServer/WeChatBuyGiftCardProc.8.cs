@@ -5,12 +5,8 @@ using System.Text;
 using BravaLia.Crm.TelvoTix;
 using BravaLia.Pub;
 using System.Data.Common;
-using BravaLia.Mobile.Interface;
 using System.ServiceModel;
-using BravaLia.Crm.WeChat;
 using EVVONEX.Pub;
-using CrmAppServerPlatform;
-using nc.ws.intf;
 
 namespace BravaLia.Crm.AppServer
 {
@@ -111,7 +107,7 @@ namespace BravaLia.Crm.AppServer
                         sortType = "desc";
                         break;
                 }
-                BravaLia.Crm.WeChat.CrmConfig config = CrmPubUtils.GetWechatBfconfig(dbcmd); //取微信平台设置	
+                CrmConfig config = CrmPubUtils.GetWechatBfconfig(dbcmd); //取微信平台设置	
                 // showday is the negated configured value, so the date filter below is added only
                 // when cardShowDay is negative. For example, cardShowDay = -30 gives showday = 30.
                 int showday = -(config.cardShowDay);//购买显示天数
@@ -431,7 +427,7 @@ exeSQL.Append(" SELECT A.CARDID,D.IMG FROM WX_CARDXX A,WX_MZKXX C,CARD_KMDEF D W
                 // object created above along with its timestamp. The returned response is the one
                 // this call sets.
                 FindWeChatGiftCardBaseInformation(out AppInterfaceData, AppHtml5InterfaceData, dbcmd);
-                BravaLia.Crm.WeChat.CrmConfig config = CrmPubUtils.GetWechatBfconfig(dbcmd); //取微信平台设置		
+                CrmConfig config = CrmPubUtils.GetWechatBfconfig(dbcmd); //取微信平台设置		
                 // As with purchases, the date filter applies only when cardShowDay is negative.
                 int showday = -(config.cardShowDay);//赠送显示天数
 

@@ -2,12 +2,9 @@ using System;
 using System.Data.Common;
 using System.Text;
 using BravaLia.Pub;
-using BravaLia.WeChat;
 using EVVONEX.Pub;
 using System.Security.Cryptography;
 using System.IO;
-using EVVONEX.FileLog;
-using EVVONEX.Pay.PayData;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 

@@ -2,7 +2,6 @@ using EVVONEX.Pub;
 using BravaLia.Crm.AppServer;
 using BravaLia.Crm.AppRule;
 using BravaLia.Pub;
-using BravaLia.Pub.WebSite;
 using ICrmLib;
 using System;
 using System.Collections.Generic;

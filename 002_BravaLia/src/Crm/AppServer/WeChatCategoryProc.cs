@@ -5,7 +5,6 @@ using System.Data.Common;
 using System.Text;
 using System.Collections.Generic;
 using BravaLia.Pub;
-using BravaLia.Crm.IService;
 using CRMAppServerProc.Cache;
 using System.Linq;
 

@@ -7,10 +7,7 @@ using System.Data.Common;
 using System.Text;
 using BravaLia.Pub;
 using EVVONEX.Pub;
-using EVVONEX.Pub.Cache;
-using BravaLia.PubLib;
 #region 微信支持相关类
-using CrmAppServerPlatform;
 #endregion
 namespace BravaLia.Crm.AppServer
 {

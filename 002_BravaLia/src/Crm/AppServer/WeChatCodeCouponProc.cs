@@ -6,9 +6,6 @@ using System.Data.Common;
 using System.Text;
 using EVVONEX.Pub;
 using BravaLia.Pub;
-using CyLib.IService;
-using CyLib.PromService;
-using CrmPortalPlatform.BLL;
 
 #endregion
 

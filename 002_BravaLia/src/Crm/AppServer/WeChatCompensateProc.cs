@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data.Common;
 using System.Linq;
 using System.Text;
-using BravaLia.Jxc.AppImp;
 using BravaLia.Pub;
 
 namespace BravaLia.Crm.AppServer

@@ -8,11 +8,9 @@ namespace BravaLia.Crm.AppServer
     using System.Data.Common;
     using System.Security.Cryptography;
     using EVVONEX.Pub;
-    using BF.Logging.Log4Net;
     using BravaLia.Pub;
-    using BravaLia.Crm.App.DBManager;
     using LitJson;
-    using CrmAppServerPlatform;
+    using static BravaLia.Crm.AppServer.CrmAppServerPlatform;
 
     public class WeChatSubmitCouponByCent_R
     {

@@ -2,7 +2,6 @@ using EVVONEX.Pub;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
-using BravaLia.Crm.AppServer.DataStruct;
 
 namespace BravaLia.Crm.AppServer
 {

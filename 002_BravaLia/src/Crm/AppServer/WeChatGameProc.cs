@@ -1,10 +1,7 @@
 using EVVONEX.Pub;
 using BFLogFactory;
 using BravaLia.Crm.AppRule;
-using BravaLia.Crm.AppVip.WebService;
 using BravaLia.Pub;
-using CYBase.Utils;
-using CYLogger.Utils;
 using System;
 using System.Collections.Generic;
 using System.Configuration;

@@ -1,9 +1,6 @@
-using BravaLia.Crm.BLL;
-using BravaLia.Crm.Entity;
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using BravaLia.NoteLib.Entity.ResultRelated;
 
 namespace BravaLia.Crm.AppServer
 {

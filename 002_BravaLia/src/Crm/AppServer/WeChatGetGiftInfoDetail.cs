@@ -3,7 +3,7 @@ using System.Data.Common;
 using System.Text;
 using EVVONEX.Pub;
 using BravaLia.Pub;
-using CrmAppServerPlatform;
+using static BravaLia.Crm.AppServer.CrmAppServerPlatform;
 
 namespace BravaLia.Crm.AppServer
 {

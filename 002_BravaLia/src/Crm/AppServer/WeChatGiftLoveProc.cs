@@ -4,7 +4,7 @@ using System.Data.Common;
 using System.Text;
 using EVVONEX.Pub;
 using BravaLia.Pub;
-using CrmAppServerPlatform;
+using static BravaLia.Crm.AppServer.CrmAppServerPlatform;
 using System.Linq;
 
 namespace BravaLia.Crm.AppServer

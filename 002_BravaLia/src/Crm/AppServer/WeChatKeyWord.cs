@@ -2,7 +2,6 @@ using System;
 using System.Data.Common;
 using EVVONEX.Pub;
 using BravaLia.Pub;
-using CrmAppServerPlatform;
 
 namespace BravaLia.Crm.AppServer
 {

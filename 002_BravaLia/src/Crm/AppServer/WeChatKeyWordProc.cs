@@ -1,8 +1,6 @@
 using EVVONEX.Pub;
 using BravaLia.Pub;
 using CRMAppServerProc.Cache;
-using CrmLib;
-using Log;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;

@@ -439,7 +439,7 @@ namespace BravaLia.Crm.AppServer
         /// </summary>
         /// <param name="menu_out"></param>
         /// <returns></returns>
-        private static string Send_WX_Menu_Nbdm(Menu_Out menu_out)
+        internal static string Send_WX_Menu_Nbdm(Menu_Out menu_out)
         {
             string sReason = string.Empty;
 

@@ -5,12 +5,9 @@ using System.Text;
 using System.Data.Common;
 using System.Globalization;
 using EVVONEX.Pub;
-using BravaLia.CrmServerLib;
 using BravaLia.Pub;
 using BravaLia.Crm.WeChatPay;
-using BravaLia.App;
 using PaymentLib;
-using BravaLia.Crm.WeChatProc;
 
 namespace BravaLia.Crm.AppServer
 {

@@ -1,4 +1,3 @@
-using BravaLia.Crm.WebServices;
 using BravaLia.Pub;
 using System;
 using System.Collections.Generic;

@@ -3,8 +3,6 @@ using System.Linq;
 using System.Text;
 using System.Data.Common;
 using BravaLia.Pub;
-using NetNote;
-using ParkingSystem;
 using MyDbException = EVVONEX.Pub.MyDbException;
 
 namespace BravaLia.Crm.AppServer

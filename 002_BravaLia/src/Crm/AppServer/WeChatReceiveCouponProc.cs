@@ -4,11 +4,8 @@ using System.Configuration;
 using System.Data.Common;
 using System.Text;
 using EVVONEX.Pub;
-using BF.DbExcutor;
-using BF.Message;
 using BravaLia.Pub;
 
-using CrmAppServerPlatform;
 
 namespace BravaLia.Crm.AppServer {
     /// <summary>

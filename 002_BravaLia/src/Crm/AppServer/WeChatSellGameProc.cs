@@ -6,7 +6,6 @@ using System.Text;
 
 using EVVONEX.Pub;
 using BravaLia.Pub;
-using BravaLia.Crm.Rule;
 using BravaLia.Crm;
 using BravaLia.Crm.AppRule;
 

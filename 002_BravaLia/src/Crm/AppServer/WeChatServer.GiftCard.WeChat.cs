@@ -4,14 +4,13 @@ using System.Web;
 using System.Data.Common;
 using EVVONEX.Pub;
 using System.Text;
-using CrmAppServerPlatform;
+using static BravaLia.Crm.AppServer.CrmAppServerPlatform;
 using ICrmLib;
 using BravaLia.Crm.AppServer;
 using PaymentLib;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using System.Security.Cryptography;
-using CyPub;
 
 namespace BravaLia.Crm.AppServer
 {

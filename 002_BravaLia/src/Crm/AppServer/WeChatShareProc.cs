@@ -2,8 +2,6 @@ using System;
 using System.Text;
 
 using System.Data;
-using CyPub;
-using CyPub.Crm;
 using System.Security.Cryptography;
 
 namespace BravaLia.Crm.AppServer

@@ -4,15 +4,11 @@ using System.Text;
 using System.Xml.Serialization;
 using System.Data;
 using System.Data.Common;
-using BF.Log;
 using BravaLia.Pub;
 using System.Collections.Generic;
 using BravaLia;
-using BF.Log.DataAccess;
 using Newtonsoft.Json;
-using BravaLia.Crm.NetAgentService;
 using System.ServiceModel;
-using BravaLia.Crm.AppServer.ParkService;
 using MyDbException = EVVONEX.Pub.MyDbException;
 
 namespace BravaLia.Crm.AppServer

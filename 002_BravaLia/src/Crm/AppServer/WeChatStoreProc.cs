@@ -1,8 +1,6 @@
 using System;
 
-using CyPub;
 using System.Collections.Generic;
-using BravaLia.Crm.AppServer.Pub;
 
 namespace BravaLia.Crm.AppServer
 {

@@ -14,19 +14,8 @@ using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;
 using System.Data.Common;
 using System.Text;
-using BravaLia.DbAccess;
 using BravaLia.Pub;
-using BravaLia.Crm.Log;
-using BravaLia.Crm.ApiGw;
 using EVVONEX.Pub;
-using BF.Crm.Hdl.Crm.VipInfo;
-using BF.Crm.Hdl.Crm.IntegralExchange;
-using BF.Crm.Hdl.Crm.VipCardCentOpra;
-using BF.Crm.Hdl.Crm.Park;
-using BF.Crm.Hdl.Crm.VipCardOpra;
-using BF.Crm.Hdl.Crm.SaleOpra;
-using BF.Bill.Hdl.Bill.Parking;
-using BF.Crm.Hdl.Crm.Store;
 
 namespace BravaLia.Crm.AppServer
 {

@@ -10,7 +10,6 @@ using SqlDbType = System.Data.SqlDbType;
 using System.Data.SqlClient;
 using System.Configuration;
 
-using Pub.Class;
 using System.Timers;
 using System.Data;
 using System.Security.Cryptography;
@@ -2576,7 +2575,7 @@ namespace BravaLia.Crm.AppServer
                 }
                 AppInterfaceData.apiStatus = 0;
                 AppInterfaceData.isVip = 0;
-                AppInterfaceData.data = new b<int, string>(vipId, retUnionid);
+                AppInterfaceData.data = new { vipId, retUnionid };
             }
             catch (Exception eApp)
             {
@@ -2939,7 +2938,7 @@ namespace BravaLia.Crm.AppServer
                 AppInterfaceData.apiStatus = 0;
                 AppInterfaceData.isVip = 0;
                 CrmPubUtils.WriteErrorLog("WeChatCheckWeChatVipInfo:timeq121=" + retUnionid + "\r\n" + vipId.ToString() + "\r\n");
-                AppInterfaceData.data = new b<int, string>(vipId, retUnionid);
+                AppInterfaceData.data = new { vipId, retUnionid };
             }
             catch (Exception eApp)
             {

@@ -3,13 +3,9 @@ using System.Text;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
-using BF.ConnectionManager;
 using EVVONEX.Pub;
-using CyClass;
-using BF.Log;
 using BravaLia.Pub;
 using BravaLia.ZT.TelvoTix;
-using BravaLia.Mobile.CrmWebService.Class;
 namespace BravaLia.Crm.AppServer
 {
     /// <summary>

@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Text;
-using AppInterface;
 using EVVONEX.Pub;
 using BravaLia.Crm.AppRule;
 using BravaLia.Pub;
-using CrmInterface;
 namespace BravaLia.Crm.AppServer
 {
 	/// <summary>

@@ -4,17 +4,13 @@ using System.Linq;
 using System.Text;
 using BravaLia.Pub;
 using EVVONEX.Pub;
-using BF.FrameWork;
 using System.Data.Common;
 using System.ServiceModel;
 using System.ServiceModel.Description;
 using System.IO;
 using System.Configuration;
-using BravaLia.MarketingCenter;
 using BravaLia.ZT.TelvoTix;
 using Newtonsoft.Json;
-using BravaLia.EleCard;
-using BravaLia.BridaVio.TelvoTix;
 
 
 namespace BravaLia.Crm.AppServer

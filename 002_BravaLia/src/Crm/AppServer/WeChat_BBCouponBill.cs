@@ -1,5 +1,3 @@
-using BravaLia.BFLog;
-using BravaLia.Crm.Data.Entity;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

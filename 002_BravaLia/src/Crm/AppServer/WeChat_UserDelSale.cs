@@ -1,16 +1,9 @@
 using System;
 using System.Collections.Generic;
 using BravaLia.Crm.AppRule;
-using BravaLia.Crm.AppServer.DataProvider;
 using System.ServiceModel;
-using BillFactory;
-using CrmApp.Bill;
 using System.Reflection.Emit;
-using Utils;
-using CyPub.Para;
-using BravaLia.Crm.AppServer.DataProvider.Implement;
 using System.ServiceModel.Channels;
-using BFDataCollection;
 
 
 namespace BravaLia.Crm.AppServer

@@ -1,4 +1,3 @@
-using BF.Lib.Packet;
 
 using System;
 using System.Collections.Generic;

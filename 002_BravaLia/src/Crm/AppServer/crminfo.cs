@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Web;
-using BravaLia.Crm.Utility;
 using System.Data.SqlClient;
-using NVAppOrdLib;
 
 namespace BravaLia.Crm.AppServer
 {

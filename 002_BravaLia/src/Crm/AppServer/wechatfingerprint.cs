@@ -1,14 +1,7 @@
 using System.Data.Common;
 using System.Web;
 using EVVONEX.Pub;
-using BF.Lib.Bus;
-using BravaLia.Crm.ICrmLib;
-using BravaLia.Crm.ICrmLib.Interface;
 using BravaLia.Pub;
-using BravaLia.Lib;
-using BravaLia.Crm.App;
-using BravaLia.Lib.Interface;
-using BravaLia.Park.ICrmLib;
 
 namespace BravaLia.Crm.AppServer
 {

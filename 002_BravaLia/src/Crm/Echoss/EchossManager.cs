@@ -1,7 +1,6 @@
 using EVVONEX.Pub;
 using BravaLia.Crm.AppRule;
 using BravaLia.Crm.AppServer;
-using BravaLia.Crm.AppServer.CrmAppServerPlatform;
 using BravaLia.Pub;
 using Newtonsoft.Json;
 using System;

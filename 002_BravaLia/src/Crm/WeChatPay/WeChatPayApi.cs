@@ -1,11 +1,7 @@
 using BravaLia.Crm.WeChatPay;
-using BravaLia.Crm.WeChat.WeChatPlatform.PubWeChatNS;
 using Newtonsoft.Json;
-using ParkLib;
-using ParkLib.ParkManagerNS;
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.Data.Common;
 using System.Linq;
 using System.Text;

@@ -8,10 +8,8 @@ using System.Net.Sockets;
 using System.Runtime.Serialization.Json;
 using System.Security.Cryptography;
 using EVVONEX.Pub;
-using BravaLia.CyPub;
 using BravaLia.Pub;
 using BravaLia.Crm.AppServer;
-using PaymentLib.PayCommon;
 using NoteLib;
 using ParkLib;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data.Common;
 using System.Text;
 using System.Web;
-using EVVONEX.DB;
 using EVVONEX.Pub;
 using BravaLia.Crm.AppServer;
 using BravaLia.Pub;

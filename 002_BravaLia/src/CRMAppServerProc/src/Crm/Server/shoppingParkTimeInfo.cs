@@ -2,26 +2,13 @@ using System.Data.Common;
 using ZXing.QrCode;
 using System.Drawing.Imaging;
 using EVVONEX.Pub;
-using EVVONEX.PaymentMode.BLL;
-using EVVONEX.PaymentMode.Model;
-using EVVONEX.PaymentMode;
 using System.Security.Cryptography;
 using System.Resources;
-using BravaLia.Cache;
 using BravaLia.Pub;
-using BravaLia.Crm.AppServer.Utils;
 using Newtonsoft.Json.Linq;
 using BravaLia.Crm.AppRule;
-using BravaLia.Crm.AppServer.PromRuleSearcher;
-using EVVONEX.MachineLearning;
-using BravaLia.MemberCard.Model;
 using System.Net.Http;
-using System.Web.Http;
 using System.Net.Http.Headers;
-using EVVONEX.Note.Message;
-using EVVONEX.ParkSystem.BLL;
-using EVVONEX.ParkSystem.Model;
-using EVVONEX.ParkSystem;
 
 namespace CRMAppServerProc.src.Crm.Server
 {

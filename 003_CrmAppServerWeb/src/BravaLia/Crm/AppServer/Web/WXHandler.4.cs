@@ -757,7 +757,7 @@ namespace BravaLia.Crm.AppServer.Web
                 return;
             }
       
-            WeChatVipCalcRSaleBillCent.VipCalcRSaleBillCentNew(out respData, reqJsonData, reqProt);
+            CRMAppServerProc.src.Crm.Server.WeChatSDProc.VipCalcRSaleBillCent(out respData, reqJsonData, reqProt);
             respJsonStr = CrmAppServerPlatform.Json_ToShortDateString(respData).Replace("\r\n", "");
         }
         #endregion

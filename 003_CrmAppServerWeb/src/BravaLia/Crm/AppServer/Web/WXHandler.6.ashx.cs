@@ -445,7 +445,7 @@ namespace BravaLia.Crm.AppServer.Web {
                 return;
             }
 
-            WeChatGiftByCentProc.WeChatSubmitCentPaySendVerifyCode(out crmAppResultObj, htmlReqObj);
+            WeChatCouponByCentProc.WeChatGetCouponByCentVerifyCode(out crmAppResultObj, htmlReqObj);
             respJsonStr = CrmAppServerPlatform.Json_ToShortDateString(crmAppResultObj).Replace("\r\n", "");
         }
 
