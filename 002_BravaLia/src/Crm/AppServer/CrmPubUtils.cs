@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data.Common;
 using System.Text.RegularExpressions;
 using BravaLia.Pub;
-using CRMAppServerProc.Cache;
 using NoteLib;
 
 namespace BravaLia.Crm.AppServer
@@ -404,13 +403,13 @@ namespace BravaLia.Crm.AppServer
 
         #region 短信
         /// <summary>
-        /// 发送短信：平台配置 NOTECONFIG（缓存 WeChat_noteConfig）给出网关（sendmsg_type，即 NoteLib 的网关类名）
+        /// 发送短信：平台配置 NOTECONFIG（CrmAppServerPlatform.NoteConfig）给出网关（sendmsg_type，即 NoteLib 的网关类名）
         /// 与账号，交 NoteLib.NoteFactory 创建的网关发送。text 为短信内容，模板短信时为模板参数。
         /// </summary>
         public static bool SendShortMessage(string templateCode, string mobile, string text, out string msg)
         {
             msg = string.Empty;
-            NoteConfig config = CacheManager.GetCache<NoteConfig>("WeChat_noteConfig", new string[] { "2", "2" }) ?? CrmAppServerPlatform.noteConfig;
+            NoteConfig config = CrmAppServerPlatform.NoteConfig;
             if (config == null || string.IsNullOrEmpty(config.sendmsg_type))
             {
                 msg = "未设置短信网关";

@@ -38,7 +38,7 @@ namespace BravaLia.Crm.AppServer
                 string openId = AppHtml5InterfaceData.openid;
 
 
-                BravaLia.Crm.WeChatPay.WxPayConfig.WXZFConfig wxconfig = new WXZFConfig();
+                BravaLia.Crm.WeChatPay.WxPayConfig.WXZFConfig wxconfig = new BravaLia.Crm.WeChatPay.WxPayConfig.WXZFConfig();
                 // The payment settings are picked by the account's publicid. If nothing matches,
                 // wxconfig keeps its default fields and the refund request is built with them.
                 for (int i = 0; i < CrmAppServerPlatform.WXZFConfigs.Count; i++)

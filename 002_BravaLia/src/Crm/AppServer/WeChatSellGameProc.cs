@@ -1368,7 +1368,7 @@ namespace BravaLia.Crm.AppServer
                     if (storeId <= 0)
                         storeId = CrmPubUtils.GetDefaultStore(command, iPublicid, sUnionid, conn);
 
-                    if (PromProc.saleGamePromProc(out errInfo, out prizeData, command, conn, condition.billId, sUnionid, sOpenid, iPublicid, iVipID, iVipType, strCardCode, strShopCode: string.Empty, iStoreID: storeId, m_authId: AppHtml5InterfaceData.m_authId))
+                    if (PromProc.saleGamePromProc(out errInfo, out prizeData, command, conn, condition.billId, sUnionid, sOpenid, iPublicid, iVipID, iVipType, strCardCode, fansCode: string.Empty, storeId: storeId, m_authId: AppHtml5InterfaceData.m_authId))
                     {
                         if (prizeData != null)
                         {

@@ -51,7 +51,7 @@ namespace BravaLia.Crm.Lib
         /// </summary>
         public enum WeChatServiceTypeEnumInt
         {
-            BespeackActive = 16
+            BespeackActive = 22
         }
 
         /// <summary>

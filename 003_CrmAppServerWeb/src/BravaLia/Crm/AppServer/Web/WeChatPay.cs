@@ -137,7 +137,7 @@ namespace BravaLia.Crm.AppServer.Web
             WeChatPaySuccessMassageData m_re = new WeChatPaySuccessMassageData();
             m_re = JsonConvert.DeserializeObject<WeChatPaySuccessMassageData>(_re.ToJson());
             //根据微信传过来的appid和storeid获取WXZFConfig
-            WXZFConfig wxZFinfo = new WXZFConfig();
+            WxPayConfig.WXZFConfig wxZFinfo = new WxPayConfig.WXZFConfig();
             for (int i = 0; i < CrmAppServerPlatform.WXZFConfigs.Count; i++)
             {
                 if (m_re.attach != CrmAppServerPlatform.WXZFConfigs[i].storeId.ToString())
