@@ -107,6 +107,7 @@ namespace ParkLib
             StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.GetEncoding(encoding));
 
             string retString = reader.ReadToEnd();
+            response.Close(); // frees the connection; left open, later calls to the same host wait for it
             return retString;
         }
 
@@ -148,6 +149,7 @@ namespace ParkLib
             StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.GetEncoding(encoding));
 
             string retString = reader.ReadToEnd();
+            response.Close(); // frees the connection; left open, later calls to the same host wait for it
             return retString;
         }
 
@@ -203,6 +205,7 @@ namespace ParkLib
             StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.GetEncoding(encoding));
 
             string retString = reader.ReadToEnd();
+            response.Close(); // frees the connection; left open, later calls to the same host wait for it
             return retString;
         }
 
@@ -248,6 +251,7 @@ namespace ParkLib
             StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.GetEncoding(encoding));
 
             string retString = reader.ReadToEnd();
+            response.Close(); // frees the connection; left open, later calls to the same host wait for it
             return retString;
         }
 		

@@ -22,8 +22,6 @@ namespace StandIns
     {
         public string JhtyCid = "cid1", JhtyUser = "user1", JhtyPsw = "psw1", JhtySignKey = "jhtykey";
         public string KetuoAppId = "app1", KetuoSecret = "ketuosecret";
-        /// <summary>Every request as "METHOD path?query body", in arrival order.</summary>
-        public readonly ConcurrentQueue<string> Received = new ConcurrentQueue<string>();
 
         private class Car { public string Plate, OrderNo; public DateTime Enter; public double Discount, Paid; }
         private readonly ConcurrentDictionary<string, Car> _cars = new ConcurrentDictionary<string, Car>();
@@ -45,7 +43,6 @@ namespace StandIns
         {
             string raw = request.RawUrl, path = raw.Split('?')[0].ToLowerInvariant();
             var q = HttpUtility.ParseQueryString(raw.Contains("?") ? raw.Substring(raw.IndexOf('?') + 1) : "", Encoding.UTF8);
-            Received.Enqueue(request.HttpMethod + " " + HttpUtility.UrlDecode(raw) + " " + body);
             if (path == "/enter")
             {
                 var car = new Car { Plate = q["plate"], Enter = DateTime.Parse(q["time"]), OrderNo = "P" + System.Threading.Interlocked.Increment(ref _seq).ToString("D6") };
