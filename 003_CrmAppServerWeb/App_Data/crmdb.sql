@@ -522,7 +522,7 @@ CREATE TABLE IF NOT EXISTS `HYKDEF` (
   `HYKTYPE` int,
   `JFDXFWFS` int,
   `IMG` varchar(2000),
-  `YXQCD` varchar(200),
+  `YXQCD` int,
   `JFCLFWFS` int,
   `BJ_CDNRJM` int,
   `HMCD` varchar(200),
@@ -1266,7 +1266,7 @@ CREATE TABLE IF NOT EXISTS `MOBILE_SELLCODE` (
   `POSTIME` datetime,
   `POSID` int,
   `TIMEINT` varchar(200),
-  `UNIONID` int,
+  `UNIONID` varchar(200),
   `OPENID` int,
   `DJSJ` datetime,
   `JF` decimal(16,2),
@@ -1274,7 +1274,7 @@ CREATE TABLE IF NOT EXISTS `MOBILE_SELLCODE` (
   `JYBH` int
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 CREATE TABLE IF NOT EXISTS `MOBILE_SIGN` (
-  `UNIONID` int,
+  `UNIONID` varchar(200),
   `HYID` int,
   `DAY` int,
   `MONTH` int,
@@ -1709,7 +1709,7 @@ CREATE TABLE IF NOT EXISTS `WX_ANSWERITEM` (
   `DESCRIBE` varchar(2000),
   `URL` varchar(2000),
   `PIC_URL` varchar(2000),
-  `ASKID` varchar(2000),
+  `ASKID` int,
   `DM` varchar(200),
   `INX` int
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
@@ -2071,7 +2071,7 @@ CREATE TABLE IF NOT EXISTS `WX_CZZHGM_LIMIT_HY` (
   `JLBH` int,
   `GZINX` int,
   `GZID` int,
-  `UNIONID` int,
+  `UNIONID` varchar(200),
   `VIPID` int
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 CREATE TABLE IF NOT EXISTS `WX_CZZHGM_LIMIT_HY_DAY` (
@@ -2081,7 +2081,7 @@ CREATE TABLE IF NOT EXISTS `WX_CZZHGM_LIMIT_HY_DAY` (
   `GZINX` int,
   `GZID` int,
   `RQ` datetime,
-  `UNIONID` int,
+  `UNIONID` varchar(200),
   `VIPID` int
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 CREATE TABLE IF NOT EXISTS `WX_CZZHGZD` (
@@ -2438,7 +2438,8 @@ CREATE TABLE IF NOT EXISTS `WX_JFYHQDHZX_HY_DAY` (
   `QLX` int
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 CREATE TABLE IF NOT EXISTS `WX_KJMDGX` (
-  `KJID` int
+  `KJID` int,
+  `MDID` int
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 CREATE TABLE IF NOT EXISTS `WX_LCSB` (
   `SBID` int,
@@ -2480,7 +2481,7 @@ CREATE TABLE IF NOT EXISTS `WX_MDDY` (
   `SUBWAY` varchar(200),
   `DRIVE` varchar(200),
   `BUS` varchar(200),
-  `TIME` datetime,
+  `TIME` varchar(200),
   `PHONE` varchar(200),
   `PARK` varchar(200),
   `YHXX` varchar(2000),
@@ -2790,7 +2791,7 @@ CREATE TABLE IF NOT EXISTS `WX_PAYJL_YHQ` (
 CREATE TABLE IF NOT EXISTS `WX_PAY_CLJL` (
   `CODE` varchar(200),
   `PUBLICID` int,
-  `UNIONID` int,
+  `UNIONID` varchar(200),
   `OPENID` int,
   `GZJLBH` varchar(200),
   `JE` decimal(16,2),
@@ -2834,12 +2835,38 @@ CREATE TABLE IF NOT EXISTS `WX_PUBLIC` (
   `GZDZ` varchar(2000),
   `ENCODINGAESKEY` varchar(200),
   `REG_BFIEF` varchar(200),
-  `BAND_BRIEF` varchar(2000)
+  `BAND_BRIEF` varchar(2000),
+  `OPEN_HYKTYPE` int,
+  `OPEN_KHQZ` varchar(200),
+  `BJ_SHOWNUMBER` int
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 CREATE TABLE IF NOT EXISTS `WX_PUBLIC_MD` (
   `MDID` int,
   `PUBLICID` int,
   `CHILEDMCHID` varchar(200)
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+CREATE TABLE IF NOT EXISTS `WX_PZJFJL` (
+  `JLBH` int,
+  `HYID` int,
+  `UNIONID` varchar(200),
+  `OPENID` varchar(200),
+  `PUBLICID` int,
+  `XSJE` decimal(16,2),
+  `TJSJ` datetime,
+  `STATUS` int,
+  `IMG` varchar(2000),
+  `JF` decimal(16,2),
+  `SHSJ` datetime,
+  `SHDM` varchar(200),
+  `SHMC` varchar(200),
+  `BZ` varchar(2000),
+  `MDID` int,
+  `MDMC` varchar(200)
+) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
+CREATE TABLE IF NOT EXISTS `WX_PZJFJL_IMG` (
+  `JLBH` int,
+  `INX` int,
+  `IMGURL` varchar(2000)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 CREATE TABLE IF NOT EXISTS `WX_QMQBGZDY` (
   `BZ` varchar(2000),
@@ -2891,7 +2918,7 @@ CREATE TABLE IF NOT EXISTS `WX_SB` (
   `BJ_SHOW` int
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 CREATE TABLE IF NOT EXISTS `WX_SBDYJL` (
-  `UNIONID` int,
+  `UNIONID` varchar(200),
   `SBID` int,
   `DYSJ` datetime,
   `STATUS` int,
