@@ -118,13 +118,15 @@ namespace BravaLia.Crm.AppServer
         {
             object value = null;
             cmd.Parameters.Clear();
-            cmd.CommandText = "select " + column + " from WX_PUBLIC where PUBLICID=" + publicid;
+            cmd.CommandText = "select " + column + " from WX_PUBLIC where PUBLICID=" + DbUtils.SpellSqlParameter(cmd.Connection, "PUBLICID");
             WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + cmd.CommandText + "\r\n");
+            DbUtils.AddIntInputParameterAndValue(cmd, "PUBLICID", publicid);
             using (DbDataReader dr = cmd.ExecuteReader())
             {
                 if (dr.Read() && !dr.IsDBNull(0))
                     value = dr.GetValue(0);
             }
+            cmd.Parameters.Clear();
             return value;
         }
 
@@ -177,13 +179,15 @@ namespace BravaLia.Crm.AppServer
         {
             string value = string.Empty;
             cmd.Parameters.Clear();
-            cmd.CommandText = "select " + column + " from WX_MDDY where MDID=" + storeId;
+            cmd.CommandText = "select " + column + " from WX_MDDY where MDID=" + DbUtils.SpellSqlParameter(cmd.Connection, "MDID");
             WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + cmd.CommandText + "\r\n");
+            DbUtils.AddIntInputParameterAndValue(cmd, "MDID", storeId);
             using (DbDataReader dr = cmd.ExecuteReader())
             {
                 if (dr.Read())
                     value = DbUtils.GetString(dr, 0, CrmAppServerPlatform.Config.DbCharSetIsNotChinese, 100);
             }
+            cmd.Parameters.Clear();
             return value;
         }
 
@@ -213,9 +217,10 @@ namespace BravaLia.Crm.AppServer
             {
                 cmd.Parameters.Clear();
                 cmd.CommandText = "select " + DbUtils.GetIsNullFuncName(DbUtils.GetDbSystemName(conn)) + "(MDID,-1) from WX_UNION where UNIONID="
-                    + DbUtils.SpellSqlParameter(conn, "UNIONID") + " and PUBLICID=" + publicid;
+                    + DbUtils.SpellSqlParameter(conn, "UNIONID") + " and PUBLICID=" + DbUtils.SpellSqlParameter(conn, "PUBLICID");
                 WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + cmd.CommandText + "\r\n");
                 DbUtils.AddStrInputParameterAndValue(cmd, 100, "UNIONID", unionid);
+                DbUtils.AddIntInputParameterAndValue(cmd, "PUBLICID", publicid);
                 using (DbDataReader dr = cmd.ExecuteReader())
                 {
                     if (dr.Read())
@@ -271,8 +276,9 @@ namespace BravaLia.Crm.AppServer
                 conn.Open();
                 DbCommand cmd = conn.CreateCommand();
                 DateTime serverTime = DbUtils.GetDbServerTime(cmd);
-                cmd.CommandText = "select YXQCD from HYKDEF where HYKTYPE=" + cardtype;
+                cmd.CommandText = "select YXQCD from HYKDEF where HYKTYPE=" + DbUtils.SpellSqlParameter(conn, "HYKTYPE");
                 WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + cmd.CommandText + "\r\n");
+                DbUtils.AddIntInputParameterAndValue(cmd, "HYKTYPE", cardtype);
                 int months = 0;
                 using (DbDataReader dr = cmd.ExecuteReader())
                 {
