@@ -2792,7 +2792,7 @@ CREATE TABLE IF NOT EXISTS `WX_PAY_CLJL` (
   `CODE` varchar(200),
   `PUBLICID` int,
   `UNIONID` varchar(200),
-  `OPENID` int,
+  `OPENID` varchar(200),
   `GZJLBH` varchar(200),
   `JE` decimal(16,2),
   `CLLX` int,

@@ -99,7 +99,7 @@ namespace StandIns
             return new
             {
                 m.vipId, m.vipCode, m.vipCardType, vipCardTypeName = TypeOf(m.vipCardType)[1], validDate = "2099-12-31", m.validPoint, m.mobile, m.vipName,
-                m.jkrq, m.unionid, m.idCardCode, m.gender, m.birthday, m.address, m.email, m.storecode, status = "1", m.balance,
+                m.jkrq, m.unionid, m.idCardCode, m.gender, m.birthday, m.address, m.email, m.storecode, status = "有效卡", m.balance,
                 couponNum = _coupons.Count(c => c.vipId == m.vipId && c.money > 0) + _codes.Count(c => c.vipId == m.vipId && c.status == 1),
                 curPeriodMoney = _sales.Where(s => s.vipId == m.vipId).Sum(s => s.money),
                 nextvipType = next == null ? 0 : (int)next[0], nextvipTypeName = next == null ? "" : (string)next[1], m.isPremium, m.cardCost, m.payDate, m.payValidDate,

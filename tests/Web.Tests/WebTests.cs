@@ -10,17 +10,17 @@ using Xunit;
 // The web application through HTTP, after ./start.sh (http://127.0.0.1:8080/, database crmdb).
 public class WebTests
 {
-    const string Base = "http://127.0.0.1:8080/";
-    const string AppId = "wx00standin000001", Secret = "standin0secret0000000000000000000"; // Web.config WXAPPID/WXAPPSECRET
-    static readonly HttpClient Http = new HttpClient();
+    internal const string Base = "http://127.0.0.1:8080/";
+    internal const string AppId = "wx00standin000001", Secret = "standin0secret0000000000000000000"; // Web.config WXAPPID/WXAPPSECRET
+    internal static readonly HttpClient Http = new HttpClient();
 
-    static string Md5(string s)
+    internal static string Md5(string s)
     {
         using (var md5 = MD5.Create())
             return BitConverter.ToString(md5.ComputeHash(Encoding.UTF8.GetBytes(s))).Replace("-", "");
     }
 
-    static void Sql(string sql)
+    internal static void Sql(string sql)
     {
         using (var conn = new MySqlConnection("Server=127.0.0.1;Port=3306;Database=crmdb;User ID=crm;Password=CrmDb2024pw;CharSet=utf8mb4"))
         {
@@ -29,21 +29,21 @@ public class WebTests
         }
     }
 
-    static string Get(string path) => Http.GetStringAsync(Base + path).Result;
+    internal static string Get(string path) => Http.GetStringAsync(Base + path).Result;
 
-    static JObject Post(string path, string body) =>
+    internal static JObject Post(string path, string body) =>
         JObject.Parse(Http.PostAsync(Base + path, new StringContent(body, Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result);
 
     // The envelope a WeChat page sends: sign = MD5(WXAPPSECRET + timestamp).
-    static string Envelope(object data, string sign = null)
+    internal static string Envelope(object data, string sign = null)
     {
         int ts = (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
         return JsonConvert.SerializeObject(new { data, timestamp = ts, sign = sign ?? Md5(Secret + ts), openid = "oTestOpenId", unionid = "oTestUnionId", publicid = 1 });
     }
 
-    static JObject PostWx(string service, string body) => Post("WXHandler.ashx?service=" + service + "&m_authId=0", body);
+    internal static JObject PostWx(string service, string body) => Post("WXHandler.ashx?service=" + service + "&m_authId=0", body);
 
-    static JObject PostIf(string op, string body, string dset = AppId, string verifycode = null) =>
+    internal static JObject PostIf(string op, string body, string dset = AppId, string verifycode = null) =>
         Post("WeChatInterface.ashx?op=" + op + "&source=test&dset=" + dset + "&verifycode=" + (verifycode ?? Md5(Secret + body + Secret)), body);
 
     [Theory]

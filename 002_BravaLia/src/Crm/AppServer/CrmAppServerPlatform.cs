@@ -271,6 +271,7 @@ namespace BravaLia.Crm.AppServer {
             }
 
             string appName = "";
+            List<WXZFConfig> wxzfconfig = new List<WXZFConfig>(); //每行 WXZF 一个商户，全部放入
             if (ZT_CACHE_appInfos == null) {
             } else {
                 for (int i = 0; i < ZT_CACHE_appInfos.Count; i++) {
@@ -334,7 +335,6 @@ namespace BravaLia.Crm.AppServer {
                         //放入cache
                         CacheManager.AddCache("WeChat_erpConfig", config.WxCacheTimeMin, erpConfig, new string[] { "2", "2" });
                     } else if (appName == "WXZF" && pramName == appName) {
-                        List<WXZFConfig> wxzfconfig = new List<WXZFConfig>();
                         WXZFConfig item = new WXZFConfig();
                         BFPLATZTManager.ZT_CACHE_appInfoitem zcai_item = Newtonsoft.Json.JsonConvert.DeserializeObject<BFPLATZTManager.ZT_CACHE_appInfoitem>(ZT_CACHE_appInfos[i].additional);
 

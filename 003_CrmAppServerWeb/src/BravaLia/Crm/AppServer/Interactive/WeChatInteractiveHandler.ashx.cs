@@ -387,6 +387,10 @@ namespace BravaLia.Crm.AppServer.Interactive
                     WeChatServerGetSendMessageUrl(reqJsonStr, out respJsonStr);
                     break;
 
+                case WeChatSubmitSendMessage_CentUsed:
+                    WeChatServerSubmitSendMessage_CentUsed(reqJsonStr, out respJsonStr);
+                    break;
+
                 case WeChatGetCRMSendMessage:
                     WeChatServerGetCRMSendMessage(reqJsonStr, out respJsonStr);
                     break;

@@ -1,0 +1,79 @@
+using System;
+using System.Net.Http;
+using System.Text;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using static WebTests;
+
+// WXHandler.ashx jobs that cross parts, through HTTP after ./start.sh: a member card lookup at the CRM
+// platform (ICrmBLL -> ICrmLib.TelvotixBLL -> CrmStandIn) and a parking fee query (ParkLib's
+// ParkFactory -> YUNTUO -> ParkStandIn). Settings come from BFSYS_APPS (app 610).
+public class WXHandlerJobTests
+{
+    const string CrmUrl = "http://127.0.0.1:8261/crm";
+
+    // The page's request of one WeChat user (unionid = openid + "u").
+    static string Body(object data, string openid)
+    {
+        int ts = (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        return JsonConvert.SerializeObject(new { data, timestamp = ts, sign = Md5(Secret + ts), openid, unionid = openid + "u", publicid = 1 });
+    }
+
+    // A signed call to the CRM stand-in, as the platform's own clients make it.
+    static JObject Crm(string op, object data)
+    {
+        string body = JsonConvert.SerializeObject(new { format = "json", timestamp = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), data });
+        string url = CrmUrl + "?op=TELVOTIX.CRM." + op + "&verifycode=" + Md5("crmsecret" + body + "crmsecret");
+        return JObject.Parse(Http.PostAsync(url, new StringContent(body, Encoding.UTF8)).Result.Content.ReadAsStringAsync().Result);
+    }
+
+    [Fact]
+    public void VipCard_IsReadFromCrmPlatform()
+    {
+        Sql("insert into BFSYS_APPS(APPNAME,APPURL,APPKEY,APPSECRET,ADDITIONAL,SYSID) select 'CRM服务','" + CrmUrl + "','CRM','crmsecret','{}',610" +
+            " from dual where not exists(select 1 from BFSYS_APPS where APPNAME='CRM服务')");
+        string mobile = "13991" + new Random().Next(100000, 999999);
+        JToken m = Crm("VIP.REGISTER3", new { mobile, vipName = "卡查询会员", unionid = "oWx991001u" })["data"];
+        Sql("delete from WX_HYKHYXX where UNIONID='oWx991001u'; insert into WX_HYKHYXX(UNIONID,HYID) values('oWx991001u'," + (int)m["vipId"] + ")");
+
+        JObject r = PostWx("WeChat.getVipCard", Body(new { }, "oWx991001"));
+        Assert.Equal(0, (int)r["apiStatus"]);
+        JToken d = r["data"];
+        Assert.Equal((int)m["vipId"], (int)d["HYID"]);
+        Assert.Equal((string)m["vipCode"], (string)d["vipNo"]);
+        Assert.Equal("卡查询会员", (string)d["vipName"]);
+        Assert.Equal(mobile, (string)d["mobile"]);
+        Assert.Equal("普通卡", (string)d["vipTypeName"]);
+        Assert.StartsWith((string)m["vipCode"], (string)d["qrCode"]); // VIP.GEVIPQRCODE
+    }
+
+    [Fact]
+    public void ParkingFee_IsQueriedAtCarPark()
+    {
+        Sql("delete from BFSYS_APPS where APPNAME='停车服务' and ADDITIONAL like '%991001%';" +
+            "insert into BFSYS_APPS(APPNAME,APPURL,APPKEY,APPSECRET,ADDITIONAL,SYSID) values('停车服务','','',''," +
+            "'[{\"ParkingUrl\":\"http://127.0.0.1:8221/yuntuo/bill\",\"ParkType\":\"YUNTUO\",\"ParkCode\":\"P991\",\"rzStoreId\":\"991001\"}]',610);" +
+            "delete from WX_HYKHYXX where UNIONID='oWx991002u'");
+        // The car entered 130 minutes ago: 3 hours begun at 5 yuan.
+        Http.GetStringAsync("http://127.0.0.1:8221/enter?plate=" + Uri.EscapeDataString("粤B99101") +
+            "&time=" + Uri.EscapeDataString(DateTime.Now.AddMinutes(-130).ToString("yyyy-MM-dd HH:mm:ss"))).Wait();
+
+        JObject r = PostWx("WeChat.getParkDiscountRuleNew", Body(new { storeId = 991001, carNo = "粤B99101" }, "oWx991002"));
+        Assert.Equal(0, (int)r["apiStatus"]);
+        JToken d = r["data"];
+        Assert.Equal("粤B99101", (string)d["carNo"]);
+        Assert.Equal(15.0, (double)d["chargeMoney"]);
+        Assert.Equal(15.0, (double)d["totalFee"]);
+        Assert.Equal(180, (int)d["parkTimeLong"]);
+        Assert.True((bool)d["needPay"]);
+    }
+
+    [Fact]
+    public void ParkingFee_RefusesStoreWithoutCarPark()
+    {
+        JObject r = PostWx("WeChat.getParkDiscountRuleNew", Body(new { storeId = 991999, carNo = "粤B99101" }, "oWx991002"));
+        Assert.Equal(1, (int)r["apiStatus"]);
+        Assert.Equal("门店991999停车场信息未定义！", (string)r["info"]);
+    }
+}

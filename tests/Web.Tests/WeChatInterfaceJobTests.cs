@@ -1,0 +1,93 @@
+using System;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using MySqlConnector;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using static WebTests;
+
+// WeChatInterface.ashx jobs that cross parts, through HTTP after ./start.sh: a WeChat Pay unified order
+// (PaymentLib signing, PayWxStandIn) and an SMS verify code (NoteLib's MWPT gateway, SmsMwptStandIn).
+public class WeChatInterfaceJobTests
+{
+    const string PayKey = "standin0paykey000000000000000000", Union = "uWci992001", Open = "oWci992001";
+
+    static string Scalar(string sql)
+    {
+        using (var conn = new MySqlConnection("Server=127.0.0.1;Port=3306;Database=crmdb;User ID=crm;Password=CrmDb2024pw;CharSet=utf8mb4"))
+        {
+            conn.Open();
+            return new MySqlCommand(sql, conn).ExecuteScalar()?.ToString();
+        }
+    }
+
+    // The page's request for this test's member (WebTests.Envelope carries a fixed unionid).
+    static string Body(object data)
+    {
+        int ts = (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        return JsonConvert.SerializeObject(new { data, timestamp = ts, sign = Md5(Secret + ts), openid = Open, unionid = Union, publicid = 1 });
+    }
+
+    // A signed call to the CRM stand-in (the platform the program reads members from).
+    static JObject Crm(string op, object data)
+    {
+        string body = JsonConvert.SerializeObject(new { format = "json", timestamp = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), data });
+        string url = "http://127.0.0.1:8261/?op=TELVOTIX.CRM." + op + "&verifycode=" + Md5("crmsecret" + body + "crmsecret");
+        return JObject.Parse(Http.PostAsync(url, new StringContent(body, Encoding.UTF8)).Result.Content.ReadAsStringAsync().Result);
+    }
+
+    static void CrmConfig() =>
+        Sql("delete from BFSYS_APPS where APPNAME='CRM服务';" +
+            "insert into BFSYS_APPS(APPNAME,APPURL,APPKEY,APPSECRET,ADDITIONAL,SYSID) values('CRM服务','http://127.0.0.1:8261/','CRM','crmsecret','{}',610)");
+
+    [Fact]
+    public void HykCharge_UnifiedOrderAtWeChatPay_AnswersJsApiParameters()
+    {
+        CrmConfig();
+        Sql("delete from BFSYS_APPS where APPNAME='WXZF' and ADDITIONAL like '%1900992001%';" +
+            "insert into BFSYS_APPS(APPNAME,APPURL,APPKEY,APPSECRET,ADDITIONAL,SYSID) values('WXZF','','" + PayKey +
+            "','','{\"appId\":\"" + AppId + "\",\"MCHID\":\"1900992001\",\"WechatPayUrl\":\"https://mall.example\",\"rzStoreId\":\"1\"}',610)");
+        int vipId = (int)Crm("VIP.REGISTER3", new { mobile = "1389920" + new Random().Next(1000, 9999), vipName = "测试会员", unionid = Union })["data"]["vipId"];
+        Sql("delete from WX_HYKHYXX where UNIONID='" + Union + "'; insert into WX_HYKHYXX(UNIONID,HYID) values('" + Union + "'," + vipId + ")");
+
+        JObject r = PostIf("WeChat.submitHYKChargeUnifiedorder", Body(new { totalMoney = 1000 }));
+        Assert.Equal(0, (int)r["apiStatus"]);
+        string prepayId = (string)r["data"]["prepayId"], code = (string)r["data"]["code"];
+        JToken js = r["data"]["jsApi"];
+        Assert.StartsWith("wx", prepayId);
+        Assert.Equal(AppId, (string)js["appId"]);
+        Assert.Equal("prepay_id=" + prepayId, (string)js["package"]);
+        Assert.Equal(Md5("appId=" + AppId + "&nonceStr=" + js["nonceStr"] + "&package=prepay_id=" + prepayId + "&signType=MD5&timeStamp=" + js["timeStamp"] + "&key=" + PayKey), (string)js["paySign"]);
+        Assert.Equal(vipId + " 1000.00", Scalar("select concat(HYID,' ',SETMONEY) from WX_PAYJL_HYK where CODE='" + code + "'"));
+
+        // The stand-in holds the order, unpaid.
+        var q = new System.Collections.Generic.Dictionary<string, string> { { "appid", AppId }, { "mch_id", "1900992001" }, { "out_trade_no", code }, { "nonce_str", "n992" } };
+        q["sign"] = StandIns.PayWxStandIn.Sign(q, PayKey);
+        string xml = Http.PostAsync("http://127.0.0.1:8241/pay/orderquery", new StringContent("<xml>" + string.Concat(q.Select(p => "<" + p.Key + ">" + p.Value + "</" + p.Key + ">")) + "</xml>")).Result.Content.ReadAsStringAsync().Result;
+        Assert.Contains("<trade_state><![CDATA[NOTPAY]]></trade_state>", xml);
+        Assert.Contains("<total_fee><![CDATA[1000]]></total_fee>", xml);
+    }
+
+    [Fact]
+    public void SendVerifyCode_GoesThroughSmsGatewayAndIsKept()
+    {
+        const string mobile = "13899200001";
+        using (var gateway = new StandIns.SmsMwptStandIn())
+        {
+            gateway.Accounts["W992001"] = "mwKey";
+            gateway.Start("http://127.0.0.1:8292/");
+            Sql("delete from BFSYS_APPS where APPNAME='NOTECONFIG';" +
+                "insert into BFSYS_APPS(APPNAME,APPURL,APPKEY,APPSECRET,ADDITIONAL,SYSID) values('NOTECONFIG','http://127.0.0.1:8292/','W992001','mwKey','{\"sendmsg_type\":\"MWPTSEND\",\"NoteType\":\"0\"}',610);" +
+                "delete from WX_SENDVERIGYCODE where SJHM='" + mobile + "'");
+
+            JObject r = PostIf("WeChat.SendVerifyCodeRegisterOrBind", Body(new { mobile, openid = Open, unionid = Union, sendType = 0 }));
+            Assert.Equal(0, (int)r["apiStatus"]);
+            string code = Scalar("select YZM from WX_SENDVERIGYCODE where SJHM='" + mobile + "' and UNIONID='" + Union + "'");
+            Assert.Equal(6, code.Length);
+            var sent = gateway.Received.Single(m => m["mobile"] == mobile);
+            Assert.Equal(code, sent["content"]);
+        }
+    }
+}
