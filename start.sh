@@ -14,7 +14,7 @@ web=$root/003_CrmAppServerWeb
 state=/run/crm-backend
 conf=/etc/nginx/conf.d/crm-backend.conf
 # "Class prefix" pairs for StandIns.exe; the lead extends this list.
-STANDINS=${STANDINS:-"WeChatApiStandIn http://127.0.0.1:8271/ PayWxStandIn http://127.0.0.1:8241/ CrmStandIn http://127.0.0.1:8261/ SmsSoapStandIn http://127.0.0.1:8281/ ParkStandIn http://127.0.0.1:8221/"}
+STANDINS=${STANDINS:-"WeChatApiStandIn http://127.0.0.1:8271/ PayWxStandIn http://127.0.0.1:8241/ CrmStandIn http://127.0.0.1:8261/ SmsSoapStandIn http://127.0.0.1:8281/ ParkStandIn http://127.0.0.1:8221/ SmsMwptStandIn http://127.0.0.1:8292/"}
 # The user of Web.config's CRMDB/CRMDB_0; Web.config holds this password in PasswordEncryptUtils form.
 DB_USER=crm
 DB_PASS=CrmDb2024pw
@@ -55,6 +55,7 @@ if [ "$(mysql -N -e "select count(*) from information_schema.tables where table_
   mysql -e "create database if not exists crmdb character set utf8mb4"
   mysql crmdb < "$web/App_Data/crmdb.sql"
 fi
+mysql crmdb < "$web/App_Data/settings.sql"
 mysql -e "create user if not exists '$DB_USER'@'127.0.0.1' identified by '$DB_PASS';
           create user if not exists '$DB_USER'@'localhost' identified by '$DB_PASS';
           grant all on crmdb.* to '$DB_USER'@'127.0.0.1'; grant all on crmdb.* to '$DB_USER'@'localhost';"

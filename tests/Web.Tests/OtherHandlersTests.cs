@@ -9,7 +9,7 @@ using static WebTests;
 // WeChatInteractiveHandler.ashx, CrmHandler.ashx, WeChatPay.ashx and WebForm1.aspx through HTTP, after ./start.sh.
 public class OtherHandlersTests
 {
-    const string PayKey = "standin0paykey000000000000000000"; // Web.config KEY
+    const string PayKey = "standin0paykey000000000000000000"; // the WXZF merchant of App_Data/settings.sql
 
     static string Scalar(string sql)
     {
@@ -23,11 +23,6 @@ public class OtherHandlersTests
     static string PostRaw(string path, string body) =>
         Http.PostAsync(Base + path, new StringContent(body, Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result;
 
-    // The merchant's WeChat Pay settings (BFSYS_APPS, app 610 "WXZF"), read by store id = the notification's attach.
-    static void PayConfig() =>
-        Sql("delete from BFSYS_APPS where APPNAME='WXZF' and ADDITIONAL like '%993001%';" +
-            "insert into BFSYS_APPS(APPNAME,APPURL,APPKEY,APPSECRET,ADDITIONAL,SYSID) values('WXZF','','" + PayKey +
-            "','','{\"appId\":\"" + AppId + "\",\"MCHID\":\"1900000109\",\"rzStoreId\":\"993001\"}',610)");
 
     [Theory]
     [InlineData("WeChatInteractiveHandler.ashx", "WeChatInteractiveHandler 已可响应请求", true)]
@@ -60,7 +55,6 @@ public class OtherHandlersTests
     [Fact]
     public void Crm_CouponOrderRefund_RefusesOtherMembersCard()
     {
-        PayConfig();
         Sql("delete from WX_PAYJL where CODE='T993002'; delete from WX_PAYJL_YHQ where CODE='T993002'; delete from HYK_HYXX where HYID in (993001,993002);" +
             "insert into WX_PAYJL(CODE,OPENID,CLLX,JE,STATUS,PUBLICID,HYID,GZJLBH,HYKTYPE) values('T993002','oCrm993',1,100,1,1,993001,993001,1);" +
             "insert into WX_PAYJL_YHQ(CODE,YHQID,SL,BILLMDID,SETMONEY,YHQJSRQ) values('T993002',993001,1,1,1,'2030-12-31');" +
@@ -75,7 +69,6 @@ public class OtherHandlersTests
     // A WeChat Pay result notification: sign = MD5(sorted key=value&...&key=KEY), upper hex.
     static string Notify(bool rightSign)
     {
-        PayConfig();
         Sql("delete from WX_PAYJL where CODE='T993001'; delete from WX_PAYJL_TM where CODE='T993001'; delete from WX_PAY_CLJL where CODE='T993001';" +
             "insert into WX_PAYJL(CODE,OPENID,UNIONID,CLLX,JE,STATUS,PUBLICID,HYID) values('T993001','oPay993','uPay993',0,1.00,0,1,993001);" +
             "insert into WX_PAYJL_TM(CODE,OPENID,UNIONID,CLLX,JE,PUBLICID,HYID) values('T993001','oPay993','uPay993',0,100,1,993001)");
@@ -83,7 +76,7 @@ public class OtherHandlersTests
         {
             ["appid"] = AppId, ["mch_id"] = "1900000109", ["nonce_str"] = "n993", ["return_code"] = "SUCCESS", ["result_code"] = "SUCCESS",
             ["openid"] = "oPay993", ["trade_type"] = "JSAPI", ["bank_type"] = "CMC", ["total_fee"] = "100", ["cash_fee"] = "100", ["fee_type"] = "CNY",
-            ["transaction_id"] = "4200993001", ["out_trade_no"] = "T993001", ["time_end"] = "20261214120000", ["attach"] = "993001", ["is_subscribe"] = "N"
+            ["transaction_id"] = "4200993001", ["out_trade_no"] = "T993001", ["time_end"] = "20261214120000", ["attach"] = "1", ["is_subscribe"] = "N"
         };
         string sign = Md5(string.Join("&", f.Properties().OrderBy(p => p.Name, System.StringComparer.Ordinal).Select(p => p.Name + "=" + p.Value)) + "&key=" + (rightSign ? PayKey : "wrong"));
         f["sign"] = sign;

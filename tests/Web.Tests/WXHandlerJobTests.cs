@@ -8,7 +8,7 @@ using static WebTests;
 
 // WXHandler.ashx jobs that cross parts, through HTTP after ./start.sh: a member card lookup at the CRM
 // platform (ICrmBLL -> ICrmLib.TelvotixBLL -> CrmStandIn) and a parking fee query (ParkLib's
-// ParkFactory -> YUNTUO -> ParkStandIn). Settings come from BFSYS_APPS (app 610).
+// ParkFactory -> YUNTUO -> ParkStandIn). Settings come from App_Data/settings.sql (BFSYS_APPS, app 610).
 public class WXHandlerJobTests
 {
     const string CrmUrl = "http://127.0.0.1:8261/crm";
@@ -31,8 +31,6 @@ public class WXHandlerJobTests
     [Fact]
     public void VipCard_IsReadFromCrmPlatform()
     {
-        Sql("insert into BFSYS_APPS(APPNAME,APPURL,APPKEY,APPSECRET,ADDITIONAL,SYSID) select 'CRM服务','" + CrmUrl + "','CRM','crmsecret','{}',610" +
-            " from dual where not exists(select 1 from BFSYS_APPS where APPNAME='CRM服务')");
         string mobile = "13991" + new Random().Next(100000, 999999);
         JToken m = Crm("VIP.REGISTER3", new { mobile, vipName = "卡查询会员", unionid = "oWx991001u" })["data"];
         Sql("delete from WX_HYKHYXX where UNIONID='oWx991001u'; insert into WX_HYKHYXX(UNIONID,HYID) values('oWx991001u'," + (int)m["vipId"] + ")");
@@ -51,15 +49,12 @@ public class WXHandlerJobTests
     [Fact]
     public void ParkingFee_IsQueriedAtCarPark()
     {
-        Sql("delete from BFSYS_APPS where APPNAME='停车服务' and ADDITIONAL like '%991001%';" +
-            "insert into BFSYS_APPS(APPNAME,APPURL,APPKEY,APPSECRET,ADDITIONAL,SYSID) values('停车服务','','',''," +
-            "'[{\"ParkingUrl\":\"http://127.0.0.1:8221/yuntuo/bill\",\"ParkType\":\"YUNTUO\",\"ParkCode\":\"P991\",\"rzStoreId\":\"991001\"}]',610);" +
-            "delete from WX_HYKHYXX where UNIONID='oWx991002u'");
+        Sql("delete from WX_HYKHYXX where UNIONID='oWx991002u'");
         // The car entered 130 minutes ago: 3 hours begun at 5 yuan.
         Http.GetStringAsync("http://127.0.0.1:8221/enter?plate=" + Uri.EscapeDataString("粤B99101") +
             "&time=" + Uri.EscapeDataString(DateTime.Now.AddMinutes(-130).ToString("yyyy-MM-dd HH:mm:ss"))).Wait();
 
-        JObject r = PostWx("WeChat.getParkDiscountRuleNew", Body(new { storeId = 991001, carNo = "粤B99101" }, "oWx991002"));
+        JObject r = PostWx("WeChat.getParkDiscountRuleNew", Body(new { storeId = 1, carNo = "粤B99101" }, "oWx991002"));
         Assert.Equal(0, (int)r["apiStatus"]);
         JToken d = r["data"];
         Assert.Equal("粤B99101", (string)d["carNo"]);

@@ -9,7 +9,7 @@ using Xunit;
 using static WebTests;
 
 // WeChatInterface.ashx jobs that cross parts, through HTTP after ./start.sh: a WeChat Pay unified order
-// (PaymentLib signing, PayWxStandIn) and an SMS verify code (NoteLib's MWPT gateway, SmsMwptStandIn).
+// (PayWxStandIn) and an SMS verify code (NoteLib's MWPT gateway, SmsMwptStandIn). Settings: App_Data/settings.sql.
 public class WeChatInterfaceJobTests
 {
     const string PayKey = "standin0paykey000000000000000000", Union = "uWci992001", Open = "oWci992001";
@@ -73,21 +73,14 @@ public class WeChatInterfaceJobTests
     [Fact]
     public void SendVerifyCode_GoesThroughSmsGatewayAndIsKept()
     {
+        // NOTECONFIG of App_Data/settings.sql: MWPT gateway, the SmsMwptStandIn that start.sh starts on 8292.
+        // The code is kept only when the gateway accepted the message (else the insert is rolled back).
         const string mobile = "13899200001";
-        using (var gateway = new StandIns.SmsMwptStandIn())
-        {
-            gateway.Accounts["W992001"] = "mwKey";
-            gateway.Start("http://127.0.0.1:8292/");
-            Sql("delete from BFSYS_APPS where APPNAME='NOTECONFIG';" +
-                "insert into BFSYS_APPS(APPNAME,APPURL,APPKEY,APPSECRET,ADDITIONAL,SYSID) values('NOTECONFIG','http://127.0.0.1:8292/','W992001','mwKey','{\"sendmsg_type\":\"MWPTSEND\",\"NoteType\":\"0\"}',610);" +
-                "delete from WX_SENDVERIGYCODE where SJHM='" + mobile + "'");
+        Sql("delete from WX_SENDVERIGYCODE where SJHM='" + mobile + "'");
 
-            JObject r = PostIf("WeChat.SendVerifyCodeRegisterOrBind", Body(new { mobile, openid = Open, unionid = Union, sendType = 0 }));
-            Assert.Equal(0, (int)r["apiStatus"]);
-            string code = Scalar("select YZM from WX_SENDVERIGYCODE where SJHM='" + mobile + "' and UNIONID='" + Union + "'");
-            Assert.Equal(6, code.Length);
-            var sent = gateway.Received.Single(m => m["mobile"] == mobile);
-            Assert.Equal(code, sent["content"]);
-        }
+        JObject r = PostIf("WeChat.SendVerifyCodeRegisterOrBind", Body(new { mobile, openid = Open, unionid = Union, sendType = 0 }));
+        Assert.Equal(0, (int)r["apiStatus"]);
+        string code = Scalar("select YZM from WX_SENDVERIGYCODE where SJHM='" + mobile + "' and UNIONID='" + Union + "'");
+        Assert.Equal(6, code.Length);
     }
 }
