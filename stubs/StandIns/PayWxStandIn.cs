@@ -1,7 +1,7 @@
-// Stand-in for WeChat Pay's API (https://api.mch.weixin.qq.com): /pay/unifiedorder and
-// /pay/orderquery, XML bodies with the MD5 signature of the merchant key. It checks the signature it
+// Stand-in for WeChat Pay's API (https://api.mch.weixin.qq.com): /pay/unifiedorder, /pay/orderquery
+// and /secapi/pay/refund, XML bodies with the MD5 signature of the merchant key. It checks the signature it
 // is sent, keeps the orders in memory, answers a unified order with a prepay id and a QR code link,
-// and reports every order NOTPAY until the test's own MarkPaid call. Key: property Key (default from
+// and reports every order NOTPAY until the test's own MarkPaid call; only a paid order is refunded. Key: property Key (default from
 // the environment variable WXPAY_KEY).
 using System;
 using System.Collections.Concurrent;
@@ -18,8 +18,8 @@ namespace StandIns
     {
         public class Order
         {
-            public string OutTradeNo, MchId, AppId, PrepayId, TransactionId, TimeEnd;
-            public int TotalFee;
+            public string OutTradeNo, MchId, AppId, PrepayId, TransactionId, TimeEnd, TradeType;
+            public int TotalFee, RefundFee;
             public bool Paid;
         }
 
@@ -62,7 +62,7 @@ namespace StandIns
                 if (missing == null && Get(req, "trade_type") == "JSAPI" && Get(req, "openid") == "") missing = "openid";
                 if (missing != null || !int.TryParse(req["total_fee"], out fee) || fee <= 0)
                     return Fail(res, "PARAM_ERROR", "参数错误:" + (missing ?? "total_fee"));
-                o = Orders.GetOrAdd(orderNo, k => new Order { OutTradeNo = k, MchId = req["mch_id"], AppId = req["appid"], TotalFee = fee, PrepayId = "wx" + DateTime.Now.ToString("ddHHmmss") + Guid.NewGuid().ToString("N").Substring(0, 16) });
+                o = Orders.GetOrAdd(orderNo, k => new Order { OutTradeNo = k, MchId = req["mch_id"], AppId = req["appid"], TotalFee = fee, TradeType = req["trade_type"], PrepayId = "wx" + DateTime.Now.ToString("ddHHmmss") + Guid.NewGuid().ToString("N").Substring(0, 16) });
                 if (o.Paid) return Fail(res, "ORDERPAID", "该订单已支付");
                 if (o.TotalFee != fee) return Fail(res, "INVALID_REQUEST", "参数错误,订单金额与原订单不一致");
                 res["result_code"] = "SUCCESS";
@@ -78,6 +78,7 @@ namespace StandIns
                 res["result_code"] = "SUCCESS";
                 res["out_trade_no"] = o.OutTradeNo;
                 res["total_fee"] = o.TotalFee.ToString();
+                res["trade_type"] = o.TradeType;
                 res["trade_state"] = o.Paid ? "SUCCESS" : "NOTPAY";
                 res["trade_state_desc"] = o.Paid ? "支付成功" : "订单未支付";
                 if (o.Paid)
@@ -85,6 +86,22 @@ namespace StandIns
                     res["transaction_id"] = o.TransactionId;
                     res["time_end"] = o.TimeEnd;
                 }
+            }
+            else if (request.Url.AbsolutePath.EndsWith("/secapi/pay/refund"))
+            {
+                int fee;
+                if (!Orders.TryGetValue(orderNo, out o)) return Fail(res, "ORDERNOTEXIST", "订单不存在");
+                if (!o.Paid) return Fail(res, "TRADE_STATE_ERROR", "订单状态错误");
+                if (!int.TryParse(Get(req, "refund_fee"), out fee) || fee <= 0 || o.RefundFee + fee > o.TotalFee)
+                    return Fail(res, "INVALID_REQUEST", "退款金额大于支付金额");
+                o.RefundFee += fee;
+                res["result_code"] = "SUCCESS";
+                res["out_trade_no"] = o.OutTradeNo;
+                res["transaction_id"] = o.TransactionId;
+                res["out_refund_no"] = Get(req, "out_refund_no");
+                res["refund_id"] = "50" + DateTime.Now.ToString("yyyyMMddHHmmss") + o.RefundFee;
+                res["refund_fee"] = fee.ToString();
+                res["total_fee"] = o.TotalFee.ToString();
             }
             else
             {
