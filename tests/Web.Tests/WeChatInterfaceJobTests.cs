@@ -73,7 +73,7 @@ public class WeChatInterfaceJobTests
     [Fact]
     public void SendVerifyCode_GoesThroughSmsGatewayAndIsKept()
     {
-        // NOTECONFIG of App_Data/settings.sql: MWPT gateway, the SmsMwptStandIn that start.sh starts on 8292.
+        // NOTECONFIG of App_Data/settings.sql: MWPT gateway, the SmsMwptStandIn that start.sh starts on 8285.
         // The code is kept only when the gateway accepted the message (else the insert is rolled back).
         const string mobile = "13899200001";
         Sql("delete from WX_SENDVERIGYCODE where SJHM='" + mobile + "'");
