@@ -461,7 +461,7 @@ namespace BravaLia.Crm.AppRule
                         SqlBuf.Append("select a.BMQID,b.BMQMC,a.JF DHJF,c.XZCS_HY,c.XZCS_HY_T,c.XZCS,c.XZCS_R,c.XZTS_HY,c.XZTS_HY_T,c.XZTS,c.XZTS_R,b.PIC,b.LOGO ");
                         SqlBuf.Append(" from WX_JFHLGZDYITEM a,BMQDEF b,WX_JFHLGZDY c ");
                         SqlBuf.Append(" where a.BMQID=b.BMQID and a.JLBH=c.JLBH and a.HYKTYPE=").Append(re.vipType).
-                               Append("and a.JLBH = ").Append(GZID).Append("  order by a.JF");
+                               Append(" and a.JLBH = ").Append(GZID).Append("  order by a.JF");
                         cmd.CommandText = SqlBuf.ToString();
 						CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + cmd.CommandText + "\r\n"); 
                         rd = cmd.ExecuteReader();

@@ -192,7 +192,7 @@ namespace BravaLia.Crm.AppRule
                         sql.Append("  select PAYMONEY,YHQID,YHQJE,JSRQ,YHQMC,LIMIT1,LIMITCONTENT,JSMC,IMG,LIMIT_HY,LIMITCONTENT_HY,HDJS,GZSM,SHOWNAME");
                         sql.Append(" ,LIMIT_HYKTYPE,LIMITCONTENT_HYKTYPE,LIMIT_DAY,LIMITCONTENT_DAY,ENDTIME");
                         sql.Append(" from (");
-                        sql.Append(" select A.PAYMONEY,A.YHQID,A.YHQJE,A.JSRQ,C.YHQMC,A.LIMIT,A.LIMITCONTENT,A.JSMC,A.IMG,A.LIMIT_HY,A.LIMITCONTENT_HY,A.HDJS,A.GZSM,A.SHOWNAME");
+                        sql.Append(" select A.PAYMONEY,A.YHQID,A.YHQJE,A.JSRQ,C.YHQMC,A.LIMIT1,A.LIMITCONTENT,A.JSMC,A.IMG,A.LIMIT_HY,A.LIMITCONTENT_HY,A.HDJS,A.GZSM,A.SHOWNAME");
                         sql.Append(" ,B.LIMIT_HYKTYPE,B.LIMITCONTENT_HYKTYPE,A.LIMIT_DAY,A.LIMITCONTENT_DAY,A.ENDTIME ");
                         sql.Append(" from WX_BUGCOUPONDYDITEM A,WX_BUGCOUPONDYDITEM_HYKTYPE B,YHQDEF C ");
                         // billId and vipType are ints, so concatenating them into the SQL cannot

@@ -160,7 +160,7 @@ namespace BravaLia.Crm.AppServer
                         // lacks.
                         if (condition.sortField == 3) sbCmd.Append(" ,SL");
                         sbCmd.Append(" from (");
-                        sbCmd.Append(" select  A.JLBH,A.PAYMONEY,A.YHQID,A.YHQJE,A.JSRQ,C.YHQMC,A.LIMIT,A.LIMITCONTENT,A.JSMC,A.IMG,A.LIMIT_HY,A.LIMITCONTENT_HY,A.HDJS,A.GZSM,A.SHOWNAME");
+                        sbCmd.Append(" select  A.JLBH,A.PAYMONEY,A.YHQID,A.YHQJE,A.JSRQ,C.YHQMC,A.LIMIT1,A.LIMITCONTENT,A.JSMC,A.IMG,A.LIMIT_HY,A.LIMITCONTENT_HY,A.HDJS,A.GZSM,A.SHOWNAME");
                         sbCmd.Append(" ,B.LIMIT_HYKTYPE,B.LIMITCONTENT_HYKTYPE,A.LIMIT_DAY,A.LIMITCONTENT_DAY,A.ENDTIME ");
                         if (condition.sortField == 3) sbCmd.Append(" ," + DbUtils.GetIsNullFuncName(DbUtils.GetDbSystemName(crmDbConn)) + "(D.SL,0) SL");
                         sbCmd.Append(" from WX_BUGCOUPONDYDITEM A,WX_BUGCOUPONDYDITEM_HYKTYPE B,YHQDEF C ");
@@ -426,7 +426,7 @@ namespace BravaLia.Crm.AppServer
                             sbCmd.Append("  select PAYMONEY,YHQID,YHQJE,JSRQ,YHQMC,LIMIT1,LIMITCONTENT,JSMC,IMG,LIMIT_HY,LIMITCONTENT_HY,HDJS,GZSM,SHOWNAME");
                             sbCmd.Append(" ,LIMIT_HYKTYPE,LIMITCONTENT_HYKTYPE,LIMIT_DAY,LIMITCONTENT_DAY,ENDTIME");
                             sbCmd.Append(" from (");
-                            sbCmd.Append(" select A.PAYMONEY,A.YHQID,A.YHQJE,A.JSRQ,C.YHQMC,A.LIMIT,A.LIMITCONTENT,A.JSMC,A.IMG,A.LIMIT_HY,A.LIMITCONTENT_HY,A.HDJS,A.GZSM,A.SHOWNAME");
+                            sbCmd.Append(" select A.PAYMONEY,A.YHQID,A.YHQJE,A.JSRQ,C.YHQMC,A.LIMIT1,A.LIMITCONTENT,A.JSMC,A.IMG,A.LIMIT_HY,A.LIMITCONTENT_HY,A.HDJS,A.GZSM,A.SHOWNAME");
                             sbCmd.Append(" ,B.LIMIT_HYKTYPE,B.LIMITCONTENT_HYKTYPE,A.LIMIT_DAY,A.LIMITCONTENT_DAY,A.ENDTIME ");
                             sbCmd.Append(" from WX_BUGCOUPONDYDITEM A,WX_BUGCOUPONDYDITEM_HYKTYPE B,YHQDEF C ");
                             if (!(storeId < 0)) sbCmd.Append(" ,WX_BUGCOUPONDYD_MD E");

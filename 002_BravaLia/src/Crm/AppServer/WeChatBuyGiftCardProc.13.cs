@@ -468,7 +468,7 @@ namespace BravaLia.Crm.AppServer
                 if (payType == (int)eWechatPayType.VipCardPay)
                 {
                     strSql.Length = 0;
-                    strSql.Append("update WX_BUYGIFTCARD_LIMIT set XDSL = XDSL + ").Append(quantity).Append("where JLBH=").Append(ruleDetail.billId);
+                    strSql.Append("update WX_BUYGIFTCARD_LIMIT set XDSL = XDSL + ").Append(quantity).Append(" where JLBH=").Append(ruleDetail.billId);
                     strSql.Append(" and XDSL + PAYSL + ").Append(quantity).Append(" <= ").Append(ruleDetail.limitNumber);
                     strSql.Append(" and mzid=").Append(ruleDetail.faceId);
                     cmd.CommandText = strSql.ToString();
@@ -542,7 +542,7 @@ namespace BravaLia.Crm.AppServer
                 if (payType == (int)eWechatPayType.VipCardPay)
                 {
                     strSql.Length = 0;
-                    strSql.Append("update WX_BUYGIFTCARD_LIMIT_HY set  XDSL = XDSL + ").Append(quantity).Append("where JLBH=").Append(ruleDetail.billId);
+                    strSql.Append("update WX_BUYGIFTCARD_LIMIT_HY set  XDSL = XDSL + ").Append(quantity).Append(" where JLBH=").Append(ruleDetail.billId);
                     strSql.Append(" and UNIONID = '").Append(EscapeSqlText(unionid)).Append("'");
                     strSql.Append(" and XDSL + PAYSL + ").Append(quantity).Append("<= ").Append(ruleDetail.limitNumberVip);
 

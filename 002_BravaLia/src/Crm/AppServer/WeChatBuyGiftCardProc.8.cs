@@ -135,7 +135,7 @@ namespace BravaLia.Crm.AppServer
                     }
                     else
                         exeSQL.Append(" trunc(SYSDATE)  ");
-                    exeSQL.Append("  interval " + showday.ToString() + " day ");
+                    exeSQL.Append(" - interval " + showday.ToString() + " day ");
                 }
                 // The ordering clause must come last, after the optional date filter.
                 exeSQL.Append(" order by ").Append(sortField).Append(" ").Append(sortType);
@@ -466,7 +466,7 @@ exeSQL.Append(" SELECT A.CARDID,D.IMG FROM WX_CARDXX A,WX_MZKXX C,CARD_KMDEF D W
                             }
                             else
                                 exeSQL.Append(" trunc(SYSDATE)  ");
-                            exeSQL.Append("  interval " + showday.ToString() + " day ");
+                            exeSQL.Append(" - interval " + showday.ToString() + " day ");
                         }
                         exeSQL.Append(" order by a.ZSSJ ").Append(sortType);
                         dbcmd.CommandText = exeSQL.ToString();
@@ -569,7 +569,7 @@ exeSQL.Append(" SELECT A.CARDID,D.IMG FROM WX_CARDXX A,WX_MZKXX C,CARD_KMDEF D W
                             }
                             else
                                 exeSQL.Append(" trunc(SYSDATE)  ");
-                            exeSQL.Append("  interval " + showday.ToString() + " day ");
+                            exeSQL.Append(" - interval " + showday.ToString() + " day ");
                         }
                         exeSQL.Append(" union");
                         exeSQL.Append(" select a.JLBH,a.ZSSL,a.ZSSJ,a.STATUS,a.SJHM,a.NAME_TO from CARD_ZZJL a,WX_CARDPHONEXX b");
@@ -586,7 +586,7 @@ exeSQL.Append(" SELECT A.CARDID,D.IMG FROM WX_CARDXX A,WX_MZKXX C,CARD_KMDEF D W
                             }
                             else
                                 exeSQL.Append(" trunc(SYSDATE)  ");
-                            exeSQL.Append("  interval " + showday.ToString() + " day ");
+                            exeSQL.Append(" - interval " + showday.ToString() + " day ");
                         }
                         exeSQL.Append("  ) a");
                         exeSQL.Append(" order by a.ZSSJ ").Append(sortType);

@@ -605,7 +605,7 @@ namespace BravaLia.Crm.AppServer
                 tmpSQL.Length = 0;
                 tmpSQL.Append("select ACTIVITYID,JLBH,MDID,OPENID from (");
                 tmpSQL.Append("select A.ACTIVITYID,A.JLBH,A.MDID,A.OPENID from WX_SENDYHQMSG A,WX_PUBLIC_MD B where A.MDID = B.MDID and B.PUBLICID=").Append(Convert.ToInt32(condition.publicid));
-                tmpSQL.Append("and A.SENDTIME<");
+                tmpSQL.Append(" and A.SENDTIME<");
                 DbUtils.SpellSqlParameter(dbConnection, tmpSQL, "", "SENDTIME", "");
                 tmpSQL.Append(" and BJ_TX=0");
                 tmpSQL.Append(" order by SENDTIME) A ");
