@@ -43,7 +43,8 @@ namespace StandIns
         private readonly List<Member> _members = new List<Member>();
         private readonly List<Rec> _cents = new List<Rec>(), _sales = new List<Rec>(), _coupons = new List<Rec>(), _codes = new List<Rec>(),
             _cash = new List<Rec>(), _tickets = new List<Rec>(), _messages = new List<Rec>(), _parks = new List<Rec>(), _trans = new List<Rec>(), _pays = new List<Rec>();
-        private int _seq = 1000;
+        // Ids go on from the clock (1000 a second), so a restarted stand-in gives no id that the program's tables already hold.
+        private int _seq = (int)(DateTimeOffset.UtcNow.ToUnixTimeSeconds() % 1000000) * 1000;
 
         protected override string Handle(HttpListenerRequest request, string body, ref string contentType, ref int status)
         {

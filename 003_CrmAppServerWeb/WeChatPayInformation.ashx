@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" Class="BravaLia.Crm.AppServer.Web.WeChatPay" %>
