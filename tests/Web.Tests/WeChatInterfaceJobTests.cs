@@ -38,17 +38,9 @@ public class WeChatInterfaceJobTests
         return JObject.Parse(Http.PostAsync(url, new StringContent(body, Encoding.UTF8)).Result.Content.ReadAsStringAsync().Result);
     }
 
-    static void CrmConfig() =>
-        Sql("delete from BFSYS_APPS where APPNAME='CRM服务';" +
-            "insert into BFSYS_APPS(APPNAME,APPURL,APPKEY,APPSECRET,ADDITIONAL,SYSID) values('CRM服务','http://127.0.0.1:8261/','CRM','crmsecret','{}',610)");
-
     [Fact]
     public void HykCharge_UnifiedOrderAtWeChatPay_AnswersJsApiParameters()
     {
-        CrmConfig();
-        Sql("delete from BFSYS_APPS where APPNAME='WXZF' and ADDITIONAL like '%1900992001%';" +
-            "insert into BFSYS_APPS(APPNAME,APPURL,APPKEY,APPSECRET,ADDITIONAL,SYSID) values('WXZF','','" + PayKey +
-            "','','{\"appId\":\"" + AppId + "\",\"MCHID\":\"1900992001\",\"WechatPayUrl\":\"https://mall.example\",\"rzStoreId\":\"1\"}',610)");
         int vipId = (int)Crm("VIP.REGISTER3", new { mobile = "1389920" + new Random().Next(1000, 9999), vipName = "测试会员", unionid = Union })["data"]["vipId"];
         Sql("delete from WX_HYKHYXX where UNIONID='" + Union + "'; insert into WX_HYKHYXX(UNIONID,HYID) values('" + Union + "'," + vipId + ")");
 
@@ -63,7 +55,7 @@ public class WeChatInterfaceJobTests
         Assert.Equal(vipId + " 1000.00", Scalar("select concat(HYID,' ',SETMONEY) from WX_PAYJL_HYK where CODE='" + code + "'"));
 
         // The stand-in holds the order, unpaid.
-        var q = new System.Collections.Generic.Dictionary<string, string> { { "appid", AppId }, { "mch_id", "1900992001" }, { "out_trade_no", code }, { "nonce_str", "n992" } };
+        var q = new System.Collections.Generic.Dictionary<string, string> { { "appid", AppId }, { "mch_id", "1900000109" }, { "out_trade_no", code }, { "nonce_str", "n992" } };
         q["sign"] = StandIns.PayWxStandIn.Sign(q, PayKey);
         string xml = Http.PostAsync("http://127.0.0.1:8241/pay/orderquery", new StringContent("<xml>" + string.Concat(q.Select(p => "<" + p.Key + ">" + p.Value + "</" + p.Key + ">")) + "</xml>")).Result.Content.ReadAsStringAsync().Result;
         Assert.Contains("<trade_state><![CDATA[NOTPAY]]></trade_state>", xml);
