@@ -56,13 +56,6 @@ namespace EVVONEX.Pub
             eof = !reader.Read();
         }
 
-        public int ExecSQL()
-        {
-            Close();
-            Command.CommandText = SqlText;
-            return Command.ExecuteNonQuery();
-        }
-
         public bool IsEmpty => Eof;
 
         public bool Eof => reader == null || eof;

@@ -75,21 +75,16 @@ namespace BravaLia.Crm.AppServer
         }
 
         /// <summary>
-        /// DES(ECB、补 0) 加密，密钥取前 8 位（不足补 '0'），结果十六进制大写；与 PrileDor.DES.DesEncrypt 同一格式。
+        /// DES(ECB、补 0) 加密，十六进制大写：即 PrileDor.DES.DesEncrypt。
         /// </summary>
         public static string DESEncrypt(string text, string key)
         {
-            if (string.IsNullOrEmpty(text))
-                return string.Empty;
-            return FormatUtils.BytesToHexStr(EncryptUtils.DesEncrypt(KeyBytes(key), Encoding.UTF8.GetBytes(text)));
+            return PrileDor.DES.DesEncrypt(text, key);
         }
 
         public static string DESDecrypt(string hex, string key)
         {
-            if (string.IsNullOrEmpty(hex) || hex.Length % 16 != 0)
-                return string.Empty;
-            byte[] outBytes = EncryptUtils.DesDecrypt(KeyBytes(key), FormatUtils.HexStrToBytes(hex));
-            return Encoding.UTF8.GetString(outBytes).TrimEnd('\0');
+            return PrileDor.DES.DesDecrypt(hex, key);
         }
 
         /// <summary>

@@ -33,11 +33,6 @@ namespace BravaLia.Crm.WeChatPay
             return GetValue(key) != null;
         }
 
-        public SortedDictionary<string, object> GetValues()
-        {
-            return m_values;
-        }
-
         public string ToXml()
         {
             return CommonUtil.ToXml(ToStrings());
