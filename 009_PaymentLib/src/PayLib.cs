@@ -27,7 +27,6 @@ namespace PaymentLib
             var parms = WxParams(_baseInfo.AppPram);
             foreach (var p in WxParams(info.AppPram))
                 parms[p.Key] = p.Value;
-            parms.Remove("transaction_id");
             CallBackInfo cbi = new CallBackInfo();
             parms.TryGetValue("out_trade_no", out string orderNo);
             cbi.OrderNumber = orderNo;
@@ -60,8 +59,6 @@ namespace PaymentLib
                     parms[p.Key] = p.Value;
             foreach (var p in WxParams(info.AppPram))
                 parms[p.Key] = p.Value;
-            if (!parms.ContainsKey("transaction_id") && !parms.ContainsKey("out_trade_no") && !string.IsNullOrEmpty(info.OrderNumber))
-                parms["out_trade_no"] = info.OrderNumber;
             parms["nonce_str"] = CommonUtil.CreateNoncestr(32);
             CallBackInfo cbi = new CallBackInfo { OrderNumber = info.OrderNumber };
             var res = WxPost(_baseInfo.SchUri, parms, cbi);

@@ -22,14 +22,7 @@ namespace Aliyun.Acs.Core.Exceptions
 {
     public class ClientException : Exception
     {
-        public ClientException(string errorCode, string errorMessage) : base(errorCode + " : " + errorMessage)
-        {
-            ErrorCode = errorCode;
-            ErrorMessage = errorMessage;
-        }
-        public string ErrorCode { get; private set; }
-        public string ErrorMessage { get; private set; }
-        public string RequestId { get; set; }
+        public ClientException(string errorCode, string errorMessage) : base(errorCode + " : " + errorMessage) { }
     }
 
     public class ServerException : ClientException
@@ -85,7 +78,6 @@ namespace Aliyun.Acs.Core
 
     public class CommonResponse
     {
-        public int HttpStatus { get; set; }
         public string Data { get; set; }
     }
 
@@ -142,7 +134,7 @@ namespace Aliyun.Acs.Core
                 throw new ClientException("SDK.ServerUnreachable", "Server unreachable: " + ex.Message);
             }
             if (status >= 200 && status < 300)
-                return new CommonResponse { HttpStatus = status, Data = data };
+                return new CommonResponse { Data = data };
 
             string code = "SDK.UnknownServerError", message = data;
             try

@@ -3,8 +3,8 @@
 // TELVOTIX.CRM.PARK.<X>)&verifycode=<MD5(secret + body + secret), upper case> and the body
 // {"format":"json","timestamp":"...","data":{...}} answers {"RetCode","RetMsg","SubRetCode","data"}.
 // It keeps the members, cards, points, coupons, coupon codes, payments, tickets, messages and park
-// deductions it is sent in memory and answers from them. The secret is CRM_STANDIN_SECRET (default
-// "crmsecret"); a wrong verifycode answers RetCode "1", an unknown member RetCode "3" "未找到该会员".
+// deductions it is sent in memory and answers from them. The secret is Secret (default "crmsecret",
+// the CRM服务 key of App_Data/settings.sql); a wrong verifycode answers RetCode "1", an unknown member RetCode "3" "未找到该会员".
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -19,7 +19,7 @@ namespace StandIns
 {
     public class CrmStandIn : StandInServer
     {
-        public string Secret = Environment.GetEnvironmentVariable("CRM_STANDIN_SECRET") ?? "crmsecret";
+        public string Secret = "crmsecret";
 
         /// <summary>Every request seen: op and data, in order.</summary>
         public readonly List<KeyValuePair<string, JObject>> Received = new List<KeyValuePair<string, JObject>>();
@@ -33,7 +33,7 @@ namespace StandIns
 
         private class Member
         {
-            public int vipId; public string vipCode, mobile, vipName, unionid, birthday, address, email, storecode, xxfs;
+            public int vipId; public string vipCode, mobile, vipName, unionid, birthday, address, email, storecode;
             public int vipCardType = 1, gender, idcard_type, isPremium; public string idCardCode, eName, idValidDate, idBeginDate;
             public double validPoint, balance, cardCost, freeUsed; public string jkrq, payDate = "", payValidDate = "";
             public List<string> plates = new List<string>();
@@ -42,7 +42,7 @@ namespace StandIns
 
         private readonly List<Member> _members = new List<Member>();
         private readonly List<Rec> _cents = new List<Rec>(), _sales = new List<Rec>(), _coupons = new List<Rec>(), _codes = new List<Rec>(),
-            _cash = new List<Rec>(), _tickets = new List<Rec>(), _messages = new List<Rec>(), _parks = new List<Rec>(), _trans = new List<Rec>(), _pays = new List<Rec>();
+            _cash = new List<Rec>(), _tickets = new List<Rec>(), _messages = new List<Rec>(), _parks = new List<Rec>(), _trans = new List<Rec>();
         // Ids go on from the clock (1000 a second), so a restarted stand-in gives no id that the program's tables already hold.
         private int _seq = (int)(DateTimeOffset.UtcNow.ToUnixTimeSeconds() % 1000000) * 1000;
 
@@ -144,7 +144,7 @@ namespace StandIns
             {
                 vipId = id, vipCode = "V" + id.ToString("D8"), mobile = S(d, "mobile"), vipName = S(d, "vipName"), birthday = S(d, "birthday"),
                 gender = I(d, "gender"), address = S(d, "address"), idCardCode = S(d, "idcard_code"), email = S(d, "e_mail"), unionid = S(d, "unionid"),
-                storecode = S(d, "storecode"), xxfs = S(d, "xxfs"), idcard_type = I(d, "idcard_type"), eName = S(d, "eName"), jkrq = Now
+                storecode = S(d, "storecode"), idcard_type = I(d, "idcard_type"), eName = S(d, "eName"), jkrq = Now
             };
             if (S(d, "plateNo") != "") m.plates.Add(S(d, "plateNo"));
             _members.Add(m);
@@ -182,7 +182,6 @@ namespace StandIns
                     m = Vip(d);
                     m.vipName = S(d, "vipName"); m.mobile = S(d, "mobile"); m.birthday = S(d, "birthday"); m.address = S(d, "address"); m.idCardCode = S(d, "idcard_code");
                     if (I(d, "gender") != -1) m.gender = I(d, "gender");
-                    if (S(d, "xxfs") != "-1") m.xxfs = S(d, "xxfs");
                     if (S(d, "cph") != "" && !m.plates.Contains(S(d, "cph"))) m.plates.Add(S(d, "cph"));
                     return new { flag = true };
                 case "VIP.GEVIPQRCODE": m = Vip(d); return m.vipCode + DateTime.Now.ToString("HHmmss");
@@ -202,7 +201,8 @@ namespace StandIns
                         note = "",
                         vipTypeList = CardTypes.Select(c => new { vipType = c[0], vipTypeName = c[1], img = "", bj_now = (int)c[0] == m.vipCardType ? 1 : 0, bj_next = (int)c[0] == m.vipCardType + 1 ? 1 : 0, upgradeMoney = c[3], relegationMoney = 0 })
                     };
-                case "VIP.GETVIPGROUPINFO": Vip(d); return new { note = "", vipTypeList = new object[0], vipGroups = new object[0] };
+                // 会员分组：会员所在的卡类型
+                case "VIP.GETVIPGROUPINFO": m = Vip(d); return new { note = "", vipGroups = new[] { new { GroupId = m.vipCardType, GroupName = (string)TypeOf(m.vipCardType)[1] } } };
                 case "VIP.UPDATEVIPTYPE_LJ":
                     m = Vip(d);
                     if (!CardTypes.Any(c => (int)c[0] == m.vipCardType + 1)) throw new CrmError("已是最高等级");
@@ -350,7 +350,6 @@ namespace StandIns
                     m = Vip(d);
                     m.isPremium = 1; m.payDate = DateTime.Now.ToString("yyyy-MM-dd"); m.payValidDate = DateTime.Now.AddYears(1).ToString("yyyy-MM-dd");
                     if (op == "VIP.RENEWAL") m.cardCost = D(d, "payMoney");
-                    _pays.Add(new Rec { id = ++_seq, vipId = m.vipId, date = Now, kind = op, money = D(d, "payMoney"), status = I(d, "payType") });
                     return op == "VIP.RENEWAL" ? (object)"续费成功" : new { };
                 case "VIP.GETMEMBERPAYMENTINFO":
                     return new { MemberPayRuleInfoList = CardTypes.Where(c => I(d, "VipType") == 0 || (int)c[0] == I(d, "VipType")).Select(c => new { vipType = c[0] }) };

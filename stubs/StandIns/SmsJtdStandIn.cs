@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using System.Security.Cryptography;
 using System.Text;
 
 namespace StandIns
@@ -27,9 +26,9 @@ namespace StandIns
             string Arg(string k) { string v; return f.TryGetValue(k, out v) ? v : ""; }
             if (Arg("uid") == "" || Arg("password") == "" || Arg("mobile") == "" || Arg("content") == "") return "-2";
             string key;
-            if (Accounts.Count > 0 && (!Accounts.TryGetValue(Arg("uid"), out key) || Md5Upper(key) != Arg("password"))) return "-3";
+            if (Accounts.Count > 0 && (!Accounts.TryGetValue(Arg("uid"), out key) || SmsMasStandIn.Md5(key).ToUpper() != Arg("password"))) return "-3";
             string text;
-            try { text = Arg("encodeType") == "base64" ? Encoding.UTF8.GetString(Convert.FromBase64String(Arg("content"))) : Uri.UnescapeDataString(Arg("content")); }
+            try { text = Encoding.UTF8.GetString(Convert.FromBase64String(Arg("content"))); }
             catch (FormatException) { return "-5"; }
             if (text.Length > 500) return "-6";
             lock (Received)
@@ -41,11 +40,6 @@ namespace StandIns
                         { "extNumber", Arg("extNumber") }, { "cid", Arg("cid") }, { "schtime", Arg("schtime") } });
                 return id;
             }
-        }
-
-        private static string Md5Upper(string s)
-        {
-            using (var md5 = MD5.Create()) return BitConverter.ToString(md5.ComputeHash(Encoding.UTF8.GetBytes(s))).Replace("-", "");
         }
     }
 }

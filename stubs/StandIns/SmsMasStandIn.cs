@@ -45,7 +45,8 @@ namespace StandIns
             }
         }
 
-        private static string Md5(string s)
+        /// <summary>Lower-case hex MD5 of the UTF-8 text; the other SMS stand-ins use it too.</summary>
+        internal static string Md5(string s)
         {
             using (var md5 = MD5.Create()) return BitConverter.ToString(md5.ComputeHash(Encoding.UTF8.GetBytes(s))).Replace("-", "").ToLower();
         }

@@ -1,10 +1,8 @@
 // Stands in for the 梦网 (MWPT) SMS HTTP JSON gateway single send: body {userid, pwd, mobile,
 // content (URL-encoded GBK), timestamp, ...}, pwd = lower MD5(userid + "00000000" + key + timestamp);
 // answers {result, msgid, custid}, result 0 = accepted. Used by NoteLib's MWPTSEND.
-using System;
 using System.Collections.Generic;
 using System.Net;
-using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
@@ -29,7 +27,7 @@ namespace StandIns
             string key;
             if (string.IsNullOrEmpty(userid) || string.IsNullOrEmpty((string)req["pwd"])) result = -100001;
             else if (Accounts.Count > 0 && (!Accounts.TryGetValue(userid, out key)
-                || Md5Lower(userid + "00000000" + key + (string)req["timestamp"]) != (string)req["pwd"])) result = -100002;
+                || SmsMasStandIn.Md5(userid + "00000000" + key + (string)req["timestamp"]) != (string)req["pwd"])) result = -100002;
             else if (string.IsNullOrEmpty(mobile) || !Regex.IsMatch(mobile, @"^1\d{10}(,1\d{10})*$")) result = -100014;
             else if (string.IsNullOrEmpty(content)) result = -100011;
             if (result != 0)
@@ -42,11 +40,6 @@ namespace StandIns
                     { "content", HttpUtility.UrlDecode(content, Encoding.GetEncoding("GBK")) }, { "custid", custid } });
                 return JsonConvert.SerializeObject(new { result, msgid, custid });
             }
-        }
-
-        private static string Md5Lower(string s)
-        {
-            using (var md5 = MD5.Create()) return BitConverter.ToString(md5.ComputeHash(Encoding.UTF8.GetBytes(s))).Replace("-", "").ToLower();
         }
     }
 }

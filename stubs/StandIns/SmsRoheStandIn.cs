@@ -1,11 +1,8 @@
 // Stands in for the ROHEYUNXIN (融合云信) template SMS gateway: POST with cpcode, msg, mobiles,
 // excode, templetid and sign = MD5(cpcode + msg + mobiles + excode + templetid + appKey) in the
 // query (and a JSON body); answers {resultcode, resultmsg, taskid}, resultcode "0" = accepted.
-using System;
 using System.Collections.Generic;
 using System.Net;
-using System.Security.Cryptography;
-using System.Text;
 using Newtonsoft.Json;
 
 namespace StandIns
@@ -26,7 +23,7 @@ namespace StandIns
             string cpcode = q["cpcode"], msg = q["msg"], mobiles = q["mobiles"], excode = q["excode"], templetid = q["templetid"];
             string key;
             if (Accounts.Count > 0 && (cpcode == null || !Accounts.TryGetValue(cpcode, out key)
-                || Md5(cpcode + msg + mobiles + excode + templetid + key) != (q["sign"] ?? "").ToLower()))
+                || SmsMasStandIn.Md5(cpcode + msg + mobiles + excode + templetid + key) != (q["sign"] ?? "").ToLower()))
                 return JsonConvert.SerializeObject(new { resultcode = "1", resultmsg = "签名校验失败", taskid = "" });
             if (string.IsNullOrEmpty(mobiles))
                 return JsonConvert.SerializeObject(new { resultcode = "2", resultmsg = "手机号码为空", taskid = "" });
@@ -37,11 +34,6 @@ namespace StandIns
                     { "taskid", taskid }, { "cpcode", cpcode }, { "mobiles", mobiles }, { "msg", msg }, { "templetid", templetid }, { "excode", excode } });
                 return JsonConvert.SerializeObject(new { resultcode = "0", resultmsg = "提交成功", taskid });
             }
-        }
-
-        private static string Md5(string s)
-        {
-            using (var md5 = MD5.Create()) return BitConverter.ToString(md5.ComputeHash(Encoding.UTF8.GetBytes(s))).Replace("-", "").ToLower();
         }
     }
 }

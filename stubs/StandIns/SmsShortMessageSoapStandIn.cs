@@ -1,6 +1,6 @@
 // Stands in for the SMS SOAP service WS_ShortMessage (http://sms.gateway.example:8200/WebServices/
-// WS_ShortMessage.asmx, SOAP 1.1 document/literal): the SendShortMessage* operations
-// (devCode, mobile(s), text) and CheckVerifyCode (mobile, randomNum). Used by NoteLib's DSPHYYYC.
+// WS_ShortMessage.asmx, SOAP 1.1 document/literal): the operation NoteLib's DSPHYYYC calls,
+// SendShortMessage4HYYYC_CY (devCode, mobile(s), text), answering "true" or the reason of a refusal.
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
@@ -13,10 +13,6 @@ namespace StandIns
     public class SmsShortMessageSoapStandIn : StandInServer
     {
         private const string Ns = "http://sms.gateway.example:8200/WebServices";
-        /// <summary>Operations whose result is a string ("true" on success, else the reason); the others give a bool.</summary>
-        private static readonly HashSet<string> StringOps = new HashSet<string> {
-            "SendShortMessage4HYTEST_IC", "SendShortMessage4HYDrareTix_IC", "SendShortMessage4YLZF_IC", "SendShortMessage4HYSH_IC",
-            "SendShortMessage4Lottery_IC", "SendShortMessage4HYJF_IC2", "SendShortMessage4HYJF_TX2", "SendShortMessage4HYYYC_CY" };
         /// <summary>Accepted devCodes; while empty, any devCode is taken.</summary>
         public readonly HashSet<string> DevCodes = new HashSet<string>();
         /// <summary>One entry per number sent to: id, op, devCode, mobile, text.</summary>
@@ -31,28 +27,21 @@ namespace StandIns
             nsm.AddNamespace("soap", "http://schemas.xmlsoap.org/soap/envelope/");
             var op = (XmlElement)doc.SelectSingleNode("/soap:Envelope/soap:Body/*", nsm);
             var args = op.ChildNodes.OfType<XmlElement>().Select(e => e.InnerText).ToArray();
-            string result;
+            string result = null;
             lock (Received)
             {
-                if (op.LocalName == "CheckVerifyCode")
-                    result = Received.Any(r => r["mobile"] == args[0] && r["text"].Contains(args[1])) ? "true" : "false";
-                else
-                {
-                    string refusal = null;
-                    string[] mobiles = (args.Length > 1 ? args[1] : "").Split(',');
-                    if (DevCodes.Count > 0 && !DevCodes.Contains(args[0])) refusal = "devCode error";
-                    else if (mobiles.Any(p => !Regex.IsMatch(p, @"^1\d{10}$"))) refusal = "mobile error";
-                    else if (args.Length < 3 || args[2] == "") refusal = "message empty";
-                    if (refusal == null)
-                        foreach (var mobile in mobiles)
-                            Received.Add(new Dictionary<string, string> {
-                                { "id", (Received.Count + 1).ToString() }, { "op", op.LocalName }, { "devCode", args[0] }, { "mobile", mobile }, { "text", args[2] } });
-                    result = refusal == null ? "true" : StringOps.Contains(op.LocalName) ? refusal : "false";
-                }
+                string[] mobiles = (args.Length > 1 ? args[1] : "").Split(',');
+                if (DevCodes.Count > 0 && !DevCodes.Contains(args[0])) result = "devCode error";
+                else if (mobiles.Any(p => !Regex.IsMatch(p, @"^1\d{10}$"))) result = "mobile error";
+                else if (args.Length < 3 || args[2] == "") result = "message empty";
+                if (result == null)
+                    foreach (var mobile in mobiles)
+                        Received.Add(new Dictionary<string, string> {
+                            { "id", (Received.Count + 1).ToString() }, { "op", op.LocalName }, { "devCode", args[0] }, { "mobile", mobile }, { "text", args[2] } });
             }
             return "<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\" "
                 + "xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\"><soap:Body>"
-                + "<" + op.LocalName + "Response xmlns=\"" + Ns + "\"><" + op.LocalName + "Result>" + SecurityElement.Escape(result)
+                + "<" + op.LocalName + "Response xmlns=\"" + Ns + "\"><" + op.LocalName + "Result>" + SecurityElement.Escape(result ?? "true")
                 + "</" + op.LocalName + "Result></" + op.LocalName + "Response></soap:Body></soap:Envelope>";
         }
     }

@@ -125,7 +125,7 @@ namespace StandIns
                 switch (request.Url.AbsolutePath)
                 {
                     case "/cgi-bin/ticket/getticket":
-                        if (q["type"] != "jsapi" && q["type"] != "wx_card") return Error(40097, "invalid args");
+                        if (q["type"] != "jsapi") return Error(40097, "invalid args");
                         return new JObject { ["errcode"] = 0, ["errmsg"] = "ok", ["ticket"] = NewId(86), ["expires_in"] = 7200 }.ToString(Formatting.None);
                     case "/cgi-bin/user/get":
                         var all = _followers.Keys.OrderBy(k => k, StringComparer.Ordinal).ToList();
@@ -169,8 +169,7 @@ namespace StandIns
                             ["title"] = lib["title"],
                             ["primary_industry"] = Industries[int.Parse(_industry[0]) - 1][0],
                             ["deputy_industry"] = Industries[int.Parse(_industry[0]) - 1][1],
-                            ["content"] = lib["content"],
-                            ["example"] = ""
+                            ["content"] = lib["content"]
                         };
                         _templates.Add(t);
                         return new JObject { ["errcode"] = 0, ["errmsg"] = "ok", ["template_id"] = t["template_id"] }.ToString(Formatting.None);

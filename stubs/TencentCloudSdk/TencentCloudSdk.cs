@@ -23,8 +23,7 @@ namespace TencentCloud.Common
 
     public class TencentCloudSDKException : Exception
     {
-        public TencentCloudSDKException(string message, string requestId = "") : base(message) { RequestId = requestId; }
-        public string RequestId { get; private set; }
+        public TencentCloudSDKException(string message) : base(message) { }
     }
 
     public abstract class AbstractModel { }
@@ -84,7 +83,7 @@ namespace TencentCloud.Common
             var response = JObject.Parse(answer)["Response"] as JObject;
             if (response == null) throw new TencentCloudSDKException("no Response in answer: " + answer);
             if (response["Error"] != null)
-                throw new TencentCloudSDKException("code:" + response["Error"]["Code"] + " message:" + response["Error"]["Message"], (string)response["RequestId"]);
+                throw new TencentCloudSDKException("code:" + response["Error"]["Code"] + " message:" + response["Error"]["Message"]);
             return response.ToObject<T>();
         }
 
@@ -151,9 +150,6 @@ namespace TencentCloud.Sms.V20190711.Models
     public class SendStatus
     {
         public string SerialNo { get; set; }
-        public string PhoneNumber { get; set; }
-        public ulong? Fee { get; set; }
-        public string SessionContext { get; set; }
         public string Code { get; set; }
         public string Message { get; set; }
     }

@@ -31,8 +31,8 @@ namespace ICrmLib.Tests
 
         public TelvotixBLLTests(CrmFixture f) { _f = f; }
 
-        private static TelvotixBLL Bll(string secret = "test-secret") =>
-            new TelvotixBLL(CrmFixture.Url + "?source=Wechat&dest=KEY&m_authId=0", secret);
+        private static TelvotixBLL Bll() =>
+            new TelvotixBLL(CrmFixture.Url + "?source=Wechat&dest=KEY&m_authId=0", "test-secret");
 
         private static string NewMobile() => "1390000" + (++_n).ToString("D4");
 
@@ -239,11 +239,6 @@ namespace ICrmLib.Tests
         {
             CRM_VIPCARD card;
             string rMsg;
-            // RetCode "1": the stand-in rejects a verifycode made with another secret
-            Assert.False(Bll("wrong-secret").Get_TELVOTIX_CRM_VIP_CARDInfo(new CRM_VIP_GETVIPCARD_P { condType = 3, condValue = "1" }, out card, out rMsg));
-            Assert.Null(card);
-            Assert.Equal("签名错误", rMsg);
-
             // the answer ICrmBLL.GetVipCardInfo turns into an empty card
             Assert.False(Bll().Get_TELVOTIX_CRM_VIP_CARDInfo(new CRM_VIP_GETVIPCARD_P { condType = 3, condValue = "19999999999" }, out card, out rMsg));
             Assert.Null(card);

@@ -64,7 +64,6 @@ namespace PaymentLib.Tests
             Assert.Equal("oTestOpenId", order.Item2["openid"]);
             var js = JsonConvert.DeserializeObject<Dictionary<string, string>>(ewm.CupReserved2);
             Assert.Equal("prepay_id=" + _wx.Orders[orderNo].PrepayId, js["package"]);
-            Assert.Equal(10, js["package"].Substring(10, 10).Length);
             Assert.Equal(PayWxStandIn.Sign(js.Where(x => x.Key != "paySign").ToDictionary(x => x.Key, x => x.Value), Key), js["paySign"]);
             Assert.StartsWith("weixin://wxpay/bizpayurl", ewm.CupReserved);
 

@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
-using MySqlConnector;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static WebTests;
@@ -14,22 +12,9 @@ using static WebTests;
 // (CLLX 1), and the program issues the coupon at the CRM platform (VIP.UPDATECOUPON -> CrmStandIn).
 public class CouponPurchaseJobTests
 {
-    const string PayKey = "standin0paykey000000000000000000", Oid = "oWx995001"; // WXZF of settings.sql
+    const string Oid = "oWx995001";
 
-    static string Scalar(string sql)
-    {
-        using (var conn = new MySqlConnection("Server=127.0.0.1;Port=3306;Database=crmdb;User ID=crm;Password=CrmDb2024pw;CharSet=utf8mb4"))
-        {
-            conn.Open();
-            return new MySqlCommand(sql, conn).ExecuteScalar()?.ToString();
-        }
-    }
-
-    static string Body(object data)
-    {
-        int ts = (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-        return JsonConvert.SerializeObject(new { data, timestamp = ts, sign = Md5(Secret + ts), openid = Oid, unionid = Oid + "u", publicid = 1 });
-    }
+    static string Body(object data) => Envelope(data, openid: Oid, unionid: Oid + "u");
 
     // A WeChat Pay XML message, signed with the merchant key.
     static string PayXml(params string[] kv)
@@ -37,13 +22,6 @@ public class CouponPurchaseJobTests
         var f = Enumerable.Range(0, kv.Length / 2).ToDictionary(i => kv[2 * i], i => kv[2 * i + 1]);
         string sign = Md5(string.Join("&", f.Keys.OrderBy(k => k, StringComparer.Ordinal).Select(k => k + "=" + f[k])) + "&key=" + PayKey);
         return "<xml>" + string.Concat(f.Select(p => "<" + p.Key + ">" + p.Value + "</" + p.Key + ">")) + "<sign>" + sign + "</sign></xml>";
-    }
-
-    static JObject Crm(string op, object data)
-    {
-        string body = JsonConvert.SerializeObject(new { format = "json", timestamp = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), data });
-        string url = "http://127.0.0.1:8261/crm?op=TELVOTIX.CRM." + op + "&verifycode=" + Md5("crmsecret" + body + "crmsecret");
-        return JObject.Parse(Http.PostAsync(url, new StringContent(body, Encoding.UTF8)).Result.Content.ReadAsStringAsync().Result);
     }
 
     [Fact]

@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Net.Http;
 using System.Text;
-using MySqlConnector;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static WebTests;
@@ -9,20 +8,8 @@ using static WebTests;
 // WeChatInteractiveHandler.ashx, CrmHandler.ashx, WeChatPay.ashx and WebForm1.aspx through HTTP, after ./start.sh.
 public class OtherHandlersTests
 {
-    const string PayKey = "standin0paykey000000000000000000"; // the WXZF merchant of App_Data/settings.sql
-
-    static string Scalar(string sql)
-    {
-        using (var conn = new MySqlConnection("Server=127.0.0.1;Port=3306;Database=crmdb;User ID=crm;Password=CrmDb2024pw;CharSet=utf8mb4"))
-        {
-            conn.Open();
-            return new MySqlCommand(sql, conn).ExecuteScalar()?.ToString();
-        }
-    }
-
     static string PostRaw(string path, string body) =>
         Http.PostAsync(Base + path, new StringContent(body, Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result;
-
 
     [Theory]
     [InlineData("WeChatInteractiveHandler.ashx", "WeChatInteractiveHandler 已可响应请求", true)]

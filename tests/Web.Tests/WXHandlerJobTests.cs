@@ -1,7 +1,4 @@
 using System;
-using System.Net.Http;
-using System.Text;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static WebTests;
@@ -11,22 +8,8 @@ using static WebTests;
 // ParkFactory -> YUNTUO -> ParkStandIn). Settings come from App_Data/settings.sql (BFSYS_APPS, app 610).
 public class WXHandlerJobTests
 {
-    const string CrmUrl = "http://127.0.0.1:8261/crm";
-
     // The page's request of one WeChat user (unionid = openid + "u").
-    static string Body(object data, string openid)
-    {
-        int ts = (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-        return JsonConvert.SerializeObject(new { data, timestamp = ts, sign = Md5(Secret + ts), openid, unionid = openid + "u", publicid = 1 });
-    }
-
-    // A signed call to the CRM stand-in, as the platform's own clients make it.
-    static JObject Crm(string op, object data)
-    {
-        string body = JsonConvert.SerializeObject(new { format = "json", timestamp = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), data });
-        string url = CrmUrl + "?op=TELVOTIX.CRM." + op + "&verifycode=" + Md5("crmsecret" + body + "crmsecret");
-        return JObject.Parse(Http.PostAsync(url, new StringContent(body, Encoding.UTF8)).Result.Content.ReadAsStringAsync().Result);
-    }
+    static string Body(object data, string openid) => Envelope(data, openid: openid, unionid: openid + "u");
 
     [Fact]
     public void VipCard_IsReadFromCrmPlatform()

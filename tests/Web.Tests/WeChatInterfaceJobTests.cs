@@ -1,9 +1,6 @@
 using System;
 using System.Linq;
 using System.Net.Http;
-using System.Text;
-using MySqlConnector;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static WebTests;
@@ -12,31 +9,10 @@ using static WebTests;
 // (PayWxStandIn) and an SMS verify code (NoteLib's MWPT gateway, SmsMwptStandIn). Settings: App_Data/settings.sql.
 public class WeChatInterfaceJobTests
 {
-    const string PayKey = "standin0paykey000000000000000000", Union = "uWci992001", Open = "oWci992001";
+    const string Union = "uWci992001", Open = "oWci992001";
 
-    static string Scalar(string sql)
-    {
-        using (var conn = new MySqlConnection("Server=127.0.0.1;Port=3306;Database=crmdb;User ID=crm;Password=CrmDb2024pw;CharSet=utf8mb4"))
-        {
-            conn.Open();
-            return new MySqlCommand(sql, conn).ExecuteScalar()?.ToString();
-        }
-    }
-
-    // The page's request for this test's member (WebTests.Envelope carries a fixed unionid).
-    static string Body(object data)
-    {
-        int ts = (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-        return JsonConvert.SerializeObject(new { data, timestamp = ts, sign = Md5(Secret + ts), openid = Open, unionid = Union, publicid = 1 });
-    }
-
-    // A signed call to the CRM stand-in (the platform the program reads members from).
-    static JObject Crm(string op, object data)
-    {
-        string body = JsonConvert.SerializeObject(new { format = "json", timestamp = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), data });
-        string url = "http://127.0.0.1:8261/?op=TELVOTIX.CRM." + op + "&verifycode=" + Md5("crmsecret" + body + "crmsecret");
-        return JObject.Parse(Http.PostAsync(url, new StringContent(body, Encoding.UTF8)).Result.Content.ReadAsStringAsync().Result);
-    }
+    // The page's request for this test's member.
+    static string Body(object data) => Envelope(data, openid: Open, unionid: Union);
 
     [Fact]
     public void HykCharge_UnifiedOrderAtWeChatPay_AnswersJsApiParameters()

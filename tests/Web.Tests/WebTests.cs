@@ -12,6 +12,7 @@ public class WebTests
 {
     internal const string Base = "http://127.0.0.1:8080/";
     internal const string AppId = "wx00standin000001", Secret = "standin0secret0000000000000000000"; // Web.config WXAPPID/WXAPPSECRET
+    internal const string PayKey = "standin0paykey000000000000000000"; // the WXZF merchant of App_Data/settings.sql
     internal static readonly HttpClient Http = new HttpClient();
 
     internal static string Md5(string s)
@@ -20,13 +21,32 @@ public class WebTests
             return BitConverter.ToString(md5.ComputeHash(Encoding.UTF8.GetBytes(s))).Replace("-", "");
     }
 
+    const string Db = "Server=127.0.0.1;Port=3306;Database=crmdb;User ID=crm;Password=CrmDb2024pw;CharSet=utf8mb4";
+
     internal static void Sql(string sql)
     {
-        using (var conn = new MySqlConnection("Server=127.0.0.1;Port=3306;Database=crmdb;User ID=crm;Password=CrmDb2024pw;CharSet=utf8mb4"))
+        using (var conn = new MySqlConnection(Db))
         {
             conn.Open();
             new MySqlCommand(sql, conn).ExecuteNonQuery();
         }
+    }
+
+    internal static string Scalar(string sql)
+    {
+        using (var conn = new MySqlConnection(Db))
+        {
+            conn.Open();
+            return new MySqlCommand(sql, conn).ExecuteScalar()?.ToString();
+        }
+    }
+
+    // A signed call to the CRM stand-in (CrmStandIn, secret crmsecret), as the platform's own clients make it.
+    internal static JObject Crm(string op, object data)
+    {
+        string body = JsonConvert.SerializeObject(new { format = "json", timestamp = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), data });
+        string url = "http://127.0.0.1:8261/crm?op=TELVOTIX.CRM." + op + "&verifycode=" + Md5("crmsecret" + body + "crmsecret");
+        return JObject.Parse(Http.PostAsync(url, new StringContent(body, Encoding.UTF8)).Result.Content.ReadAsStringAsync().Result);
     }
 
     internal static string Get(string path) => Http.GetStringAsync(Base + path).Result;
@@ -35,10 +55,10 @@ public class WebTests
         JObject.Parse(Http.PostAsync(Base + path, new StringContent(body, Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result);
 
     // The envelope a WeChat page sends: sign = MD5(WXAPPSECRET + timestamp).
-    internal static string Envelope(object data, string sign = null)
+    internal static string Envelope(object data, string sign = null, string openid = "oTestOpenId", string unionid = "oTestUnionId")
     {
         int ts = (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-        return JsonConvert.SerializeObject(new { data, timestamp = ts, sign = sign ?? Md5(Secret + ts), openid = "oTestOpenId", unionid = "oTestUnionId", publicid = 1 });
+        return JsonConvert.SerializeObject(new { data, timestamp = ts, sign = sign ?? Md5(Secret + ts), openid, unionid, publicid = 1 });
     }
 
     internal static JObject PostWx(string service, string body) => Post("WXHandler.ashx?service=" + service + "&m_authId=0", body);

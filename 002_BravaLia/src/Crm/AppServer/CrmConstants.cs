@@ -4,25 +4,21 @@ namespace BravaLia.Crm.AppServer
 
     public enum ExecStatus
     {
-        Success = 0,
         Error = 1
     }
 
     public enum ENU_APISTATUS
     {
-        OK = 0,
         ERROR = 1
     }
 
     public enum ApiResult
     {
-        success = 0,
         fail = 1
     }
 
     public enum EnumErrorCode
     {
-        EC_Success = 0,
         EC_LogicError = 1
     }
 
@@ -49,8 +45,7 @@ namespace BravaLia.Crm.AppServer
 
     public enum YseNoFlag
     {
-        No = 0,
-        Yes = 1
+        No = 0
     }
 
     /// <summary>
@@ -58,8 +53,7 @@ namespace BravaLia.Crm.AppServer
     /// </summary>
     public enum MemberCreateEnum
     {
-        nonVip = 0,
-        isVip = 1
+        nonVip = 0
     }
 
     /// <summary>
@@ -87,8 +81,6 @@ namespace BravaLia.Crm.AppServer
     /// </summary>
     public enum WxPayOrderPayStatusChar
     {
-        NotPay = 0,
-        Success = 1,
         Refund = 2
     }
 
@@ -121,7 +113,6 @@ namespace BravaLia.Crm.AppServer
     /// </summary>
     public enum EnumGiftType
     {
-        gift = 0,    //实物礼品
         yhq = 1,     //优惠券
         point = 2,   //积分
         bmq = 3      //编码券
@@ -140,14 +131,12 @@ namespace BravaLia.Crm.AppServer
     /// </summary>
     public enum CouponByCentRuleFixMethod
     {
-        自动 = 0,
-        手动 = 1
+        自动 = 0
     }
 
     public enum CouponByCentRuleIncludeRestCent
     {
-        不包含 = 0,
-        包含 = 1
+        不包含 = 0
     }
 
     /// <summary>
@@ -208,7 +197,6 @@ namespace BravaLia.Crm.AppServer
 
     public enum CouponDetailType
     {
-        Coupon = 0,
         Package = 1
     }
 
@@ -217,7 +205,6 @@ namespace BravaLia.Crm.AppServer
     /// </summary>
     public enum CrmSmsSendMessageType
     {
-        SMS = 0,
         WECHAT = 1
     }
 
@@ -231,8 +218,7 @@ namespace BravaLia.Crm.AppServer
 
     public enum CodeState
     {
-        NOTUSED = 0,
-        USED = 1
+        NOTUSED = 0
     }
 
     /// <summary>
@@ -250,7 +236,6 @@ namespace BravaLia.Crm.AppServer
         /// </summary>
         public enum MKZStatus
         {
-            zc = 0,
             zzz = -2
         }
 
@@ -259,7 +244,6 @@ namespace BravaLia.Crm.AppServer
         /// </summary>
         public enum ZZStatus
         {
-            zzz = 0,
             jshzz = 1,  //接收转赠
             jjzz = 2,   //拒绝转赠
             qxzz = 3    //取消转赠
@@ -267,7 +251,6 @@ namespace BravaLia.Crm.AppServer
 
         public enum TransferCardType
         {
-            Transfer = 1,
             Recive = 2,
             Refuse = 3,
             Cancel = 4
@@ -275,7 +258,6 @@ namespace BravaLia.Crm.AppServer
 
         public enum TransType
         {
-            Transfer = 1,
             Canceltransfer = 4
         }
     }

@@ -4,7 +4,6 @@ namespace BravaLia.Crm.AppServer {
         /// 券账户变动方向（作为 WeChatType 记入券账户变动）
         /// </summary>
         public enum ChangeCouponDir {
-            ChangeCoupon_In = 23,   //存券
             ChangeCoupon_Out = 20   //退券
         }
     }

@@ -347,19 +347,10 @@ namespace BravaLia.Crm.AppServer
             try
             {
                 conn.Open();
-                cmd.Parameters.Clear();
-                StringBuilder stbSql = new StringBuilder();
-                stbSql.Append(" select PASSWORD from WX_CENTPAYPSW where UNIONID=");
-                DbUtils.SpellSqlParameter(conn, stbSql, "", "UNIONID", "");
-                cmd.CommandText = stbSql.ToString();
-                CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + cmd.CommandText + "\r\n");
-                DbUtils.AddStrInputParameterAndValue(cmd, 100, "UNIONID", AppHtml5InterfaceData.unionid);
-                DbDataReader dr = cmd.ExecuteReader();
-                if (dr.Read() && DbUtils.GetString(dr, 0).Length > 0)
+                if (!string.IsNullOrEmpty(GetCentPayPsw(conn, cmd, AppHtml5InterfaceData.unionid)))
                 {
                     data.isSet = 1;
                 }
-                dr.Close();
             }
             catch (Exception ex)
             {
@@ -393,19 +384,7 @@ namespace BravaLia.Crm.AppServer
             {
                 conn.Open();
                 string unionid = AppHtml5InterfaceData.unionid;
-                string passwordDb = null;
-                cmd.Parameters.Clear();
-                stbSql.Append(" select PASSWORD from WX_CENTPAYPSW where UNIONID=");
-                DbUtils.SpellSqlParameter(conn, stbSql, "", "UNIONID", "");
-                cmd.CommandText = stbSql.ToString();
-                CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + cmd.CommandText + "\r\n");
-                DbUtils.AddStrInputParameterAndValue(cmd, 100, "UNIONID", unionid);
-                DbDataReader dr = cmd.ExecuteReader();
-                if (dr.Read())
-                {
-                    passwordDb = DbUtils.GetString(dr, 0);
-                }
-                dr.Close();
+                string passwordDb = GetCentPayPsw(conn, cmd, unionid);
                 if (string.IsNullOrEmpty(passwordDb))
                 {
                     strMsg = "您还未设置支付密码！";
@@ -478,19 +457,10 @@ namespace BravaLia.Crm.AppServer
             try
             {
                 conn.Open();
-                StringBuilder stbSql = new StringBuilder();
-                cmd.Parameters.Clear();
-                stbSql.Append(" select PASSWORD from WX_CENTPAYPSW where UNIONID=");
-                DbUtils.SpellSqlParameter(conn, stbSql, "", "UNIONID", "");
-                cmd.CommandText = stbSql.ToString();
-                CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + cmd.CommandText + "\r\n");
-                DbUtils.AddStrInputParameterAndValue(cmd, 100, "UNIONID", AppHtml5InterfaceData.unionid);
-                DbDataReader dr = cmd.ExecuteReader();
-                if (dr.Read() && DbUtils.GetString(dr, 0).Length > 0)
+                if (!string.IsNullOrEmpty(GetCentPayPsw(conn, cmd, AppHtml5InterfaceData.unionid)))
                 {
                     data.isSet = 1;
                 }
-                dr.Close();
                 int errCount = GetPswErrCount(conn, cmd, AppHtml5InterfaceData.unionid, DbUtils.GetDbServerTime(cmd));
                 data.leftCount = Math.Max(MaxPswErrCount - errCount, 0);
                 data.isValid = (data.isSet == 1 && data.leftCount > 0) ? 1 : 0;
@@ -510,6 +480,27 @@ namespace BravaLia.Crm.AppServer
                 AppInterfaceData.info = strMsg;
             }
             AppInterfaceData.data = data;
+        }
+
+        //已设置的积分支付密码（MD5），未设置时为空
+        private static string GetCentPayPsw(DbConnection conn, DbCommand cmd, string unionid)
+        {
+            string password = string.Empty;
+            StringBuilder stbSql = new StringBuilder();
+            cmd.Parameters.Clear();
+            stbSql.Append(" select PASSWORD from WX_CENTPAYPSW where UNIONID=");
+            DbUtils.SpellSqlParameter(conn, stbSql, "", "UNIONID", "");
+            cmd.CommandText = stbSql.ToString();
+            CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + cmd.CommandText + "\r\n");
+            DbUtils.AddStrInputParameterAndValue(cmd, 100, "UNIONID", unionid);
+            DbDataReader dr = cmd.ExecuteReader();
+            if (dr.Read())
+            {
+                password = DbUtils.GetString(dr, 0);
+            }
+            dr.Close();
+            cmd.Parameters.Clear();
+            return password;
         }
 
         //24小时内输错支付密码的次数

@@ -25,7 +25,6 @@ namespace BravaLia.Crm.Lib
         /// </summary>
         public enum WeChatReservationStatusEnum
         {
-            Cancel = 0,
             Apply = 1
         }
 
@@ -42,7 +41,6 @@ namespace BravaLia.Crm.Lib
         /// </summary>
         public enum WxMesssageTypeEnum
         {
-            Reservation = 1,
             Reservation_Finished = 2
         }
 
