@@ -1200,7 +1200,7 @@ namespace BravaLia.Crm.AppServer
             sb.Length = 0;
 
             sb.Append(@"select JLBH,LX,KSSJ from (");
-            sb.Append(@" select JLBH,1,KSSJ from WX_BUGCOUPONDYD");
+            sb.Append(@" select JLBH,1 LX,KSSJ from WX_BUGCOUPONDYD");
             sb.Append(@" where STATUS=2");
             // A publicid of 9000 or more turns off merchant filtering in both halves of the union.
             if (publicid < 9000)
@@ -1212,7 +1212,7 @@ namespace BravaLia.Crm.AppServer
             DbUtils.SpellSqlParameter(conn, sb, "", "RQ1", "");
             // The union removes duplicate rows, and the LX literal keeps rows from the two tables
             // distinct.
-            sb.Append(@"union");
+            sb.Append(@" union");
             sb.Append(" select JLBH,2,KSSJ from BMQYCZZDYD");
             sb.Append(@" where STATUS=2");
             if (publicid < 9000)
@@ -1221,7 +1221,7 @@ namespace BravaLia.Crm.AppServer
             DbUtils.SpellSqlParameter(conn, sb, "", "RQ2", "");
             sb.Append(" and JSSJ>= ");
             DbUtils.SpellSqlParameter(conn, sb, "", "RQ2", "");
-            sb.Append(") order by KSSJ desc");
+            sb.Append(") T order by KSSJ desc");
 
             cmd.CommandText = sb.ToString();
             CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + cmd.CommandText + "\r\n");

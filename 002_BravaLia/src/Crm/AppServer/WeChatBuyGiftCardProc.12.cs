@@ -414,7 +414,7 @@ namespace BravaLia.Crm.AppServer
                             crmCom.Transaction = crmTran;
                             crmCom.Parameters.Clear();
                             sb.Length = 0;
-                            sb.Append(" delete CARD_ZZJL_LS where  JLBH= ").Append(liJlbh[i]);
+                            sb.Append(" delete from CARD_ZZJL_LS where  JLBH= ").Append(liJlbh[i]);
                             crmCom.CommandText = sb.ToString();
                             CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + crmCom.CommandText + "\r\n");
                             crmCom.ExecuteNonQuery();

@@ -127,7 +127,7 @@ namespace BravaLia.Crm.AppServer
                         #region 赠卡规则
                         giftCardRule.item = new List<WeChatGitCardRuleItem>();
                         sb.Length = 0;
-                        sb.Append(" select MZJE,MZIMG,YHFS,SFJE,LBID,HYKTYPE,NOTE,MZID,IMGURL,ZSJF ,LIMIT,LIMITCONTENT,LIMIT_HY,LIMITCONTENT_HY,XZMZ,XZJE from CARD_GMGZDYDITEM");
+                        sb.Append(" select MZJE,MZIMG,YHFS,SFJE,LBID,HYKTYPE,NOTE,MZID,IMGURL,ZSJF ,A.LIMIT,LIMITCONTENT,LIMIT_HY,LIMITCONTENT_HY,XZMZ,XZJE from CARD_GMGZDYDITEM A");
                         sb.Append(" where  JLBH=").Append(giftCardRule.billId);
                         // With faceId greater than zero, only that one face value is returned. The
                         // card images and discount tiers below are still fetched for it.

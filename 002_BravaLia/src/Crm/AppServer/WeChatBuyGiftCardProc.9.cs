@@ -123,7 +123,7 @@ namespace BravaLia.Crm.AppServer
                     cmd.Transaction = trans;
                     cmd.Parameters.Clear();
                     strBuilder.Length = 0;
-                    strBuilder.Append(" delete  MZK_ENCODETRCK where UNIONID=");
+                    strBuilder.Append(" delete from MZK_ENCODETRCK where UNIONID=");
                     DbUtils.SpellSqlParameter(conn, strBuilder, "", "UNIONID", "");
                     cmd.CommandText = strBuilder.ToString();
                     CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + cmd.CommandText + "\r\n");

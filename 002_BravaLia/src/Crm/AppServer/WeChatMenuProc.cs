@@ -378,7 +378,7 @@ namespace BravaLia.Crm.AppServer
                     {
                         cmd.Parameters.Clear();
                         commandText.Length = 0;
-                        commandText.Append(" select TITLE,DESCRIBE,URL,PIC_URL from WX_ANSWERITEM where DM='" + _Menu.sDm + "' order by INX");
+                        commandText.Append(" select TITLE,A.DESCRIBE,URL,PIC_URL from WX_ANSWERITEM A where DM='" + _Menu.sDm + "' order by INX");
                         cmd.CommandText = commandText.ToString();
                         CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + cmd.CommandText + "\r\n");
                         dr = cmd.ExecuteReader();

@@ -277,7 +277,7 @@ namespace BravaLia.Crm.AppServer
                 {
                     strSQL.Length = 0;
 
-                    strSQL.Append("select DESCRIBE,ACTIME,IMG from MOBILE_NEWACTIVITY ");
+                    strSQL.Append("select A.DESCRIBE,ACTIME,IMG from MOBILE_NEWACTIVITY A ");
                     DbUtils.SpellSqlParameter(cnn, strSQL, " where ", "ACTID", "=");
                     cmm.CommandText = strSQL.ToString();
                     CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + cmm.CommandText + "\r\n");

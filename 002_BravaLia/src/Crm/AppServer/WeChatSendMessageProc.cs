@@ -251,7 +251,9 @@ namespace BravaLia.Crm.AppServer
                 }
                 if (IsSaveMsg)
                 {
-                    if (DbUtils.GetDbSystemName(dbConnection) != "SYBASE")
+                    if (DbUtils.GetDbSystemName(dbConnection) == "MYSQL")
+                        seqNo = SeqGenerator.GetSeq_CD("CRMDB_0", "WXSENDJL", 1);
+                    else if (DbUtils.GetDbSystemName(dbConnection) != "SYBASE")
                     {
                         tmpSQL.Length = 0;
                         tmpSQL.Append("select WXSEND_SEQ.NEXTVAL from dual");
@@ -854,7 +856,7 @@ namespace BravaLia.Crm.AppServer
                                 string type = string.Empty;
                                 int jindex = sendinfodata[j].value.IndexOf(":");
                                 string clowname = sendinfodata[j].value.Substring(jindex + 1, sendinfodata[j].value.Length - jindex - 1);
-                                string tablename = sendinfodata[j].value.Substring(0, jindex - 1);
+                                string tablename = sendinfodata[j].value.Substring(0, jindex);
                                 tmpSQL.Append("select A.DATA_TYPE  from user_tab_columns A where TABLE_NAME = 'WX_SENDYHQMSG' and A.COLUMN_NAME ='").Append(clowname.ToUpper()).Append("'");
 
                                 dbReader = dbCommand.ExecuteReader();
@@ -867,7 +869,7 @@ namespace BravaLia.Crm.AppServer
 
                                 tmpSQL.Length = 0;
                                 dbCommand.Parameters.Clear();
-                                tmpSQL.Append(tablename).Append("( select ").Append(clowname).Append(" from WX_SENDYHQMSG where JLBH=").Append(SendCoupon[i].jlbh);
+                                tmpSQL.Append(tablename).Append("( select ").Append(clowname).Append(" from WX_SENDYHQMSG where JLBH=").Append(SendCoupon[i].jlbh).Append(")");
                                 dbCommand.CommandText = tmpSQL.ToString();
                                 CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + dbCommand.CommandText + "\r\n");
                                 dbReader = dbCommand.ExecuteReader();
@@ -967,7 +969,7 @@ namespace BravaLia.Crm.AppServer
                     {
                         tmpSQL.Append("insert into WXSENDYHQMSGJL(JLBH,OPENID,ACTIVITYID,SENDJLBH,TSSJ)");
                         tmpSQL.Append(" select ");
-                        tmpSQL.Append(gid).Append(",OPENID,ACTIVITYID,JLBH,SYSDATE from WX_SENDYHQMSG where JLBH=").Append(Convert.ToInt32(condition.billId));
+                        tmpSQL.Append(gid).Append(",OPENID,ACTIVITYID,JLBH,").Append(DbUtils.GetDbServerTimeFuncSql(dbCommand)).Append(" from WX_SENDYHQMSG where JLBH=").Append(Convert.ToInt32(condition.billId));
                         dbCommand.CommandText = tmpSQL.ToString();
                         CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + dbCommand.CommandText + "\r\n");
                         dbCommand.ExecuteNonQuery();
@@ -1096,7 +1098,7 @@ namespace BravaLia.Crm.AppServer
                 tmpSQL.Append("select JLBH,TEMPLATE_TYPE,OPENID ,FIRSTDATA ,REMARKDATA,KEYDATA1,KEYDATA2 ,KEYDATA3 ,KEYDATA4,KEYDATA5,KEYDATA6,TEMPLATE_ID,URL,MINIAPPID, MINIPAGEPATH,MINIPROGRAM,FORMID from (");
                 tmpSQL.Append("select JLBH,TEMPLATE_TYPE,OPENID ,FIRSTDATA ,REMARKDATA,KEYDATA1,KEYDATA2 ,KEYDATA3 ,KEYDATA4,KEYDATA5,KEYDATA6,TEMPLATE_ID,URL,MINIAPPID, MINIPAGEPATH,MINIPROGRAM,FORMID ");
                 tmpSQL.Append(" from WX_SENDTEMPLATELMSG where STATUS=0 ");
-                tmpSQL.Append(" and DJSJ>SYSDATE-2 ");
+                tmpSQL.Append(DbUtils.GetDbSystemName(dbConnection) == "MYSQL" ? " and DJSJ>now()-interval 2 day " : " and DJSJ>SYSDATE-2 ");
                 if (condition.publicid > 0)
                 {
                     tmpSQL.Append(" and  PUBLICID=").Append(condition.publicid);

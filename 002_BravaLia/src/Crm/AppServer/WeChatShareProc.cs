@@ -153,7 +153,7 @@ namespace BravaLia.Crm.AppServer
                             // Resetting Length clears the builder so text from an earlier query
                             // cannot carry over.
                             pSBuider.Length = 0;
-                            pSBuider.Append(" select TITLE,DESCRIBE,IMG,URL");
+                            pSBuider.Append(" select TITLE,BMQFFDYD.DESCRIBE,IMG,URL");
                             pSBuider.Append(" from BMQFFDYD");
                             pSBuider.Append(" where JLBH=").Append(condition.billId);
                             pDbCmd.CommandText = pSBuider.ToString();
@@ -177,7 +177,7 @@ namespace BravaLia.Crm.AppServer
                             pSBuider.Length = 0;
                             // The gift-pack table stores its share image in IMG2, not IMG; the
                             // column position stays the same, so it still fills img.
-                            pSBuider.Append(" select TITLE,DESCRIBE,IMG2,URL");
+                            pSBuider.Append(" select TITLE,BMQFFDYD_LB.DESCRIBE,IMG2,URL");
                             pSBuider.Append(" from BMQFFDYD_LB");
                             pSBuider.Append(" where JLBH=").Append(condition.billId);
                             // Matches on both the bill number and the gift group id, so one bill
@@ -200,7 +200,7 @@ namespace BravaLia.Crm.AppServer
                     if (iShareId == 4) //优惠券规则
                     {
                         pSBuider.Length = 0;
-                        pSBuider.Append(" select TITLE,DESCRIBE,IMG,URL");
+                        pSBuider.Append(" select TITLE,MOBILE_YHQGZTEM.DESCRIBE,IMG,URL");
                         pSBuider.Append(" from MOBILE_YHQGZTEM");
                         pSBuider.Append(" where GZID=").Append(condition.ruleId);
                         // The rule lookup is keyed by rule, store and coupon together. A zero
@@ -223,7 +223,7 @@ namespace BravaLia.Crm.AppServer
                     if (iShareId == 5) //优惠券
                     {
                         pSBuider.Length = 0;
-                        pSBuider.Append(" select TITLE,DESCRIBE,IMG,URL");
+                        pSBuider.Append(" select TITLE,WX_BUGCOUPONDYDITEM.DESCRIBE,IMG,URL");
                         pSBuider.Append(" from WX_BUGCOUPONDYDITEM");
                         // Keyed by billId plus couponId, so a coupon gets its share text per bill.
                         pSBuider.Append(" where JLBH=").Append(condition.billId);
@@ -244,7 +244,7 @@ namespace BravaLia.Crm.AppServer
                     if (iShareId == 6) //卡券包
                     {
                         pSBuider.Length = 0;
-                        pSBuider.Append(" select TITLE,DESCRIBE,IMG,URL");
+                        pSBuider.Append(" select TITLE,BMQYCZZDYD_BMQ.DESCRIBE,IMG,URL");
                         pSBuider.Append(" from BMQYCZZDYD_BMQ");
                         pSBuider.Append(" where JLBH=").Append(condition.billId);
                         // For coupon packs, couponId is matched against BMQID.
@@ -265,7 +265,7 @@ namespace BravaLia.Crm.AppServer
                     if (iShareId == 7) //会员中心信息
                     {
                         pSBuider.Length = 0;
-                        pSBuider.Append(" select TITLE,DESCRIBE,IMG,URL");
+                        pSBuider.Append(" select TITLE,WX_SHARE.DESCRIBE,IMG,URL");
                         pSBuider.Append(" from WX_SHARE");
                         // Member-centre and home-page shares are keyed by the caller's publicid,
                         // not by any field of condition.
@@ -289,7 +289,7 @@ namespace BravaLia.Crm.AppServer
                     if (iShareId == 8) //首页信息
                     {
                         pSBuider.Length = 0;
-                        pSBuider.Append(" select TITLE,DESCRIBE,IMG,URL");
+                        pSBuider.Append(" select TITLE,WX_SHARE.DESCRIBE,IMG,URL");
                         pSBuider.Append(" from WX_SHARE");
                         pSBuider.Append(" where PUBLICID=").Append(AppHtml5InterfaceData.publicid);
                         pSBuider.Append(" and LX = 0 and BJ_SHARE=0");

@@ -627,7 +627,7 @@ namespace BravaLia.Crm.AppServer
                         sql.Append(" and A.MDFWDM=' ' "); //集团可用
                         sql.Append(" and A.JE>0 and A.JSRQ>=");
                         DbUtils.SpellSqlParameter(conn, sql, "", "RQ", "");
-                        sql.Append(") where DS = 1");
+                        sql.Append(") T where DS = 1");
 
                         sql.Append(" union all");
 
@@ -638,7 +638,7 @@ namespace BravaLia.Crm.AppServer
                         sql.Append(" and A.MDFWDM=Y.SHDM and ").Append(CyDbSystem.GetDataLengthFuncName(conn)).Append("(A.MDFWDM)=2");
                         sql.Append(" and A.JE>0 and A.JSRQ>=");
                         DbUtils.SpellSqlParameter(conn, sql, "", "RQ", "");
-                        sql.Append(") where DS = 1");
+                        sql.Append(") T where DS = 1");
 
                         sql.Append(" union all");
                         sql.Append(" select A.YHQID,F.YHQMC,Y.MDMC as MDFWDM,").Append(CyDbSystem.GetIsNullFuncName(conn)).Append("(A.JE,0) JE,A.JSRQ,T.IMG,T.SHOWNAME,T.SYSM,F.BJ_CXYHQ,1");
@@ -658,7 +658,7 @@ namespace BravaLia.Crm.AppServer
                         sql.Append(" and A.JE>0");
                         sql.Append(" and JSRQ>= ");
                         DbUtils.SpellSqlParameter(conn, sql, "", "RQ", "");
-                        sql.Append(") where DS = 1");
+                        sql.Append(") T where DS = 1");
 
                         cmd.CommandText = sql.ToString();
                         CrmPubUtils.WriteDataSQLLog("time=" + System.DateTime.Now.ToLongTimeString() + "\r\n SQL=" + cmd.CommandText + "\r\n");
@@ -1981,7 +1981,7 @@ namespace BravaLia.Crm.AppServer
                 sql.Length = 0;
                 sql.Append(" select JLBH,HYID,UNIONID,PUBLICID,OPENID,YHQID,YHQMC,JE,JSRQ,SENDTIME,HYK_NO,HY_NAME,HYKNAME");
                 sql.Append(" from WX_YHQDQTX");
-                sql.Append(" where BJ_TX=0 and trunc(SENDTIME)=");
+                sql.Append(" where BJ_TX=0 and ").Append(DbUtils.GetDbSystemName(conn) == "MYSQL" ? "date" : "trunc").Append("(SENDTIME)=");
                 DbUtils.SpellSqlParameter(conn, sql, "", "SENDTIME", "");
                 cmd.CommandText = sql.ToString();
                 CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + cmd.CommandText + "\r\n");

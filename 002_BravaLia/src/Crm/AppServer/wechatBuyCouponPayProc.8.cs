@@ -446,7 +446,7 @@ namespace BravaLia.Crm.AppServer
                                 mySql.Length = 0;
                                 // The gift-card rule is keyed only by JLBH. Unlike the coupon
                                 // rules, it has no card-type join.
-                                mySql.Append(" select JLBH,LIMIT,LIMITCONTENT,LIMIT_HY,LIMITCONTENT_HY from CARD_GMGZDYD where JLBH=").Append(billId);
+                                mySql.Append(" select JLBH,A.LIMIT,LIMITCONTENT,LIMIT_HY,LIMITCONTENT_HY from CARD_GMGZDYD A where JLBH=").Append(billId);
                                 myCmd.CommandText = mySql.ToString();
                                 CrmPubUtils.WriteDataSQLLog("time=" + System.DateTime.Now.ToLongTimeString() + "\r\n SQL=" + myCmd.CommandText + "\r\n");
                                 myReader = myCmd.ExecuteReader();
