@@ -53,7 +53,7 @@ namespace BravaLia.Crm.AppServer
     /// </summary>
     public enum MemberCreateEnum
     {
-        nonVip = 0
+        nonVip = 2
     }
 
     /// <summary>
@@ -213,7 +213,7 @@ namespace BravaLia.Crm.AppServer
     /// </summary>
     public enum CodeType
     {
-        RECHARGE = 8   //会员卡充值（WX_PAYJL.CLLX 8）
+        RECHARGE = 6   //储值卡充值（WX_PAYJL.CLLX 6）
     }
 
     public enum CodeState

@@ -631,7 +631,7 @@ namespace BravaLia.Crm.AppServer
             value.vipId = parameter.vipId;
             value.couponType = giftRule.giftId;
             value.promotionId = 0;
-            value.couponMoney = giftRule.couponMoney;
+            value.couponMoney = giftRule.couponMoney * Math.Max(1, giftRule.giftQuantity);
             value.couponEndTime = giftRule.couponValidDate.ToString("yyyy-MM-dd");
             value.storecode = parameter.storeCode;
             value.cashier = string.Empty;

@@ -313,7 +313,7 @@ namespace BravaLia.Crm.AppServer
 
                     sqlStr.Length = 0;
                     sqlStr.Append("  select C.PAYMONEY,E.QBID,SUM(D.JE),E.QBMC,B.XZCS_HY_T,B.XZCS_HY,E.IMG,B.XZCS_R,B.XZTS_HY_T,");
-                    sqlStr.Append(" B.XZTS_HY,B.XZTS_R,A.BZ,A.GZMC,B.XZCS,B.XZTS");
+                    sqlStr.Append(" B.XZTS_HY,B.XZTS_R,A.BZ,A.GZMC,B.XZCS,B.XZTS,MAX(D.JSRQ)");
                     sqlStr.Append(" FROM WX_QMQBGZDY A,WX_QMQBGZDYITEM B, WX_QMQBGZDYITEM_KLX C,QBDY E,QBDY_ITEM D ");
                     sqlStr.Append(" WHERE A.JLBH=B.JLBH AND A.JLBH=C.JLBH AND B.TYPE=C.TYPE AND B.QID=C.QID AND  E.QBID=B.QID AND B.TYPE=5 AND E.QBID=D.QBID ");
                     sqlStr.Append(" AND A.JLBH=" + bill_Id.ToString());
@@ -344,6 +344,7 @@ namespace BravaLia.Crm.AppServer
                         weChatPayBuyCouponPackageRule.brief = DbUtils.GetString(dbRd, 12, CrmAppServerPlatform.Config.DbCharSetIsNotChinese, 10000);
                         weChatPayBuyCouponPackageRule.limitNumber_ZS = DbUtils.GetInt(dbRd, 13);
                         weChatPayBuyCouponPackageRule.limitNumber_ZSTS = DbUtils.GetString(dbRd, 14, CrmAppServerPlatform.Config.DbCharSetIsNotChinese, 200);
+                        weChatPayBuyCouponPackageRule.validDate = DbUtils.GetDateTime(dbRd, 15);
 
                         weChatPayBuyCouponPackageRule.type = (int)(CouponDetailType.Package);
                     }

@@ -1212,6 +1212,8 @@ namespace BravaLia.Crm.AppServer
                         {
                             AppInterfaceData.apiStatus = 1; //--- 30 积分抵现-写向数据库中已经存在了相同的订单号流水记录 ,返回失败
                             AppInterfaceData.info = "此订单已经支付过了！";
+                            transaction.Rollback();
+                            return;
                         }
 
                         string cardCode = item.cardCode;

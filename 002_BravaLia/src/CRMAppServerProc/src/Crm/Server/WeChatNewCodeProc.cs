@@ -138,7 +138,7 @@ namespace CRMAppServerProc.src.Crm.Server
                 VipId = memberCardInfo.vipId;
                 vipType = memberCardInfo.vipType;
 
-                returnInfo.qrCode = CrmEnCryptUtils.DESEncrypt(VipId.ToString(), "DES_KEY_PLACEHOLDER");
+                returnInfo.qrCode = CrmEnCryptUtils.DESEncrypt(VipId.ToString(), "YOUR_KEY");
                 #endregion
 
                 DateTime dtSJ = DbUtils.GetDbServerTime(cmd);

@@ -167,7 +167,7 @@ namespace CRMAppServerProc.src.Crm.Server
                                 schParam.Add("Out_trade_no", newCode);
                                 schParam.Add("Productid", "1");
                                 schParam.Add("Spbill_create_ip", "");
-                                schParam.Add("Total_fee", payMoney.ToString());
+                                schParam.Add("Total_fee", Convert.ToInt32(payMoney * 100).ToString());
                                 schParam.Add("Trade_type", "JSAPI");
                                 schParam.Add("Openid", AppHtml5InterfaceData.openid);
                                 schParam.Add("notify_url", config.WechatPayUrl + "/WeChatPayInformation.ashx");

@@ -153,7 +153,7 @@ namespace CRMAppServerProc.src.Crm.Server
                 }
 
                 ICrmBLL mBLL = new ICrmBLL();
-                bool bOK = mBLL.GetMemberPayRuleInfo(condition.type, condition.vipType, out info, out mErrInfo);
+                bool bOK = mBLL.GetMemberPayRuleInfo(condition.vipType, condition.type, out info, out mErrInfo);
 
                 if (!bOK)
                 {
