@@ -1452,6 +1452,7 @@ namespace BravaLia.Crm.AppServer
                 {
                     iExists = 1;
                 }
+                dr.Close();
                 if (iExists == 1)
                 {
                     errorMsg = "该微信号已绑定过此会员卡!";

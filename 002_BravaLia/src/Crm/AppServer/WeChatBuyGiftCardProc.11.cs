@@ -154,6 +154,7 @@ namespace BravaLia.Crm.AppServer
                         AppInterfaceData.info = varError;
                         return;
                     }
+                    dbDataReader.Close();
                     CrmConfig weChatbfconfigConfig = CrmPubUtils.GetWechatBfconfig(dbComm);
                     int storeid = weChatbfconfigConfig.storeId;
                     string storecode = string.Empty;

@@ -956,6 +956,7 @@ namespace BravaLia.Crm.AppServer
                             result.dhjf = zfcs_card_1;
                             result.dhje = dhje;
                         }
+                        drd.Close();
                     }
 
                     command.Parameters.Clear();
@@ -3135,6 +3136,7 @@ namespace BravaLia.Crm.AppServer
                         }
                         if (jlbh <= 0)
                         {
+                            drd.Close();
                             command.Parameters.Clear();
                             sql.Length = 0;
                             sql.Append(" select  max(JLBH)   from HYK_JFDHBL where ");
@@ -3438,6 +3440,7 @@ namespace BravaLia.Crm.AppServer
                                 sh = dm;
                             }
                         }
+                        drd.Close();
 
                         int rulejlbh = 0;
                         sql.Length = 0;
@@ -3480,6 +3483,7 @@ namespace BravaLia.Crm.AppServer
                             }
                             if (rulejlbh <= 0)
                             {
+                                drd.Close();
                                 command.Parameters.Clear();
                                 sql.Length = 0;
                                 sql.Append(" select  max(JLBH)   from HYK_JFDHBL where ");
@@ -3524,6 +3528,7 @@ namespace BravaLia.Crm.AppServer
                                 }
                             }
                         }
+                        drd.Close();
                         if (rulejlbh > 0)
                         {
                             command.Parameters.Clear();
@@ -3634,6 +3639,7 @@ namespace BravaLia.Crm.AppServer
                             }
                             if (jlbh_temp1 <= 0)
                             {
+                                drd.Close();
                                 command.Parameters.Clear();
                                 sql.Length = 0;
                                 sql.Append(" select  max(JLBH)   from HYK_JFDHBL where ");
@@ -3676,6 +3682,7 @@ namespace BravaLia.Crm.AppServer
                                 }
                             }
                         }
+                        drd.Close();
 
                         if (jlbh_temp1 > 0)
                         {

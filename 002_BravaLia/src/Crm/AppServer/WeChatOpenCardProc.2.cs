@@ -2741,6 +2741,7 @@ namespace BravaLia.Crm.AppServer
                 }
                 else
                 {
+                    dr.Close();
                     cardtype = CrmPubUtils.GetOpenCardType(dbCmd, publicid);
                 }
                 dr.Close();

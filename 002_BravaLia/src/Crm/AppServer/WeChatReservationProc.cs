@@ -867,6 +867,7 @@ namespace BravaLia.Crm.AppServer
                 {
                     appReservationDetail.yypeople = String.Join("、", HYKNAMElist);
                 }
+                rd.Close();
 
                 DbCmd.Parameters.Clear();
                 #endregion

@@ -1758,6 +1758,7 @@ namespace BravaLia.Crm.AppServer
                         double dCheckSaleMoney = DbUtils.GetDouble(oReader, 5);
                         ihykStatus = DbUtils.GetInt(oReader, 7);
                         dtSaleStartTime = DbUtils.GetDateTime(oReader, 4);
+                        oReader.Close();
                         if (dCheckSaleMoney != saleMoney)
                         {
                             errInfo = "您录入的小票金额与实际金额不一致，请检查！";
@@ -1914,6 +1915,7 @@ namespace BravaLia.Crm.AppServer
                             hykBillId = DbUtils.GetInt(oReader, 6);
                             double dCheckSaleMoney = DbUtils.GetDouble(oReader, 5);
                             dtSaleStartTime = DbUtils.GetDateTime(oReader, 4);
+                            oReader.Close();
                             if (dCheckSaleMoney != saleMoney)
                             {
                                 errInfo = "您录入的小票金额与实际金额不一致，请检查！";
@@ -3017,6 +3019,7 @@ namespace BravaLia.Crm.AppServer
                         ihykStatus = DbUtils.GetInt(oReader, 7);
                         dtSaleStartTime = DbUtils.GetDateTime(oReader, 4);
                         vipId = DbUtils.GetInt(oReader, 8);
+                        oReader.Close();
                         if (dCheckSaleMoney < 0)
                         {
                             errInfo = "您录入的小票为退货交易，请检查！";
@@ -3172,6 +3175,7 @@ namespace BravaLia.Crm.AppServer
                             double dCheckSaleMoney = DbUtils.GetDouble(oReader, 5);
                             dtSaleStartTime = DbUtils.GetDateTime(oReader, 4);
                             vipId = DbUtils.GetInt(oReader, 7);
+                            oReader.Close();
                             if (iVipId > 0)
                             {
                                 if (iVipId != vipId)

@@ -2704,6 +2704,7 @@ namespace BravaLia.Crm.AppServer
                             dr = cmd.ExecuteReader();
                             if (!dr.Read())
                             {
+                                dr.Close();
                                 DbTransaction transaction = conn.BeginTransaction();
                                 try
                                 {
