@@ -956,6 +956,7 @@ namespace BravaLia.Crm.AppServer
                             result.dhjf = zfcs_card_1;
                             result.dhje = dhje;
                         }
+                        drd.Close();
                     }
 
                     command.Parameters.Clear();
@@ -3137,6 +3138,7 @@ namespace BravaLia.Crm.AppServer
                         }
                         if (jlbh <= 0)
                         {
+                            drd.Close();
                             command.Parameters.Clear();
                             sql.Length = 0;
                             sql.Append(" select  max(JLBH)   from HYK_JFDHBL where ");
@@ -3440,6 +3442,7 @@ namespace BravaLia.Crm.AppServer
                                 sh = dm;
                             }
                         }
+                        drd.Close();
 
                         int rulejlbh = 0;
                         sql.Length = 0;
@@ -3482,6 +3485,7 @@ namespace BravaLia.Crm.AppServer
                             }
                             if (rulejlbh <= 0)
                             {
+                                drd.Close();
                                 command.Parameters.Clear();
                                 sql.Length = 0;
                                 sql.Append(" select  max(JLBH)   from HYK_JFDHBL where ");
@@ -3526,6 +3530,7 @@ namespace BravaLia.Crm.AppServer
                                 }
                             }
                         }
+                        drd.Close();
                         if (rulejlbh > 0)
                         {
                             command.Parameters.Clear();
@@ -3636,6 +3641,7 @@ namespace BravaLia.Crm.AppServer
                             }
                             if (jlbh_temp1 <= 0)
                             {
+                                drd.Close();
                                 command.Parameters.Clear();
                                 sql.Length = 0;
                                 sql.Append(" select  max(JLBH)   from HYK_JFDHBL where ");
@@ -3678,6 +3684,7 @@ namespace BravaLia.Crm.AppServer
                                 }
                             }
                         }
+                        drd.Close();
 
                         if (jlbh_temp1 > 0)
                         {
