@@ -1,9 +1,10 @@
 -- Settings of the program on this machine (BFSYS_APPS, application 610): the CRM platform, WeChat Pay,
 -- the car park, SMS and image settings, pointed at the stand-ins that start.sh starts.
 -- start.sh loads this file at every start.
-DELETE FROM BFSYS_APPS WHERE SYSID = 610 AND APPNAME IN ('CRM服务', 'WXZF', '停车服务', 'NOTECONFIG', 'IMAGEPATH');
+DELETE FROM BFSYS_APPS WHERE SYSID = 610 AND APPNAME IN ('CRM服务', 'MZK服务', 'WXZF', '停车服务', 'NOTECONFIG', 'IMAGEPATH');
 INSERT INTO BFSYS_APPS (APPNAME, APPURL, APPKEY, APPSECRET, ADDITIONAL, SYSID) VALUES
   ('CRM服务', 'http://127.0.0.1:8261/crm', 'CRM', 'crmsecret', '{}', 610),
+  ('MZK服务', 'http://127.0.0.1:8261/crm', 'CRM', 'crmsecret', '{}', 610),
   ('WXZF', '', 'standin0paykey000000000000000000', '', '{"appId":"wx00standin000001","MCHID":"1900000109","WechatPayUrl":"http://127.0.0.1:8080","rzStoreId":"1","BankType":"0"}', 610),
   ('停车服务', '', '', '', '[{"ParkingUrl":"http://127.0.0.1:8221/yuntuo/bill","ParkType":"YUNTUO","ParkCode":"P1","rzStoreId":"1"}]', 610),
   ('NOTECONFIG', 'http://127.0.0.1:8285/', 'crm', 'crm', '{"sendmsg_type":"MWPTSEND","NoteType":"0"}', 610),

@@ -178,9 +178,27 @@ namespace ParkLib
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Tells the operator under "3c.pay.notify" that its order OrderID is paid, in the same
+        /// signed form as BillPay. Status and Message are the operator's resultCode and message;
+        /// success is resultCode == 0.
+        /// </summary>
         public bool PayNote(PayNoteReqBody paramInfo, out PayNoteRes responinfo, out string rMsg)
         {
-            throw new NotImplementedException();
+            responinfo = new PayNoteRes();
+            string serviceId = "3c.pay.notify";
+            string attributes = "{\"orderNo\":\"" + paramInfo.OrderID + "\"}";
+            string p2 = "{\"serviceId\":\"" + serviceId + "\",\"requestType\":\"DATA\",\"attributes\":" + attributes + "}";
+            string p5 = Md5.MD5Encrypt(p2 + paramInfo.signKey).ToUpper();
+            string requestUrl = paramInfo.apiurl + "?cid=" + this._parkBase.cid + "&tn=" + paramInfo.token + "&sn=" + p5 + "&v=" + 2.ToString() + "&p=" + p2;
+            ILog.Info("停车场支付通知接口PayNote:\r\n请求停车场数据url:\r\n" + paramInfo.apiurl + "\r\nrequest：\r\n" + requestUrl + "\r\n");
+            string data = ParkBaseRequest.GetRequestData(requestUrl, "json");
+            ILog.Info("停车场支付通知接口PayNote:\r\n返回停车场数据：\r\n" + data + "\r\n");
+            JHTYParkInfo info = Newtonsoft.Json.JsonConvert.DeserializeObject<JHTYParkInfo>(data);
+            responinfo.Status = info.resultCode;
+            responinfo.Message = info.message;
+            rMsg = info.message;
+            return info.resultCode == 0;
         }
 
         public bool QueryCharge(ReqQueryChargeBody reqCouponInfo, out ResQueryCharge responseInfo, out string rMsg)

@@ -1,10 +1,10 @@
 // Stand-in for the TELVOTIX CRM platform API (the server behind ICrmLib.TelvotixBLL, configured as
-// CrmAppServerPlatform.Configsever.Crmurl). A POST to any path with ?op=TELVOTIX.CRM.VIP.<X> (or
-// TELVOTIX.CRM.PARK.<X>)&verifycode=<MD5(secret + body + secret), upper case> and the body
+// CrmAppServerPlatform.Configsever.Crmurl, and behind TELVOTIXManager's gift cards as Configsever_mzk.Crmurl).
+// A POST to any path with ?op=TELVOTIX.CRM.VIP.<X> (or TELVOTIX.CRM.PARK.<X>)&verifycode=<MD5(secret + body + secret), upper case> and the body
 // {"format":"json","timestamp":"...","data":{...}} answers {"RetCode","RetMsg","SubRetCode","data"}.
-// It keeps the members, cards, points, coupons, coupon codes, payments, tickets, messages and park
-// deductions it is sent in memory and answers from them. The secret is Secret (default "crmsecret",
-// the CRM服务 key of App_Data/settings.sql); a wrong verifycode answers RetCode "1", an unknown member RetCode "3" "未找到该会员".
+// It keeps the members, cards, points, coupons, coupon codes, payments, tickets, messages, park
+// deductions and gift cards (sold, transferred, their bills) it is sent in memory and answers from them.
+// The secret is Secret (default "crmsecret", the CRM服务 and MZK服务 key of App_Data/settings.sql); a wrong verifycode answers RetCode "1", an unknown member RetCode "3" "未找到该会员".
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -39,8 +39,12 @@ namespace StandIns
             public List<string> plates = new List<string>();
         }
         private class Rec { public int id, vipId, status; public string date, kind, code, name, store, begin, end, note, order; public double money, cent, amount; }
+        // 礼品卡：Status 0 正常，-2 转赠中（bill 为转赠单号）
+        private class GiftCard { public int CardId, CardTypeId, Status, bill; public string CardCode, CardTypeName, validDate, order; public double Balance; public List<Rec> bills = new List<Rec>(); }
 
         private readonly List<Member> _members = new List<Member>();
+        private readonly List<GiftCard> _giftCards = new List<GiftCard>();
+        private readonly Dictionary<int, JObject> _giftSells = new Dictionary<int, JObject>();
         private readonly List<Rec> _cents = new List<Rec>(), _sales = new List<Rec>(), _coupons = new List<Rec>(), _codes = new List<Rec>(),
             _cash = new List<Rec>(), _tickets = new List<Rec>(), _messages = new List<Rec>(), _parks = new List<Rec>(), _trans = new List<Rec>();
         // Ids go on from the clock (1000 a second), so a restarted stand-in gives no id that the program's tables already hold.
@@ -78,6 +82,10 @@ namespace StandIns
         private static int I(JObject d, string k) => d[k] == null || d[k].Type == JTokenType.Null || (string)d[k] == "" ? 0 : (int)d[k];
         private static double D(JObject d, string k) => d[k] == null || d[k].Type == JTokenType.Null || (string)d[k] == "" ? 0 : (double)d[k];
         private static string Now => DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+        // 1 = 未过期（可用），0 = 已过期：the value the program reads
+        private static int Usable(string end) => string.CompareOrdinal(end, DateTime.Now.ToString("yyyy-MM-dd")) < 0 ? 0 : 1;
+        // A field sent empty leaves the member's value as it is.
+        private static string Keep(JObject d, string k, string old) => S(d, k) != "" ? S(d, k) : old;
 
         private IEnumerable<Member> Find(int condType, string value)
         {
@@ -125,6 +133,9 @@ namespace StandIns
             _cash.Add(r);
             return r;
         }
+
+        private GiftCard Gift(int id) => _giftCards.FirstOrDefault(c => c.CardId == id) ?? throw new CrmError("礼品卡不存在");
+        private static object GiftCardInfo(GiftCard c) => new { c.CardId, c.CardCode, c.CardTypeId, c.CardTypeName, c.Balance, c.validDate, c.Status };
 
         private Rec Code(string code) => _codes.FirstOrDefault(c => c.code == code) ?? throw new CrmError("券码不存在:" + code);
 
@@ -180,7 +191,8 @@ namespace StandIns
                     return "解绑成功";
                 case "VIP.UPDATEVIPINFO":
                     m = Vip(d);
-                    m.vipName = S(d, "vipName"); m.mobile = S(d, "mobile"); m.birthday = S(d, "birthday"); m.address = S(d, "address"); m.idCardCode = S(d, "idcard_code");
+                    m.vipName = Keep(d, "vipName", m.vipName); m.mobile = Keep(d, "mobile", m.mobile); m.birthday = Keep(d, "birthday", m.birthday);
+                    m.address = Keep(d, "address", m.address); m.idCardCode = Keep(d, "idcard_code", m.idCardCode);
                     if (I(d, "gender") != -1) m.gender = I(d, "gender");
                     if (S(d, "cph") != "" && !m.plates.Contains(S(d, "cph"))) m.plates.Add(S(d, "cph"));
                     return new { flag = true };
@@ -276,7 +288,7 @@ namespace StandIns
                     {
                         m.vipId, m.vipCode,
                         vipCardCoupons = _coupons.Where(c => c.vipId == m.vipId && (S(d, "couponEndTime") == "" || string.CompareOrdinal(c.end, S(d, "couponEndTime")) <= 0))
-                            .Select(c => new { c.vipId, couponType = c.id, couponTypeName = c.name, couponEndTime = c.end, balance = c.money, isexpired = string.CompareOrdinal(c.end, DateTime.Now.ToString("yyyy-MM-dd")) < 0 ? 1 : 2, coupondetail = c.note })
+                            .Select(c => new { c.vipId, couponType = c.id, couponTypeName = c.name, couponEndTime = c.end, balance = c.money, isexpired = Usable(c.end), coupondetail = c.note })
                     };
                 case "VIP.UPDATECOUPON":
                 case "VIP.UPDATECOUPONACCOUNT":
@@ -302,7 +314,7 @@ namespace StandIns
                     return new
                     {
                         vipCouponCodes = _codes.Where(c => (I(d, "vipId") == 0 || c.vipId == I(d, "vipId")) && (S(d, "couponCode") == "" || c.code == S(d, "couponCode")))
-                            .Select(c => new { couponCode = c.code, codeCouponTypeID = c.id, couponType = c.id, couponTypeName = c.name, amount = c.money, beginDate = c.begin, endDate = c.end, storeCode = c.store, c.status, isexpired = string.CompareOrdinal(c.end, DateTime.Now.ToString("yyyy-MM-dd")) < 0 ? 1 : 2, codecoupondetails = c.name, ffdh = 0 })
+                            .Select(c => new { couponCode = c.code, codeCouponTypeID = c.id, couponType = c.id, couponTypeName = c.name, amount = c.money, beginDate = c.begin, endDate = c.end, storeCode = c.store, c.status, isexpired = Usable(c.end), codecoupondetails = c.name, ffdh = 0 })
                     };
                 case "VIP.INVALIDATECOUPONCODE":
                     foreach (JObject it in (JArray)d["codeCouponList"] ?? new JArray()) UseCode(S(it, "couponCode"), I(d, "vipId"), "");
@@ -354,6 +366,41 @@ namespace StandIns
                 case "VIP.GETMEMBERPAYMENTINFO":
                     return new { MemberPayRuleInfoList = CardTypes.Where(c => I(d, "VipType") == 0 || (int)c[0] == I(d, "VipType")).Select(c => new { vipType = c[0] }) };
                 case "VIP.GETPOINTEXCHANGERULE": return new { };
+                // 礼品卡：发卡（预操作 + 确认）、查询、转赠、交易记录、退款码
+                case "VIP.PREPAREBUILDGIFTCASHCARD":
+                    if (_giftCards.Any(c => c.order == S(d, "orderBillId"))) throw new CrmError("该订单已发卡");
+                    _giftSells[++_seq] = d;
+                    return new { transId = _seq };
+                case "VIP.CONFIRMBUILDGIFTCASHCARD":
+                    if (!_giftSells.TryGetValue(I(d, "transId"), out var sell)) throw new CrmError("发卡交易不存在或已确认");
+                    if (Math.Abs(D(sell, "billMoney") - D(d, "transMoney")) > 0.001) throw new CrmError("交易金额不符");
+                    _giftSells.Remove(I(d, "transId"));
+                    var built = new List<GiftCard>();
+                    foreach (JObject it in (JArray)sell["cashCardSellItems"])
+                        for (int i = 0; i < I(it, "CardCount"); i++)
+                        {
+                            var g = new GiftCard { CardId = ++_seq, CardCode = "GC" + _seq, CardTypeId = I(it, "CardTypeID"), CardTypeName = "礼品卡" + I(it, "CardTypeID"), Balance = D(it, "Amount"), validDate = DateTime.Now.AddYears(3).ToString("yyyy-MM-dd"), order = S(sell, "orderBillId") };
+                            g.bills.Add(new Rec { id = I(d, "transId"), date = Now, money = g.Balance, note = S(sell, "Note") });
+                            _giftCards.Add(g); built.Add(g);
+                        }
+                    return new { SellBillId = I(d, "transId").ToString(), CashCards = built.Select(GiftCardInfo) };
+                case "VIP.GETCASHCARDLIST":
+                    return new { cardList = ((JArray)d["vipIdList"]).Select(x => _giftCards.FirstOrDefault(c => c.CardId == I((JObject)x, "vipID"))).Where(c => c != null).Select(GiftCardInfo) };
+                case "VIP.CASHCARDTRANSFER":
+                    // Type 1 转出（转赠中），2 接收、3 拒绝/退回、4 取消：都结束该转赠单
+                    var gt = Gift(I(d, "vipId"));
+                    if (Math.Abs(gt.Balance - D(d, "balance")) > 0.001) throw new CrmError("卡余额不符");
+                    if (I(d, "Type") == 1 ? gt.Status != 0 : gt.Status != -2 || gt.bill != I(d, "billId")) throw new CrmError("卡状态错误");
+                    gt.Status = I(d, "Type") == 1 ? -2 : 0; gt.bill = I(d, "billId");
+                    gt.bills.Add(new Rec { id = ++_seq, date = Now, money = I(d, "Type") == 1 ? -gt.Balance : I(d, "Type") == 2 ? gt.Balance : 0, note = S(d, "Note") });
+                    return _seq.ToString();
+                case "VIP.GETCASHCARDBILLLIST":
+                    return ((JArray)d["vipIdList"]).SelectMany(x => _giftCards.Where(c => c.CardId == I((JObject)x, "vipID")))
+                        .SelectMany(c => c.bills.Where(b => (S(d, "beginDate") == "" || string.CompareOrdinal(b.date, S(d, "beginDate")) >= 0) && (S(d, "endDate") == "" || string.CompareOrdinal(b.date.Substring(0, 10), S(d, "endDate")) <= 0))
+                            .Select(b => new { cardId = c.CardId, cardCode = c.CardCode, billId = b.id, totalMoney = b.money, b.note, billTime = b.date }));
+                case "VIP.GETCASHCARDREFUNDQRCODE":
+                    var rc = Gift(I(d, "vipID"));
+                    return new { QRCode = "TK" + rc.CardCode + DateTime.Now.ToString("HHmmss") };
                 // 停车
                 case "VIP.GETPARKTIMEINFO":
                     m = One(I(d, "condType"), S(d, "condValue"));

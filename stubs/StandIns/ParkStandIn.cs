@@ -100,10 +100,17 @@ namespace StandIns
             if (q["sn"] != Md5Hex(p + JhtySignKey).ToUpper()) return JsonConvert.SerializeObject(new { resultCode = 2, message = "签名错误" });
             var req = Parse(p);
             var a = (JObject)req["attributes"];
+            string serviceId = (string)req["serviceId"];
+            if (serviceId == "3c.pay.notify") // the program's payment notice: closes the order paid
+            {
+                var o = ByOrder((string)a["orderNo"]);
+                if (o == null) return JsonConvert.SerializeObject(new { serviceId, resultCode = 4, message = "订单不存在" });
+                o.Paid += Payable(o);
+                return JsonConvert.SerializeObject(new { serviceId, resultCode = 0, message = "支付成功" });
+            }
             var c = ByPlate((string)a["carNo"]);
             if (c == null) return JsonConvert.SerializeObject(new { resultCode = 4, message = "未查询到在场车辆" });
             double coupon = a["couponType"] != null ? double.Parse((string)a["couponValue"]) : 0;
-            string serviceId = (string)req["serviceId"];
             if (serviceId == "3c.order.discount")
             {
                 c.Discount += coupon;

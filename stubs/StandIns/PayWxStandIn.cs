@@ -1,8 +1,8 @@
 // Stand-in for WeChat Pay's API (https://api.mch.weixin.qq.com): /pay/unifiedorder, /pay/orderquery
 // and /secapi/pay/refund, XML bodies with the MD5 signature of the merchant key. It checks the signature it
 // is sent, keeps the orders in memory, answers a unified order with a prepay id and a QR code link,
-// and reports every order NOTPAY until the test's own MarkPaid call; only a paid order is refunded. Key: property Key (default from
-// the environment variable WXPAY_KEY).
+// and reports every order NOTPAY until the test's own MarkPaid call (in the process, or POST /markpaid?out_trade_no=..
+// over HTTP); only a paid order is refunded. Key: property Key (default from the environment variable WXPAY_KEY).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -39,6 +39,12 @@ namespace StandIns
         protected override string Handle(HttpListenerRequest request, string body, ref string contentType, ref int status)
         {
             contentType = "text/xml; charset=utf-8";
+            if (request.Url.AbsolutePath.EndsWith("/markpaid"))
+            {
+                if (!Orders.ContainsKey(request.QueryString["out_trade_no"] ?? "")) { status = 404; return "ORDERNOTEXIST"; }
+                MarkPaid(request.QueryString["out_trade_no"]);
+                return "SUCCESS";
+            }
             var req = new Dictionary<string, string>();
             var doc = new XmlDocument { XmlResolver = null };
             doc.LoadXml(body);

@@ -146,7 +146,7 @@ namespace ICrmLib.Tests
             var c = Assert.Single(coupons.vipCardCoupons);
             Assert.Equal(20, c.balance);
             Assert.Equal(7, c.couponType);
-            Assert.Equal(2, c.isexpired);
+            Assert.Equal(1, c.isexpired);
 
             List<CRM_VIP_SAVECODECOOUPON> made;
             Assert.True(Bll().Submit_TELVOTIX_CRM_VIP_SAVECODECOOUPON(new CRM_VIP_SAVECODECOOUPON_P

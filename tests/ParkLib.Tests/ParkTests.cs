@@ -102,6 +102,19 @@ namespace ParkLib.Tests
             Assert.Equal(10, bill.totalFee);
         }
 
+        [Fact]
+        public void Jhty_PayNote_ClosesOrderPaid()
+        {
+            Enter("粤B20003");
+            var park = Jhty(out string token);
+            Assert.True(park.BillPay(JhtyPay("粤B20003", token), out PayfinishInfo bill, out _));
+            var note = new PayNoteReqBody { apiurl = Base + "jhty/api", token = token, signKey = Park.JhtySignKey, OrderID = bill.orderNo };
+            Assert.True(park.PayNote(note, out PayNoteRes res, out _));
+            Assert.Equal(0, res.Status);
+            Assert.True(park.BillPay(JhtyPay("粤B20003", token), out bill, out _));
+            Assert.Equal(0, bill.totalFee);
+        }
+
         static IPark Ketuo() => Create(new ParkBase { parkType = ParkType.KETUO, appid = Park.KetuoAppId, appSecret = Park.KetuoSecret });
 
         [Fact]

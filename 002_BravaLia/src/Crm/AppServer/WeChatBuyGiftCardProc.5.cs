@@ -110,6 +110,7 @@ namespace BravaLia.Crm.AppServer
                         myGiveMoneyRule =DbUtils.GetDouble(Reader, 6);
                         myGiveMoneyCondition =DbUtils.GetDouble(Reader, 7);
                     }
+                    Reader.Close();
                     if (myGiveMoneyRule <= 0 || myGiveMoneyCondition <= 0)
                     {
                         Mess = "规则有误！";

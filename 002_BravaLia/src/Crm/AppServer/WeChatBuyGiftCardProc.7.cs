@@ -610,7 +610,7 @@ namespace BravaLia.Crm.AppServer
                             cmd.Parameters.Clear();
 
                             strBuild.Length = 0;
-                            strBuild.Append(" delete CARD_ZZJL_LS ");
+                            strBuild.Append(" delete from CARD_ZZJL_LS ");
 
                             strBuild.Append(" where  JLBH= ").Append(condition.seq);
 

@@ -46,7 +46,7 @@ namespace ICrmLib.Model.Coupon
         //  可用金额
         public double balance;
 
-        //  过期标志 1-已过期、2-未过期
+        //  过期标志 1-未过期（可用），其他-已过期
         public int isexpired;
 
         public string coupondetail;

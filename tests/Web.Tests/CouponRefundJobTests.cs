@@ -1,0 +1,37 @@
+using System;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using static WebTests;
+
+// Refunding a coupon bought with WeChat Pay, through HTTP after ./start.sh: the paid order
+// (WeChat.submitBuyCouponUnifiedorder, paid at PayWxStandIn and notified) is refunded by
+// WeChat.submitBuyCouponRefundOrder: the coupon is taken back at the CRM platform and the payment refunded.
+public class CouponRefundJobTests
+{
+    const string Oid = "oRf993051";
+
+    [Fact]
+    public void PaidCouponOrder_IsRefunded()
+    {
+        int vipId = (int)Crm("VIP.REGISTER3", new { mobile = "13993" + new Random().Next(100000, 999999), vipName = "退券会员", unionid = Oid + "u" })["data"]["vipId"];
+        Sql("delete from WX_HYKHYXX where UNIONID='oRf993051u'; insert into WX_HYKHYXX(UNIONID,HYID) values('oRf993051u'," + vipId + ");" +
+            "delete from WX_BUGCOUPONDYD where JLBH=993051; delete from WX_BUGCOUPONDYDITEM where JLBH=993051; delete from WX_BUGCOUPONDYDITEM_HYKTYPE where JLBH=993051;" +
+            "delete from WX_BUGCOUPONDYD_MD where JLBH=993051; delete from YHQDEF where YHQID=993051; delete from WX_BUGCOUPON_LIMIT_HY where JLBH=993051;" +
+            "insert into YHQDEF(YHQID,YHQMC) values(993051,'退款测试券');" +
+            "insert into WX_BUGCOUPONDYD(JLBH,STATUS,PUBLICID,KSSJ,JSSJ,MDID,RZMDID) values(993051,2,1,now()-interval 1 day,now()+interval 1 day,1,1);" +
+            "insert into WX_BUGCOUPONDYD_MD(JLBH,MDID) values(993051,1);" +
+            "insert into WX_BUGCOUPONDYDITEM(JLBH,YHQID,PAYMONEY,YHQJE,JSRQ,JSMC,LIMIT1,LIMIT_HY,LIMIT_DAY,ENDTIME) values(993051,993051,990,20,'2099-12-31','20元券',0,2,0,now()-interval 1 hour);" +
+            "insert into WX_BUGCOUPONDYDITEM_HYKTYPE(JLBH,YHQID,HYKTYPE,LIMIT_HYKTYPE) values(993051,993051,1,0)");
+        string body(object data) => Envelope(data, openid: Oid, unionid: Oid + "u");
+        string code = (string)PostWx("WeChat.submitBuyCouponUnifiedorder", body(new { billId = 993051, storeId = 1, couponId = 993051, quantity = 1, totalMoney = 990, couponMoney = 20 }))["data"]["code"];
+        GiftCardJobTests.Paid(code, Oid, "990");
+        Func<double> balance = () => (double)Crm("VIP.GETCOUPON2", new { condType = 1, condValue = vipId.ToString() })["data"]["vipCardCoupons"][0]["balance"];
+        Assert.Equal(20.0, balance());
+
+        JObject r = PostWx("WeChat.submitBuyCouponRefundOrder", body(new { code }));
+        Assert.Equal("", (string)r["info"]);
+        Assert.Equal(0, (int)r["apiStatus"]);
+        Assert.Equal("2", Scalar("select STATUS from WX_PAYJL where CODE='" + code + "'"));
+        Assert.Equal(0.0, balance());
+    }
+}

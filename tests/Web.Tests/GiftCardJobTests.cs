@@ -1,0 +1,72 @@
+using System;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using static WebTests;
+
+// A gift card bought with WeChat Pay and given to another member, through HTTP after ./start.sh: the order
+// (WeChat.submitGiftCard -> PayWxStandIn), WeChat Pay's notification (CLLX 3: the card is built at the CRM
+// platform's gift-card service MZK服务 -> CrmStandIn), the buyer's account (WeChat.getGiftCardAccount), the
+// transfer (WeChat.submitTransferGiftCard) and the receiver taking it (WeChat.submitChangeTransferGiftCard).
+public class GiftCardJobTests
+{
+    const string A = "oGc993001", B = "oGc993002";
+
+    static JObject Wx(string service, string oid, object data) => PostWx(service, Envelope(data, openid: oid, unionid: oid + "u"));
+
+    // The payer pays the order at WeChat Pay (the stand-in's /markpaid) and WeChat Pay notifies the program.
+    internal static string Paid(string code, string oid, string fee)
+    {
+        Http.PostAsync("http://127.0.0.1:8241/markpaid?out_trade_no=" + code, new StringContent("")).Wait();
+        string notice = CouponPurchaseJobTests.PayXml("appid", AppId, "attach", "1", "bank_type", "CFT", "cash_fee", fee, "fee_type", "CNY",
+            "is_subscribe", "Y", "mch_id", "1900000109", "nonce_str", "n" + code, "openid", oid, "out_trade_no", code, "result_code", "SUCCESS",
+            "return_code", "SUCCESS", "time_end", DateTime.Now.ToString("yyyyMMddHHmmss"), "total_fee", fee, "trade_type", "JSAPI",
+            "transaction_id", "42" + DateTime.Now.ToString("yyyyMMddHHmmssfff"));
+        return Http.PostAsync(Base + "WeChatPay.ashx?m_authId=0", new StringContent(notice, Encoding.UTF8, "text/xml")).Result.Content.ReadAsStringAsync().Result;
+    }
+
+    [Fact]
+    public void GiftCardBoughtWithWeChatPay_IsTransferredAndTaken()
+    {
+        var rnd = new Random();
+        string ma = "139930" + rnd.Next(10000, 99999), mb = "139931" + rnd.Next(10000, 99999);
+        int va = (int)Crm("VIP.REGISTER3", new { mobile = ma, vipName = "送卡人", unionid = A + "u" })["data"]["vipId"];
+        int vb = (int)Crm("VIP.REGISTER3", new { mobile = mb, vipName = "收卡人", unionid = B + "u" })["data"]["vipId"];
+        Sql($"delete from WX_HYKHYXX where UNIONID in ('{A}u','{B}u'); delete from WX_CARDXX where UNIONID in ('{A}u','{B}u'); delete from CARD_ZZJL where UNIONID_FROM='{A}u';" +
+            $"insert into WX_HYKHYXX(UNIONID,HYID) values('{A}u',{va}),('{B}u',{vb});" +
+            $"insert into HYK_HYXX(HYID,GKID,STATUS) values({va},{va},0),({vb},{vb},0); insert into HYK_GKDA(GKID,SJHM) values({va},'{ma}'),({vb},'{mb}');" +
+            "delete from CARD_GMGZDYD where JLBH=993001; delete from CARD_GMGZDYDITEM where JLBH=993001; delete from WX_BUYGIFTCARD_LIMIT_HY where JLBH=993001;" +
+            "delete from HYKDEF where HYKTYPE=993001; delete from WX_MDDY where MDID=0; delete from MDDY where MDID=0;" +
+            "insert into CARD_GMGZDYD(JLBH,HYKTYPE,STATUS,PUBLICID,KSRQ,JSRQ) values(993001,993001,2,1,now()-interval 1 day,now()+interval 1 day);" +
+            "insert into CARD_GMGZDYDITEM(JLBH,MZID,`LIMIT`,LIMIT_HY,XZMZ,XZJE,ZSJF,MZJE,YHFS,SFJE,LBID,HYKTYPE) values(993001,993001,'0',2,1,1,0,100,0,99,0,993001);" +
+            "insert into HYKDEF(HYKTYPE,HYKNAME) values(993001,'礼品卡'); insert into WX_MDDY(MDID,MDDM,MDMC) values(0,'M0','总店'); insert into MDDY(MDID,MDDM,MDMC) values(0,'M0','总店')");
+
+        JObject r = Wx("WeChat.submitGiftCard", A, new { billId = 993001, faceId = 993001, cardType = 993001, faceAmount = 100, cardTotalMoney = 100, quantity = 1, payAmount = 9900, cardImgId = 1 });
+        Assert.Equal(0, (int)r["apiStatus"]);
+        Assert.Equal("您花费99元购买100元礼品卡，点击确认进行支付。", (string)r["data"]["buyNote"]);
+        string code = (string)r["data"]["code"];
+        Assert.Contains("<return_code><![CDATA[SUCCESS]]></return_code>", Paid(code, A, "9900"));
+        Assert.Equal("1|3|2", Scalar($"select concat_ws('|',p.STATUS,p.CLLX,g.STATUS) from WX_PAYJL p, CARD_GMJL g where g.CODE=p.CODE and p.CODE='{code}'"));
+
+        JToken card = Wx("WeChat.getGiftCardAccount", A, new { vaildType = 0 })["data"].Single();
+        Assert.Equal(100.0, (double)card["money"]);
+        int cardId = (int)card["cardID"];
+        Func<int> status = () => (int)Crm("VIP.GETCASHCARDLIST", new { vipIdList = new[] { new { vipID = cardId } } })["data"]["cardList"].Single()["Status"];
+        Assert.Equal(0, status());
+
+        r = Wx("WeChat.submitTransferGiftCard", A, new { nickName = "小甲", sendMessage = "生日快乐", sendName = "小乙", sendPhone = mb,
+            cardList = new[] { new { cardId, cardMoney = 100, vaildDate = (string)card["vaildDate"] } } });
+        Assert.Equal(0, (int)r["apiStatus"]);
+        Assert.Equal(-2, status());
+        JToken got = Wx("WeChat.getGiftCardAccount", B, new { vaildType = 1 })["data"].Single();
+        Assert.Equal("生日快乐", (string)got["sendMessage"]);
+
+        r = Wx("WeChat.submitChangeTransferGiftCard", B, new { seq = (int)got["seq"], type = 1, returnMessage = "谢谢" });
+        Assert.Equal("转增成功！", (string)r["data"]);
+        Assert.Equal(0, status());
+        Assert.Equal(cardId, (int)Wx("WeChat.getGiftCardAccount", B, new { vaildType = 0 })["data"].Single()["cardID"]);
+        Assert.Empty(Wx("WeChat.getGiftCardAccount", A, new { vaildType = 0 })["data"]);
+    }
+}
