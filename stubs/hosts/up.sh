@@ -50,6 +50,8 @@ server {
     server_name $n;
     ssl_certificate $dir/hosts.crt;
     ssl_certificate_key $dir/hosts.key;
+    # The program sets ServicePointManager.SecurityProtocol to TLS 1.0 in places; OpenSSL 3 takes it only at level 0.
+    ssl_ciphers DEFAULT:@SECLEVEL=0;
     location / {
         proxy_pass http://127.0.0.1:$port;
         # HttpListener answers only to the Host of its prefix; the outside name goes on in X-Forwarded-Host.
