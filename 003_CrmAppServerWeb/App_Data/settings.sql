@@ -8,3 +8,7 @@ INSERT INTO BFSYS_APPS (APPNAME, APPURL, APPKEY, APPSECRET, ADDITIONAL, SYSID) V
   ('停车服务', '', '', '', '[{"ParkingUrl":"http://127.0.0.1:8221/yuntuo/bill","ParkType":"YUNTUO","ParkCode":"P1","rzStoreId":"1"}]', 610),
   ('NOTECONFIG', 'http://127.0.0.1:8285/', 'crm', 'crm', '{"sendmsg_type":"MWPTSEND","NoteType":"0"}', 610),
   ('IMAGEPATH', '', '', '', '{"IP_PUB":"http://127.0.0.1:8080/","IP_NET":"http://127.0.0.1:8080/","DIR":"upload/","FIRST_DIR":"upload/"}', 610);
+-- The electronic stamp server (EStampStandIn): APPURL, APPSECRET and ADDITIONAL's appId are EchossManager's address and credential.
+DELETE FROM BFSYS_APPS WHERE SYSID = 610 AND APPNAME = '电子印章';
+INSERT INTO BFSYS_APPS (APPNAME, APPURL, APPKEY, APPSECRET, ADDITIONAL, SYSID) VALUES
+  ('电子印章', 'http://127.0.0.1:8295', 'dzyz', 'dzyzsecret', '{"appId":"dzyzapp"}', 610);

@@ -155,7 +155,17 @@ namespace BravaLia.Crm.AppServer {
         }
 
         public static ParkConfig parkConfig = new ParkConfig();
-        public static CrmConfig CrmConfig = new CrmConfig();
+        //电子印章设置（EchossManager 读 DZYZurl/DZYZAPPID/DZYZSecret），取法同 BDConfig
+        public static CrmConfig CrmConfig {
+            get {
+                CrmConfig dzyz = CacheManager.GetCache<CrmConfig>("WeChat_dzyz", new string[] { "2", "2" });
+                if (dzyz == null) {
+                    GetWechatPramFromBfpalt("电子印章");
+                    dzyz = CacheManager.GetCache<CrmConfig>("WeChat_dzyz", new string[] { "2", "2" });
+                }
+                return dzyz ?? new CrmConfig();
+            }
+        }
         public static WXZFConfig wXZFConfig = new WXZFConfig();
         public static NoteConfig noteConfig = new NoteConfig();
         static DailyLogFileWriter DataLogFileWriter = null;

@@ -1024,7 +1024,7 @@ namespace CRMAppServerProc.src.Crm.Server
                 { "kehuid", iNote_channel }, 
                 { "order_sn", info.order_sn }, 
                 { "useraccount", info.useraccount }, 
-                { "order_status", info.order_sn }, 
+                { "order_status", info.order_status }, 
                 { "consignee", info.consignee }, 
                 { "province", info.province }, 
                 { "city", info.city },
