@@ -5,6 +5,9 @@ DELETE FROM BFSYS_APPS WHERE SYSID = 610 AND APPNAME IN ('CRM服务', 'WXZF', '�
 INSERT INTO BFSYS_APPS (APPNAME, APPURL, APPKEY, APPSECRET, ADDITIONAL, SYSID) VALUES
   ('CRM服务', 'http://127.0.0.1:8261/crm', 'CRM', 'crmsecret', '{}', 610),
   ('WXZF', '', 'standin0paykey000000000000000000', '', '{"appId":"wx00standin000001","MCHID":"1900000109","WechatPayUrl":"http://127.0.0.1:8080","rzStoreId":"1","BankType":"0"}', 610),
-  ('停车服务', '', '', '', '[{"ParkingUrl":"http://127.0.0.1:8221/yuntuo/bill","ParkType":"YUNTUO","ParkCode":"P1","rzStoreId":"1"}]', 610),
+  ('停车服务', '', '', '', '[{"ParkingUrl":"http://127.0.0.1:8221/ketuo/","ParkType":"KETUO","ParkingKey":"app1","ParkingPsw":"ketuosecret","ParkCode":"1","rzStoreId":"1"}]', 610),
   ('NOTECONFIG', 'http://127.0.0.1:8285/', 'crm', 'crm', '{"sendmsg_type":"MWPTSEND","NoteType":"0"}', 610),
   ('IMAGEPATH', '', '', '', '{"IP_PUB":"http://127.0.0.1:8080/","IP_NET":"http://127.0.0.1:8080/","DIR":"upload/","FIRST_DIR":"upload/"}', 610);
+DELETE FROM BFSYS_APPS WHERE SYSID = 610 AND APPNAME = '百度ocr';
+INSERT INTO BFSYS_APPS (APPNAME, APPURL, APPKEY, APPSECRET, ADDITIONAL, SYSID) VALUES
+  ('百度ocr', 'http://127.0.0.1:8080/ocr', 'ocrkey', 'ocrsecret', '{"appId":"ocr000001"}', 610);

@@ -17,7 +17,7 @@ public class CouponPurchaseJobTests
     static string Body(object data) => Envelope(data, openid: Oid, unionid: Oid + "u");
 
     // A WeChat Pay XML message, signed with the merchant key.
-    static string PayXml(params string[] kv)
+    internal static string PayXml(params string[] kv)
     {
         var f = Enumerable.Range(0, kv.Length / 2).ToDictionary(i => kv[2 * i], i => kv[2 * i + 1]);
         string sign = Md5(string.Join("&", f.Keys.OrderBy(k => k, StringComparer.Ordinal).Select(k => k + "=" + f[k])) + "&key=" + PayKey);

@@ -5,7 +5,7 @@ using static WebTests;
 
 // WXHandler.ashx jobs that cross parts, through HTTP after ./start.sh: a member card lookup at the CRM
 // platform (ICrmBLL -> ICrmLib.TelvotixBLL -> CrmStandIn) and a parking fee query (ParkLib's
-// ParkFactory -> YUNTUO -> ParkStandIn). Settings come from App_Data/settings.sql (BFSYS_APPS, app 610).
+// ParkFactory -> KETUO -> ParkStandIn). Settings come from App_Data/settings.sql (BFSYS_APPS, app 610).
 public class WXHandlerJobTests
 {
     // The page's request of one WeChat user (unionid = openid + "u").
@@ -43,7 +43,7 @@ public class WXHandlerJobTests
         Assert.Equal("粤B99101", (string)d["carNo"]);
         Assert.Equal(15.0, (double)d["chargeMoney"]);
         Assert.Equal(15.0, (double)d["totalFee"]);
-        Assert.Equal(180, (int)d["parkTimeLong"]);
+        Assert.Equal(130, (int)d["parkTimeLong"]); // minutes
         Assert.True((bool)d["needPay"]);
     }
 
