@@ -71,7 +71,7 @@ namespace BravaLia.Crm.AppServer
                     strSql.Append(" select SBID,FLID,SBMC,IMG,LOGO,CONTENT,DZ,PHONE,IP,INX,BJ_TJ,BJ_SHOW,YWM from WX_SB where BJ_SHOW=1");
                     // rownum caps the result at one row, so brandList holds zero or one brand and
                     // the loop below runs at most once.
-                    strSql.Append(" and rownum<=1");
+                    strSql.Append(DbUtils.GetDbSystemName(conn) == "MYSQL" ? " limit 1" : " and rownum<=1");
                     cmd.CommandText = strSql.ToString();
                     CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + cmd.CommandText + "\r\n");
                     rdr = cmd.ExecuteReader();

@@ -451,10 +451,10 @@ namespace BravaLia.Crm.AppServer
                 sb.Length = 0;
                 // sysdate-DJSJ is measured in days; multiplying by 24*60 turns it into minutes, so
                 // a row booked 11 minutes ago passes and one booked 10 minutes ago does not.
-                sb.Append(" select CODE,OPENID,JE,DJSJ from WECHAT_PARKPAY_CL where round(to_number(sysdate-DJSJ)*24*60)>10 ");
-                sb.Append(" and PUBLICID=:publicid");
+                sb.Append(" select CODE,OPENID,JE,DJSJ from WECHAT_PARKPAY_CL where round(").Append(DbUtils.GetDbSystemName(conn) == "MYSQL" ? "timestampdiff(second,DJSJ,now())/60" : "to_number(sysdate-DJSJ)*24*60").Append(")>10 ");
+                sb.Append(" and PUBLICID=").Append(DbUtils.SpellSqlParameter(conn, "publicid"));
                 // rownum is applied before any ordering, so which row comes back is not fixed.
-                sb.Append(" and rownum<=1");
+                sb.Append(DbUtils.GetDbSystemName(conn) == "MYSQL" ? " limit 1" : " and rownum<=1");
                 cmd.CommandText = sb.ToString();
                 DbParameter publicIdParam = cmd.CreateParameter();
                 publicIdParam.ParameterName = "publicid";
@@ -557,10 +557,8 @@ namespace BravaLia.Crm.AppServer
                 cmd.Parameters.Clear();
                 sb.Length = 0;
                 sb.Append(" select CODE,PLATENO,FREEMONEY,FREETIME,ENTRYTIME,PARKING_HOUR,ORDERNO,FREEDETAIL from WECHAT_PARKPAY_CLJL where status=4 ");
-                // rownum is placed before the PUBLICID condition, but Oracle applies rownum after
-                // all WHERE predicates, so the clause order does not matter.
-                sb.Append(" and rownum<=1");
-                sb.Append(" and PUBLICID=:publicid");
+                sb.Append(" and PUBLICID=").Append(DbUtils.SpellSqlParameter(conn, "publicid"));
+                sb.Append(DbUtils.GetDbSystemName(conn) == "MYSQL" ? " limit 1" : " and rownum<=1");
                 cmd.CommandText = sb.ToString();
                 DbParameter publicIdParam = cmd.CreateParameter();
                 publicIdParam.ParameterName = "publicid";

@@ -1234,7 +1234,7 @@ namespace BravaLia.Crm.AppServer
 
                 sql.Append(
                     " union all select a.BMQID,b.BMQMC,a.YHQMZ,b.SYSM,a.BEGINDATE,a.ENDDATE,a.YHQCODE,b.LOGO,a.STATUS,c.hdjs, ");
-                sql.Append("  sysdate ,a.FQSJ from YHQCODE a,BMQDEF b, BMQYCZZDYD_BMQ c");
+                sql.Append("  ").Append(EVVONEX.Pub.CyDbSystem.GetDbServerTimeFuncSql(cmd.Connection)).Append(" ,a.FQSJ from YHQCODE a,BMQDEF b, BMQYCZZDYD_BMQ c");
                 sql.Append("  where a.BMQID = b.BMQID  and a.STATUS<>-1 and c.JLBH = a.bmqffdh and B.LX = 0");
                 sql.Append(" and (a.HYID = ").Append(vipId).Append(" or a.UNIONID=")
                     .Append(DbUtils.SpellSqlParameter(cmd.Connection, "UNIONID5")).Append(")");
@@ -1647,6 +1647,10 @@ namespace BravaLia.Crm.AppServer
                     sql.Append("select YE,JYDJJE,convert(binary(8),TM) as TM from YHQCODE_JEZH where YHQCODE = ")
                         .Append(DbUtils.SpellSqlParameter(cmd.Connection, "YHQCODE"));
                     break;
+                case "MYSQL":
+                    sql.Append("select YE,JYDJJE,ifnull(TM,'') as TM from YHQCODE_JEZH where YHQCODE = ").Append(
+                        DbUtils.SpellSqlParameter(cmd.Connection, "YHQCODE"));
+                    break;
                 case "ORACLE":
                     sql.Append("select YE,JYDJJE,to_char(TM) as TM from YHQCODE_JEZH where YHQCODE = ").Append(
                         DbUtils.SpellSqlParameter(cmd.Connection, "YHQCODE"));
@@ -1667,6 +1671,7 @@ namespace BravaLia.Crm.AppServer
                     case "SYBASE":
                         reader.GetBytes(2, 0, buf, 0, 8);
                         break;
+                    case "MYSQL":
                     case "ORACLE":
                         string s = reader.GetString(2);
                         if (s != null && s.Length > 0)

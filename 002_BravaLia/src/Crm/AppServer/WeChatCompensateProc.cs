@@ -53,7 +53,7 @@ namespace BravaLia.Crm.AppServer
                 List<Crm_UpdateCoupon_P> CouponList = new List<Crm_UpdateCoupon_P>();
                 sql.Length = 0;
                 sql.Append(" SELECT BILLID,ORDERNO,VIPID,COUPONTYPE,PROMOTIONID,COUPONMONEY,COUPONENDTIME,  ");
-                sql.Append(" STORECODE,CASHIER,BRIEF  FROM WX_ORDERTOCRM  WHERE  1=1   AND ROWNUM <=150   ");
+                sql.Append(" STORECODE,CASHIER,BRIEF  FROM WX_ORDERTOCRM  WHERE  1=1   ").Append(DbUtils.GetDbSystemName(conn) == "MYSQL" ? "LIMIT 150" : "AND ROWNUM <=150   ");
                 cmd.CommandText = sql.ToString();
                 reader = cmd.ExecuteReader();
                 while (reader.Read())

@@ -767,7 +767,7 @@ namespace BravaLia.Crm.AppServer
                 sql.Append(" and BJ_TY=0");
                 sql.Append(" order by ID desc");
                 sql.Append(") A");
-                sql.Append(" where rownum<="+1);
+                sql.Append(DbUtils.GetDbSystemName(conn) == "MYSQL" ? " order by ID desc limit 1" : " where rownum<="+1);
                 cmd.CommandText = sql.ToString();
                 CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + cmd.CommandText + "\r\n");
                 dr = cmd.ExecuteReader();

@@ -208,7 +208,7 @@ namespace BravaLia.Crm.AppServer
                     sSql.Append(" select A.ZJDJ,B.DJMC,A.CJID,C.NAME,A.CJHM,A.CJZT,A.ZJSJ,A.LJSJ,A.MDID,Y.MDMC," + DbUtils.GetIsNullFuncName(DbUtils.GetDbSystemName(Conn)) + "(M.LPID,-1) LPID,X.LPMC");
                     sSql.Append(" from CJ_HMXX A,CJDJDEF B,CJXXDEF C,MDDY Y,CJXXDEFITEM M left join HYK_JFFHLPXX X on M.LPID=X.LPID");
                     sSql.Append(" where A.ZJDJ=B.DJID and A.CJID=C.CJID and A.MDID=Y.MDID and C.CJID=M.CJID");
-                    sSql.Append(" and A.ZJDJ=M.DJID and M.RQ=trunc(A.ZJSJ) and A.CJZT in(1,2)");
+                    sSql.Append(" and A.ZJDJ=M.DJID and M.RQ=" + (DbUtils.GetDbSystemName(Conn) == "MYSQL" ? "date" : "trunc") + "(A.ZJSJ) and A.CJZT in(1,2)");
                     sSql.Append(" and (M.LJJZRQ is null or M.LJJZRQ>=");
                     DbUtils.SpellSqlParameter(Conn, sSql, "", "RQ", "");
                     sSql.Append(") and A.XFJLID in (").Append(sXfjlId[i]).Append(")");
@@ -342,7 +342,10 @@ namespace BravaLia.Crm.AppServer
                 DbUtils.SpellSqlParameter(Conn, sSql, "", "RQ2", "");
                 sSql.Append(" and JSRQ>=");
                 DbUtils.SpellSqlParameter(Conn, sSql, "", "RQ1", "");
-                sSql.Append(" and instr(';'||MDXX||';','").Append(";" + iStoreId + ";").Append("',1)>0");
+                if (DbUtils.GetDbSystemName(Conn) == "MYSQL")
+                    sSql.Append(" and instr(concat(';',MDXX,';'),'").Append(";" + iStoreId + ";").Append("')>0");
+                else
+                    sSql.Append(" and instr(';'||MDXX||';','").Append(";" + iStoreId + ";").Append("',1)>0");
                 sSql.Append(" order by CJID");
                 Cmd.CommandText = sSql.ToString();
                 CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + Cmd.CommandText + "\r\n");
@@ -439,7 +442,7 @@ namespace BravaLia.Crm.AppServer
                     sSql.Append(" select A.ZJDJ,B.DJMC,A.CJID,C.NAME,A.CJHM,A.CJZT,A.ZJSJ,A.LJSJ,A.MDID,Y.MDMC," + DbUtils.GetIsNullFuncName(DbUtils.GetDbSystemName(Conn)) + "(M.LPID,-1) LPID,X.LPMC");
                     sSql.Append(" from CJ_HMXX A,CJDJDEF B,CJXXDEF C,MDDY Y,CJXXDEFITEM M LEFT JOIN HYK_JFFHLPXX X ON M.LPID=X.LPID");
                     sSql.Append(" where A.ZJDJ=B.DJID and A.CJID=C.CJID and A.MDID=Y.MDID and C.CJID=M.CJID");
-                    sSql.Append(" and A.ZJDJ=M.DJID and M.RQ=trunc(A.ZJSJ)  and A.CJZT in(1,2)");
+                    sSql.Append(" and A.ZJDJ=M.DJID and M.RQ=date(A.ZJSJ)  and A.CJZT in(1,2)");
                 }
                 else
                 {

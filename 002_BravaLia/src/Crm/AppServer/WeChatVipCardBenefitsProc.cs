@@ -446,7 +446,7 @@ namespace BravaLia.Crm.AppServer
                             sql.Append(" where PUBLICID=").Append(publicid);
                         sql.Append(" order by HYKTYPE");
                         sql.Append(" ) A");
-                        sql.Append(" where rownum<=1");
+                        sql.Append(DbUtils.GetDbSystemName(conn) == "MYSQL" ? " order by HYKTYPE limit 1" : " where rownum<=1");
 
                         com.CommandText = sql.ToString();
                         CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + com.CommandText + "\r\n");

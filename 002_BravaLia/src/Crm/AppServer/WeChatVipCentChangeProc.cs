@@ -152,7 +152,7 @@ namespace BravaLia.Crm.AppServer
                     // XFSJ descending. XH therefore numbers rows newest first. Moving the filter
                     // into the sorted query would number rows before sorting.
                     sqlText.Append(" select MDID,MDMC,JE,JF,XFSJ,XFJLID,JLBH,SKTNO from (");
-                    sqlText.Append(" select rownum XH,MDID,MDMC,JE,JF,XFSJ,XFJLID,JLBH,SKTNO from (");
+                    sqlText.Append(" select " + (DbUtils.GetDbSystemName(dbConn) == "MYSQL" ? "" : "rownum XH,") + "MDID,MDMC,JE,JF,XFSJ,XFJLID,JLBH,SKTNO from (");
                     sqlText.Append(" select MDID,MDMC,JE,JF,XFSJ,XFJLID,JLBH,SKTNO from(");                   
                     sqlText.Append(" select A.MDID,Y.MDMC,A.JE,A.JF,A.XFSJ,A.XFJLID,A.JLBH,A.SKTNO");
                     sqlText.Append(" from HYK_XFJL A,MDDY Y");
@@ -173,8 +173,13 @@ namespace BravaLia.Crm.AppServer
                     sqlText.Append(" ) C");
                    
                     sqlText.Append(" ) D");
-                    sqlText.Append(" where XH>" + begin);
-                    sqlText.Append(" and XH<=" + end);
+                    if (DbUtils.GetDbSystemName(dbConn) == "MYSQL")
+                        sqlText.Append(" order by XFSJ desc LIMIT " + begin + "," + (end - begin));
+                    else
+                    {
+                        sqlText.Append(" where XH>" + begin);
+                        sqlText.Append(" and XH<=" + end);
+                    }
 
                     cmd.CommandText = sqlText.ToString();
                     CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + cmd.CommandText + "\r\n");

@@ -450,17 +450,17 @@ namespace BravaLia.Crm.AppServer
                 data.monthSaleDetail = new List<WeChatServerMonthSale>();
                 // The third column is the two-digit month taken from the yyyy-mm-dd text (for
                 // example "03"). Because the range covers one month, the grouping yields at most
-                // one row per member. The SQL uses substr and to_char, so it runs only on
-                // databases that provide those functions.
-                sb.Append("select sum(a.JE),a.HYID,substr(to_char(xfsj,'yyyy-mm-dd'),6,2) ");
+                // one row per member.
+                string toChar = BravaLia.Pub.DbUtils.GetDbSystemName(conn) == "MYSQL" ? "date_format(xfsj,'%Y-%m-%d')" : "to_char(xfsj,'yyyy-mm-dd')";
+                sb.Append("select sum(a.JE),a.HYID,substr(" + toChar + ",6,2) ");
                 sb.Append(" from HYXFJL A ");
                 sb.Append(" where a.HYID = ").Append(data.vipId);
                 if (yearmonth.CompareTo(DateTime.MinValue) > 0)
                     BravaLia.Pub.DbUtils.SpellSqlParameter(conn, sb, " and ", "a.XFSJ", ">=", "RQ1");
                 if (nextvm.CompareTo(DateTime.MinValue) > 0)
                     BravaLia.Pub.DbUtils.SpellSqlParameter(conn, sb, " and ", "a.XFSJ", "<", "RQ2");
-                sb.Append(" group by a.HYID,substr(to_char(xfsj,'yyyy-mm-dd'),6,2)");
-                sb.Append(" order by substr(to_char(xfsj,'yyyy-mm-dd'),6,2)");
+                sb.Append(" group by a.HYID,substr(" + toChar + ",6,2)");
+                sb.Append(" order by substr(" + toChar + ",6,2)");
                 dbCmd.CommandText = sb.ToString();
                 CrmPubUtils.WriteDataSQLLog("time=" + System.DateTime.Now.ToLongTimeString() + "\r\n SQL=" + dbCmd.CommandText + "\r\n");
                 if (yearmonth.CompareTo(DateTime.MinValue) > 0)

@@ -296,7 +296,7 @@ namespace BravaLia.Crm.AppServer
                             // only that store's rows match.
                             m_SqlSelect.Append(" AND Z.MDID =").Append(storeid);
                         }
-                        m_SqlSelect.Append(" ORDER BY Z.INX DESC NULLS LAST,Z.ID DESC");
+                        m_SqlSelect.Append(BravaLia.Pub.DbUtils.GetDbSystemName(myConn) == "MYSQL" ? " ORDER BY Z.INX DESC ,Z.ID DESC" : " ORDER BY Z.INX DESC NULLS LAST,Z.ID DESC");
                         myCmd.CommandText = m_SqlSelect.ToString();
                         CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + myCmd.CommandText + "\r\n");
                         // Info items are compared against midnight of the server date. An item
@@ -471,7 +471,7 @@ namespace BravaLia.Crm.AppServer
                         BravaLia.Pub.DbUtils.SpellSqlParameter(myConn, m_SqlSelect, "", "CODE", "");
                         // Here XSINX is sorted ascending, the opposite of the single-account
                         // query. Ads with a null XSINX come last.
-                        m_SqlSelect.Append(" ORDER BY G.XSINX asc NULLS LAST,G.ID DESC");
+                        m_SqlSelect.Append(BravaLia.Pub.DbUtils.GetDbSystemName(myConn) == "MYSQL" ? " ORDER BY G.XSINX is null,G.XSINX asc,G.ID DESC" : " ORDER BY G.XSINX asc NULLS LAST,G.ID DESC");
                         myCmd.CommandText = m_SqlSelect.ToString();
                         CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + myCmd.CommandText + "\r\n");
                         BravaLia.Pub.DbUtils.AddDatetimeInputParameterAndValue(myCmd, "KSRQ", curDate);
@@ -509,7 +509,7 @@ namespace BravaLia.Crm.AppServer
                         m_SqlSelect.Append(" SELECT Z.ID,Z.TITLE,Z.CONTENT,Z.YXRQ_S,Z.YXRQ_E FROM WX_INFOITEM Z WHERE Z.STATUS = 1 ");
                         m_SqlSelect.Append(" AND Z.WEBFRAMECODE=");
                         BravaLia.Pub.DbUtils.SpellSqlParameter(myConn, m_SqlSelect, "", "CODE", "");
-                        m_SqlSelect.Append(" ORDER BY Z.INX DESC NULLS LAST,Z.ID DESC");
+                        m_SqlSelect.Append(BravaLia.Pub.DbUtils.GetDbSystemName(myConn) == "MYSQL" ? " ORDER BY Z.INX DESC ,Z.ID DESC" : " ORDER BY Z.INX DESC NULLS LAST,Z.ID DESC");
                         myCmd.CommandText = m_SqlSelect.ToString();
                         CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + myCmd.CommandText + "\r\n");
                         BravaLia.Pub.DbUtils.AddStrInputParameterAndValue(myCmd, 20, "CODE", code);
@@ -539,7 +539,7 @@ namespace BravaLia.Crm.AppServer
                         BravaLia.Pub.DbUtils.SpellSqlParameter(myConn, m_SqlSelect, "", "CODE", "");
                         // Children are ordered by INX ascending here, while GetWebFrameInfoMC2
                         // orders them descending.
-                        m_SqlSelect.Append(" ORDER BY INX ASC NULLS LAST,CODE DESC");
+                        m_SqlSelect.Append(BravaLia.Pub.DbUtils.GetDbSystemName(myConn) == "MYSQL" ? " ORDER BY INX is null,INX ASC,CODE DESC" : " ORDER BY INX ASC NULLS LAST,CODE DESC");
                         myCmd.CommandText = m_SqlSelect.ToString();
                         CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + myCmd.CommandText + "\r\n");
                         BravaLia.Pub.DbUtils.AddStrInputParameterAndValue(myCmd, 22, "CODE", code + "__");
@@ -656,7 +656,7 @@ namespace BravaLia.Crm.AppServer
                         BravaLia.Pub.DbUtils.SpellSqlParameter(myConn, m_SqlSelect, "", "JSRQ", "");
                         m_SqlSelect.Append(" AND G.WEBFRAMECODE=");
                         BravaLia.Pub.DbUtils.SpellSqlParameter(myConn, m_SqlSelect, "", "CODE", "");
-                        m_SqlSelect.Append(" ORDER BY G.XSINX asc NULLS LAST,G.ID DESC");
+                        m_SqlSelect.Append(BravaLia.Pub.DbUtils.GetDbSystemName(myConn) == "MYSQL" ? " ORDER BY G.XSINX is null,G.XSINX asc,G.ID DESC" : " ORDER BY G.XSINX asc NULLS LAST,G.ID DESC");
                         myCmd.CommandText = m_SqlSelect.ToString();
                         CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + myCmd.CommandText + "\r\n");
                         BravaLia.Pub.DbUtils.AddDatetimeInputParameterAndValue(myCmd, "KSRQ", curDate);
@@ -690,7 +690,7 @@ namespace BravaLia.Crm.AppServer
                         m_SqlSelect.Append(" SELECT Z.ID,Z.TITLE,Z.CONTENT,Z.YXRQ_S,Z.YXRQ_E FROM WX_INFOITEM Z WHERE Z.STATUS = 1 ");
                         m_SqlSelect.Append(" AND Z.WEBFRAMECODE=");
                         BravaLia.Pub.DbUtils.SpellSqlParameter(myConn, m_SqlSelect, "", "CODE", "");
-                        m_SqlSelect.Append(" ORDER BY Z.INX DESC NULLS LAST,Z.ID DESC");
+                        m_SqlSelect.Append(BravaLia.Pub.DbUtils.GetDbSystemName(myConn) == "MYSQL" ? " ORDER BY Z.INX DESC ,Z.ID DESC" : " ORDER BY Z.INX DESC NULLS LAST,Z.ID DESC");
                         myCmd.CommandText = m_SqlSelect.ToString();
                         CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + myCmd.CommandText + "\r\n");
                         BravaLia.Pub.DbUtils.AddStrInputParameterAndValue(myCmd, 20, "CODE", code);
@@ -722,7 +722,7 @@ namespace BravaLia.Crm.AppServer
                         m_SqlSelect.Append(" SELECT CODE  FROM WX_WEBFRAME WHERE YXBJ=1 ");
                         m_SqlSelect.Append(" and CODE LIKE ");
                         BravaLia.Pub.DbUtils.SpellSqlParameter(myConn, m_SqlSelect, "", "CODE", "");
-                        m_SqlSelect.Append(" ORDER BY INX desc NULLS LAST,CODE DESC");
+                        m_SqlSelect.Append(BravaLia.Pub.DbUtils.GetDbSystemName(myConn) == "MYSQL" ? " ORDER BY INX desc ,CODE DESC" : " ORDER BY INX desc NULLS LAST,CODE DESC");
                         myCmd.CommandText = m_SqlSelect.ToString();
                         CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + myCmd.CommandText + "\r\n");
                         BravaLia.Pub.DbUtils.AddStrInputParameterAndValue(myCmd, 22, "CODE", code + "__");
