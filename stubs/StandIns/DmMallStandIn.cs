@@ -8,8 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using System.Security.Cryptography;
-using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -31,9 +29,7 @@ namespace StandIns
                 var f = new SortedDictionary<string, string>(StringComparer.Ordinal) { { "kehuid", KehuId } };
                 foreach (var k in new[] { "order_sn", "useraccount", "order_status", "consignee", "province", "city", "district", "alladdress", "mobile", "postscript", "goods_info" })
                     f[k] = (string)o[k] ?? "";
-                string sign;
-                using (var md5 = MD5.Create())
-                    sign = string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes(Token + string.Join("&", f.Select(p => p.Key + "=" + p.Value)))).Select(b => b.ToString("X2")));
+                string sign = SmsMasStandIn.Md5(Token + string.Join("&", f.Select(p => p.Key + "=" + p.Value))).ToUpper();
                 string sn = f["order_sn"];
                 if ((string)o["sign"] != sign) return Answer("1", "签名错误", sn);
                 if (sn == "" || _orders.ContainsKey(sn)) return Answer("2", "订单号为空或已存在", sn);

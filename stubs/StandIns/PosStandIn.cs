@@ -9,8 +9,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using System.Security.Cryptography;
-using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -36,9 +34,7 @@ namespace StandIns
                 var p = JsonConvert.DeserializeObject<JObject>(body, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
                 string text = string.Concat(new[] { "sys_key", "version", "format", "timestamp", "requestId", "Params_json" }
                     .OrderBy(k => k, StringComparer.InvariantCulture).Select(k => k + (string)p[k]));
-                string sign;
-                using (var md5 = MD5.Create())
-                    sign = string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes(Secret + text + Secret)).Select(b => b.ToString("x2")));
+                string sign = SmsMasStandIn.Md5(Secret + text + Secret);
                 if ((string)p["sys_key"] != SysKey || (string)p["sign"] != sign) return Answer("1", "签名错误", null);
                 string idNo = (string)JObject.Parse((string)p["Params_json"])["idNo"];
                 if (string.IsNullOrEmpty(idNo)) return Answer("2", "证件号不可为空", null);

@@ -12,8 +12,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using System.Security.Cryptography;
-using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -35,9 +33,7 @@ namespace StandIns
                     (path == "/order" ? _orders : _flights).Add(Parse(body));
                     return Answer("0", "", null);
                 }
-                string sign;
-                using (var md5 = MD5.Create())
-                    sign = string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes(Secret + body + Secret)).Select(b => b.ToString("X2")));
+                string sign = SmsMasStandIn.Md5(Secret + body + Secret).ToUpper();
                 if (sign != request.QueryString["verifycode"]) return Answer("1", "签名错误", null);
                 var d = Parse(body)["data"] as JObject;
                 if (d == null) return Answer("2", "请求参数非法", null);
