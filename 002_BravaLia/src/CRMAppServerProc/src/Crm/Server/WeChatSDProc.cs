@@ -2074,10 +2074,13 @@ namespace CRMAppServerProc.src.Crm.Server
                 byte[] data = System.Text.Encoding.Default.GetBytes(sb.ToString());
                 Stream newStream = request.GetRequestStream();
                 newStream.Write(data, 0, data.Length);
+                newStream.Close();
                 WebResponse response = request.GetResponse();
                 Stream getStream = response.GetResponseStream();
                 StreamReader objStreamReader = new StreamReader(getStream, System.Text.Encoding.Default);
                 string sResult = objStreamReader.ReadToEnd();
+                objStreamReader.Close();
+                response.Close();
                 int length = sResult.Length;
                 //截取响应报文
                 if (length > 16)
