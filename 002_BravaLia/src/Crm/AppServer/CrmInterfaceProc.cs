@@ -1833,7 +1833,7 @@ namespace BravaLia.Crm.AppServer
                             vipId,
                             qbqList[i].qid,
                             0,
-                            seqCLJLId, cljlid, shopId, serverTime, dueTime.Date, mddm, qbqList[i].je, cmd, noPayment.code);
+                            seqCLJLId, cljlid, shopId, serverTime, qbqList[i].jsrq, mddm, qbqList[i].je, cmd, noPayment.code);
                             Log_BllProc.Info("微信退款-钱买电子券微信退券", "CrmSubmitBuyCouponOrderRefund-PromProc.ProcBackCouponCrm", new object[] { AppHtml5InterfaceData, b, msg });
                         }
 

@@ -125,9 +125,9 @@ namespace BravaLia.Crm.AppServer
                             weChatPayBuyCouponPackageRule.couponMoney = DbUtils.GetDouble(dbRd, 2);
                             weChatPayBuyCouponPackageRule.validDate = DbUtils.GetDateTime(dbRd, 13);
                             weChatPayBuyCouponPackageRule.couponName = DbUtils.GetString(dbRd, 3, CrmAppServerPlatform.Config.DbCharSetIsNotChinese, 100);
-                            weChatPayBuyCouponPackageRule.limitNumber = DbUtils.GetInt(dbRd, 7);
+                            weChatPayBuyCouponPackageRule.limitNumber = DbUtils.GetInt(dbRd, 4);
                             weChatPayBuyCouponPackageRule.limitNumberVip = DbUtils.GetInt(dbRd, 5);
-                            weChatPayBuyCouponPackageRule.limitNumber_Day = DbUtils.GetInt(dbRd, 4);
+                            weChatPayBuyCouponPackageRule.limitNumber_Day = DbUtils.GetInt(dbRd, 7);
                             weChatPayBuyCouponPackageRule.limitContentVip = DbUtils.GetString(dbRd, 9, CrmAppServerPlatform.Config.DbCharSetIsNotChinese, 10000);
                             weChatPayBuyCouponPackageRule.limitContent_Day = DbUtils.GetString(dbRd, 10, CrmAppServerPlatform.Config.DbCharSetIsNotChinese, 10000);
                             weChatPayBuyCouponPackageRule.limitContent = DbUtils.GetString(dbRd, 8, CrmAppServerPlatform.Config.DbCharSetIsNotChinese, 200);
@@ -335,10 +335,10 @@ namespace BravaLia.Crm.AppServer
                         weChatPayBuyCouponPackageRule.couponImg = DbUtils.GetString(dbRd, 6, CrmAppServerPlatform.Config.DbCharSetIsNotChinese, 200);
                         if (weChatPayBuyCouponPackageRule.couponImg == "")
                             weChatPayBuyCouponPackageRule.couponImg = "../image/logo/logo_06.png?t=v1";
-                        weChatPayBuyCouponPackageRule.limitNumber_Day = DbUtils.GetInt(dbRd, 4);
+                        weChatPayBuyCouponPackageRule.limitNumber_Day = DbUtils.GetInt(dbRd, 7);
                         weChatPayBuyCouponPackageRule.limitContentVip = DbUtils.GetString(dbRd, 9, CrmAppServerPlatform.Config.DbCharSetIsNotChinese, 10000);
                         weChatPayBuyCouponPackageRule.limitContent_Day = DbUtils.GetString(dbRd, 10, CrmAppServerPlatform.Config.DbCharSetIsNotChinese, 10000);
-                        weChatPayBuyCouponPackageRule.limitNumber = DbUtils.GetInt(dbRd, 7);
+                        weChatPayBuyCouponPackageRule.limitNumber = DbUtils.GetInt(dbRd, 4);
                         weChatPayBuyCouponPackageRule.limitContent = DbUtils.GetString(dbRd, 8, CrmAppServerPlatform.Config.DbCharSetIsNotChinese, 200);
                         weChatPayBuyCouponPackageRule.couponBrief = DbUtils.GetString(dbRd, 11, CrmAppServerPlatform.Config.DbCharSetIsNotChinese, 200);
                         weChatPayBuyCouponPackageRule.brief = DbUtils.GetString(dbRd, 12, CrmAppServerPlatform.Config.DbCharSetIsNotChinese, 10000);

@@ -2862,7 +2862,7 @@ namespace BravaLia.Crm.AppServer
                     #endregion
 
                     recommandId_ = SeqGenerator.GetSeq("CRMDB", "HYK_HYXX", 1);
-                    int cardjyls = 1;
+                    int cardjyls = SeqGenerator.GetSeq("CRMDB", "HYK_NO", 1);
                     int bindjlbh = SeqGenerator.GetSeq("CRMDB", "WX_BINDCARDJL", 1);
                     System.Data.Common.DbTransaction dbtr = conn.BeginTransaction();
                     try
