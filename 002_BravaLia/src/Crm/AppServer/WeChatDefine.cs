@@ -124,6 +124,8 @@ namespace BravaLia.Crm.AppServer
 
         public string sType { get; set; }
 
+        public int iPublicId { get; set; }//公众号
+
         public WeChatGetMenuFunc()
         {
             sTime = string.Empty;

@@ -556,11 +556,11 @@ namespace BravaLia.Crm.AppServer
             AppInterfaceData = null;
             if (condition.sType == "getMenuDefine")
             {
-                WeChatGetMenuDefine(out AppInterfaceData, int.Parse(condition.sType));
+                WeChatGetMenuDefine(out AppInterfaceData, condition.iPublicId);
             }
             else if (condition.sType == "getAnswerList")
             {
-                WeChatAskAnswerProc.WeChatGetAnswerList(out AppInterfaceData, int.Parse(condition.sType));
+                WeChatAskAnswerProc.WeChatGetAnswerList(out AppInterfaceData, condition.iPublicId);
             }
             else
             {

@@ -526,7 +526,7 @@ namespace BravaLia.Crm.AppServer
                     if (oSaleGameRule.ruleType == 0 || oSaleGameRule.ruleType == 2) { strSQL.Append(" "); }
                     else if (oSaleGameRule.ruleType == 1 || oSaleGameRule.ruleType == 3)
                     {
-                        strSQL.Append(" and trunc(A.XFSJ)=");
+                        strSQL.Append(" and " + (DbUtils.GetDbSystemName(conn) == "MYSQL" ? "date" : "trunc") + "(A.XFSJ)=");
 
                         DbUtils.SpellSqlParameter(conn, strSQL, "", "RQ", "");
                     }
@@ -564,7 +564,7 @@ namespace BravaLia.Crm.AppServer
                     if (oSaleGameRule.ruleType == 0 || oSaleGameRule.ruleType == 2) { strSQL.Append(" "); }
                     else if (oSaleGameRule.ruleType == 1 || oSaleGameRule.ruleType == 3)
                     {
-                        strSQL.Append(" and trunc(A.XFSJ)=");
+                        strSQL.Append(" and " + (DbUtils.GetDbSystemName(conn) == "MYSQL" ? "date" : "trunc") + "(A.XFSJ)=");
                         DbUtils.SpellSqlParameter(conn, strSQL, "", "RQ", "");
                     }
                     strSQL.Append(" and exists(select 1 from HYXFJL_SP B,SHSPXX C,SHSPFL D where B.SHSPID=C.SHSPID and C.SHSPFLID=D.SHSPFLID and B.XFJLID=A.XFJLID");

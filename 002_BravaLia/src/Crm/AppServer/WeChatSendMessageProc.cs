@@ -1104,14 +1104,13 @@ namespace BravaLia.Crm.AppServer
                     tmpSQL.Append(" and  PUBLICID=").Append(condition.publicid);
                 }
                 tmpSQL.Append(" order by DJSJ asc ");
-                tmpSQL.Append(" ) A  ");
                 if(DbUtils.GetDbSystemName(dbConnection)=="MYSQL")
                 {
-                    tmpSQL.Append(" LIMIT 500 ");
+                    tmpSQL.Append(" LIMIT 500 ) A  ");
                 }
                 else
                 {
-                    tmpSQL.Append(" where rownum <=500 ");
+                    tmpSQL.Append(" ) A   where rownum <=500 ");
                 }
                 dbCommand.CommandText = tmpSQL.ToString();
                 CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + dbCommand.CommandText + "\r\n");

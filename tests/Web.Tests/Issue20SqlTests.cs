@@ -1,0 +1,75 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using static WebTests;
+
+// Issue 20 through HTTP after ./start.sh: a same-day sales-game rule, the pending template
+// messages and the menu of one account.
+public class Issue20SqlTests
+{
+    // The slip link of a sales game: "XFJLID&" in DES-ECB (key YOUR_KEY, zero padding), upper-case hex.
+    static string Rpt(int slipId)
+    {
+        using (var des = new DESCryptoServiceProvider { Mode = CipherMode.ECB, Padding = PaddingMode.Zeros })
+        using (var ms = new MemoryStream())
+        {
+            byte[] key = Encoding.UTF8.GetBytes("YOUR_KEY"), text = Encoding.UTF8.GetBytes(slipId + "&");
+            using (var cs = new CryptoStream(ms, des.CreateEncryptor(key, key), CryptoStreamMode.Write))
+                cs.Write(text, 0, text.Length);
+            return BitConverter.ToString(ms.ToArray()).Replace("-", "");
+        }
+    }
+
+    [Fact]
+    public void SellGameRule_SameDay_ListsTodaysSlips()
+    {
+        int vipId = (int)Crm("VIP.REGISTER3", new { mobile = "13920" + new Random().Next(100000, 999999), vipName = "游戏会员", unionid = "oI20d401u" })["data"]["vipId"];
+        Sql("delete from WX_HYKHYXX where UNIONID='oI20d401u'; insert into WX_HYKHYXX(UNIONID,HYID) values('oI20d401u'," + vipId + ");" +
+            "delete from HYK_XFJL where XFJLID in (920401,920402); delete from HYK_XFJL_SP where XFJLID in (920401,920402);" +
+            "delete from SHSPXX where SHSPID=920401; delete from SHSPFL where SHSPFLID=920401; delete from MDDY where MDID=920401;" +
+            "delete from WX_XFLPFFDYD where JLBH=920401; delete from WX_XFLPFFDYDITEM_MD where JLBH=920401;" +
+            "delete from WX_XFLPFFGZ where GZID=920401; delete from WX_XFLPFFGZ_XF where GZID=920401;" +
+            "insert into MDDY(MDID,MDMC) values(920401,'游戏店');" +
+            "insert into HYK_XFJL(HYID,XFJLID,MDID,SKTNO,JLBH,XFSJ,JE,STATUS) values" +
+            "(" + vipId + ",920401,920401,'01',1,now(),88,1),(" + vipId + ",920402,920401,'01',2,now()-interval 1 day,66,1);" +
+            "insert into HYK_XFJL_SP(SHSPID,XFJLID) values(920401,920401),(920401,920402);" +
+            "insert into SHSPXX(SHSPID,SHSPFLID) values(920401,920401); insert into SHSPFL(SHSPFLID,SPFLDM,SHDM) values(920401,'01','S1');" +
+            "insert into WX_XFLPFFGZ(GZID,GZMC,XFLX) values(920401,'当日消费抽奖',1); insert into WX_XFLPFFGZ_XF(GZID,XH,JE,CJCS) values(920401,1,50,1);" +
+            "insert into WX_XFLPFFDYD(GZID,JLBH,KSRQ,JSRQ,STATUS,MDID,PUBLICID) values(920401,920401,curdate()-interval 5 day,curdate()+interval 5 day,2,920401,1);" +
+            "insert into WX_XFLPFFDYDITEM_MD(JLBH,MDID) values(920401,920401)");
+
+        JObject r = PostWx("WeChat.getSellGameBillRuleById", Envelope(new { rpt = Rpt(920401) }, openid: "oI20d401", unionid: "oI20d401u"));
+        Assert.Equal(0, (int)r["apiStatus"]);
+        JToken slip = Assert.Single(r["data"]["saleItem"]);
+        Assert.Equal(920401, (int)slip["serverBillId"]);
+    }
+
+    [Fact]
+    public void SendTemplateMessageList_OldestFirst()
+    {
+        Sql("delete from WX_SENDTEMPLATELMSG where PUBLICID=920402;" +
+            "insert into WX_SENDTEMPLATELMSG(JLBH,STATUS,OPENID,DJSJ,PUBLICID) values" +
+            "(920403,0,'oI20d402',now()-interval 1 hour,920402),(920402,0,'oI20d402',now()-interval 3 hour,920402)");
+
+        JObject r = Post("WeChatInteractiveHandler.ashx?service=WeChat.getSendTemplateMessageList&m_authId=0", "{\"publicid\":920402}");
+        Assert.Equal(0, (int)r["apiStatus"]);
+        Assert.Equal(new[] { 920402, 920403 }, r["data"].Select(m => (int)m["billId"]));
+    }
+
+    [Fact]
+    public void MenuFuncList_GetMenuDefine_AnswersTheAccountsMenu()
+    {
+        Sql("delete from WX_MENU where PUBLICID=920403;" +
+            "insert into WX_MENU(DM,NBDM,NAME,TYPE,URL,ASKID,PUBLICID) values('01','M01','会员中心',2,'https://mall.example/vip',0,920403)");
+
+        JObject r = Post("WeChatInteractiveHandler.ashx?service=WeChat.getMenuFuncList&m_authId=0", "{\"sType\":\"getMenuDefine\",\"iPublicId\":920403}");
+        Assert.Equal(0, (int)r["apiStatus"]);
+        JToken item = Assert.Single(r["data"]["EventKey"]);
+        Assert.Equal("会员中心", (string)item["sName"]);
+        Assert.Equal("M01", (string)item["sInerCode"]);
+    }
+}
