@@ -407,7 +407,7 @@ namespace StandIns
                     double free = (double)TypeOf(m.vipCardType)[2], saleMoney = _sales.Where(s => s.vipId == m.vipId).Sum(s => s.money);
                     return new
                     {
-                        m.vipId, m.vipCode, m.vipCardType, vipCardTypeName = TypeOf(m.vipCardType)[1], m.vipName, parkPrice = 0,
+                        m.vipId, m.vipCode, m.vipCardType, vipCardTypeName = TypeOf(m.vipCardType)[1], m.vipName, parkPrice = ParkStandIn.HourPrice,
                         freeParkTimeInfo = new { freeType = 1, freeHours = free, surplusHours = Math.Max(0, free - m.freeUsed) },
                         shoppingParkTimeInfo = new { currSaleMoney = saleMoney, saleMoneyOfHour = SaleMoneyOfHour, limitDeduParkTime = LimitHours, canDeduParkTime = Math.Min(LimitHours, Math.Floor(saleMoney / SaleMoneyOfHour)) },
                         pointParkTimeInfo = new { m.validPoint, pointOfHour = PointOfHour, limitDeduParkTime = LimitHours, canDeduParkTime = Math.Min(LimitHours, Math.Floor(m.validPoint / PointOfHour)) },

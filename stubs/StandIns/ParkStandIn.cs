@@ -2,8 +2,9 @@
 // (GET fee query, JSON pay notice), JHTY (login token, signed GET calls "3c.pay.createorderbycarno"
 // and "3c.order.discount") and KETUO (signed JSON POSTs api/wec/GetParkingPaymentInfo,
 // PayParkingFee, GetOrderStatus). One car park with its own tariff: the first 15 minutes are free,
-// then 5 yuan per started hour. A car is registered by GET/POST /enter?plate=..&time=yyyy-MM-dd HH:mm:ss;
-// fees are computed from that entry time, discounts and payments are kept per car in memory.
+// then HourPrice (5 yuan) per started hour. A car is registered by GET/POST /enter?plate=..&time=yyyy-MM-dd HH:mm:ss;
+// fees are computed from that entry time less the free time paid with (KETUO freeTime, seconds),
+// discounts and payments are kept per car in memory.
 // Paths: /yuntuo/..., /jhty/login, /jhty/api, /ketuo/api/wec/<Service>.
 using System;
 using System.Collections.Concurrent;
@@ -23,14 +24,18 @@ namespace StandIns
         public string JhtyCid = "cid1", JhtyUser = "user1", JhtyPsw = "psw1", JhtySignKey = "jhtykey";
         public string KetuoAppId = "app1", KetuoSecret = "ketuosecret";
 
-        private class Car { public string Plate, OrderNo; public DateTime Enter; public double Discount, Paid; }
+        private class Car { public string Plate, OrderNo; public DateTime Enter; public double Discount, Paid, FreeSeconds; }
         private readonly ConcurrentDictionary<string, Car> _cars = new ConcurrentDictionary<string, Car>();
         private readonly ConcurrentDictionary<string, string> _tokens = new ConcurrentDictionary<string, string>();
         private int _seq;
+        /// <summary>The price of an hour begun; the CRM stand-in answers it as the park price.</summary>
+        public const double HourPrice = 5;
 
-        private static double Tariff(double minutes) => minutes <= 15 ? 0 : Math.Ceiling(minutes / 60) * 5;
+        private static double Tariff(double minutes) => minutes <= 15 ? 0 : Math.Ceiling(minutes / 60) * HourPrice;
         private static double Minutes(Car c) => Math.Floor((DateTime.Now - c.Enter).TotalMinutes);
-        private static double Payable(Car c) => Math.Max(0, Tariff(Minutes(c)) - c.Discount - c.Paid);
+        // The fee of the parked time less the free time (seconds) paid with and any asked about.
+        private static double Fee(Car c, double freeSeconds = 0) => Tariff(Minutes(c) - (c.FreeSeconds + freeSeconds) / 60);
+        private static double Payable(Car c) => Math.Max(0, Fee(c) - c.Discount - c.Paid);
         private Car ByPlate(string plate) => plate != null && _cars.TryGetValue(plate, out var c) ? c : null;
         private Car ByOrder(string no) => _cars.Values.FirstOrDefault(c => c.OrderNo == no);
         // Dates stay text, so signed values are checked exactly as they were sent.
@@ -141,13 +146,14 @@ namespace StandIns
                 case "getparkingpaymentinfo":
                     c = ByPlate((string)b["plateNo"]);
                     if (c == null) return Res(2, "未查询到在场车辆", null);
-                    return Res(0, "查询成功", KetuoData(c, (int)b["parkId"], (int)b["freeMoney"] / 100d));
+                    return Res(0, "查询成功", KetuoData(c, (int)b["parkId"], (int)b["freeMoney"] / 100d, (int)b["freeTime"]));
                 case "payparkingfee":
                     c = ByOrder((string)b["orderNo"]);
                     if (c == null) return Res(4, "订单不存在", null);
                     if (Payable(c) <= 0) return Res(3, "订单已支付", null);
                     c.Paid += ((int)b["amount"] + (int)b["freeMoney"]) / 100d;
-                    return Res(0, "支付成功", KetuoData(c, (int)b["parkId"], 0));
+                    c.FreeSeconds += (int)b["freeTime"];
+                    return Res(0, "支付成功", KetuoData(c, (int)b["parkId"], 0, 0));
                 case "getorderstatus":
                     c = ByOrder((string)b["orderNo"]);
                     if (c == null) return Res(4, "订单不存在", null);
@@ -156,9 +162,9 @@ namespace StandIns
             return Res(9, "未知服务" + service, null);
         }
 
-        private static object KetuoData(Car c, int parkId, double freeMoney)
+        private static object KetuoData(Car c, int parkId, double freeMoney, int freeSeconds)
         {
-            double fee = Tariff(Minutes(c)), deduction = Math.Min(fee, c.Discount + freeMoney);
+            double fee = Tariff(Minutes(c)), deduction = Math.Min(fee, fee - Fee(c, freeSeconds) + c.Discount + freeMoney);
             return new
             {
                 parkId = parkId.ToString(), parkName = "StandIn Park", orderNo = c.OrderNo, plateNo = c.Plate, trafficId = c.OrderNo,

@@ -1,0 +1,50 @@
+using System;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using static WebTests;
+
+// A member's free parking hour through HTTP after ./start.sh: valued at the CRM's park price, sent to
+// KETUO (ParkStandIn) as free time with the WeChat Pay payment, and taken off the fee at the park.
+public class ParkFreeHourJobTests
+{
+    [Fact]
+    public void FreeHourWithOneHourPaid_LeavesNothingPayableAtPark()
+    {
+        const string plate = "粤B99803", openid = "oPark998003";
+        int vipId = (int)Crm("VIP.REGISTER3", new { mobile = "13997" + new Random().Next(100000, 999999), vipName = "停车会员", unionid = openid + "u" })["data"]["vipId"];
+        Sql("delete from WX_HYKHYXX where UNIONID='" + openid + "u'; insert into WX_HYKHYXX(UNIONID,HYID) values('" + openid + "u'," + vipId + ")");
+        // Of the card's two free hours one is used, so one is left.
+        Crm("VIP.PARKTIMEPROC", new { vipId, orderNo = "park998003-" + vipId, freeParkTime = 1, pointParkTime = 0, storeCode = "01" });
+        // The car entered 110 minutes ago: 2 hours begun at 5 yuan.
+        Http.GetStringAsync("http://127.0.0.1:8221/enter?plate=" + Uri.EscapeDataString(plate) +
+            "&time=" + Uri.EscapeDataString(DateTime.Now.AddMinutes(-110).ToString("yyyy-MM-dd HH:mm:ss"))).Wait();
+
+        string body = Envelope(new { storeId = 1, carNo = plate }, openid: openid, unionid: openid + "u");
+        JToken rule = PostWx("WeChat.getParkDiscountRuleNew", body)["data"];
+        Assert.Equal(10.0, (double)rule["totalFee"]);
+        Assert.Equal(5.0, (double)rule["jmje"]);   // the free hour at the park's hourly price
+
+        double fkje = (double)rule["totalFee"] - (double)rule["jmje"];
+        JObject r = PostWx("WeChat.submitParkPay", Envelope(new { storeId = 1, carNo = plate, parkPayMoney = (double)rule["totalFee"], jmje = (double)rule["jmje"], freeParkTime = 1,
+            fkje, type = 3, parkPrice = 5, inTime = DateTime.Now.AddMinutes(-110) }, openid: openid, unionid: openid + "u"));
+        Assert.Equal(0, (int)r["apiStatus"]);
+        string code = (string)r["data"]["code"], cents = ((int)(fkje * 100)).ToString();
+        string notice = CouponPurchaseJobTests.PayXml("appid", AppId, "attach", "1", "bank_type", "CFT", "cash_fee", cents, "fee_type", "CNY", "is_subscribe", "Y",
+            "mch_id", "1900000109", "nonce_str", "n998003", "openid", openid, "out_trade_no", code, "result_code", "SUCCESS", "return_code", "SUCCESS",
+            "time_end", DateTime.Now.ToString("yyyyMMddHHmmss"), "total_fee", cents, "trade_type", "JSAPI", "transaction_id", "4200998003" + DateTime.Now.ToString("HHmmssfff"));
+        Assert.Contains("<return_code><![CDATA[SUCCESS]]></return_code>",
+            Http.PostAsync(Base + "WeChatPay.ashx?m_authId=0", new StringContent(notice, Encoding.UTF8, "text/xml")).Result.Content.ReadAsStringAsync().Result);
+
+        // The park asked as KETUO's client asks it (the 停车服务 app id and secret of App_Data/settings.sql).
+        var q = new JObject { ["parkId"] = 1, ["serviceCode"] = "getParkingPaymentInfo", ["ts"] = DateTimeOffset.Now.ToUnixTimeMilliseconds().ToString(),
+            ["reqId"] = "req998003", ["plateNo"] = plate, ["freeTime"] = 0, ["freeMoney"] = 0 };
+        q["key"] = Md5(string.Join("&", q.Properties().OrderBy(p => p.Name, StringComparer.Ordinal).Select(p => p.Name + "=" + p.Value)) + "&ketuosecret");
+        q["appId"] = "app1";
+        JObject park = JObject.Parse(Http.PostAsync("http://127.0.0.1:8221/ketuo/api/wec/GetParkingPaymentInfo", new StringContent(q.ToString(), Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result);
+        Assert.Equal(0, (int)park["resCode"]);
+        Assert.Equal(0.0, (double)JObject.Parse((string)park["data"])["payable"]);
+    }
+}
