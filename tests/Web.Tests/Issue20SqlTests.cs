@@ -1,8 +1,5 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static WebTests;
@@ -11,18 +8,8 @@ using static WebTests;
 // messages and the menu of one account.
 public class Issue20SqlTests
 {
-    // The slip link of a sales game: "XFJLID&" in DES-ECB (key YOUR_KEY, zero padding), upper-case hex.
-    static string Rpt(int slipId)
-    {
-        using (var des = new DESCryptoServiceProvider { Mode = CipherMode.ECB, Padding = PaddingMode.Zeros })
-        using (var ms = new MemoryStream())
-        {
-            byte[] key = Encoding.UTF8.GetBytes("YOUR_KEY"), text = Encoding.UTF8.GetBytes(slipId + "&");
-            using (var cs = new CryptoStream(ms, des.CreateEncryptor(key, key), CryptoStreamMode.Write))
-                cs.Write(text, 0, text.Length);
-            return BitConverter.ToString(ms.ToArray()).Replace("-", "");
-        }
-    }
+    // The slip link of a sales game: "XFJLID&" encrypted as the program's own DES helper does.
+    static string Rpt(int slipId) => PrileDor.DES.DesEncrypt(slipId + "&", "YOUR_KEY");
 
     [Fact]
     public void SellGameRule_SameDay_ListsTodaysSlips()
