@@ -52,7 +52,7 @@ namespace PrileDor
             }
             else
             {
-                if (objRc["SubRetCode"] != null && objRc["SubRetCode"].ToString() != "0")
+                if (objRc["SubRetCode"] != null && objRc["SubRetCode"].Type != JTokenType.Null && objRc["SubRetCode"].ToString() != "0")
                 {
                     rMsg = objRc.Property("SubRetMsg") != null ? objRc["SubRetMsg"].ToString() : "";
                     return null;
