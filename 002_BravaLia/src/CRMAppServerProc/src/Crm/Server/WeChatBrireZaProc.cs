@@ -252,6 +252,8 @@ namespace CRMAppServerProc.src.Crm.Server {
                 Log_Error.Error("预存增值查询异常", "WeChatGetBuyCouponRuleListALL", ex.ToString(), cmd.CommandText);
 
                 msg = "微信服务处理出错";
+                AppInterfaceData.apiStatus = 1;
+                AppInterfaceData.info = msg;
                 return;
             }
             try
@@ -538,6 +540,8 @@ namespace CRMAppServerProc.src.Crm.Server {
                 Log_Error.Error("预存增值查询异常", "WeChatGetBuyCouponRuleListALL", ex.ToString(), cmd.CommandText);
 
                 msg = "微信服务处理出错";
+                AppInterfaceData.apiStatus = 1;
+                AppInterfaceData.info = msg;
                 return;
             }
             finally
