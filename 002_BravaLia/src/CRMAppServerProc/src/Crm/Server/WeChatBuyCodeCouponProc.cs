@@ -173,14 +173,14 @@ namespace CRMAppServerProc.src.Crm.Server
                                 strBuilder.Append("'," + conditon.storeId + "");
                                 strBuilder.Append(",0," + conditon.billId);
                                 strBuilder.Append("," + conditon.couponId);
-                                strBuilder.Append("," + conditon.couponMoney);
+                                strBuilder.Append("," + ruleItem.couponMoney);
                                 DbUtils.SpellSqlParameter(dbConn, strBuilder, ",", "YHQSJ", "");
                                 strBuilder.Append(")");
                                 dbCmd.CommandText = strBuilder.ToString();
                                 CrmPubUtils.WriteDataSQLLog("time=" + System.DateTime.Now.ToLongTimeString() + "\r\n SQL=" + dbCmd.CommandText + "\r\n");
 
                                 DbUtils.AddDatetimeInputParameterAndValue(dbCmd, "DJSJ", tYearDebug);
-                                DbUtils.AddDatetimeInputParameterAndValue(dbCmd, "YHQSJ", FormatUtils.ParseDateString(conditon.validDate));
+                                DbUtils.AddDatetimeInputParameterAndValue(dbCmd, "YHQSJ", ruleItem.validDate);
                                 dbCmd.ExecuteNonQuery();
                                 dbCmd.Parameters.Clear();
                                 strBuilder.Length = 0;
