@@ -109,7 +109,7 @@ namespace CRMAppServerProc.src.Crm.Server
                 Stream stream = webRequest.GetRequestStream();
                 stream.Write(PostData, 0, PostData.Length);
                 stream.Close();
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 //获取响应内容
                 WebResponse webResponse = webRequest.GetResponse();
                 stream = webResponse.GetResponseStream();
@@ -143,7 +143,7 @@ namespace CRMAppServerProc.src.Crm.Server
                 Stream stream = webRequest.GetRequestStream();
                 stream.Write(PostData, 0, PostData.Length);
                 stream.Close();
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 //获取响应内容
                 WebResponse webResponse = webRequest.GetResponse();
                 stream = webResponse.GetResponseStream();
@@ -224,7 +224,7 @@ namespace CRMAppServerProc.src.Crm.Server
                 Stream stream = webRequest.GetRequestStream();
                 stream.Write(PostData, 0, PostData.Length);
                 stream.Close();
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 //获取响应内容
                 WebResponse webResponse = webRequest.GetResponse();
                 stream = webResponse.GetResponseStream();
@@ -280,6 +280,7 @@ namespace CRMAppServerProc.src.Crm.Server
                 request.ContentLength = postData.Length;
                 Stream myRequestStream = request.GetRequestStream();
                 myRequestStream.Write(postData, 0, postData.Length);
+                myRequestStream.Close();
                 HttpWebResponse response = (HttpWebResponse)request.GetResponse();
                 string encoding = response.ContentEncoding;
                 if (encoding == null || encoding.Length < 1)
@@ -288,6 +289,8 @@ namespace CRMAppServerProc.src.Crm.Server
                 }
                 StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.GetEncoding(encoding));
                 retString = reader.ReadToEnd();
+                reader.Close();
+                response.Close();
             }
             catch (Exception ex)
             {
@@ -351,12 +354,9 @@ namespace CRMAppServerProc.src.Crm.Server
         {
             string errMsg = string.Empty;
             string rMsg = string.Empty;
-            ParkFeeTime = 0.0;
             info = string.Empty;
             status = 0;
             RemainTime = 0.0;
-            vipType = 0;
-            vipTypeName = string.Empty;
             DbConnection conn = DbConnManager.GetDbConnection("CRMDB");
             DbCommand cmd = conn.CreateCommand();
             DbDataReader reader = null;
@@ -470,6 +470,10 @@ namespace CRMAppServerProc.src.Crm.Server
                 }
                 CrmPubUtils.WriteErrorLog("WeChatGetParkFee:" + "time=" + DateTime.Now.ToLongTimeString() + "\r\n" + str + "\r\n");
             }
+            finally
+            {
+                conn.Close();
+            }
         }
 
 
@@ -484,7 +488,6 @@ namespace CRMAppServerProc.src.Crm.Server
         {
             string errMsg = string.Empty;
             string rMsg1 = string.Empty;
-            vipType = 0;
             DbConnection conn = DbConnManager.GetDbConnection("CRMDB");
             DbCommand cmd = conn.CreateCommand();
             DbDataReader reader = null;
@@ -573,6 +576,10 @@ namespace CRMAppServerProc.src.Crm.Server
                     rMsg = errMsg + " " + e.Message;
                 }
                 CrmPubUtils.WriteErrorLog("WeChatGetParkFee:" + "time=" + DateTime.Now.ToLongTimeString() + "\r\n" + str + "\r\n");
+            }
+            finally
+            {
+                conn.Close();
             }
         }
 
@@ -1534,8 +1541,11 @@ namespace CRMAppServerProc.src.Crm.Server
                                     serTime1 -= (int)minSper;
                                     rd.type = 2;
                                     rd.freeTime = minSper;
-                                    rd.freeHours = submitRtd1.freeParkTimeInfo.freeHours;
-                                    rd.freeParkTime = submitRtd1.freeParkTimeInfo.surplusHours;
+                                    if (submitRtd1.freeParkTimeInfo != null)
+                                    {
+                                        rd.freeHours = submitRtd1.freeParkTimeInfo.freeHours;
+                                        rd.freeParkTime = submitRtd1.freeParkTimeInfo.surplusHours;
+                                    }
                                     data.ReduceTime = data.ReduceTime + (int)rd.freeTime;
                                     freejm += minSper * submitRtd1.parkPrice;
                                 }
@@ -1786,6 +1796,13 @@ namespace CRMAppServerProc.src.Crm.Server
                             return;
                         }
                     }
+                    else
+                    {
+                        AppInterfaceData.info = rMsg;
+                        AppInterfaceData.apiStatus = 1;
+                        AppInterfaceData.data = getVipParkingReduceOut;
+                        return;
+                    }
                 }
                 else if (parkConfig.ParkingType == "KETUO")
                 {
@@ -1876,6 +1893,7 @@ namespace CRMAppServerProc.src.Crm.Server
                             {
                                 coutponMoney += CTP;
                                 conditon.coupons[i].bmqje = CTP;
+                                CTP = 0;
                             }
                             else
                             {
@@ -2078,11 +2096,11 @@ namespace CRMAppServerProc.src.Crm.Server
                 {
                     BravaLia.Crm.AppServer.ICrmBLL bLL = new BravaLia.Crm.AppServer.ICrmBLL();
                     BravaLia.Crm.AppServer.Crm_UpdateCoupon_P conditon1 = new BravaLia.Crm.AppServer.Crm_UpdateCoupon_P();
-                    int seq = SeqGenerator.GetSeq("CRMDB", "WX_PARKJL_BILLID", 1);
-                    ///客户端订单密钥
-                    conditon1.orderNo = "wx07" + System.DateTime.Now.ToString("yyMMdd") + seq.ToString().PadLeft(10, '0');
                     for (int i = 0; i < conditon.yhqcoupons.Count; i++)
                     {
+                        int seq = SeqGenerator.GetSeq("CRMDB", "WX_PARKJL_BILLID", 1);
+                        ///客户端订单密钥
+                        conditon1.orderNo = "wx07" + System.DateTime.Now.ToString("yyMMdd") + seq.ToString().PadLeft(10, '0');
                         //会员ID
                         conditon1.vipId = vipid;
                         //券类型
@@ -2098,19 +2116,17 @@ namespace CRMAppServerProc.src.Crm.Server
                         //收银员
                         conditon1.cashier = WXvipInfo.name;
                         conditon1.brief = "电子停车券核销";
-                    }
-                    ICrmBLL bll1 = new ICrmBLL();
-                    ///优惠券
-                    if (!bll1.UpdateVipCoupon(conditon1, out errMsg) && string.IsNullOrEmpty(errMsg))
-                    {
-                        CancelParkJL(parkJL, parkJL.WeChatParkJLitem, WXvipInfo.name, AppHtml5InterfaceData.timestamp, out rMsg);
-                        AppInterfaceData.info = errMsg + "电子券核销失败，请稍后再试";
-                        AppInterfaceData.apiStatus = 1;
-                        return;
-                    }
-                    parkJL.yhqstatus = 1;
-                    for (int i = 0; i < conditon.yhqcoupons.Count; i++)
-                    {
+                        ICrmBLL bll1 = new ICrmBLL();
+                        ///优惠券
+                        if (!bll1.UpdateVipCoupon(conditon1, out errMsg))
+                        {
+                            CancelParkJL(parkJL, parkJL.WeChatParkJLitem, WXvipInfo.name, AppHtml5InterfaceData.timestamp, out rMsg);
+                            AppInterfaceData.info = errMsg + "电子券核销失败，请稍后再试";
+                            AppInterfaceData.apiStatus = 1;
+                            return;
+                        }
+                        ///已核销的券记入明细，后续失败时冲正
+                        parkJL.yhqstatus = 1;
                         WeChatParkJLitem ite = new WeChatParkJLitem();
                         ite.zflx = 3;
                         ite.fkje = conditon.yhqcoupons[i].couponMoney;
@@ -2129,28 +2145,28 @@ namespace CRMAppServerProc.src.Crm.Server
                     {
                         #region 第三方停车支付
                         ParkOtherPay data = new ParkOtherPay();
-                        data.appid = CrmAppServerPlatform.parkConfig.ParkOtherPayAppid;
-                        data.path = CrmAppServerPlatform.parkConfig.ParkOtherPayPath;
+                        data.appid = parkConfig.ParkOtherPayAppid;
+                        data.path = parkConfig.ParkOtherPayPath;
                         data.note = "优惠券抵扣成功，即将跳转付款页面。。。";
-                        if (CrmAppServerPlatform.parkConfig.ParkingType == "JHTY")//捷华停车
+                        if (parkConfig.ParkingType == "JHTY")//捷华停车
                         {
                             ///获取token
                             var param = new ParkBase
                             {
-                                parkType = (ParkType)Enum.Parse(typeof(ParkType), CrmAppServerPlatform.parkConfig.ParkingType),
-                                cid = CrmAppServerPlatform.parkConfig.ParkingHost,
-                                usr = CrmAppServerPlatform.parkConfig.ParkingUser,
-                                psw = CrmAppServerPlatform.parkConfig.ParkingPsw,
+                                parkType = (ParkType)Enum.Parse(typeof(ParkType), parkConfig.ParkingType),
+                                cid = parkConfig.ParkingHost,
+                                usr = parkConfig.ParkingUser,
+                                psw = parkConfig.ParkingPsw,
                             };
                             var par = ParkFactory.CreateInstance(param);
                             var par_res = new PaymentInfo();
                             var par_info = new JHTYParkInfoRes();
                             var par_or = new PayfinishInfo();
-                            par_res.apiurl = CrmAppServerPlatform.parkConfig.ParkLoginUrl;
+                            par_res.apiurl = parkConfig.ParkLoginUrl;
                             par_res.PlateNo = conditon.carNo;
-                            par_res.businesserCode = CrmAppServerPlatform.parkConfig.ParkbusinesserCode;
-                            par_res.ParkCode = CrmAppServerPlatform.parkConfig.ParkParkCode;
-                            par_res.signKey = CrmAppServerPlatform.parkConfig.ParkSignKey;
+                            par_res.businesserCode = parkConfig.ParkbusinesserCode;
+                            par_res.ParkCode = parkConfig.ParkParkCode;
+                            par_res.signKey = parkConfig.ParkSignKey;
                             par_res.PlateType = PlateType.ToString();
                             if (PlateType == 0)
                                 par_res.ReduceMoney = conditon.jmje + conditon.pointje + coutponMoney + subPrice;
@@ -2162,7 +2178,7 @@ namespace CRMAppServerProc.src.Crm.Server
                                 par_res.token = par_info.token;
                                 if (par_res_bool)
                                 {
-                                    par_res.apiurl = CrmAppServerPlatform.parkConfig.ParkingUrl;
+                                    par_res.apiurl = parkConfig.ParkingUrl;
                                     bool boolPar = par.parkingFeeSale(par_res, out rMsg);
                                     ///核销失败
                                     if (!boolPar)
@@ -2182,16 +2198,16 @@ namespace CRMAppServerProc.src.Crm.Server
                                 }
                             }
                             var param_3 = new PaymentInfo();
-                            param_3.apiurl = CrmAppServerPlatform.parkConfig.ParkLoginUrl;
+                            param_3.apiurl = parkConfig.ParkLoginUrl;
                             param_3.PlateNo = conditon.carNo;
-                            param_3.businesserCode = CrmAppServerPlatform.parkConfig.ParkbusinesserCode;
-                            param_3.ParkCode = CrmAppServerPlatform.parkConfig.ParkParkCode;
-                            param_3.signKey = CrmAppServerPlatform.parkConfig.ParkSignKey;
+                            param_3.businesserCode = parkConfig.ParkbusinesserCode;
+                            param_3.ParkCode = parkConfig.ParkParkCode;
+                            param_3.signKey = parkConfig.ParkSignKey;
                             var res_bool = par.LoginToken(param_3, out par_info, out rMsg);
                             param_3.token = par_info.token;
                             if (res_bool)
                             {
-                                param_3.apiurl = CrmAppServerPlatform.parkConfig.ParkingUrl;
+                                param_3.apiurl = parkConfig.ParkingUrl;
                                 bool boolPar = par.BillPay(param_3, out par_or, out rMsg);
                                 if (boolPar)
                                 {
@@ -2224,16 +2240,16 @@ namespace CRMAppServerProc.src.Crm.Server
                             ///调用停车接口
                             var param = new ParkBase
                             {
-                                parkType = (ParkType)Enum.Parse(typeof(ParkType), CrmAppServerPlatform.parkConfig.ParkingType),
-                                accessKeyID = CrmAppServerPlatform.parkConfig.ParkingKey,
-                                version = CrmAppServerPlatform.parkConfig.ParkingVer,
-                                commKey = CrmAppServerPlatform.parkConfig.ParkingcommKey,
-                                accesskeysecret = CrmAppServerPlatform.parkConfig.ParkingPsw,
+                                parkType = (ParkType)Enum.Parse(typeof(ParkType), parkConfig.ParkingType),
+                                accessKeyID = parkConfig.ParkingKey,
+                                version = parkConfig.ParkingVer,
+                                commKey = parkConfig.ParkingcommKey,
+                                accesskeysecret = parkConfig.ParkingPsw,
                             };
                             var par = ParkFactory.CreateInstance(param);
                             rMsg = string.Empty;
                             var par_info = new PaymentInfo();
-                            par_info.apiurl = CrmAppServerPlatform.parkConfig.ParkingUrl;
+                            par_info.apiurl = parkConfig.ParkingUrl;
                             par_info.PlateNo = conditon.carNo;
                             par_info.DistType = 3;//停车券类型 1.代金券 2.停车券 3.微信优惠券
                             par_info.ReduceMoney = conditon.saleMoney + conditon.pointje;
@@ -2283,15 +2299,20 @@ namespace CRMAppServerProc.src.Crm.Server
                         string time_end = string.Empty;
                         //读配置
                         BravaLia.Crm.AppServer.WXZFConfig model = new BravaLia.Crm.AppServer.WXZFConfig();
-                        model.appId = CrmAppServerPlatform.WXZFConfigs[0].appId;
-                        model.KEY = CrmAppServerPlatform.WXZFConfigs[0].KEY;
-                        model.MCHID = CrmAppServerPlatform.WXZFConfigs[0].MCHID;
-                        model.publicid = CrmAppServerPlatform.WXZFConfigs[0].publicid;
-                        model.SSLCERT_PASSWORD = CrmAppServerPlatform.WXZFConfigs[0].SSLCERT_PASSWORD;
-                        model.SSLCERT_PATH = CrmAppServerPlatform.WXZFConfigs[0].SSLCERT_PATH;
-                        model.WechatLimitPay = CrmAppServerPlatform.WXZFConfigs[0].WechatLimitPay;
-                        model.WechatPayUrl = CrmAppServerPlatform.WXZFConfigs[0].WechatPayUrl;
-                        model.BankType = CrmAppServerPlatform.WXZFConfigs[0].BankType;
+                        int zfIdx = 0;
+                        for (int i = 0; i < CrmAppServerPlatform.WXZFConfigs.Count; i++)
+                        {
+                            if (CrmAppServerPlatform.WXZFConfigs[i].publicid == publicid) { zfIdx = i; break; }
+                        }
+                        model.appId = CrmAppServerPlatform.WXZFConfigs[zfIdx].appId;
+                        model.KEY = CrmAppServerPlatform.WXZFConfigs[zfIdx].KEY;
+                        model.MCHID = CrmAppServerPlatform.WXZFConfigs[zfIdx].MCHID;
+                        model.publicid = CrmAppServerPlatform.WXZFConfigs[zfIdx].publicid;
+                        model.SSLCERT_PASSWORD = CrmAppServerPlatform.WXZFConfigs[zfIdx].SSLCERT_PASSWORD;
+                        model.SSLCERT_PATH = CrmAppServerPlatform.WXZFConfigs[zfIdx].SSLCERT_PATH;
+                        model.WechatLimitPay = CrmAppServerPlatform.WXZFConfigs[zfIdx].WechatLimitPay;
+                        model.WechatPayUrl = CrmAppServerPlatform.WXZFConfigs[zfIdx].WechatPayUrl;
+                        model.BankType = CrmAppServerPlatform.WXZFConfigs[zfIdx].BankType;
 
 
                         PaymentLib.SchInfo schInfo = new PaymentLib.SchInfo();
@@ -2443,11 +2464,8 @@ namespace CRMAppServerProc.src.Crm.Server
                         param1.PayAmount = PayAmount;
                         param1.Amount = parkJL.tcje;
                         boolCH = par.BillPay(param1, out param2, out rMsg);
-                        if (param2.retCode == 0)
-                        {
-                            par_res.resCode = param2.retCode;
-                            par_res.resMsg = param2.Message;
-                        }
+                        par_res.resCode = param2.retCode;
+                        par_res.resMsg = param2.Message;
                     }
                     //部分支付金额为0时直接完成支付
                     SaveParkJL(parkJL, parkJL.WeChatParkJLitem, out JYBH, out errMsg);
