@@ -128,7 +128,8 @@ namespace CRMAppServerProc.src.Crm.Server
                                 config.WechatLimitPay = CrmAppServerPlatform.WXZFConfigs[i].WechatLimitPay;
                                 config.publicid = CrmAppServerPlatform.WXZFConfigs[i].publicid;
                                 config.BankType = CrmAppServerPlatform.WXZFConfigs[i].BankType;
-                                break;
+                                if (Convert.ToString(CrmAppServerPlatform.WXZFConfigs[i].publicid) == m_authId.ToString())
+                                    break;
                             }
                             SchInfo sch = new SchInfo();
                             PayBaseInfo payConfigInfo = new PayBaseInfo();
@@ -178,7 +179,7 @@ namespace CRMAppServerProc.src.Crm.Server
                                 data.IsWechatPay = true;
                                 data.jsApi = JsonConvert.DeserializeObject<PayJsApiParameters>(qrCodeUrl);
                                 data.jsApi.appId = config.appId;
-                                data.prepayId = data.jsApi.package.Substring(10, 10);
+                                data.prepayId = data.jsApi.package.Substring(10);
                                 data.code = newCode;
                                 payMinute = DateTime.Now.ToString("yyyyMMddHHmmss");
                                 payMinute1 = DateTime.Now.AddMinutes(4).ToString("yyyyMMddHHmmss");
@@ -196,7 +197,7 @@ namespace CRMAppServerProc.src.Crm.Server
                             CZKInformation.serverTime = svrDateTime;
                             CZKInformation.timeEnd = payMinute1;
                             CZKInformation.timeStart = payMinute;
-                            CZKInformation.totalMoney = (int)(condition.PayMoney * 100);
+                            CZKInformation.totalMoney = (int)Math.Round(condition.PayMoney * 100);
                             CZKInformation.vipType = vipType;
                             CZKInformation.cardCode = memberInfo.cardCode;
                             CZKInformation.rePay = 1;
