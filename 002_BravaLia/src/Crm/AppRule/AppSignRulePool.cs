@@ -43,9 +43,8 @@ namespace BravaLia.Crm.AppRule
                         }
                     }
                 }
-                // The new rule's m_authId is never set here, so it keeps its default "0" and
-                // matches only callers who pass "0"; other callers reload it from the database
-                // each time.
+                // The new rule carries the caller's m_authId, so later lookups with the same
+                // auth id find it in the cache.
                 AppSignRule rule = CreateRule(ruleId, m_authId);
                 if (rule != null)
                     RuleList.Add(rule);
@@ -88,6 +87,7 @@ namespace BravaLia.Crm.AppRule
                     {
                         rule = new AppSignRule();
                         rule.billId = ruleId;
+                        rule.m_authId = m_authId;
                         rule.beginDate = query.FieldByName("KSRQ").AsDateTime;
                         rule.endDate = query.FieldByName("JSRQ").AsDateTime;
                         rule.counts = query.FieldByName("COUNTS").AsInteger;
