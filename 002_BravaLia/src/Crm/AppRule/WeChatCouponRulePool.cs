@@ -7,14 +7,14 @@ using BravaLia.Crm.AppServer;
 namespace BravaLia.Crm.AppRule
 {
     /// <summary>
-    /// Caches coupon bills per authorization and bill id. GetRule and GetRule2 share one list under
-    /// the same key, so whichever loads a bill first decides its contents for the other. A bill
-    /// cached by GetRule2 holds only one store's items and no vipGroupItems, yet GetRule returns
-    /// that same entry.
+    /// Caches coupon bills per authorization and bill id. GetRule and GetRule2 keep separate lists,
+    /// so a bill cached by GetRule2, which holds only one store's items and no vipGroupItems, is
+    /// never returned by GetRule.
     /// </summary>
     public class WeChatCouponRulePool
     {
         private List<WeChatCouponBill> RuleList = new List<WeChatCouponBill>();
+        private List<WeChatCouponBill> RuleList2 = new List<WeChatCouponBill>();
         /// <summary>
         /// 获取确认发放的提交的微信优惠券账单详情
         /// </summary>
@@ -58,11 +58,11 @@ namespace BravaLia.Crm.AppRule
         /// <returns></returns>
         public WeChatCouponBill GetRule2(int billId, string m_authId)
         {
-            // GetRule2 has the same cache lookup as GetRule, but on a miss it loads through
-            // CreateRuleBill2, which reads only the bill's own store.
-            lock (RuleList)
+            // GetRule2 has the same cache lookup as GetRule on its own list, but on a miss it loads
+            // through CreateRuleBill2, which reads only the bill's own store.
+            lock (RuleList2)
             {
-                foreach (WeChatCouponBill rule in RuleList)
+                foreach (WeChatCouponBill rule in RuleList2)
                 {
                     if (rule.m_authId == m_authId)
                     {
@@ -77,7 +77,7 @@ namespace BravaLia.Crm.AppRule
                 if (info != null)
                 {
                     info.m_authId = m_authId;
-                    RuleList.Add(info);
+                    RuleList2.Add(info);
                 }
 
                 return info;
