@@ -148,6 +148,7 @@ namespace BravaLia.Crm.AppRule
                         orule.IMGURL = DbUtils.GetString(dr, 6);//图片
                     }
                     dr.Close();
+                    if (orule == null) return null;
 
                     orule.item = new List<WeChatCashCardRuleItem>();
                     cmd.Parameters.Clear();
@@ -236,10 +237,10 @@ namespace BravaLia.Crm.AppRule
                 }
 
                 // The private CreateRule always returns a rule object and never null. When no
-                // header row matches, the object keeps its default field values and is still
-                // cached.
+                // header row matches, the object keeps its default field values and is returned
+                // without being cached.
                 WeChatGiftCouponRule rule1 = CreateRule(billId, vipType, m_authId);
-                if (rule1 != null)
+                if (rule1 != null && rule1.billId == billId && rule1.vipType == vipType)
                 {
                     // The tenant key is set here and not read from the database, so cached entries
                     // always carry the tenant they were requested under.
