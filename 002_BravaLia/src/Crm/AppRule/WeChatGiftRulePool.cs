@@ -9,13 +9,15 @@ using System.Data.Common;
 namespace BravaLia.Crm.AppRule
 {
     /// <summary>
-    /// Holds rule caches per session token. RuleList serves points-for-gift, coupon and exchange
-    /// lookups, and NormalRuleList holds the header-only rules. Nothing in this class removes an
-    /// entry, so every rule built stays in its list for the life of the pool.
+    /// Holds rule caches per session token. RuleList serves points-for-gift and exchange lookups,
+    /// BMQRuleList serves coupon lookups, and NormalRuleList holds the header-only rules. Nothing
+    /// in this class removes an entry, so every rule cached stays in its list for the life of the
+    /// pool; the store-filtered rules of GetGiftRule2 are not cached.
     /// </summary>
     public class WeChatGiftRulePool
     {
         List<WeChatGiftRule> RuleList = new List<WeChatGiftRule>();
+        List<WeChatGiftRule> BMQRuleList = new List<WeChatGiftRule>();
         /// <summary>
         /// 获取兑换规则
         /// 积分换礼
@@ -69,14 +71,12 @@ namespace BravaLia.Crm.AppRule
         public WeChatGiftRule GetGiftRule2(int billId, int vipType, int RefreshBillId, WeChatSeachGift condition, string m_authId)
         {
             // This always queries and never consults the cache, because the item list depends on
-            // the store filter and sort order in condition. The rule is still appended to
-            // RuleList, where GetGiftRule, GetGiftRuleBMQ or GetGiftChangeRule can later return it
-            // when token, bill and card type match.
+            // the store filter and sort order in condition. For the same reason the rule is not
+            // cached, so GetGiftRule and GetGiftChangeRule never return a filtered item list.
             var re=CreateRule2(billId, vipType,condition, m_authId);
             if (re != null)
             {
                 re.m_authId = m_authId;
-                RuleList.Add(re);
             }
             return re;
         }
@@ -87,11 +87,11 @@ namespace BravaLia.Crm.AppRule
         public WeChatGiftRule GetGiftRuleBMQ(int billId, int vipType,string m_authId)
         {
             // The coupon lookup keys only on token, bill and card type and ignores RefreshBillId.
-            // It shares RuleList with the points-for-gift rules, so any rule already cached with
-            // the same three values is returned here.
-            lock (RuleList)
+            // It keeps its own BMQRuleList, so only a coupon rule already cached with the same
+            // three values is returned here.
+            lock (BMQRuleList)
             {
-                foreach (var rule in RuleList)
+                foreach (var rule in BMQRuleList)
                 {
                     if (rule.m_authId == m_authId)
                     {
@@ -105,7 +105,7 @@ namespace BravaLia.Crm.AppRule
                 if (re != null)
                 {
                     re.m_authId = m_authId;
-                    RuleList.Add(re);
+                    BMQRuleList.Add(re);
                 }
                 return re;
             }
