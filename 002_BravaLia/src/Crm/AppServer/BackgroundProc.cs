@@ -12,7 +12,10 @@ namespace BravaLia.Crm.AppServer {
         public void AutoRollBackTrans() {
             while (true) {
                 DateTime t1 = DateTime.Now;
-                WeChatBuyGiftCardProc.WeChatTransfertAutoBack();//  '转增 返还
+                try {
+                    WeChatBuyGiftCardProc.WeChatTransfertAutoBack();//  '转增 返还
+                } catch (Exception) {
+                }
                 DateTime t3 = DateTime.Now;
                 // Sleeps for whatever is left of the 180000 ms cycle, e.g. a 30000 ms pass gives a
                 // 150000 ms sleep.
