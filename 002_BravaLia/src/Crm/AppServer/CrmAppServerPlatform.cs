@@ -527,7 +527,7 @@ namespace BravaLia.Crm.AppServer {
 
         public static string Json_ToShortDateString2(object json) {
             IsoDateTimeConverter timeConverter2 = new IsoDateTimeConverter();
-            timeConverter2.DateTimeFormat = "yyyy-MM-dd hh:mm:ss";
+            timeConverter2.DateTimeFormat = "yyyy-MM-dd HH:mm:ss";
             return Newtonsoft.Json.JsonConvert.SerializeObject(json, Newtonsoft.Json.Formatting.Indented, timeConverter2);
         }
 
