@@ -291,7 +291,7 @@ namespace BravaLia.Crm.AppServer
             }
             catch (Exception ep)
             {
-                result = true;
+                result = false;
                 rMsg = "服务器繁忙，请稍后重试!";
                 cardInfo = null;
                 Log_Error.Error("Crm调用-会员卡基础信息查询", "ICrmBLL.GetVipCardInfo-Exception", new object[] { paramInfo, ep });
@@ -2150,11 +2150,12 @@ namespace BravaLia.Crm.AppServer
                     returninfo.ValidCent = resItem1.ValidCent;
                 }
             }
-            catch (Exception)
+            catch (Exception ep)
             {
-                result = true;
+                result = false;
                 rMsg = "服务器繁忙，请稍后重试!";
                 returninfo = null;
+                Log_Error.Error("Crm调用-Submit_VIPCONFIRMCENT", "ICrmBLL.Submit_VIPCONFIRMCENT-Exception", new object[] { condition, ep });
             }
             return result;
         }
@@ -2204,11 +2205,12 @@ namespace BravaLia.Crm.AppServer
                     returninfo.crmBillId = resItem1.serverBillid;
                 }
             }
-            catch (Exception)
+            catch (Exception ep)
             {
-                result = true;
+                result = false;
                 rMsg = "服务器繁忙，请稍后重试!";
                 returninfo = null;
+                Log_Error.Error("Crm调用-Submit_VIPPAYACCONT", "ICrmBLL.Submit_VIPPAYACCONT-Exception", new object[] { condition, ep });
             }
             return result;
         }
@@ -2821,13 +2823,13 @@ namespace BravaLia.Crm.AppServer
             param.payType = type;
             param.vipId = vipid;
             ICrmLib.TelvotixBLL bll = new ICrmLib.TelvotixBLL(ApiBaseUrl, ApiAppSecret);
-            // The CRM response is kept in a local variable, so resultCrm is always returned as
-            // null.
+            // The CRM response is returned in resultCrm when the call succeeds.
             result = bll.SubmitTELVOTIX_CRM_VIP_PAYMEMBERSHIP(param, out resultCrmInfo, out rMsg);
             if (!result)
             {
                 return result;
             }
+            resultCrm = resultCrmInfo;
 
             return result;
 
