@@ -478,8 +478,8 @@ namespace BravaLia.Crm.AppServer
         public static bool checkCodeCouponLimit(out string msg, DbCommand cmd, int vipId, int quantity, DateTime serverTime, WeChatReceiveCodeCouponInfo appCodeCouponRuleInfo, int publicId, string openId, string unionId, DbConnection conn, int storeId)
         {
             // This method checks the overall, daily, per-member and per-member-daily issue counts
-            // for a code coupon. It returns true only when none of the positive limits has been
-            // reached.
+            // for a code coupon. It returns true only when none of the positive limits would be
+            // exceeded by issuing quantity more.
             msg = string.Empty;
             StringBuilder sbSql = new StringBuilder();
             DbDataReader r = null;
@@ -505,7 +505,7 @@ namespace BravaLia.Crm.AppServer
                 }
                 r.Close();
                 cmd.Parameters.Clear();
-                if (appCodeCouponRuleInfo.limitNumber <= iUseCountAll)
+                if (appCodeCouponRuleInfo.limitNumber < iUseCountAll + quantity)
                 {
                     msg = appCodeCouponRuleInfo.promptOfAllLimit;
                     return false;
@@ -535,7 +535,7 @@ namespace BravaLia.Crm.AppServer
                 }
                 r.Close();
                 cmd.Parameters.Clear();
-                if (appCodeCouponRuleInfo.limitNumberOfEveryDay <= iUseCountTodayAll)
+                if (appCodeCouponRuleInfo.limitNumberOfEveryDay < iUseCountTodayAll + quantity)
                 {
                     msg = appCodeCouponRuleInfo.promptOfEveryDayLimit;
                     return false;
@@ -565,7 +565,7 @@ namespace BravaLia.Crm.AppServer
                 }
                 r.Close();
                 cmd.Parameters.Clear();
-                if (appCodeCouponRuleInfo.limitNumberOfSingleMember <= iUseCount)
+                if (appCodeCouponRuleInfo.limitNumberOfSingleMember < iUseCount + quantity)
                 {
                     msg = appCodeCouponRuleInfo.promptOfSingleMemberLimit;
                     return false;
@@ -596,7 +596,7 @@ namespace BravaLia.Crm.AppServer
                 }
                 r.Close();
                 cmd.Parameters.Clear();
-                if (appCodeCouponRuleInfo.limitNumberOfSingleMemberEveryDay <= iUseCountToday)
+                if (appCodeCouponRuleInfo.limitNumberOfSingleMemberEveryDay < iUseCountToday + quantity)
                 {
                     msg = appCodeCouponRuleInfo.promptOfSingleMemberEveryDayLimit;
                     return false;
