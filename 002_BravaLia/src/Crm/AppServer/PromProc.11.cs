@@ -43,7 +43,7 @@ namespace BravaLia.Crm.AppServer
                 // example, with a limit of 10, YFFSL 9 and quantity 1, 9 + 1 <= 10 holds and the
                 // row becomes 10. Zero rows affected means either there is no row yet or the limit
                 // is already reached.
-                sbSet.Append("update WX_BMQFFXZ set YFFSL = YFFSL + 1 where CXID=").Append(appCodeCouponRuleInfo.promId).Append(" and BMQFFGZID = ").Append(appCodeCouponRuleInfo.ruleId);
+                sbSet.Append("update WX_BMQFFXZ set YFFSL = YFFSL + ").Append(quantity).Append(" where CXID=").Append(appCodeCouponRuleInfo.promId).Append(" and BMQFFGZID = ").Append(appCodeCouponRuleInfo.ruleId);
                 sbSet.Append(" and BMQID = ").Append(appCodeCouponRuleInfo.codeCouponId);
                 // Face value is written with two decimals and compared with the column rounded to
                 // two places, so 5 is matched as 5.00. The insert below writes the same text, so
@@ -99,12 +99,12 @@ namespace BravaLia.Crm.AppServer
 
             // Same pattern as the total counter, but kept per day in WX_BMQFFXZ_DAY. The day is
             // part of the match, so each date gets its own row.
-            if (appCodeCouponRuleInfo.limitNumber > 0)
+            if (appCodeCouponRuleInfo.limitNumberOfEveryDay > 0)
             {
                 //检查并更新活动码券单天可用张数
                 cmd.Parameters.Clear();
                 sbSet.Length = 0;
-                sbSet.Append("update WX_BMQFFXZ_DAY set YFFSL = YFFSL + 1 where CXID=").Append(appCodeCouponRuleInfo.promId).Append(" and BMQFFGZID = ").Append(appCodeCouponRuleInfo.ruleId);
+                sbSet.Append("update WX_BMQFFXZ_DAY set YFFSL = YFFSL + ").Append(quantity).Append(" where CXID=").Append(appCodeCouponRuleInfo.promId).Append(" and BMQFFGZID = ").Append(appCodeCouponRuleInfo.ruleId);
                 sbSet.Append(" and BMQID = ").Append(appCodeCouponRuleInfo.codeCouponId);
                 sbSet.Append(" and round(MZJE,2) = ").Append(appCodeCouponRuleInfo.faceValue.ToString("f2"));
                 sbSet.Append(" and RQ = ");
@@ -113,7 +113,7 @@ namespace BravaLia.Crm.AppServer
                 DbUtils.SpellSqlParameter(conn, sbSet, "", "RQ", "");
                 sbSet.Append(" and PUBLICID=").Append(publicId);
                 sbSet.Append(" and MDID=").Append(storeId);
-                sbSet.Append(" and YFFSL + ").Append(quantity).Append(" <= ").Append(appCodeCouponRuleInfo.limitNumber);
+                sbSet.Append(" and YFFSL + ").Append(quantity).Append(" <= ").Append(appCodeCouponRuleInfo.limitNumberOfEveryDay);
                 cmd.CommandText = sbSet.ToString();
                 CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + cmd.CommandText + "\r\n");
                 // Only the date part is bound, so every hand-out on the same server day updates
@@ -158,26 +158,26 @@ namespace BravaLia.Crm.AppServer
                     }
                     else
                     {
-                        msg = appCodeCouponRuleInfo.promptOfAllLimit;
+                        msg = appCodeCouponRuleInfo.promptOfEveryDayLimit;
                         return false;
                     }
                 }
             }
 
             // The per-member counter, keyed additionally by UNIONID within the account and store.
-            if (appCodeCouponRuleInfo.limitNumber > 0)
+            if (appCodeCouponRuleInfo.limitNumberOfSingleMember > 0)
             {
                 //检查并更新活动码券会员总可用张数
                 cmd.Parameters.Clear();
                 sbSet.Length = 0;
-                sbSet.Append("update WX_BMQFFXZ_HY set YFFSL = YFFSL + 1 where CXID=").Append(appCodeCouponRuleInfo.promId).Append(" and BMQFFGZID = ").Append(appCodeCouponRuleInfo.ruleId);
+                sbSet.Append("update WX_BMQFFXZ_HY set YFFSL = YFFSL + ").Append(quantity).Append(" where CXID=").Append(appCodeCouponRuleInfo.promId).Append(" and BMQFFGZID = ").Append(appCodeCouponRuleInfo.ruleId);
                 sbSet.Append(" and BMQID = ").Append(appCodeCouponRuleInfo.codeCouponId);
                 sbSet.Append(" and round(MZJE,2) = ").Append(appCodeCouponRuleInfo.faceValue.ToString("f2"));                
                 sbSet.Append(" and PUBLICID=").Append(publicId);
                 // The member is matched by UNIONID. vipId and openId are not used in this method.
                 sbSet.Append(" and UNIONID='").Append(safeUnionId).Append("'");
                 sbSet.Append(" and MDID=").Append(storeId);
-                sbSet.Append(" and YFFSL + ").Append(quantity).Append(" <= ").Append(appCodeCouponRuleInfo.limitNumber);
+                sbSet.Append(" and YFFSL + ").Append(quantity).Append(" <= ").Append(appCodeCouponRuleInfo.limitNumberOfSingleMember);
                 cmd.CommandText = sbSet.ToString();
                 CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + cmd.CommandText + "\r\n");
                 if (cmd.ExecuteNonQuery() == 0)
@@ -212,19 +212,19 @@ namespace BravaLia.Crm.AppServer
                     }
                     else
                     {
-                        msg = appCodeCouponRuleInfo.promptOfAllLimit;
+                        msg = appCodeCouponRuleInfo.promptOfSingleMemberLimit;
                         return false;
                     }
                 }
             }
 
             // The per-member, per-day counter combines the UNIONID key and the RQ date key.
-            if (appCodeCouponRuleInfo.limitNumber > 0)
+            if (appCodeCouponRuleInfo.limitNumberOfSingleMemberEveryDay > 0)
             {
                 //检查并更新活动码券单天会员可用张数
                 cmd.Parameters.Clear();
                 sbSet.Length = 0;
-                sbSet.Append("update WX_BMQFFXZ_HY_DAY set YFFSL = YFFSL + 1 where CXID=").Append(appCodeCouponRuleInfo.promId).Append(" and BMQFFGZID = ").Append(appCodeCouponRuleInfo.ruleId);
+                sbSet.Append("update WX_BMQFFXZ_HY_DAY set YFFSL = YFFSL + ").Append(quantity).Append(" where CXID=").Append(appCodeCouponRuleInfo.promId).Append(" and BMQFFGZID = ").Append(appCodeCouponRuleInfo.ruleId);
                 sbSet.Append(" and BMQID = ").Append(appCodeCouponRuleInfo.codeCouponId);
                 sbSet.Append(" and round(MZJE,2) = ").Append(appCodeCouponRuleInfo.faceValue.ToString("f2"));
                 sbSet.Append(" and RQ = ");
@@ -232,7 +232,7 @@ namespace BravaLia.Crm.AppServer
                 sbSet.Append(" and PUBLICID=").Append(publicId);
                 sbSet.Append(" and MDID=").Append(storeId);
                 sbSet.Append(" and UNIONID='").Append(safeUnionId).Append("'");
-                sbSet.Append(" and YFFSL + ").Append(quantity).Append(" <= ").Append(appCodeCouponRuleInfo.limitNumber);
+                sbSet.Append(" and YFFSL + ").Append(quantity).Append(" <= ").Append(appCodeCouponRuleInfo.limitNumberOfSingleMemberEveryDay);
                 cmd.CommandText = sbSet.ToString();
                 CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + cmd.CommandText + "\r\n");
                 DbUtils.AddDatetimeInputParameterAndValue(cmd, "RQ", serverTime.Date);
@@ -273,7 +273,7 @@ namespace BravaLia.Crm.AppServer
                     }
                     else
                     {
-                        msg = appCodeCouponRuleInfo.promptOfAllLimit;
+                        msg = appCodeCouponRuleInfo.promptOfSingleMemberEveryDayLimit;
                         return false;
                     }
                 }
