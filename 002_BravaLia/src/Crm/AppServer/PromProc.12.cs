@@ -29,7 +29,7 @@ namespace BravaLia.Crm.AppServer
 			if (appCodeCouponRuleInfo.limitNumber > 0)
 			{
 				stringBuilder.Length = 0;
-				stringBuilder.Append("update WX_BMQFFXZ_LB set YFFSL = YFFSL + 1 where CXID=").Append(appCodeCouponRuleInfo.promId).Append(" and BMQFFGZID = ").Append(appCodeCouponRuleInfo.ruleId);
+				stringBuilder.Append("update WX_BMQFFXZ_LB set YFFSL = YFFSL + ").Append(quantity).Append(" where CXID=").Append(appCodeCouponRuleInfo.promId).Append(" and BMQFFGZID = ").Append(appCodeCouponRuleInfo.ruleId);
 				stringBuilder.Append(" and LBID = ").Append(appCodeCouponRuleInfo.codeCouponId);
 				stringBuilder.Append(" and PUBLICID=").Append(publicId);
 				stringBuilder.Append(" and MDID=").Append(storeId);
@@ -82,7 +82,7 @@ namespace BravaLia.Crm.AppServer
 			{
 				cmd.Parameters.Clear();
 				stringBuilder.Length = 0;
-				stringBuilder.Append("update WX_BMQFFXZ_DAY_LB set YFFSL = YFFSL + 1 where CXID=").Append(appCodeCouponRuleInfo.promId).Append(" and BMQFFGZID = ").Append(appCodeCouponRuleInfo.ruleId);
+				stringBuilder.Append("update WX_BMQFFXZ_DAY_LB set YFFSL = YFFSL + ").Append(quantity).Append(" where CXID=").Append(appCodeCouponRuleInfo.promId).Append(" and BMQFFGZID = ").Append(appCodeCouponRuleInfo.ruleId);
 				stringBuilder.Append(" and LBID = ").Append(appCodeCouponRuleInfo.codeCouponId);
 				stringBuilder.Append(" and RQ = ");
 				// The date is bound as the RQ parameter, not spliced into the text. The
@@ -140,7 +140,7 @@ namespace BravaLia.Crm.AppServer
 			{
 				cmd.Parameters.Clear();
 				stringBuilder.Length = 0;
-				stringBuilder.Append("update WX_BMQFFXZ_HY_LB set YFFSL = YFFSL + 1 where CXID=").Append(appCodeCouponRuleInfo.promId).Append(" and BMQFFGZID = ").Append(appCodeCouponRuleInfo.ruleId);
+				stringBuilder.Append("update WX_BMQFFXZ_HY_LB set YFFSL = YFFSL + ").Append(quantity).Append(" where CXID=").Append(appCodeCouponRuleInfo.promId).Append(" and BMQFFGZID = ").Append(appCodeCouponRuleInfo.ruleId);
 				stringBuilder.Append(" and LBID = ").Append(appCodeCouponRuleInfo.codeCouponId);
 				stringBuilder.Append(" and PUBLICID=").Append(publicId);
 				// unionId is quoted through SqlText, which doubles single quotes. A null unionId
@@ -189,7 +189,7 @@ namespace BravaLia.Crm.AppServer
 			{
 				cmd.Parameters.Clear();
 				stringBuilder.Length = 0;
-				stringBuilder.Append("update WX_BMQFFXZ_HY_DAY_LB set YFFSL = YFFSL + 1 where CXID=").Append(appCodeCouponRuleInfo.promId).Append(" and BMQFFGZID = ").Append(appCodeCouponRuleInfo.ruleId);
+				stringBuilder.Append("update WX_BMQFFXZ_HY_DAY_LB set YFFSL = YFFSL + ").Append(quantity).Append(" where CXID=").Append(appCodeCouponRuleInfo.promId).Append(" and BMQFFGZID = ").Append(appCodeCouponRuleInfo.ruleId);
 				stringBuilder.Append(" and LBID = ").Append(appCodeCouponRuleInfo.codeCouponId);
 				stringBuilder.Append(" and RQ = ");
 				DbUtils.SpellSqlParameter(conn, stringBuilder, "", "RQ", "");
