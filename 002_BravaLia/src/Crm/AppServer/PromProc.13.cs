@@ -372,9 +372,9 @@ namespace BravaLia.Crm.AppServer
                         //判断标准并计算应得到的张数
                         if (inxTotalMoney >= SellGameRule.countList[i].moneyBase)
                         {
-                            // The summed path floors the plain ratio and does not multiply by
-                            // counts. With a total of 350 and moneyBase 100 this gives 3.
-                            totalCount = Convert.ToInt32(Math.Floor(inxTotalMoney / SellGameRule.countList[i].moneyBase));
+                            // The summed path multiplies the ratio by counts before flooring, as the
+                            // per-receipt path does. With a total of 350, moneyBase 100 and counts 1 this gives 3.
+                            totalCount = Convert.ToInt32(Math.Floor(inxTotalMoney / SellGameRule.countList[i].moneyBase * SellGameRule.countList[i].counts));
                             //给总的赋值
                             SaleDetailList.totalCount = SaleDetailList.totalCount + totalCount;
                         }
