@@ -52,6 +52,7 @@ namespace BravaLia.Crm.AppServer
                 {
                     var ruleId = DbUtils.GetInt(reader, 0);//抽奖规则单据号
                     var billId1 = DbUtils.GetInt(reader, 1); //流水号
+                    billId = billId1;
                     var limitBeginDate = DbUtils.GetDateTime(reader, 2);//限制条件开始
                     var limitEndDate = DbUtils.GetDateTime(reader, 3); //限制条件结束日期
                     // Only the date part of the server time is compared, so the start and end days
@@ -672,6 +673,8 @@ namespace BravaLia.Crm.AppServer
         {
             var conn = DbConnManager.GetDbConnection("CRMDB");
             var cmd = conn.CreateCommand();
+            try
+            {
             DbDataReader reader = null;
             StringBuilder sqlBuilder = new StringBuilder();
             conn.Open();
@@ -717,6 +720,12 @@ namespace BravaLia.Crm.AppServer
                 {
                     prepay_id = string.Empty;
                 }
+            }
+            }
+            finally
+            {
+                cmd.Dispose();
+                conn.Dispose();
             }
         }
     }
