@@ -59,10 +59,9 @@ namespace BravaLia.Crm.AppServer
                     bill.receiveCount = ljsl; //已发放总数
                 }
                 dr.Close();
-                // A cap of zero or less makes this test true for a count of 0, so unlike
-                // conformLimit, where a cap of 0 or less means no limit, this check rejects every
-                // request.
-                if (bill.limitNumber <= ljsl)
+                // A cap of zero or less means no limit, as in conformLimit, so the test is
+                // skipped for it.
+                if (bill.limitNumber > 0 && bill.limitNumber <= ljsl)
                 {
                     msg = bill.limitNote;
                     return false;
@@ -87,7 +86,7 @@ namespace BravaLia.Crm.AppServer
                     ljsl = DbUtils.GetInt(dr, 0);
                 }
                 dr.Close();
-                if (bill.dayOfLimitNumber <= ljsl)
+                if (bill.dayOfLimitNumber > 0 && bill.dayOfLimitNumber <= ljsl)
                 {
                     msg = bill.dayOfLimitNote;
                     return false;
@@ -109,7 +108,7 @@ namespace BravaLia.Crm.AppServer
                     ljsl = DbUtils.GetInt(dr, 0);
                 }
                 dr.Close();
-                if (bill.limitNumberOfSingleMember <= ljsl)
+                if (bill.limitNumberOfSingleMember > 0 && bill.limitNumberOfSingleMember <= ljsl)
                 {
                     msg = bill.limitNoteOfSingleMember;
                     return false;
@@ -132,7 +131,7 @@ namespace BravaLia.Crm.AppServer
                     ljsl = DbUtils.GetInt(dr, 0);
                 }
                 dr.Close();
-                if (bill.dayOfLimitNumberOfSingleMember <= ljsl)
+                if (bill.dayOfLimitNumberOfSingleMember > 0 && bill.dayOfLimitNumberOfSingleMember <= ljsl)
                 {
                     msg = bill.dayOfLimitNoteOfSingleMember;
                     return false;
