@@ -478,7 +478,7 @@ namespace BravaLia.Crm.AppServer
 
             // Sorting by GL in descending order fixes the order in which candidates are walked in
             // the weighted draw below.
-            if (wxRulePromBill.giftGroups.Count > 0)
+            if (wxRulePromBill.giftGroups != null && wxRulePromBill.giftGroups.Count > 0)
                 wxRulePromBill.giftGroups = wxRulePromBill.giftGroups.OrderByDescending(a => Convert.ToInt32(a.GL)).ToList();
 
             //SD
@@ -606,7 +606,7 @@ namespace BravaLia.Crm.AppServer
                 }
             }
 
-            if (prize != null) return;//SD新增 prize不为空则不走下面逻辑
+            if (prize != null || wxRulePromBill.giftGroups == null) return;//SD新增 prize不为空则不走下面逻辑
             // A single gift group skips the draw. It is awarded whenever it is within its caps,
             // its dates and its time window.
             if (wxRulePromBill.giftGroups.Count == 1)
