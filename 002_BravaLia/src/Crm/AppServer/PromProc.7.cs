@@ -503,14 +503,13 @@ namespace BravaLia.Crm.AppServer
                                 sqlStr.Append(" insert into HYK_JFBDJLMX_MD (HYID,RQ,MDID,CLLX,JLBH,SJLX,BDJF,SYJF)");
                                 sqlStr.Append(" select ").Append(parameter.vipId);
                                 BravaLia.Pub.DbUtils.SpellSqlParameter(cmd.Connection,sqlStr, ",", "RQ", "");
-                                sqlStr.Append(" ,").Append(parameter.storeId);
+                                sqlStr.Append(" ,").Append(storeId);
                                 sqlStr.Append(" ,").Append(parameter.crmType);
                                 sqlStr.Append(" ,").Append(parameter.seqJLBH);
                                 sqlStr.Append(" ,0");
                                 sqlStr.Append(" ,").Append(point);
-                                // The MDID column gets parameter.storeId, while the balance is
-                                // read from the row for storeId. For a split change the two can
-                                // differ.
+                                // The MDID column gets storeId, and the balance is read from the
+                                // row for the same storeId.
                                 sqlStr.Append(" ,WCLJF from HYK_MDJF where HYID=").Append(parameter.vipId).Append(" and MDID=").Append(storeId);
                                 cmd.CommandText = sqlStr.ToString();
                                 CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + cmd.CommandText + "\r\n");
