@@ -39,9 +39,9 @@ namespace BravaLia.Crm.AppServer
                 totalNum = DbUtils.GetInt(dr, 0);
             }
             dr.Close();
-            // No counter row leaves totalNum at 0. Because of this, a limit of zero or below
-            // rejects every member here, while CardconformLimit counts nothing for such a limit.
-            if (CardBill.limitNumber <= totalNum)
+            // No counter row leaves totalNum at 0. A limit of zero or below means no cap, as in
+            // CardconformLimit, so it is not tested here.
+            if (CardBill.limitNumber > 0 && CardBill.limitNumber <= totalNum)
             {
                 msg = "本次活动参与人数已达上限，敬请期待下次活动！";
                 return false;
