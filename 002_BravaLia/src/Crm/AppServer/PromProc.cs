@@ -150,7 +150,7 @@ namespace BravaLia.Crm.AppServer {
                 sb.Length = 0;
                 // This guarded update matches only while FFSL + quantity stays within the limit.
                 // One affected row means the counter is advanced and this limit passes.
-                sb.Append("update BMQFFXZ set FFSL = FFSL + 1 where CXID=").Append(appCodeCouponRuleInfo.promId).Append(" and BMQFFGZID = ").Append(appCodeCouponRuleInfo.ruleId);
+                sb.Append("update BMQFFXZ set FFSL = FFSL + ").Append(quantity).Append(" where CXID=").Append(appCodeCouponRuleInfo.promId).Append(" and BMQFFGZID = ").Append(appCodeCouponRuleInfo.ruleId);
                 sb.Append(" and BMQID = ").Append(appCodeCouponRuleInfo.codeCouponId);
                 // The face value is written with two decimals, so the comparison matches the cent
                 // rounding of MZJE. For example, 10 becomes 10.00.
@@ -203,7 +203,7 @@ namespace BravaLia.Crm.AppServer {
             // 每天限制
             if (appCodeCouponRuleInfo.limitNumberOfEveryDay > 0) {
                 sb.Length = 0;
-                sb.Append("update BMQFFXZ set FFSL = FFSL + 1 where CXID=").Append(appCodeCouponRuleInfo.promId).Append(" and BMQFFGZID = ").Append(appCodeCouponRuleInfo.ruleId);
+                sb.Append("update BMQFFXZ set FFSL = FFSL + ").Append(quantity).Append(" where CXID=").Append(appCodeCouponRuleInfo.promId).Append(" and BMQFFGZID = ").Append(appCodeCouponRuleInfo.ruleId);
                 sb.Append(" and BMQID = ").Append(appCodeCouponRuleInfo.codeCouponId);
                 sb.Append(" and round(MZJE,2) = ").Append(appCodeCouponRuleInfo.faceValue.ToString("f2"));
                 sb.Append(" and RQ = ").Append(serverTime.ToString("yyyyMMdd"));
@@ -249,7 +249,7 @@ namespace BravaLia.Crm.AppServer {
             // 单人单券全部限制
             if (appCodeCouponRuleInfo.limitNumberOfSingleMember > 0) {
                 sb.Length = 0;
-                sb.Append("update BMQFFXZ_HY set FFSL = FFSL + 1 where CXID=").Append(appCodeCouponRuleInfo.promId).Append(" and BMQFFGZID = ").Append(appCodeCouponRuleInfo.ruleId);
+                sb.Append("update BMQFFXZ_HY set FFSL = FFSL + ").Append(quantity).Append(" where CXID=").Append(appCodeCouponRuleInfo.promId).Append(" and BMQFFGZID = ").Append(appCodeCouponRuleInfo.ruleId);
                 sb.Append(" and BMQID = ").Append(appCodeCouponRuleInfo.codeCouponId);
                 sb.Append(" and round(MZJE,2) = ").Append(appCodeCouponRuleInfo.faceValue.ToString("f2"));
                 sb.Append(" and RQ = 0");
@@ -299,7 +299,7 @@ namespace BravaLia.Crm.AppServer {
             // 单人单券每天限制
             if (appCodeCouponRuleInfo.limitNumberOfSingleMemberEveryDay > 0) {
                 sb.Length = 0;
-                sb.Append("update BMQFFXZ_HY set FFSL = FFSL + 1 where CXID=").Append(appCodeCouponRuleInfo.promId).Append(" and BMQFFGZID = ").Append(appCodeCouponRuleInfo.ruleId);
+                sb.Append("update BMQFFXZ_HY set FFSL = FFSL + ").Append(quantity).Append(" where CXID=").Append(appCodeCouponRuleInfo.promId).Append(" and BMQFFGZID = ").Append(appCodeCouponRuleInfo.ruleId);
                 sb.Append(" and BMQID = ").Append(appCodeCouponRuleInfo.codeCouponId);
                 sb.Append(" and round(MZJE,2) = ").Append(appCodeCouponRuleInfo.faceValue.ToString("f2"));
                 sb.Append(" and RQ = ").Append(serverTime.ToString("yyyyMMdd"));
