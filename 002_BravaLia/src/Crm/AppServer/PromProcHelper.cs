@@ -25,7 +25,7 @@ namespace BravaLia.Crm.AppServer
             // Earlier callers may leave parameters on this shared command. They are cleared so the
             // reader queries below run with none bound.
             cmd.Parameters.Clear();
-            // The database clock, not the local clock, gives DJSJ, LJSJ, the coupon start date and
+            // The database clock, not the local clock, gives DJSJ, LJSJ, the default coupon start date and
             // the account change time, so every row of one issue carries the same time. The local
             // time is used only in the SQL log text.
             DateTime dBServerTime = DbUtils.GetDbServerTime(cmd); //当前服务器时间
@@ -95,8 +95,9 @@ namespace BravaLia.Crm.AppServer
                     // codeCouponId and bmqId are both read from the BMQID column.
                     item.codeCouponId = DbUtils.GetInt(dbReader, 4);
                     item.bmqId = DbUtils.GetInt(dbReader, 4);
-                    // Code coupons take effect from the database time at the moment of issue.
-                    item.CouponBeginDate = dBServerTime;
+                    // Code coupons take effect from their configured start date, or from the
+                    // database time at the moment of issue when none is set.
+                    item.CouponBeginDate = dbReader.IsDBNull(5) ? dBServerTime : DbUtils.GetDateTime(dbReader, 5);
                 }
                 dbReader.Close();
 
