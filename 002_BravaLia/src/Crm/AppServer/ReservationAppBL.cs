@@ -234,9 +234,8 @@ namespace BravaLia.Crm.AppServer
             limitcount = 0;
             this.limitpeople = 0;
             this.isJoin = 0;
-            // Starts at 1, not 0, so a detail built without a lookup already shows one booking for
-            // the member; set it explicitly when the member has none.
-            this.joinNumber = 1;
+            // Starts at 0, so a detail built without a lookup shows no bookings for the member.
+            this.joinNumber = 0;
             this.yypeople = String.Empty;
         }
     }
