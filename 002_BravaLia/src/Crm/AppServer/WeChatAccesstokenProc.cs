@@ -164,9 +164,11 @@ namespace BravaLia.Crm.AppServer
                 catch (Exception e)
                 {
                     sErr = "微信服务处理出错";
-                    // An exception after the connection opens is logged and the method returns, so
-                    // info and status are not set here, data is never assigned, and the final
+                    // An exception after the connection opens sets the error status and info, is
+                    // logged and the method returns, so data is never assigned, and the final
                     // error block below is skipped.
+                    AppInterfaceData.apiStatus = (int)ENU_APISTATUS.ERROR;
+                    AppInterfaceData.info = sErr;
                     Log_Error.Error("普通服务号的accesstoken-1", "WeChatGetAccessToken", "iPublicId=" + iPublicId.ToString()+m_authId, e.ToString(), oCommand.CommandText);
                     return;
                 }
@@ -402,9 +404,11 @@ namespace BravaLia.Crm.AppServer
                 }
                 catch (Exception e)
                 {
-                    // A query failure returns without setting status or info and without assigning
-                    // data; only a failure to open the connection reports an error.
+                    // A query failure sets the error status and info and returns without assigning
+                    // data.
                     sErr = "微信服务处理出错";
+                    AppInterfaceData.apiStatus = (int)ENU_APISTATUS.ERROR;
+                    AppInterfaceData.info = sErr;
                     Log_Error.Error("普通服务号的 ", "WeChatGetappIdParam", "iPublicId=" + condition.publicId.ToString()+m_authId, e.ToString(), oCommand.CommandText);
                     return;
                 }
@@ -951,21 +955,22 @@ namespace BravaLia.Crm.AppServer
                         BravaLia.Pub.DbUtils.AddStrInputParameterAndValue(oCommand, 200, "APPID", condition.appid, CrmAppServerPlatform.Config.DbCharSetIsNotChinese);
                         if (condition.publicid.Length > 0)
                             BravaLia.Pub.DbUtils.AddStrInputParameterAndValue(oCommand, 200, "PUBLICID", condition.publicid, CrmAppServerPlatform.Config.DbCharSetIsNotChinese);
-                        // When no row matches, a new row is inserted without PUBLICID, so
-                        // WeChatGetRefesh_access_token cannot find it by account id until PUBLICID
-                        // is set elsewhere.
+                        // When no row matches, a new row is inserted, with PUBLICID when one is
+                        // given.
                         if (oCommand.ExecuteNonQuery() == 0)
                         {
                             oCommand.Parameters.Clear();
                             sbSQL.Length = 0;
-                            // Parameters were cleared above, so the insert binds its own four
-                            // values and never PUBLICID.
-                            sbSQL.Append("insert into WX_AUTHORIZER (ACCESSTOKEN,TIME,REFESH_TOKEN,APPID) ");
+                            // Parameters were cleared above, so the insert binds its own values,
+                            // adding PUBLICID when one is given.
+                            sbSQL.Append("insert into WX_AUTHORIZER (ACCESSTOKEN,TIME,REFESH_TOKEN,APPID" + (condition.publicid.Length > 0 ? ",PUBLICID" : "") + ") ");
                             sbSQL.Append(" values(");
                             BravaLia.Pub.DbUtils.SpellSqlParameter(oConn, sbSQL, "", "ACCESSTOKEN", "");
                             BravaLia.Pub.DbUtils.SpellSqlParameter(oConn, sbSQL, ",", "TIME", "");
                             BravaLia.Pub.DbUtils.SpellSqlParameter(oConn, sbSQL, ",", "REFESH_TOKEN", "");
                             BravaLia.Pub.DbUtils.SpellSqlParameter(oConn, sbSQL, ",", "APPID", "");
+                            if (condition.publicid.Length > 0)
+                                BravaLia.Pub.DbUtils.SpellSqlParameter(oConn, sbSQL, ",", "PUBLICID", "");
                             sbSQL.Append(")");
                             oCommand.CommandText = sbSQL.ToString();
                             CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + oCommand.CommandText + "\r\n");
@@ -973,6 +978,8 @@ namespace BravaLia.Crm.AppServer
                             BravaLia.Pub.DbUtils.AddStrInputParameterAndValue(oCommand, 2000, "TIME", condition.tokenVaildTime, CrmAppServerPlatform.Config.DbCharSetIsNotChinese);
                             BravaLia.Pub.DbUtils.AddStrInputParameterAndValue(oCommand, 200, "REFESH_TOKEN", condition.refesh_token, CrmAppServerPlatform.Config.DbCharSetIsNotChinese);
                             BravaLia.Pub.DbUtils.AddStrInputParameterAndValue(oCommand, 200, "APPID", condition.appid, CrmAppServerPlatform.Config.DbCharSetIsNotChinese);
+                            if (condition.publicid.Length > 0)
+                                BravaLia.Pub.DbUtils.AddStrInputParameterAndValue(oCommand, 200, "PUBLICID", condition.publicid, CrmAppServerPlatform.Config.DbCharSetIsNotChinese);
                             oCommand.ExecuteNonQuery();
                         }
                         if (sErr.Length > 0) oTran.Rollback();
