@@ -588,6 +588,8 @@ namespace BravaLia.Crm.AppServer
                                     cmd.ExecuteNonQuery();
                                     cmd.Parameters.Clear();
                                 }
+                                else if (string.IsNullOrEmpty(apiStatus))
+                                    apiStatus = "预存增值编码券，券数量冻结错误！";
                             }
 
                             if (apiStatus.Length > 0)
