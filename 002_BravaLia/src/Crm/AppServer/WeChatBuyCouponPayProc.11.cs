@@ -222,7 +222,10 @@ namespace BravaLia.Crm.AppServer
                         ccz.vipType = vipType;
                         WeChatBillPrimaryKey key = new WeChatBillPrimaryKey();
                         PromProc.GetPromPrimaryKey(ccz, out key);
-                        PromProc.SetPromGift(out msg, cmd, ccz, key, changeParams);
+                        string giftMsg;
+                        PromProc.SetPromGift(out giftMsg, cmd, ccz, key, changeParams);
+                        if (!string.IsNullOrEmpty(giftMsg))
+                            msg = giftMsg;
                     }
                     // Returns whether or not points were returned. The purchase row inserted above
                     // is left as it is.
