@@ -118,10 +118,10 @@ namespace BravaLia.Crm.AppServer
 
                             JsApiPay jsApiPay = new JsApiPay();
                             jsApiPay.openid = openId;
-                            // The cast truncates instead of rounding, so a binary fraction such as
-                            // 19.99 * 100 = 1998.9999... can come out one fen short. Keep the
+                            // The value is rounded before the cast, so a binary fraction such as
+                            // 19.99 * 100 = 1998.9999... still gives the full fen amount. Keep the
                             // amount in integer fen if this step changes.
-                            jsApiPay.total_fee = (int)(total_fee * 100);
+                            jsApiPay.total_fee = (int)Math.Round(total_fee * 100);
                             jsApiPay.payBody = "会员卡续费";
                             string time_start = string.Empty;
                             string time_expire = serverTime.AddMinutes(30).ToString("yyyyMMddHHmmss");
@@ -476,7 +476,7 @@ namespace BravaLia.Crm.AppServer
                         fFGZGiftInfo.bmqjsrq = DbUtils.GetDateTime(drCode, 2);
                         fFGZGiftInfo.bmqje = DbUtils.GetDouble(drCode, 3);
                         fFGZGiftInfo.bmqsl = DbUtils.GetInt(drCode, 4);
-                        fFGZGiftInfo.cxid = DbUtils.GetInt(drCode, 5);
+                        fFGZGiftInfo.cxid = DbUtils.GetInt(drCode, 6);
                         bMQINFOS.Add(fFGZGiftInfo);
 
                     }
@@ -688,6 +688,7 @@ namespace BravaLia.Crm.AppServer
                 }
 
                 List<Crm_UpdateCoupon_P> lists = new List<Crm_UpdateCoupon_P>();
+                List<int> billIds = new List<int>();
                 sbSQLCmd.Length = 0;
                 sbSQLCmd.Append(" SELECT BILLID,ORDERNO,VIPID,COUPONTYPE,PROMOTIONID,COUPONMONEY,COUPONENDTIME,  ");
                 sbSQLCmd.Append(" STORECODE,CASHIER,BRIEF  FROM WX_ORDERTOCRM  WHERE  1=1    ");
@@ -716,6 +717,7 @@ namespace BravaLia.Crm.AppServer
                     updateCoupon.cashier = DbUtils.GetString(dr, 8);
                     updateCoupon.brief = DbUtils.GetString(dr, 9);
                     lists.Add(updateCoupon);
+                    billIds.Add(DbUtils.GetInt(dr, 0));
                 }
                 dr.Close();
                 ICrmBLL crmBLL = new ICrmBLL();
@@ -735,11 +737,15 @@ namespace BravaLia.Crm.AppServer
                         sbSQLCmd.Length = 0;
                         sbSQLCmd.Append(" delete from WX_ORDERTOCRM ");
                         sbSQLCmd.Append(" where   ORDERNO = ");
-                        // The delete is by order number, so every pending row sharing that number
-                        // goes, including ones not in this batch.
+                        // The delete matches the sent row's order number, bill id and coupon type,
+                        // so pending rows that only share the order number or the bill id stay.
                         sbSQLCmd.Append("'").Append(EscapeSqlText(lists[i].orderNo));
                         sbSQLCmd.Append("'");
+                        sbSQLCmd.Append(" and BILLID = ").Append(DbUtils.SpellSqlParameter(cmd.Connection, "BILLID"));
+                        sbSQLCmd.Append(" and COUPONTYPE = ").Append(DbUtils.SpellSqlParameter(cmd.Connection, "COUPONTYPE"));
                         cmd.CommandText = sbSQLCmd.ToString();
+                        DbUtils.AddIntInputParameterAndValue(cmd, "BILLID", billIds[i]);
+                        DbUtils.AddIntInputParameterAndValue(cmd, "COUPONTYPE", lists[i].couponType);
                         cmd.ExecuteNonQuery();
                         cmd.Parameters.Clear();
                     }
