@@ -422,7 +422,7 @@ namespace BravaLia.Crm.AppServer
                     Log_Error.Error("短信", "发送失败=" + code.mobile, ex.Message, condition.code);
                 }
             }
-            else
+            else if (msg.Length > 0)
             {
                 msg = "存礼品卡失败，使用线程退款";
             }
@@ -811,7 +811,7 @@ namespace BravaLia.Crm.AppServer
                         string v = item1[1].ToString();
                         if (v.ToString().IndexOf('>') >= 0)
                         {
-                            int num2 = int.Parse(item1[2].ToString());//3,5
+                            int num2 = int.Parse(item1.Length > 2 ? item1[2].ToString() : Regex.Match(v, @"\d+$").Value);//3,5
 
                             if (num < num2)//0,1--->0<1<1预料之中
                             {
@@ -821,7 +821,7 @@ namespace BravaLia.Crm.AppServer
                         }
                         if (v.ToString().IndexOf('<') >= 0)
                         {
-                            int num2 = int.Parse(item1[2].ToString());//[0].[1]=3.5
+                            int num2 = int.Parse(item1.Length > 2 ? item1[2].ToString() : Regex.Match(v, @"\d+$").Value);//[0].[1]=3.5
                             if (num > num2)//1
                             {
                                 msg = "使用说明验证发现 小于号-后面比较的数必须小于本身";
