@@ -66,10 +66,15 @@ namespace BravaLia.Crm.AppServer
                         CrmPubUtils.WriteDataSQLLog("time=" + System.DateTime.Now.ToLongTimeString() + "\r\n SQL=" + cmd.CommandText + "\r\n");
 
                         // No row yet, so this is the first order for this coupon. It is inserted
-                        // with XDSL = quantity and PAYSL left to its column default. The limit is
-                        // not compared here, so a first quantity above limitNumber is accepted.
+                        // with XDSL = quantity and PAYSL left to its column default. A first
+                        // quantity above limitNumber is refused before the insert.
                         if (cmd.ExecuteNonQuery() == 0)
                         {
+                            if (quantity > ruleDetail.limitNumber)
+                            {
+                                msg = ruleDetail.limitContent;
+                                return false;
+                            }
                             sb.Length = 0;
                             sb.Append("insert into WX_BUGCODECOUPON_LIMIT(JLBH,YHQID,XDSL)");
                             sb.Append(" values(").Append(ruleDetail.billId);
@@ -309,6 +314,11 @@ namespace BravaLia.Crm.AppServer
 
                         if (cmd.ExecuteNonQuery() == 0)
                         {
+                            if (quantity > ruleDetail.limitNumberVip)
+                            {
+                                msg = ruleDetail.limitContentVip;
+                                return false;
+                            }
                             sb.Length = 0;
                             sb.Append("insert into WX_BUGCODECOUPON_LIMIT_HY(JLBH,OPENID,YHQID,XDSL)");
                             sb.Append(" values(").Append(ruleDetail.billId);
