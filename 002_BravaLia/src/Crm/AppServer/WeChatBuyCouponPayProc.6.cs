@@ -428,7 +428,7 @@ namespace BravaLia.Crm.AppServer
 
                     // 优惠券，限购，领取条件，券数量,每人限购数
                     sql.Length = 0;
-                    sql.Append(" select A.PAYMONEY,A.YHQID,A.YHQJE,A.JSRQ,A.LIMIT1,A.LIMITCONTENT,A.LIMIT_HY,A.LIMITCONTENT_HY");
+                    sql.Append(" select A.PAYMONEY,A.YHQID,A.YHQJE,A.JSRQ,").Append(DbUtils.GetDbSystemName(conn) == "MYSQL" ? "A.LIMIT1" : "A.LIMIT").Append(",A.LIMITCONTENT,A.LIMIT_HY,A.LIMITCONTENT_HY");
                     sql.Append(" ,B.LIMIT_HYKTYPE,B.LIMITCONTENT_HYKTYPE,A.LIMIT_DAY,A.LIMITCONTENT_DAY,A.JSMC ");
                     sql.Append(" ,A.ENDTIME");
                     sql.Append(" from WX_BUGCOUPONDYDITEM A,WX_BUGCOUPONDYDITEM_HYKTYPE B");
