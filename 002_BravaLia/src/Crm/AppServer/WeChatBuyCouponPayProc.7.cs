@@ -552,16 +552,17 @@ namespace BravaLia.Crm.AppServer
                     }
                     else
                     {
-                        tran.Commit();
                         wxPayData = WxPayApi.Refund(wxPayData1, config, 6 );
                         CheckOrder check = new CheckOrder();
                         check = JsonConvert.DeserializeObject<CheckOrder>(wxPayData.ToJson());
                         if (check.return_code == "SUCCESS" && check.result_code == "SUCCESS" && check.refund_fee == payOrder.totalMoney)
                         {
                             //退款成功
+                            tran.Commit();
                         }
                         else
                         {
+                            tran.Rollback();
                             msg = "退券成功！微信退款：" + check.err_code_des;
                         }
                     }
