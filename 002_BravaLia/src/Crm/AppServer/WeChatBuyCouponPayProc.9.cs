@@ -404,7 +404,7 @@ namespace BravaLia.Crm.AppServer
                     jChargeIn.payTime = Convert.ToString(DateTime.Now);
                     jChargeIn.chargeType = 11;
                     jChargeIn.chargeSource = "3";
-                    string Url1 = CrmAppServerPlatform.parkConfig.ParkingUrl + "AddChargeInfo";
+                    string Url1 = park.ParkingUrl + "AddChargeInfo";
                     string result_string1 = JsonConvert.SerializeObject(jChargeIn);
                     result = WeChatParkProcNew.HttpPost(Url1, result_string1, "json", out result_string, out msg);
                     jo = JsonConvert.DeserializeObject<ParkChargeOut>(result_string);
@@ -495,6 +495,7 @@ namespace BravaLia.Crm.AppServer
                         {
                             jObject.resCode = fiii.ecode;
                             jObject.resMsg = fiii.msg;
+                            if (jObject.resCode == 0) msg = string.Empty;
                         }
                     }
                 }
