@@ -339,7 +339,7 @@ namespace BravaLia.Crm.AppServer
                 if (AppInterfaceData.apiStatus > 0) return;
                 int vipId = vipInfo.vipId;
                 //有效卡
-                if (conditon.vaildType == 0 && cardList != null && cardList.Count > 0)
+                if (conditon.vaildType == 0 && cardList != null)
                 {
                     Ids.Add(vipId);//加入自己卡信息
                     //拉取会员下所有的卡，当会员体系中有该卡时直接插入到数据库中返回给前端展示
