@@ -157,11 +157,9 @@ namespace BravaLia.Crm.AppServer
                             giftCardRuleItem.limitNumber_HY = BravaLia.Pub.DbUtils.GetInt(dbReader, 12);
                             giftCardRuleItem.limitNumberContent_HY = BravaLia.Pub.DbUtils.GetString(dbReader, 13, CrmAppServerPlatform.Config.DbCharSetIsNotChinese, 400);
                             giftCardRuleItem.singleMoney = BravaLia.Pub.DbUtils.GetDouble(dbReader, 14);
-                            // This writes to the header, not the item, so after the loop the
-                            // header's totalMoney holds the XZJE of the last item read. It
-                            // replaces the value read from the header row at line 97. With no item
-                            // rows, the header value stays.
-                            giftCardRule.totalMoney = BravaLia.Pub.DbUtils.GetDouble(dbReader, 15);
+                            // XZJE is stored on the item, so the header's totalMoney keeps the
+                            // value read from the header row at line 97.
+                            giftCardRuleItem.totalMoney = BravaLia.Pub.DbUtils.GetDouble(dbReader, 15);
                             giftCardRule.item.Add(giftCardRuleItem);
                         }
                         dbReader.Close();
