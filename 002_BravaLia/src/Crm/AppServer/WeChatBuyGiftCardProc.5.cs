@@ -156,6 +156,13 @@ namespace BravaLia.Crm.AppServer
                     }
                     Reader.Close();
                     #endregion
+                    if (ruleItem.money > 0 && !EVVONEX.Pub.MathUtils.DoubleAEuqalToDoubleB(ruleItem.money * condition.quantity, condition.cardTotalMoney))
+                    {
+                        Mess = "商品金额有误！页面计算错误！";
+                        AppInterfaceData.apiStatus = 1;
+                        AppInterfaceData.info = Mess;
+                        return;
+                    }
                     #region 查询满送
                     double myGiveMultiple = 0;  
                     commandText.Length = 0;
@@ -196,7 +203,7 @@ namespace BravaLia.Crm.AppServer
                         return;
                     }
 
-                    if (ruleItem.payAmount * 100 * condition.quantity != condition.payAmount)
+                    if (Math.Round(ruleItem.payAmount * 100 * condition.quantity) != condition.payAmount)
                     {
                         Mess = "支付金额有误！页面计算错误！";
                         AppInterfaceData.apiStatus = 1;
