@@ -164,6 +164,7 @@ namespace BravaLia.Crm.AppServer
                     transid = SeqGenerator.GetSeq("CRMDB", "CARD_ZZJL_ITEM", condition.cardList.Count);
                 }
                 DateTime dt = DbUtils.GetDbServerTime(objCmd);
+                int transferCount = 0;
                 DbTransaction dbTrans = objConn.BeginTransaction(); //事务开始
                 try
                 {
@@ -274,6 +275,7 @@ namespace BravaLia.Crm.AppServer
                             break;
                         }
                         isBuy = true;
+                        transferCount++;
                         objCmd.Parameters.Clear();
                         strSql.Length = 0;
                         strSql.Append("insert into  CARD_ZZJLITEM(JLBH,CARDID,YXQ,MZJE) ");
@@ -300,7 +302,11 @@ namespace BravaLia.Crm.AppServer
                         strSql.Append(" where STATUS=0 and CARDID= ").Append(condition.cardList[i].cardId);//STATUS=0正常
                         objCmd.CommandText = strSql.ToString();
                         CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + objCmd.CommandText + "\r\n");
-                        objCmd.ExecuteNonQuery();
+                        if (objCmd.ExecuteNonQuery() == 0)
+                        {
+                            strErr = "礼品卡状态有误，请返回从新选择礼品卡！";
+                            break;
+                        }
                         totalMoney += condition.cardList[i].cardMoney;
                         cardVaildDate = condition.cardList[i].vaildDate.Date;
                     }
@@ -348,7 +354,7 @@ namespace BravaLia.Crm.AppServer
                         {
                             string applicationId = string.Empty;
                             string r_message = string.Empty;
-                            for (int i = 0; i < condition.cardList.Count; i++)
+                            for (int i = 0; i < transferCount; i++)
                             {
                                 storeid = dictStoreid[condition.cardList[i].cardId];
                                 CRM_VIP_CASHCARDTRANSFER_P pf = new CRM_VIP_CASHCARDTRANSFER_P()
@@ -379,6 +385,7 @@ namespace BravaLia.Crm.AppServer
                 {
 
                     dbTrans.Rollback();
+                    CancelTransferCards(condition, dictStoreid, seqno, transid, transferCount);
                     strErr = "微信服务处理出错";
                     if (ex is EVVONEX.Pub.MyDbException)
                     {
@@ -425,6 +432,27 @@ namespace BravaLia.Crm.AppServer
                 AppInterfaceData.info = strErr;
             }
             AppInterfaceData.data = iSeqno;
+        }
+
+        private static void CancelTransferCards(WeChatTransferGiftCardCondition condition, Dictionary<int, int> dictStoreid, int seqno, int transid, int count)
+        {
+            string applicationId = string.Empty;
+            string r_message = string.Empty;
+            for (int i = 0; i < count; i++)
+            {
+                CRM_VIP_CASHCARDTRANSFER_P pf = new CRM_VIP_CASHCARDTRANSFER_P()
+                {
+                    vipId = condition.cardList[i].cardId,
+                    Type = 3,
+                    procType = 13,
+                    balance = condition.cardList[i].cardMoney,
+                    billId = seqno,
+                    Note = "微信礼品卡转增取消",
+                    storeId = dictStoreid[condition.cardList[i].cardId],
+                    transId = transid - i
+                };
+                TELVOTIXProc.TransferCashCard(pf, out applicationId, out r_message);
+            }
         }
     }
 }
