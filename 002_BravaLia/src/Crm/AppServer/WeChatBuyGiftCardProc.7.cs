@@ -29,6 +29,7 @@ namespace BravaLia.Crm.AppServer
 
             int transScrollNo = 0;
             bool isExcuteBfInterface = false;//是否执行过P层接口
+            int bfDoneCount = 0;//已执行P层接口的卡数
             try
             {
                 //打开数据库连接
@@ -80,8 +81,12 @@ namespace BravaLia.Crm.AppServer
                         strBuild.Length = 0;
                         strBuild.Append(" select A.YE,A.YXQ,A.CARDNO,A.MDID from WX_MZKXX A");
                         strBuild.Append(" where A.STATUS=0 and A.YE>0 and A.CARDID=").Append(condition.cardList[i].cardId);
+                        DbUtils.SpellSqlParameter(conn, strBuild, " and A.CARDID in (select CARDID from WX_CARDXX where ", "UNIONID", "=");
+                        strBuild.Append(")");
                         cmd.CommandText = strBuild.ToString();
                         CrmPubUtils.WriteDataSQLLog("time=" + System.DateTime.Now.ToLongTimeString() + "\r\n SQL=" + cmd.CommandText + "\r\n");
+                        cmd.Parameters.Clear();
+                        DbUtils.AddStrInputParameterAndValue(cmd, 100, "UNIONID", unionid, CrmAppServerPlatform.Config.DbCharSetIsNotChinese);
                         dr = cmd.ExecuteReader();
                         if (dr.Read())
                         {
@@ -90,6 +95,7 @@ namespace BravaLia.Crm.AppServer
                             storedic.Add(condition.cardList[i].cardId, DbUtils.GetInt(dr, 3));
                         }
                         dr.Close();
+                        cmd.Parameters.Clear();
                         if (condition.cardList[i].cardMoney != cardInfo.cardMoney
                             || condition.cardList[i].vaildDate != cardInfo.vaildDate)
                         {
@@ -284,6 +290,7 @@ namespace BravaLia.Crm.AppServer
                                 break;//轮询跳出
                             }
                             isExcuteBfInterface=true;
+                            bfDoneCount = i + 1;
 
                             //写入转增记录详情
                             cmd.Parameters.Clear();
@@ -334,7 +341,7 @@ namespace BravaLia.Crm.AppServer
                             {
                                 string retStr = string.Empty;
                                 string retItemErr = string.Empty;
-                                for (int i = 0; i < condition.cardList.Count; i++)
+                                for (int i = 0; i < bfDoneCount; i++)
                                 {
                                     storeId = storedic[condition.cardList[i].cardId];
 
@@ -348,6 +355,10 @@ namespace BravaLia.Crm.AppServer
                                     cashCardTranInfo.storeId = storeId;
                                     cashCardTranInfo.transId = transSrollNo2 - i;
                                     bool isSuccess = TELVOTIXProc.TransferCashCard(cashCardTranInfo, out retStr, out retItemErr);
+                                    if (!isSuccess)
+                                    {
+                                        CrmPubUtils.WriteErrorLog("WeChatSubmitTransferGiftCard:" + "time=" + System.DateTime.Now.ToString() + "\r\n回退失败：" + cashCardTranInfo.vipId + " " + retItemErr + "\r\n");
+                                    }
                                 }
                             }
                         }
@@ -367,6 +378,10 @@ namespace BravaLia.Crm.AppServer
                     catch
                         (Exception ex)
                     {
+                        if (bfDoneCount > 0)
+                        {
+                            CancelSubmitTransferGiftCards(condition, storedic, transSrollNo1, transSrollNo2, bfDoneCount);
+                        }
                         trans.Rollback();
 
                         err = "微信服务处理出错";
@@ -424,6 +439,31 @@ namespace BravaLia.Crm.AppServer
 
         }
         #endregion
+
+        /// <summary>
+        /// 回退已执行P层接口的转赠礼品卡
+        /// </summary>
+        private static void CancelSubmitTransferGiftCards(WeChatTransferGiftCardCondition condition, Dictionary<int, int> storedic, int billId, int transSrollNo2, int count)
+        {
+            string retStr = string.Empty;
+            string retItemErr = string.Empty;
+            for (int i = 0; i < count; i++)
+            {
+                CRM_VIP_CASHCARDTRANSFER_P cashCardTranInfo = new CRM_VIP_CASHCARDTRANSFER_P();
+                cashCardTranInfo.vipId = condition.cardList[i].cardId;
+                cashCardTranInfo.Type = (int)BFCardTransferConstDefine.TransType.Canceltransfer;
+                cashCardTranInfo.procType = (int)BFCardTransferConstDefine.AmountTransMainType.JZ;
+                cashCardTranInfo.balance = condition.cardList[i].cardMoney;
+                cashCardTranInfo.billId = billId;
+                cashCardTranInfo.Note = "微信礼品卡转增取消";
+                cashCardTranInfo.storeId = storedic[condition.cardList[i].cardId];
+                cashCardTranInfo.transId = transSrollNo2 - i;
+                if (!TELVOTIXProc.TransferCashCard(cashCardTranInfo, out retStr, out retItemErr))
+                {
+                    CrmPubUtils.WriteErrorLog("WeChatSubmitTransferGiftCard:" + "time=" + System.DateTime.Now.ToString() + "\r\n回退失败：" + cashCardTranInfo.vipId + " " + retItemErr + "\r\n");
+                }
+            }
+        }
 
         #region 微信转赠礼品卡
         /// <summary>
@@ -488,6 +528,14 @@ namespace BravaLia.Crm.AppServer
                         payment = DbUtils.GetString(dr, 3);
                     }
                     dr.Close();
+                    if ((condition.type == 3 && payment != unionid)
+                        || (condition.type != 3 && !string.IsNullOrEmpty(payUnionid) && payUnionid != unionid))
+                    {
+                        err = "无权操作此转赠记录！";
+                        AppInterfaceData.apiStatus = 1;
+                        AppInterfaceData.info = err;
+                        return;
+                    }
                     if (hykType > 0)
                     {
                         err = "目前此订单状态异常！";
@@ -529,7 +577,7 @@ namespace BravaLia.Crm.AppServer
                     DbUtils.SpellSqlParameter(conn, strBuild, " C.", "UNIONID", "=");
                     cmd.CommandText = strBuild.ToString();
                     CrmPubUtils.WriteDataSQLLog("time=" + System.DateTime.Now.ToLongTimeString() + "\r\n SQL=" + cmd.CommandText + "\r\n");
-                    DbUtils.AddStrInputParameterAndValue(cmd, 100, "UNIONID", payUnionid, CrmAppServerPlatform.Config.DbCharSetIsNotChinese);
+                    DbUtils.AddStrInputParameterAndValue(cmd, 100, "UNIONID", unionid, CrmAppServerPlatform.Config.DbCharSetIsNotChinese);
                     dr = cmd.ExecuteReader();
                     if (dr.Read())
                     {
