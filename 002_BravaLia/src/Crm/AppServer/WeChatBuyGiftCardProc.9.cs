@@ -87,9 +87,54 @@ namespace BravaLia.Crm.AppServer
                 }
                 reader.Close();
                 cmd.Parameters.Clear();
+                //检查尝试次数
+                DateTime now1 = DbUtils.GetDbServerTime(cmd);//当前时间
+                int paycount = 0;
+                strBuilder.Length = 0;
+                strBuilder.Append(" select count(1) from WX_PSWJL where UNIONID=");
+                DbUtils.SpellSqlParameter(conn, strBuilder, "", "UNIONID", "");
+                strBuilder.Append(" and DJSJ>=");
+                DbUtils.SpellSqlParameter(conn, strBuilder, "", "DJSJ", "");
+                cmd.CommandText = strBuilder.ToString();
+                CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + cmd.CommandText + "\r\n");
+                DbUtils.AddStrInputParameterAndValue(cmd, 100, "UNIONID", unionid, CrmAppServerPlatform.Config.DbCharSetIsNotChinese);
+                DbUtils.AddDatetimeInputParameterAndValue(cmd, "DJSJ", now1.AddHours(-24));
+                reader = cmd.ExecuteReader();
+                if (reader.Read())
+                {
+                    paycount = DbUtils.GetInt(reader, 0);
+                }
+                reader.Close(); cmd.Parameters.Clear();
+                if (paycount >= 5)
+                {
+                    msg = "账户已被冻结，请携带身份信息前往商卡管理中心解除！";
+                    AppInterfaceData.apiStatus = 1;
+                    AppInterfaceData.info = msg;
+                    return;
+                }
                 // 密码验证，为空验证
                 if (string.IsNullOrEmpty(pswPost) || CrmEnCryptUtils.MD5Encrypt(pswPost) != passwordDb)
                 {
+                    int pswjlbh = SeqGenerator.GetSeq("CRMDB", "WX_PSWJL", 1);
+                    strBuilder.Length = 0;
+                    strBuilder.Append("insert into  WX_PSWJL(jlbh,UNIONID,OPENID,PUBLICID,PASSWORD,DJSJ,RQ) ");
+                    strBuilder.Append(" values(").Append(pswjlbh);
+                    DbUtils.SpellSqlParameter(conn, strBuilder, ",", "UNIONID", "");
+                    DbUtils.SpellSqlParameter(conn, strBuilder, ",", "OPENID", "");
+                    strBuilder.Append(",").Append(AppHtml5InterfaceData.publicid);
+                    DbUtils.SpellSqlParameter(conn, strBuilder, ",", "PASSWORD", "");
+                    DbUtils.SpellSqlParameter(conn, strBuilder, ",", "DJSJ", "");
+                    DbUtils.SpellSqlParameter(conn, strBuilder, ",", "RQ", "");
+                    strBuilder.Append(" )");
+                    cmd.CommandText = strBuilder.ToString();
+                    CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + cmd.CommandText + "\r\n");
+                    DbUtils.AddStrInputParameterAndValue(cmd, 100, "UNIONID", unionid, CrmAppServerPlatform.Config.DbCharSetIsNotChinese);
+                    DbUtils.AddStrInputParameterAndValue(cmd, 100, "OPENID", AppHtml5InterfaceData.openid, CrmAppServerPlatform.Config.DbCharSetIsNotChinese);
+                    DbUtils.AddStrInputParameterAndValue(cmd, 300, "PASSWORD", "******", CrmAppServerPlatform.Config.DbCharSetIsNotChinese);
+                    DbUtils.AddDatetimeInputParameterAndValue(cmd, "DJSJ", now1);
+                    DbUtils.AddDatetimeInputParameterAndValue(cmd, "RQ", now1.Date);
+                    cmd.ExecuteNonQuery();
+                    cmd.Parameters.Clear();
                     msg = "您的支付密码不正确！";
                     AppInterfaceData.apiStatus = 1;
                     AppInterfaceData.info = msg;
@@ -348,7 +393,7 @@ namespace BravaLia.Crm.AppServer
                         CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + cmd.CommandText + "\r\n");
                         DbUtils.AddStrInputParameterAndValue(cmd, 100, "UNIONID", unionid, CrmAppServerPlatform.Config.DbCharSetIsNotChinese);
                         DbUtils.AddStrInputParameterAndValue(cmd, 100, "OPENID", AppHtml5InterfaceData.openid, CrmAppServerPlatform.Config.DbCharSetIsNotChinese);
-                        DbUtils.AddStrInputParameterAndValue(cmd, 300, "PASSWORD", pswPost, CrmAppServerPlatform.Config.DbCharSetIsNotChinese);
+                        DbUtils.AddStrInputParameterAndValue(cmd, 300, "PASSWORD", "******", CrmAppServerPlatform.Config.DbCharSetIsNotChinese);
                         DbUtils.AddDatetimeInputParameterAndValue(cmd, "DJSJ", now1);
                         DbUtils.AddDatetimeInputParameterAndValue(cmd, "RQ", now1.Date);
                         cmd.ExecuteNonQuery();
