@@ -554,7 +554,7 @@ namespace BravaLia.Crm.AppServer
                 int I = NextSecureRandom(ra, 1, 8);
                 strcode += str3.Substring(0, 2);
                 strcode += str4.Substring(0, 2);
-                strcode += mobile.Substring(I, 2);
+                strcode += NextSecureRandom(ra, 0, 100).ToString("D2");
                 if (dateTimeInt < 0) dateTimeInt = 10000;
 
                 if ((dbTimeInt - dateTimeInt) > iVerifyTime)
@@ -773,7 +773,7 @@ namespace BravaLia.Crm.AppServer
                 int I = NextSecureRandom(ra, 1, 8);
                 strcode += str3.Substring(0, 2);
                 strcode += str4.Substring(0, 2);
-                strcode += mobile.Substring(I, 2);
+                strcode += NextSecureRandom(ra, 0, 100).ToString("D2");
                 if (dateTimeInt < 0) dateTimeInt = 10000;
 
                 if ((dbTimeInt - dateTimeInt) > iVerifyTime)
