@@ -674,7 +674,7 @@ namespace BravaLia.Crm.AppServer
 						data.pointName = "集团可用积分";
 						pointType = 3;
 					}
-					if (pointRange == 1)
+					else if (pointRange == 1)
 					{
 						dbCommand.Parameters.Clear();
 						sql.Length = 0;
