@@ -556,11 +556,11 @@ namespace BravaLia.Crm.AppServer
                     if (wecharBrandListLetter.BrandListLetter[i].BrandList == null) wecharBrandListLetter.BrandListLetter[i].BrandList = new List<BrandDetailList2>();
                     myCmd.Parameters.Clear();
                     strSQL.Length = 0;
-                    // Brands under each letter are selected by public account and first letter,
+                    // Brands under each letter are selected by store, public account and first letter,
                     // ordered by INX. The letter is escaped the same way as the unionid because it
                     // is placed inside a quoted literal.
-                    strSQL.Append(" select SBID,SBMC from WX_SB where PUBLICID=").Append(AppHtml5InterfaceData.publicid).Append(" and  Upper(substr(YWM,1,1))='").Append((wecharBrandListLetter.BrandListLetter[i].Letter ?? string.Empty).Replace("'", "''")).Append("'");
-                    strSQL.Append(" order by INX");
+                    strSQL.Append(" select B.SBID,B.SBMC from WX_LCSB A,WX_SB B where A.SBID=B.SBID and A.MDID='").Append(filterStoreId).Append("' and B.PUBLICID=").Append(AppHtml5InterfaceData.publicid).Append(" and  Upper(substr(YWM,1,1))='").Append((wecharBrandListLetter.BrandListLetter[i].Letter ?? string.Empty).Replace("'", "''")).Append("'");
+                    strSQL.Append(" order by B.INX");
                     myCmd.CommandText = strSQL.ToString();
                     //写日志
                     CrmPubUtils.WriteDataSQLLog("time=" + System.DateTime.Now.ToLongTimeString() + "\r\n SQL=" + myCmd.CommandText + "\r\n");
@@ -694,7 +694,7 @@ namespace BravaLia.Crm.AppServer
                     WeChatCategoryBrandItem thisWeChatCategoryBrandItem = new WeChatCategoryBrandItem();
                     thisWeChatCategoryBrandItem.brandId = DbUtils.GetInt(myReader, 0);
                     thisWeChatCategoryBrandItem.brandName = DbUtils.GetString(myReader, 1, CrmAppServerPlatform.Config.DbCharSetIsNotChinese, 200);
-                    thisWeChatCategoryBrandItem.picture = DbUtils.GetString(myReader, 2);
+                    thisWeChatCategoryBrandItem.picture = CrmPubUtils.ImageMakeBuildWildeUrl(DbUtils.GetString(myReader, 2));
                     // CONTENT is read with a 100000-character cap instead of the 200 used for
                     // short text fields, because it holds the long brand description.
                     thisWeChatCategoryBrandItem.content = DbUtils.GetString(myReader, 3, CrmAppServerPlatform.Config.DbCharSetIsNotChinese, 100000);
