@@ -151,7 +151,7 @@ namespace BravaLia.Crm.AppServer
                 DateTime now = BravaLia.Pub.DbUtils.GetDbServerTime(cmd);
                 List<giftCardCompensate> list = new List<giftCardCompensate>();
                 sql.Length = 0;
-                sql.Append(" select a.JLBH,a.GZBH,a.MZJE,a.GMSL,a.KMID,a.LBID,a.HYKTYPE as CARTYPE,a.GMZJE,a.SFZJE,b.HYID,b.HYK_NO,b.HYKTYPE,b.UNIONID,b.PUBLICID,a.MZID,a.ZSJE,a.ZTID,h.SJHM,b.OPENID ");
+                sql.Append(" select a.JLBH,a.GZBH,a.MZJE,a.GMSL,a.KMID,a.LBID,a.HYKTYPE as CARTYPE,a.GMZJE,a.SFZJE,b.HYID,b.HYK_NO,b.HYKTYPE,b.UNIONID,b.PUBLICID,a.MZID,a.ZSJE,a.ZTID,f.ZTMC,h.SJHM,b.OPENID,a.CODE ");
                 sql.Append(" from CARD_GMJL a,WX_PAYJL b,CARD_KMZTDEF f,HYK_HYXX x,HYK_GKDA h");
                 sql.Append(" where a.CODE=b.CODE and a.ZTID=f.ZTID and b.HYID=X.HYID AND X.GKID=h.GKID");
                 sql.Append(" and b.STATUS=1 AND a.STATUS<>2");
@@ -180,12 +180,15 @@ namespace BravaLia.Crm.AppServer
                     CardChannelinfo.mc = DbUtils.GetString(reader, 17);
                     CardChannelinfo.sjhm = DbUtils.GetString(reader, 18);
                     CardChannelinfo.openId = DbUtils.GetString(reader, 19);
+                    CardChannelinfo.code = DbUtils.GetString(reader, 20);
+                    list.Add(CardChannelinfo);
                 }
 
                 reader.Close();
 
                 foreach (giftCardCompensate it in list)
                 {
+                    Info = string.Empty;
                     int curMdId = CrmAppServerPlatform.Config.storeId;
                     string curMdDm = string.Empty;
                     cmd.Parameters.Clear();
@@ -204,7 +207,9 @@ namespace BravaLia.Crm.AppServer
                     if (string.IsNullOrEmpty(curMdDm))
                     {
                         Info = "发卡门店不存在门店代码！";
-                        return;
+                        AppInterfaceData.apiStatus = 1;
+                        AppInterfaceData.info = Info;
+                        continue;
                     }
                     double cashAmount = 0;
                     int cashIcrement = 0;
@@ -236,12 +241,16 @@ namespace BravaLia.Crm.AppServer
                             {
                                 Info = "存礼品卡失败，使用线程退款";
                             }
-                            return;
+                            AppInterfaceData.apiStatus = 1;
+                            AppInterfaceData.info = Info;
+                            continue;
                         }
                         if ((confirmReturn.CashCards == null) || (confirmReturn.CashCards.Count == 0))
                         {
                             Info = "存礼品卡失败，无卡返回";
-                            return;
+                            AppInterfaceData.apiStatus = 1;
+                            AppInterfaceData.info = Info;
+                            continue;
                         }
 
                         Log_Error.Error("crm返回微信礼品卡建卡存款", "微信礼品卡建卡存款-conn.Open", crmRetCode, Newtonsoft.Json.JsonConvert.SerializeObject(confirmReturn));
@@ -376,18 +385,24 @@ namespace BravaLia.Crm.AppServer
                                     Log_Error.Error("短信", "结束", "发送成功", it.code);
                                     Info = string.Empty;
                                 }
+                                else
+                                {
+                                    Log_Error.Error("短信", "发送失败=" + info.Mobile, Info, it.code);
+                                    Info = string.Empty;
+                                }
                             }
                             catch (Exception exp)
                             {
                                 Log_Error.Error("短信", "发送失败=" + info.Mobile, exp.Message, it.code);
-                                return;
+                                Info = exp.Message;
+                                AppInterfaceData.apiStatus = 1;
+                                AppInterfaceData.info = Info;
                             }
 
                         }
                         else
                         {
-                            Info = "存礼品卡失败，使用线程退款";
-                            return;
+                            Log_Error.Error("短信", "手机号", "为空未发送", it.code);
                         }
                 }
             }
