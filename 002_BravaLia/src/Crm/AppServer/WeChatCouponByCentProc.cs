@@ -578,17 +578,11 @@ namespace BravaLia.Crm.AppServer
                 int beforeTimeInt = CrmPubUtils.ConvertDateTimeInt(beforeTime);
                 string return_VerifyCode = "";
                 string rnd1;
-                string rnd2;
-                int rnd3;
                 using (RandomNumberGenerator ra = RandomNumberGenerator.Create())
                 {
-                    rnd1 = SecureNext(ra, 10, 1000).ToString();
-                    rnd2 = SecureNext(ra, 1000, 5000).ToString();
-                    rnd3 = SecureNext(ra, 1, 8);
+                    rnd1 = SecureNext(ra, 0, 1000000).ToString("D6");
                 }
-                return_VerifyCode += rnd1.Substring(0, 2);
-                return_VerifyCode += rnd2.Substring(0, 2);
-                return_VerifyCode += mobilephone.Substring(rnd3, 2);
+                return_VerifyCode += rnd1;
 
                 if (beforeTimeInt < 0) beforeTimeInt = 10000;//sqlserver有时间bug
                 if (currentTime - beforeTimeInt > ilifeTime)
