@@ -282,9 +282,9 @@ namespace BravaLia.Crm.AppServer
                 // The match is a substring test and the first list entry wins, so list order
                 // decides between overlapping keywords. A null sContent throws here and is
                 // reported as the generic error. IndexOf(string) is culture-sensitive.
-                if (AskItem.Any(o => sContent.IndexOf(o.sAsk) >= 0))
+                if (AskItem.Any(o => !string.IsNullOrEmpty(o.sAsk) && sContent.IndexOf(o.sAsk) >= 0))
                 {
-                    itemData = AskItem.First(o => sContent.IndexOf(o.sAsk) >= 0);
+                    itemData = AskItem.First(o => !string.IsNullOrEmpty(o.sAsk) && sContent.IndexOf(o.sAsk) >= 0);
                 }
                 if (itemData == null)
                 {
