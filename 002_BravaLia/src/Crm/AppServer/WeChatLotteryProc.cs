@@ -197,7 +197,7 @@ namespace BravaLia.Crm.AppServer
                 }
                 DReader.Close();
                 Cmd.Parameters.Clear();
-                if (iFzs > 0 && iFzs < 20 && sId.Length > 0)
+                if (iFzs > 0 && sId.Length > 0)
                 {
                     sXfjlId.Add(sId);
                 }
