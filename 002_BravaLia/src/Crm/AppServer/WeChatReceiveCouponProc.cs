@@ -642,10 +642,11 @@ namespace BravaLia.Crm.AppServer {
                         WeChatBillPrimaryKey key = new WeChatBillPrimaryKey();
                         PromProc.GetPromPrimaryKey(resultInfo, out key);
                         PromProc.SetPromGift(out str, cmd, resultInfo, key, account);
+                    }
 
-
+                    if (str.Length == 0) {
                         // The success text is built from the item's store name and coupon name.
-                        // apiStatus stays 0 unless SetPromGift reported a problem.
+                        // It is set only when SetPromGift reported no problem.
                         string prompt = "恭喜您领取到" + item.storeName + item.couponName + "一张！";
                         AppInterfaceData.sysStatus = 0;
                         AppInterfaceData.data = prompt;
