@@ -364,11 +364,15 @@ namespace BravaLia.Crm.AppServer
                 strSQL.Length = 0;
                 strSQL.Append(" select a.JLBH,a.ZSSJ,a.STATUS,a.SJHM,a.NAME_FROM,a.ZYXX,a.HFSJ,a.QXSJ,a.ZSSJ,a.NAME_TO from CARD_ZZJL a");
                 strSQL.Append(" where a.JLBH=" + conditon.billId);
+                BravaLia.Pub.DbUtils.SpellSqlParameter(myConn, strSQL, " and a.", "UNIONID_FROM", "=");
                 strSQL.Append(" union");
                 strSQL.Append(" select a.JLBH,a.ZSSJ,a.STATUS,a.SJHM,a.NAME_FROM,a.ZYXX,a.HFSJ,a.QXSJ,a.ZSSJ,a.NAME_TO from CARD_ZZJL a,WX_CARDPHONEXX b");
                 strSQL.Append(" where  a.SJHM=b.SJHM  and  a.JLBH=" + conditon.billId);
+                BravaLia.Pub.DbUtils.SpellSqlParameter(myConn, strSQL, " and b.", "UNIONID", "=");
                 myComm.CommandText = strSQL.ToString();
                 CrmPubUtils.WriteDataSQLLog("time=" + System.DateTime.Now.ToLongTimeString() + "\r\n SQL=" + myComm.CommandText + "\r\n");
+                BravaLia.Pub.DbUtils.AddStrInputParameterAndValue(myComm, 100, "UNIONID_FROM", UnionId, Config.DbCharSetIsNotChinese);
+                BravaLia.Pub.DbUtils.AddStrInputParameterAndValue(myComm, 100, "UNIONID", UnionId, Config.DbCharSetIsNotChinese);
                 myReader = myComm.ExecuteReader();
                 if (myReader.Read())
                 {
@@ -376,6 +380,7 @@ namespace BravaLia.Crm.AppServer
                     myData.billTime = BravaLia.Pub.DbUtils.GetDateTime(myReader, 1);
                     status = BravaLia.Pub.DbUtils.GetInt(myReader, 2);
                     myData.sendPhone = BravaLia.Pub.DbUtils.GetString(myReader, 3);
+                    myData.sendPhone = CrmEnCryptUtils.DecSJHM(myData.sendPhone, myComm);
                     myData.nickName = BravaLia.Pub.DbUtils.GetString(myReader, 4, Config.DbCharSetIsNotChinese, 30);
                     myData.sendMessage = BravaLia.Pub.DbUtils.GetString(myReader, 5, Config.DbCharSetIsNotChinese, 200);
                     receiveTime = BravaLia.Pub.DbUtils.GetDateTime(myReader, 6);
@@ -384,6 +389,7 @@ namespace BravaLia.Crm.AppServer
                     myData.sendName = BravaLia.Pub.DbUtils.GetString(myReader, 9, Config.DbCharSetIsNotChinese, 30);
                 }
                 myReader.Close();
+                myComm.Parameters.Clear();
                 if (!(myData.billId > 0))
                 {
                     Msg = "未查询到订单信息！";
