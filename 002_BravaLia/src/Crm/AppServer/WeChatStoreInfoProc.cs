@@ -97,7 +97,7 @@ namespace BravaLia.Crm.AppServer
 
                 
                 // The cache key is publicId plus cityId, so "all cities" (-1) and each single city
-                // are cached separately. WeChatGetStoreInfoMC reads and writes this same key name.
+                // are cached separately. WeChatGetStoreInfoMC uses its own key name.
                 List<WeChatStoreLists> cacheData = CRMAppServerProc.Cache.CacheManager.GetCache<List<WeChatStoreLists>>("WeChat_GetStoreList", publicId.ToString(), cityid.ToString());
                 // An empty cached list is treated the same as a miss, so a public account with no
                 // visible stores queries the database on every call.
@@ -428,10 +428,9 @@ namespace BravaLia.Crm.AppServer
                     retInfo.StoreList = new List<WeChatStoreLists>();
 
 
-                // This shares the "WeChat_GetStoreList" key with WeChatGetStoreInfo for the same
-                // publicId and cityId. Whichever method fills the entry first decides the contents
-                // both return until it expires.
-                List<WeChatStoreLists> cacheData = CRMAppServerProc.Cache.CacheManager.GetCache<List<WeChatStoreLists>>("WeChat_GetStoreList", publicId.ToString(), cityid.ToString());
+                // This uses its own "WeChat_GetStoreListMC" key, separate from WeChatGetStoreInfo,
+                // because the two methods build different store lists.
+                List<WeChatStoreLists> cacheData = CRMAppServerProc.Cache.CacheManager.GetCache<List<WeChatStoreLists>>("WeChat_GetStoreListMC", publicId.ToString(), cityid.ToString());
                 if (cacheData == null || cacheData.Count == 0)
                 {
                     strSql.Length = 0;
@@ -472,7 +471,7 @@ namespace BravaLia.Crm.AppServer
 
                     if (cacheData != null && cacheData.Count > 0)
                     {
-                        CRMAppServerProc.Cache.CacheManager.AddCache("WeChat_GetStoreList", 30, (object)cacheData,
+                        CRMAppServerProc.Cache.CacheManager.AddCache("WeChat_GetStoreListMC", 30, (object)cacheData,
                             publicId.ToString(), cityid.ToString());
                     }
                     
@@ -1683,9 +1682,9 @@ namespace BravaLia.Crm.AppServer
                     }
                 }
 
-                // The list may be empty here. In that case storeNewId stays 0 and 0 is written as
-                // the preference.
-                if (defaultFlag == 0)
+                // The preference is written only when the list is non-empty and a unionid is
+                // present.
+                if (defaultFlag == 0 && retInfo.StoreList.Count > 0 && !string.IsNullOrEmpty(AppHtml5InterfaceData.unionid))
                 {
                     // The list is in MDID order, so the lowest listed store id becomes the
                     // preference.
