@@ -316,7 +316,7 @@ namespace BravaLia.Crm.AppServer
                             appWeChatGetVipInfo.IDNumber = DbUtils.GetString(dr, 2, CrmAppServerPlatform.Config.DbCharSetIsNotChinese, 40);
                             appWeChatGetVipInfo.addr = DbUtils.GetString(dr, 3, CrmAppServerPlatform.Config.DbCharSetIsNotChinese, 200);
                             appWeChatGetVipInfo.postCode = DbUtils.GetString(dr, 4, CrmAppServerPlatform.Config.DbCharSetIsNotChinese, 40);
-                            appWeChatGetVipInfo.email = DbUtils.GetString(dr, 5, CrmAppServerPlatform.Config.DbCharSetIsNotChinese, 10);
+                            appWeChatGetVipInfo.email = DbUtils.GetString(dr, 5, CrmAppServerPlatform.Config.DbCharSetIsNotChinese, 100);
                             if (normalVipCardInfo.vipbirthday != null && normalVipCardInfo.vipbirthday.Length > 0)
                             {
                                 appWeChatGetVipInfo.birthday = Convert.ToDateTime(normalVipCardInfo.vipbirthday);
@@ -4153,7 +4153,8 @@ namespace BravaLia.Crm.AppServer
                                         || (submitData.updateList[i].lxid == 9 && giftSchool)
                                         || (submitData.updateList[i].lxid == 8 && giftEmail)
                                         || (submitData.updateList[i].lxid == 10 && giftIncome)
-                                        || (submitData.updateList[i].lxid == 6 && giftCph)))
+                                        || (submitData.updateList[i].lxid == 6 && giftCph)
+                                        || (submitData.updateList[i].lxid == 11 && giftNickName)))
                                         sql.Append(",").Append(submitData.updateList[i].zsjf);
                                     else
                                         sql.Append(",0");
