@@ -971,7 +971,7 @@ namespace BravaLia.Crm.AppServer
                 dbCmd.Parameters.Clear();
 
                 // This adds the leftover ids that did not fill a whole batch.
-                if (tj > 0 && tj < 20 && posstr.Length > 0)
+                if (tj > 0 && posstr.Length > 0)
                 {
                     saleBillIdBySplit.Add(posstr);
                 }
@@ -1064,7 +1064,7 @@ namespace BravaLia.Crm.AppServer
                 }
                 reader.Close();
                 dbCmd.Parameters.Clear();
-                if (tj > 0 && tj < 20 && posstr.Length > 0)
+                if (tj > 0 && posstr.Length > 0)
                 {
                     saleBillIdBySplit.Add(posstr);
                 }
