@@ -331,6 +331,7 @@ namespace BravaLia.Crm.AppServer
 					{
 						appSubmitStatus.status = 0;
 						appSubmitStatus.prompt = "签到活动暂未开始";
+						AppInterfaceData.data = appSubmitStatus;
 						return;
 					}
 				}
@@ -694,6 +695,7 @@ namespace BravaLia.Crm.AppServer
 					{
 						appSubmitStatus.status = 0;
 						appSubmitStatus.prompt = "签到活动暂未开始";
+						AppInterfaceData.data = appSubmitStatus;
 						return;
 					}
 				}
