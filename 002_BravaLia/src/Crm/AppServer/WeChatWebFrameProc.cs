@@ -28,10 +28,9 @@ namespace BravaLia.Crm.AppServer
             string openid = string.Empty;
             string publicid = AppHtml5InterfaceData.publicid.ToString();
             AppInterfaceData = new CrmAppInterface();
-            // The cache key is built from the public account id and the node code, and entries
-            // live for 15 minutes. GetWebFrameInfo also takes condition.storeid, but storeid is
-            // not part of the key.
-            WebFrameInfo webInfo = CacheManager.GetCache<WebFrameInfo>("WeChat_GetWebFrameNodeInfo", new string[] { publicid, condition.code });
+            // The cache key is built from the public account id, the node code and the store id,
+            // and entries live for 15 minutes.
+            WebFrameInfo webInfo = CacheManager.GetCache<WebFrameInfo>("WeChat_GetWebFrameNodeInfo", new string[] { publicid, condition.code, condition.storeid.ToString() });
             if (webInfo == null)//获取信息
             {
                 if (Log_BllProc.Info("获取首页信息", "Application_End", new object[] { "BravaLia.Crm.Server Stop" }))
@@ -42,7 +41,7 @@ namespace BravaLia.Crm.AppServer
                 // the database on every request.
                 if (webInfo != null)
                 {
-                    CacheManager.AddCache("WeChat_GetWebFrameNodeInfo", 15, webInfo, new string[] { publicid, condition.code });
+                    CacheManager.AddCache("WeChat_GetWebFrameNodeInfo", 15, webInfo, new string[] { publicid, condition.code, condition.storeid.ToString() });
                 }
             }
             // apiStatus is 0 even when webInfo is null, so callers must treat null data as "node
@@ -62,8 +61,8 @@ namespace BravaLia.Crm.AppServer
             string openid = string.Empty;
             string publicid2 = AppHtml5InterfaceData.publicid.ToString();
             AppInterfaceData = new CrmAppInterface();
-            // This uses the same cache name and key parts as WeChatGetWebFrameNodeInfo. On the
-            // same server, either handler can serve an entry the other one stored.
+            // This uses the same cache name as WeChatGetWebFrameNodeInfo, but its key has no
+            // store id part.
             WebFrameInfo webInfo = CacheManager.GetCache<WebFrameInfo>("WeChat_GetWebFrameNodeInfo", new string[] { publicid2, condition.code });
             if (webInfo == null)//获取信息
             {
@@ -92,14 +91,14 @@ namespace BravaLia.Crm.AppServer
             AppInterfaceData = new CrmAppInterface();
             // This cache name is separate from the node-info cache. The same code can therefore be
             // cached both with and without its children.
-            WebFrameInfo webInfo = CacheManager.GetCache<WebFrameInfo>("WeChat_GetWebFrameChilds", new string[] { publicid, condition.code });
+            WebFrameInfo webInfo = CacheManager.GetCache<WebFrameInfo>("WeChat_GetWebFrameChilds", new string[] { publicid, condition.code, condition.storeid.ToString() });
             if (webInfo == null)//获取信息
             {
                 bool isGetChild = true;
                 webInfo = GetWebFrameInfo(condition.code, condition.storeid, isGetChild, AppHtml5InterfaceData.m_authId);
                 if (webInfo != null)
                 {
-                    CacheManager.AddCache("WeChat_GetWebFrameChilds", 15, webInfo, new string[] { publicid, condition.code });
+                    CacheManager.AddCache("WeChat_GetWebFrameChilds", 15, webInfo, new string[] { publicid, condition.code, condition.storeid.ToString() });
                 }
             }
             AppInterfaceData.apiStatus = 0;
@@ -117,7 +116,7 @@ namespace BravaLia.Crm.AppServer
             string openid = string.Empty;
             string publicid = AppHtml5InterfaceData.publicid.ToString();
             AppInterfaceData = new CrmAppInterface();
-            // This shares the "WeChat_GetWebFrameChilds" cache name and key with
+            // This shares the "WeChat_GetWebFrameChilds" cache name with
             // WeChatGetWebFrameChilds.
             WebFrameInfo webInfo = CacheManager.GetCache<WebFrameInfo>("WeChat_GetWebFrameChilds", new string[] { publicid, condition.code });
             if (webInfo == null)//获取信息
