@@ -230,6 +230,11 @@ namespace BravaLia.Crm.AppServer
                             strcode = "(****" + vipcardinfo.vipCode.Substring(vipcardinfo.vipCode.Length - 4, 4) + ")";
                         }
                         hasvip = true;
+                        if (vipid <= 0)
+                        {
+                            vipid = vipcardinfo.vipId;
+                            vipcode = vipcardinfo.vipCode;
+                        }
                         errmsg = "已有会员卡" + strcode + "请选择绑定！eg:手机号码重复";
                         AppInterfaceData.info = errmsg;
                         AppInterfaceData.apiStatus = 1;
@@ -365,6 +370,9 @@ namespace BravaLia.Crm.AppServer
                             }
                         }
                         tranbindcard.Commit();
+                        AppInterfaceData.apiStatus = 0;
+                        AppInterfaceData.info = string.Empty;
+                        AppInterfaceData.data = strRet;
                         return;
                     }
                     catch(Exception e)
@@ -792,7 +800,7 @@ namespace BravaLia.Crm.AppServer
 
                             WeChatShareRuleBillItem Giftinfo = new WeChatShareRuleBillItem();
                             int hysl = 0;
-                            if (shareRule != null && shareRule.item.Count > 0)
+                            if (shareRule != null && shareRule.item != null && shareRule.item.Count > 0)
                             {
                                 //查询已拉到新会员总数，该会员领取规则详情，没领评论活动
                                 sb.Length = 0;
@@ -808,7 +816,6 @@ namespace BravaLia.Crm.AppServer
                                 }
                                 dr.Close();
                                 Giftinfo = shareRule.item[0];
-                            }
                             //领取了没
                             sb.Length = 0;
                             cmd.Parameters.Clear();
@@ -925,7 +932,7 @@ namespace BravaLia.Crm.AppServer
                                     }
                                 }
                             }
-
+                            }
                         }
                     }
                     catch (Exception e)
@@ -1913,10 +1920,9 @@ namespace BravaLia.Crm.AppServer
                 string strVerifyCode = "";
                 string choatstr1 = GetSecureRandom(10, 1000).ToString();
                 string choatstr2 = GetSecureRandom(1000, 5000).ToString();
-                int choatstr3 = GetSecureRandom(1, 8);
                 strVerifyCode += choatstr1.Substring(0, 2);
                 strVerifyCode += choatstr2.Substring(0, 2);
-                strVerifyCode += mobile.Substring(choatstr3, 2);
+                strVerifyCode += GetSecureRandom(10, 100).ToString();
                 if (olderTimeInt < 0)
                     olderTimeInt = 10000;
 
