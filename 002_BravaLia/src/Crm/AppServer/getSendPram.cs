@@ -51,7 +51,7 @@ namespace BravaLia.Crm.AppServer
         /// <summary>
         /// 公众平台ID
         /// </summary>
-        public int publicId = 9001;
+        public int publicId = 0;
         /// <summary>
         /// 订单ID
         /// </summary>
