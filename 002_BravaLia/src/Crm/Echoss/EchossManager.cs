@@ -93,8 +93,13 @@ namespace BravaLia.Crm.Echoss
                     rMsg = "无输入数据";
                     return isOk;
                 }
-                // The token is placed in the URL path as given, without escaping.
-                apiRoute = $"fcm/gateway/token/{paramInfo.token}";
+                // The token is escaped before it is placed in the URL path; a bare dot segment is not accepted.
+                if (paramInfo.token == "." || paramInfo.token == "..")
+                {
+                    rMsg = "无输入数据";
+                    return isOk;
+                }
+                apiRoute = $"fcm/gateway/token/{Uri.EscapeDataString(paramInfo.token)}";
                 EchossApiResult<Echoss_TokenInfo_R> dataResultInfo = apiBaseRequest<Echoss_GetTokenInfo_P, Echoss_TokenInfo_R>(apiRoute, paramInfo, out rMsg, false);
                 // A non-empty rMsg is treated as failure. If rMsg is empty but the response body
                 // was empty, dataResultInfo is null and the next line throws into the catch below,
