@@ -157,7 +157,14 @@ namespace BravaLia.Crm.AppServer.Web
             respJsonStr = string.Empty;
             CrmAppInterface respData = new CrmAppInterface();
             string errMsg = string.Empty;
+            if ((reqJsonStr == null) || (reqJsonStr.Length == 0))
+            {
+                errMsg = "非法请求：缺少必要参数";
+                respJsonStr = this.SpellFailJson(CrmIAppConstDef.API_STATUS.API_STATUS_FAIL, errMsg);
+                return;
+            }
             AppHtml5Interface reqProt = new AppHtml5Interface();
+            reqProt = Newtonsoft.Json.JsonConvert.DeserializeObject<AppHtml5Interface>(reqJsonStr);
             if (errMsg.Length > 0)
             {
                 respJsonStr = this.SpellFailJson(CrmIAppConstDef.API_STATUS.API_STATUS_FAIL, errMsg);
@@ -456,6 +463,11 @@ namespace BravaLia.Crm.AppServer.Web
                 errMsg = "非法请求：缺少必要参数 身份证号";
             }
 
+            if (errMsg.Length > 0)
+            {
+                respJsonStr = this.SpellFailJson(CrmIAppConstDef.API_STATUS.API_STATUS_FAIL, errMsg);
+                return;
+            }
             OpenCard openCard = new OpenCard();
             string message = string.Empty;
             openCard.name = reqJsonData.vipName;
@@ -527,6 +539,11 @@ namespace BravaLia.Crm.AppServer.Web
                 errMsg = "非法请求：缺少必要参数 手机号";
             }
 
+            if (errMsg.Length > 0)
+            {
+                respJsonStr = this.SpellFailJson(CrmIAppConstDef.API_STATUS.API_STATUS_FAIL, errMsg);
+                return;
+            }
             BindCard bindCard = new BindCard();
             string message = string.Empty;
             bindCard.cardno = reqJsonData.vipNo;
