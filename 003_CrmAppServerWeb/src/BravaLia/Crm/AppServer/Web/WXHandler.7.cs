@@ -725,6 +725,14 @@ namespace BravaLia.Crm.AppServer.Web
                 {
                     errCode = "非法请求：缺少必要参数data";
                 }
+                if (errCode.Length == 0)
+                {
+                    bool blny = CrmPubUtils.CheckSign(reqDataObj, html5parameter.timestamp, html5parameter.sign, out errCode);
+                    if (!blny)
+                    {
+                        errCode = "签名失败";
+                    }
+                }
                 if (errCode.Length > 0)
                 {
                     respJsonStr = SpellFailJson(2, errCode);
@@ -765,6 +773,15 @@ namespace BravaLia.Crm.AppServer.Web
                 {
                     errCode = "非法请求：缺少必要参数data";
                 }
+                if (errCode.Length == 0)
+                {
+                    string sysSign = CrmPubUtils.GetSign(reqDataObj, html5parameter);
+                    if (string.IsNullOrEmpty(sysSign) || string.IsNullOrEmpty(html5parameter.sign)
+                        || !string.Equals(sysSign, html5parameter.sign, StringComparison.OrdinalIgnoreCase))
+                    {
+                        errCode = "签名失败";
+                    }
+                }
                 if (errCode.Length > 0)
                 {
                     respJsonStr = SpellFailJson(2, errCode);
@@ -803,6 +820,15 @@ namespace BravaLia.Crm.AppServer.Web
                 if (errCode.Length == 0 && reqDataObj == null)
                 {
                     errCode = "非法请求：缺少必要参数data";
+                }
+                if (errCode.Length == 0)
+                {
+                    string sysSign = CrmPubUtils.GetSign(reqDataObj, html5parameter);
+                    if (string.IsNullOrEmpty(sysSign) || string.IsNullOrEmpty(html5parameter.sign)
+                        || !string.Equals(sysSign, html5parameter.sign, StringComparison.OrdinalIgnoreCase))
+                    {
+                        errCode = "签名失败";
+                    }
                 }
                 if (errCode.Length > 0)
                 {
