@@ -188,6 +188,14 @@ namespace BravaLia.Crm.AppServer.Web
             {
                 errMsg = "非法请求：缺少必要参数data";
             }
+            if (errMsg.Length == 0)
+            {
+                bool bRet = CrmPubUtils.CheckSign(data, param.timestamp, param.sign, out errMsg);
+                if (!bRet)
+                {
+                    errMsg = "签名失败";
+                }
+            }
             if (errMsg.Length==0&& (data.yearmonth==null||data.yearmonth.Length==0))
             {
                 errMsg = "非法请求：缺少必要参数 月份";
