@@ -700,6 +700,10 @@ namespace CrmAppServerWeb
             CrmAppInterface respPara = new CrmAppInterface();
             string retError = string.Empty;
             AppHtml5Interface json_P = new AppHtml5Interface();
+            if (!string.IsNullOrEmpty(reqJsonStr))
+            {
+                json_P = JsonConvert.DeserializeObject<AppHtml5Interface>(reqJsonStr);
+            }
             //2.检验请求参数合法性
 
             if (retError.Length > 0)
