@@ -284,6 +284,12 @@ namespace CrmAppServerWeb
                 checkResult = "非法请求：缺少必要参数 身份证号";
             }
 
+            if (checkResult.Length > 0)
+            {
+                respJsonStr = this.SpellFailJson(2, checkResult);
+                return;
+            }
+
             ///在这里添加手机号验证信息
             OpenCard openCard = new OpenCard();
             string strMessage = string.Empty;
@@ -363,6 +369,11 @@ namespace CrmAppServerWeb
             if ((checkResult.Length == 0) && (reqData.mobile == null || reqData.mobile.Length == 0))
             {
                 checkResult = "非法请求：缺少必要参数 手机号";
+            }
+            if (checkResult.Length > 0)
+            {
+                respJsonStr = this.SpellFailJson(2, checkResult);
+                return;
             }
             ///在这里添加验证信息
             BindCard bindCard = new BindCard();
@@ -904,15 +915,15 @@ namespace CrmAppServerWeb
                 reqData = JsonConvert.DeserializeObject<GetSellGameBillRuleByIdParam>(tt.data.ToString());
             }
 
+            if ((checkResult.Length == 0) && (reqData == null || string.IsNullOrEmpty(reqData.rpt)))
+            {
+                checkResult = "非法请求：缺少必要参数 消费小票信息";
+            }
+
             if (checkResult.Length > 0)
             {
                 respJsonStr = this.SpellFailJson(2, checkResult);
                 return;
-            }
-
-            if ((checkResult.Length == 0) && (string.IsNullOrEmpty(reqData.rpt)))
-            {
-                checkResult = "非法请求：缺少必要参数 消费小票信息";
             }
 
             WeChatSellGameProc.WeChatGetSellGameRuleById(out respInterface, tt, reqData);
