@@ -187,7 +187,7 @@ namespace EVVONEX.Pub
         {
             // Type and size are left unchanged; only the cached and live values are cleared.
             paramValue = null;
-            if (param != null) param.Value = null;
+            if (param != null) param.Value = DBNull.Value;
         }
 
         /// <summary>
@@ -198,7 +198,7 @@ namespace EVVONEX.Pub
             // The getters read the live DbParameter, not the cached paramValue, so they return the
             // default (0, empty or MinValue) until CreateDbParameter has run. Text is parsed in
             // the current culture, so "3.5" makes int.Parse throw.
-            get { if (param == null || param.Value == null) return 0; else return int.Parse(param.Value.ToString()); }
+            get { if (param == null || param.Value == null || param.Value == DBNull.Value) return 0; else return int.Parse(param.Value.ToString()); }
             // Fixed-width types pass a size of 0.
             set { SetParamValue(DbType.Int32, 0, value); }
         }
@@ -283,7 +283,7 @@ namespace EVVONEX.Pub
         {
             // This is a direct cast, so a value that is not a boxed DateTime, such as a string,
             // throws InvalidCastException.
-            get { if (param == null || param.Value == null) return DateTime.MinValue; else return (DateTime)param.Value; }
+            get { if (param == null || param.Value == null || param.Value == DBNull.Value) return DateTime.MinValue; else return (DateTime)param.Value; }
             set { SetParamValue(DbType.DateTime, 0, value); }
         }
     }
