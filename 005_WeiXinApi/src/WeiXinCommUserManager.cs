@@ -60,7 +60,7 @@ namespace WeiXinApi
                 // missing.
                 access_tokenInfo.expires_at = DateTime.Now.AddSeconds(double.Parse(access_tokenInfo.expires_in) - 1800);
 
-                wxUtils.SetCacheString(cacheStr_wx_access_token, res);
+                wxUtils.SetCacheString(cacheStr_wx_access_token, JsonConvert.SerializeObject(access_tokenInfo));
             }
             if (access_tokenInfo != null)
             {
@@ -106,7 +106,7 @@ namespace WeiXinApi
                 // Same 1800-second margin: expires_in 7200 gives expires_at of now plus 5400
                 // seconds.
                 jsapi_ticketInfo.expires_at = DateTime.Now.AddSeconds(double.Parse(jsapi_ticketInfo.expires_in) - 1800);
-                wxUtils.SetCacheString(cacheStr_wx_jsapi_ticket, res);
+                wxUtils.SetCacheString(cacheStr_wx_jsapi_ticket, JsonConvert.SerializeObject(jsapi_ticketInfo));
             }
             if (jsapi_ticketInfo != null)
             {
