@@ -58,9 +58,8 @@ namespace NoteLib
 
                 request.AddQueryParameters("TemplateCode", _notebase.TemplateCode);
 
-                // TemplateParamJson is filled from noteSend.phone, not from the wrapped template
-                // parameter built above.
-                request.AddQueryParameters("TemplateParamJson", noteSend.phone);
+                // TemplateParamJson is filled from the wrapped template parameter built above.
+                request.AddQueryParameters("TemplateParamJson", messagecontent.TemplateParam);
 
                 request.AddQueryParameters("SmsUpExtendCodeJson", noteSend.SmsUpExtendCode);
 
