@@ -104,9 +104,9 @@ namespace NoteLib
                 paramValue.Append("&password=").Append(pwd);
                 paramValue.Append("&mobile=").Append(phone);
                 paramValue.Append("&encode=").Append(encode);
-                // Base64 can contain '+', '/' and '=', and they are appended here without URL
-                // encoding.
-                paramValue.Append("&content=").Append(temptxt);
+                // Base64 can contain '+', '/' and '=', so they are URL encoded before being
+                // appended.
+                paramValue.Append("&content=").Append(Uri.EscapeDataString(temptxt));
                 // Optional parameters are appended only when they have a value, so empty values
                 // are left out of the request.
                 if (!string.IsNullOrEmpty(ExtendCode))

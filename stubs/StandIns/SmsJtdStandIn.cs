@@ -1,4 +1,4 @@
-// Stands in for the 杰腾达 SMS HTTP gateway (form POST uid, password = upper MD5 of the key, mobile,
+// Stands in for the 杰腾达 SMS HTTP gateway (URL-encoded form POST uid, password = upper MD5 of the key, mobile,
 // content = Base64 of the UTF-8 text, encode, encodeType, extNumber, cid, schtime); answers the
 // submit id, or a negative code (-2 empty parameter, -3 account refused, -6 too long). Used by
 // NoteLib's JTDSMSSEND.
@@ -21,8 +21,8 @@ namespace StandIns
         protected override string Handle(HttpListenerRequest request, string body, ref string contentType, ref int status)
         {
             contentType = "text/plain; charset=utf-8";
-            // The client puts Base64 in the body without URL encoding, so the pairs are split as sent.
-            var f = body.Split('&').Select(p => p.Split(new[] { '=' }, 2)).ToDictionary(p => p[0], p => p.Length > 1 ? p[1] : "");
+            // The body is an application/x-www-form-urlencoded form: the pairs are URL decoded, '+' giving a space.
+            var f = body.Split('&').Select(p => p.Split(new[] { '=' }, 2)).ToDictionary(p => WebUtility.UrlDecode(p[0]), p => p.Length > 1 ? WebUtility.UrlDecode(p[1]) : "");
             string Arg(string k) { string v; return f.TryGetValue(k, out v) ? v : ""; }
             if (Arg("uid") == "" || Arg("password") == "" || Arg("mobile") == "" || Arg("content") == "") return "-2";
             string key;
