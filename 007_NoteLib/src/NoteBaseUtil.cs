@@ -163,6 +163,7 @@ namespace NoteLib
             }
             StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.GetEncoding(encoding));
             string retString = reader.ReadToEnd();
+            reader.Close();
             // The response holds its connection until closed; left open, the third post to one
             // host waits for the two-connection limit and times out.
             response.Close();
