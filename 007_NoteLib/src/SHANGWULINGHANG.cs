@@ -11,6 +11,11 @@ namespace NoteLib
     {
         private NoteBase _noteBase;
 
+        private static string Enc(string value)
+        {
+            return System.Uri.EscapeDataString(value ?? string.Empty);
+        }
+
         bool INote.Inquire(Querymessage querymessage, out Querymessageout querymessageout, out string rMsg)
         {
 
@@ -40,9 +45,8 @@ namespace NoteLib
                 pdata.Add(noteSend.phone);
                 
                 
-                // Values are concatenated without URL encoding, so content containing & or =
-                // changes the form fields.
-                string paramstr = "epid=" + _noteBase.epid + "&User_Name=" + _noteBase.User_Name + "&password=" + _noteBase.password + "&phone=" + pdata[3] + "&content=" + pdata[0] + "&ExtendCode=" + pdata[1] + "&MsgID=" + pdata[2];
+                // Values are URL encoded before being joined into the form fields.
+                string paramstr = "epid=" + Enc(_noteBase.epid) + "&User_Name=" + Enc(_noteBase.User_Name) + "&password=" + Enc(_noteBase.password) + "&phone=" + Enc(pdata[3]) + "&content=" + Enc(pdata[0]) + "&ExtendCode=" + Enc(pdata[1]) + "&MsgID=" + Enc(pdata[2]);
                 string postdata = NoteBaseUtil.HttpPost(url, paramstr, "xml");
                 XmlDocument doc = new System.Xml.XmlDocument();
                 doc.LoadXml(postdata);
