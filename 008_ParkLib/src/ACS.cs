@@ -78,9 +78,9 @@ namespace ParkLib
                 billInfo.Data.EnterTime = Convert.ToDateTime(parkInfo.inTime);
                 billInfo.Data.outTime = parkInfo.payTime;
                 billInfo.Data.ParkingTime = Convert.ToInt32(parkInfo.parkingSeconds) / 60;
-                billInfo.Data.ParkingFee = (parkInfo.chargeMoney) / 100;
-                billInfo.Data.ShouldPayValue =  (parkInfo.paidMoney) / 100;
-                billInfo.Data.DiscountedValue =  (parkInfo.JMMoney) / 100;
+                billInfo.Data.ParkingFee = (parkInfo.chargeMoney) / 100.00;
+                billInfo.Data.ShouldPayValue =  (parkInfo.paidMoney) / 100.00;
+                billInfo.Data.DiscountedValue =  (parkInfo.JMMoney) / 100.00;
 
                 rMsg = parkInfo.resMsg;  //调用接口成功
                 return true;
