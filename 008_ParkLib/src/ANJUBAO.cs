@@ -160,9 +160,9 @@ namespace ParkLib
             string respJson = ParkBaseRequest.HttpPost(requrl, json, "json");
             ParkLib.AJB.ParkBaseYOUHUIPF ParkInfoRes = JsonConvert.DeserializeObject<ParkLib.AJB.ParkBaseYOUHUIPF>(respJson);
             payfinishInfo.status = ParkInfoRes.status;
-            // The vendor signals success with the string "0000"; the code is then mapped to 10000
+            // The vendor signals success with the string "1"; the code is then mapped to 10000
             // for callers.
-            if (ParkInfoRes.code == "0000")
+            if (ParkInfoRes.code == "1")
             {
                 payfinishInfo.Code = 10000;
                 // Code was just set to 10000, so only the success path runs here.
@@ -224,7 +224,7 @@ namespace ParkLib
             string respJson = ParkBaseRequest.HttpPost(requrl, json, "json");
             ParkLib.AJB.ParkCarInfoout findParkRes = JsonConvert.DeserializeObject<ParkLib.AJB.ParkCarInfoout>(respJson);
             billInfo.status = findParkRes.status;
-            if (findParkRes.code == "0000")
+            if (findParkRes.code == "0")
             {
                 billInfo.Code = 10000;
                 // Code was just set to 10000, so only the success path runs here.
