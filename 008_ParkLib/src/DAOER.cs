@@ -81,12 +81,13 @@ namespace ParkLib
 
             // All values are flattened to strings here. chargeDuration and paymentType are objects
             // whose ToString decides the sent text.
-            NameValueCollection nameValue = new NameValueCollection();
+            NameValueCollection nameValue = HttpUtility.ParseQueryString(string.Empty);
             foreach (var item in body.Keys)
             {
                 nameValue.Add(item, body[item].ToString());
             }
             var data = ParkBaseRequest.HttpPost(paymentInfo.apiurl, nameValue.ToString(), "json");
+            if (string.IsNullOrWhiteSpace(data)) rMsg = "empty response";
             ILog.Info("BillPay-POST", requestUrl, "requestData", body, "responData", data, "rMsg", rMsg);
             if (!string.IsNullOrEmpty(rMsg))
             {
@@ -149,6 +150,7 @@ namespace ParkLib
             var result = string.Empty;
             requestUrl = string.Format("{0}?{1}", requestUrl, string.Join("&", signatureList));
             result = ParkBaseRequest.GetRequestData(requestUrl, "json");
+            if (string.IsNullOrWhiteSpace(result)) rMsg = "empty response";
             ILog.Info("GetBillInfo-GET", requestUrl, "requestData", string.Join("&", signatureList), "responData", result, "rMsg", rMsg);
             if (!string.IsNullOrEmpty(rMsg))
             {
