@@ -68,7 +68,7 @@ namespace ParkLib
                     
                       "\"CardNo\":\"" + JsonEscape(paymentInfo.CardNo) + "\"," +
                          "\"PayCostMachineOrderId\":\"" + JsonEscape(paymentInfo.PayCostMachineOrderId) + "\"," +
-                            "\"CouponList\":\"" + temporary + "\"" +
+                            "\"CouponList\":\"" + JsonEscape(temporary) + "\"" +
                       "}";
             // The secret appears only in the signed text, never in the request itself. The remote
             // side rebuilds this string from the received body and timestamp.
