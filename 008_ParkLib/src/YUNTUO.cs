@@ -58,7 +58,7 @@ namespace ParkLib
                                     + "\",\"OrderId\":\"" + paymentInfo.OrderId
                                     + "\",\"PayType\":\"" + paymentInfo.PayType.ToString()
                                     + "\",\"Bak\":\"" + paymentInfo.Bak
-                                    + "\",}";
+                                    + "\"}";
                 // Every value goes out as a JSON string, numbers included. A null field becomes an
                 // empty string, because C# string concatenation treats null as "".
                 string respondata = ParkBaseRequest.HttpPost(url, data, "json");
