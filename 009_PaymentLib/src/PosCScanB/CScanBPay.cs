@@ -255,8 +255,8 @@ namespace PaymentLib.PosCScanB
             parms.Add("mid", refundinfo.Mid);
             parms.Add("tid", refundinfo.Tid);
             parms.Add("billDate", refundinfo.BillDate.ToString("yyyy-MM-dd"));
-            // The refund's billNo is newly generated from MsgSrcId; refundinfo.BillNo is not sent.
-            parms.Add("billNo", CScanBUtil.CreateBillNo(_baseinfo.MsgSrcId));
+            // The refund's billNo is the original order's refundinfo.BillNo.
+            parms.Add("billNo", refundinfo.BillNo);
             parms.Add("instMid", refundinfo.InstMid);
             // The refund amount is passed through as the caller's string without reformatting.
             parms.Add("refundAmount", refundinfo.RefundAmount);
