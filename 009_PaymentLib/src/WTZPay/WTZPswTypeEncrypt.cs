@@ -62,10 +62,10 @@ namespace PaymentLib.WTZPay
         /// <summary>
         /// 前台交易地址
         /// </summary>
-        private static string _frontTransUrl;
+        private string _frontTransUrl;
         /// <summary>
-        /// Several backing fields here are static while the properties look per-instance, so
-        /// setting them on one instance changes them for every instance.
+        /// The backing fields here are per-instance, so setting them on one instance does not
+        /// change them for any other instance.
         /// </summary>
         public string FrontTransUrl
         {
@@ -111,7 +111,7 @@ namespace PaymentLib.WTZPay
         /// <summary>
         /// 签名证书路径
         /// </summary>
-        private static string _signCertPath;
+        private string _signCertPath;
         public string SignCertPath
         {
             get { return _signCertPath; }
@@ -120,7 +120,7 @@ namespace PaymentLib.WTZPay
         /// <summary>
         /// 签名证书密码
         /// </summary>
-        private static string _signCertPwd;
+        private string _signCertPwd;
         public string SignCertPwd
         {
             get { return _signCertPwd; }
@@ -130,7 +130,7 @@ namespace PaymentLib.WTZPay
         /// <summary>
         /// 验签证书目录
         /// </summary>
-        private static string _validateCertDir;
+        private string _validateCertDir;
         public string ValidateCertDir
         {
             get { return _validateCertDir; }
@@ -139,7 +139,7 @@ namespace PaymentLib.WTZPay
         /// <summary>
         /// 加密证书路径
         /// </summary>
-        private static string _encryptCert;
+        private string _encryptCert;
         public string EncryptCert
         {
             get { return _encryptCert; }
@@ -148,7 +148,7 @@ namespace PaymentLib.WTZPay
         /// <summary>
         /// 中级证书路径
         /// </summary>
-        private static string _middleCert;
+        private string _middleCert;
         public string MiddleCert
         {
             get { return _middleCert; }
@@ -157,7 +157,7 @@ namespace PaymentLib.WTZPay
         /// <summary>
         /// 根证书路径
         /// </summary>
-        private static string _rootCert;
+        private string _rootCert;
         public string RootCert
         {
             get { return _rootCert; }
@@ -166,13 +166,13 @@ namespace PaymentLib.WTZPay
         /// <summary>
         /// 查询交易地址
         /// </summary>
-        private static string _singleQueryUrl;
+        private string _singleQueryUrl;
         public string SingleQueryUrl
         {
             get { return _singleQueryUrl; }
             set { _singleQueryUrl = value; }
         }
-        private static string _backTransUrl;
+        private string _backTransUrl;
         public string BackTransUrl
         {
             get { return _backTransUrl; }
