@@ -65,7 +65,7 @@ namespace PaymentLib.WTZPay
             }
             catch (Exception)
             {
-                return new byte[] { };
+                throw;
             }
 
         }
@@ -82,7 +82,7 @@ namespace PaymentLib.WTZPay
             FileStream fs = null;
             try
             {
-                fs = new FileStream(encryptCertPath, FileMode.Open);
+                fs = new FileStream(encryptCertPath, FileMode.Open, FileAccess.Read, FileShare.Read);
                 X509Certificate aCert = new X509CertificateParser().ReadCertificate(fs);
                 encryptCert = new Cert();
                 encryptCert.cert = aCert;
@@ -195,9 +195,8 @@ namespace PaymentLib.WTZPay
             }
             catch (Exception)
             {
-                // As with encryption, a failure gives empty bytes, so the decrypted fields come
-                // out empty.
-                return new byte[] { };
+                // As with encryption, a failure is passed on to the caller.
+                throw;
             }
         }
     }
