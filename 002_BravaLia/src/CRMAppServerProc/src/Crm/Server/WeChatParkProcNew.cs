@@ -1122,44 +1122,44 @@ namespace CRMAppServerProc.src.Crm.Server
                 double Couponje = 0;
                 int CouponType = 0;
                 string Couponsx = string.Empty;
+                ///每张已核销的电子券各冲正一次
                 for (int i = 0; i < WeChatParkJLitem.Count; i++)
                 {
-                    if (WeChatParkJLitem[i].zflx == 3)
+                    if (WeChatParkJLitem[i].zflx != 3)
+                        continue;
+                    CouponType = Convert.ToInt32(WeChatParkJLitem[i].dkbz);
+                    Couponje = WeChatParkJLitem[i].fkje;
+                    Couponsx = WeChatParkJLitem[i].couponEndTime;
+                    BravaLia.Crm.AppServer.ICrmBLL bll1 = new BravaLia.Crm.AppServer.ICrmBLL();
+                    BravaLia.Crm.AppServer.Crm_UpdateCoupon_P promConditon = new BravaLia.Crm.AppServer.Crm_UpdateCoupon_P();
+                    int seq = SeqGenerator.GetSeq("CRMDB", "WX_PARKJL_BILLID", 1);
+                    ///客户端订单密钥
+                    promConditon.orderNo = "wx07" + System.DateTime.Now.ToString("yyMMdd") + seq.ToString().PadLeft(10, '0');
+                    //会员ID
+                    promConditon.vipId = parkJL.hyid;
+                    //券类型
+                    promConditon.couponType = CouponType;
+                    //关联促销计划
+                    promConditon.promotionId = 0;
+                    //积分
+                    promConditon.couponMoney = Couponje;
+                    //有效期
+                    promConditon.couponEndTime = Couponsx;
+                    //营业点号
+                    promConditon.storecode = parkJL.storeCode;
+                    //收银员
+                    promConditon.cashier = name;
+                    promConditon.brief = "微信电子停车券冲正";
+                    ///优惠券
+                    bool status = bLL.UpdateVipCoupon(promConditon, out msg);
+                    if (status)
                     {
-                        CouponType = Convert.ToInt32(WeChatParkJLitem[i].dkbz);
-                        Couponje = WeChatParkJLitem[i].fkje;
-                        Couponsx = WeChatParkJLitem[i].couponEndTime;
-                    }
-                }
-                BravaLia.Crm.AppServer.ICrmBLL bll1 = new BravaLia.Crm.AppServer.ICrmBLL();
-                BravaLia.Crm.AppServer.Crm_UpdateCoupon_P promConditon = new BravaLia.Crm.AppServer.Crm_UpdateCoupon_P();
-                int seq = SeqGenerator.GetSeq("CRMDB", "WX_PARKJL_BILLID", 1);
-                ///客户端订单密钥
-                promConditon.orderNo = "wx07" + System.DateTime.Now.ToString("yyMMdd") + seq.ToString().PadLeft(10, '0');
-                //会员ID
-                promConditon.vipId = parkJL.hyid;
-                //券类型
-                promConditon.couponType = CouponType;
-                //关联促销计划
-                promConditon.promotionId = 0;
-                //积分
-                promConditon.couponMoney = Couponje;
-                //有效期
-                promConditon.couponEndTime = Couponsx;
-                //营业点号
-                promConditon.storecode = parkJL.storeCode;
-                //收银员
-                promConditon.cashier = name;
-                promConditon.brief = "微信电子停车券冲正";
-                ///优惠券
-                bool status = bLL.UpdateVipCoupon(promConditon, out msg);
-                if (status)
-                {
 
-                }
-                else
-                {
-                    msg = "积分冲正失败";
+                    }
+                    else
+                    {
+                        msg = "积分冲正失败";
+                    }
                 }
             }
             if (!bLL.SUBMITGETPARKCANCELPAYPROC(submitData, out submitRtd, out msg))
