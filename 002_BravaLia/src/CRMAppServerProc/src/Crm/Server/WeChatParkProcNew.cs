@@ -2412,7 +2412,7 @@ namespace CRMAppServerProc.src.Crm.Server
                         ///获取token
                         var param = new ParkBase
                         {
-                            parkType = (ParkType)Enum.Parse(typeof(ParkType), CrmAppServerPlatform.parkConfig.ParkingType),
+                            parkType = (ParkType)Enum.Parse(typeof(ParkType), parkConfig.ParkingType),
                             cid = parkConfig.ParkingHost,
                             usr = parkConfig.ParkingUser,
                             psw = parkConfig.ParkingPsw,
