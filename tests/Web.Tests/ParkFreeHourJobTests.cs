@@ -47,4 +47,26 @@ public class ParkFreeHourJobTests
         Assert.Equal(0, (int)park["resCode"]);
         Assert.Equal(0.0, (double)JObject.Parse((string)park["data"])["payable"]);
     }
+
+    [Fact]
+    public void TwoElectronicCoupons_AreBothWrittenOff()
+    {
+        const string plate = "粤B99804", openid = "oPark998004";
+        int vipId = (int)Crm("VIP.REGISTER3", new { mobile = "13997" + new Random().Next(100000, 999999), vipName = "停车会员", unionid = openid + "u" })["data"]["vipId"];
+        Sql("delete from WX_HYKHYXX where UNIONID='" + openid + "u'; insert into WX_HYKHYXX(UNIONID,HYID) values('" + openid + "u'," + vipId + ")");
+        foreach (int type in new[] { 99804, 99805 })
+            Crm("VIP.UPDATECOUPON", new { vipId, couponType = type, couponMoney = 3, couponEndTime = "2099-12-31", brief = "停车券" });
+        // 2 hours begun at 5 yuan: 10 yuan, 6 of them paid with the two 3-yuan coupons.
+        Http.GetStringAsync("http://127.0.0.1:8221/enter?plate=" + Uri.EscapeDataString(plate) +
+            "&time=" + Uri.EscapeDataString(DateTime.Now.AddMinutes(-110).ToString("yyyy-MM-dd HH:mm:ss"))).Wait();
+
+        var yhqcoupons = new[] { 99804, 99805 }.Select(t => new { couponType = t, couponMoney = 3.0, couponEndTime = "2099-12-31" }).ToArray();
+        JObject r = PostWx("WeChat.submitParkPay", Envelope(new { storeId = 1, carNo = plate, parkPayMoney = 10.0, jmje = 0.0, fkje = 4.0, type = 3, parkPrice = 5,
+            inTime = DateTime.Now.AddMinutes(-110), yhqcoupons }, openid: openid, unionid: openid + "u"));
+        Assert.Equal(0, (int)r["apiStatus"]);
+
+        var left = Crm("VIP.GETCOUPON2", new { condType = 1, condValue = vipId.ToString() })["data"]["vipCardCoupons"];
+        Assert.Equal(0.0, (double)left.Single(c => (int)c["couponType"] == 99804)["balance"]);
+        Assert.Equal(0.0, (double)left.Single(c => (int)c["couponType"] == 99805)["balance"]);
+    }
 }
