@@ -42,5 +42,26 @@ namespace PaymentLib.Tests
                 Assert.Equal(billNo, paid.OrderNumber);
             }
         }
+    
+
+        [Fact]
+        public void Refund_SendsTheOrdersBillNo()
+        {
+            const string key = "cscanb-test-key";
+            using (var gw = new PayCScanBStandIn { Key = key })
+            {
+                gw.Start("http://127.0.0.1:8242/");
+                var pay = new CScanBPay(new CScanBBaseInfo { AppKey = key, MsgSrc = "WWW.TEST.COM", MsgSrcId = "3194", NotifyUrl = "http://127.0.0.1:8242/" });
+                string billNo = CScanBUtil.CreateBillNo("3194");
+                pay.RequsetQR(new RequestQR { Mid = "898340149000005", Tid = "88880001", InstMid = CScanBInstMid.InstMind, BillNo = billNo, BillDate = DateTime.Today, TotalAmount = "880", WalletOption = CScanBWalletOption.SINGLE, billDesc = "停车费" });
+                gw.MarkPaid(billNo);
+
+                pay.QRRefund(new QRRefund { Mid = "898340149000005", Tid = "88880001", InstMid = CScanBInstMid.InstMind, BillNo = billNo, BillDate = DateTime.Today, RefundAmount = "880" });
+
+                var sent = gw.Received.Last();
+                Assert.Equal("bills.refund", sent.Item1["msgType"]);
+                Assert.Equal(billNo, sent.Item1["billNo"]);
+            }
+        }
     }
 }
