@@ -69,4 +69,25 @@ public class ParkFreeHourJobTests
         Assert.Equal(0.0, (double)left.Single(c => (int)c["couponType"] == 99804)["balance"]);
         Assert.Equal(0.0, (double)left.Single(c => (int)c["couponType"] == 99805)["balance"]);
     }
+
+    [Fact]
+    public void ElectronicCouponRefused_GivesBackTheOneWrittenOff()
+    {
+        const string plate = "粤B99806", openid = "oPark998006";
+        int vipId = (int)Crm("VIP.REGISTER3", new { mobile = "13997" + new Random().Next(100000, 999999), vipName = "停车会员", unionid = openid + "u" })["data"]["vipId"];
+        Sql("delete from WX_HYKHYXX where UNIONID='" + openid + "u'; insert into WX_HYKHYXX(UNIONID,HYID) values('" + openid + "u'," + vipId + ")");
+        // The second coupon was spent elsewhere after the page listed it.
+        Crm("VIP.UPDATECOUPON", new { vipId, couponType = 99806, couponMoney = 3, couponEndTime = "2099-12-31", brief = "停车券" });
+        Crm("VIP.UPDATECOUPON", new { vipId, couponType = 99807, couponMoney = 0, couponEndTime = "2099-12-31", brief = "停车券" });
+        Http.GetStringAsync("http://127.0.0.1:8221/enter?plate=" + Uri.EscapeDataString(plate) +
+            "&time=" + Uri.EscapeDataString(DateTime.Now.AddMinutes(-110).ToString("yyyy-MM-dd HH:mm:ss"))).Wait();
+
+        var yhqcoupons = new[] { 99806, 99807 }.Select(t => new { couponType = t, couponMoney = 3.0, couponEndTime = "2099-12-31" }).ToArray();
+        JObject r = PostWx("WeChat.submitParkPay", Envelope(new { storeId = 1, carNo = plate, parkPayMoney = 10.0, jmje = 0.0, fkje = 4.0, type = 3, parkPrice = 5,
+            inTime = DateTime.Now.AddMinutes(-110), yhqcoupons }, openid: openid, unionid: openid + "u"));
+        Assert.Equal(1, (int)r["apiStatus"]);
+
+        var left = Crm("VIP.GETCOUPON2", new { condType = 1, condValue = vipId.ToString() })["data"]["vipCardCoupons"];
+        Assert.Equal(3.0, (double)left.Single(c => (int)c["couponType"] == 99806)["balance"]);
+    }
 }
