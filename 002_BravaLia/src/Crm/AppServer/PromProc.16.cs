@@ -423,7 +423,7 @@ namespace BravaLia.Crm.AppServer
                 }
                 dr.Close();
                 //检查是否有剩余数量
-                if (DCBill.LimitNumber <= ljsl)
+                if (DCBill.LimitNumber > 0 && DCBill.LimitNumber <= ljsl)
                 {
                     msg = "本次活动参与人数已达上限，敬请期待下次活动！";
                     return false;
