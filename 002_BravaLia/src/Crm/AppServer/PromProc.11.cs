@@ -296,8 +296,8 @@ namespace BravaLia.Crm.AppServer
         public static bool checkCodeCouponLBLimit(out string msg, DbCommand cmd, int vipId, int quantity, DateTime serverTime, WeChatReceiveCodeCouponInfo appCodeCouponRuleInfo,
                                                         int publicId, string openId, string unionId, DbConnection conn, int storeId)
         {
-            // Same contract as above: the method returns false with a prompt when a limit is
-            // already reached, and true with an empty msg otherwise.
+            // Same contract as above: the method returns false with a prompt when issuing quantity
+            // more would pass a limit, and true with an empty msg otherwise.
             msg = string.Empty;
             StringBuilder sbSet = new StringBuilder();
             DbDataReader r = null;
@@ -328,10 +328,9 @@ namespace BravaLia.Crm.AppServer
                 r.Close();
                 cmd.Parameters.Clear();
 
-                // Refuses once the stored count has reached the limit. For example, with a limit
-                // of 3, a count of 3 is refused and a count of 2 passes. Quantity is not added to
-                // the count here.
-                if (appCodeCouponRuleInfo.limitNumber <= totalUsedQuantity)
+                // Refuses when the stored count plus quantity would pass the limit. For example,
+                // with a limit of 3 and quantity 1, a count of 3 is refused and a count of 2 passes.
+                if (appCodeCouponRuleInfo.limitNumber < totalUsedQuantity + quantity)
                 {
                     msg = appCodeCouponRuleInfo.promptOfAllLimit;
                     return false;
@@ -367,7 +366,7 @@ namespace BravaLia.Crm.AppServer
 
                 // Each limit returns its own prompt, so the caller shows the message for the first
                 // limit that failed. Checks run in the order total, day, member, member per day.
-                if (appCodeCouponRuleInfo.limitNumberOfEveryDay <= todayTotalUsedQuantity)
+                if (appCodeCouponRuleInfo.limitNumberOfEveryDay < todayTotalUsedQuantity + quantity)
                 {
                     msg = appCodeCouponRuleInfo.promptOfEveryDayLimit;
                     return false;
@@ -397,7 +396,7 @@ namespace BravaLia.Crm.AppServer
                 r.Close();
                 cmd.Parameters.Clear();
 
-                if (appCodeCouponRuleInfo.limitNumberOfSingleMember <= UsedQuantityOfSingleMember)
+                if (appCodeCouponRuleInfo.limitNumberOfSingleMember < UsedQuantityOfSingleMember + quantity)
                 {
                     msg = appCodeCouponRuleInfo.promptOfSingleMemberLimit;
                     return false;
@@ -429,7 +428,7 @@ namespace BravaLia.Crm.AppServer
                 r.Close();
                 cmd.Parameters.Clear();
 
-                if (appCodeCouponRuleInfo.limitNumberOfSingleMemberEveryDay <= todayUsedQuantityOfSingleMember)
+                if (appCodeCouponRuleInfo.limitNumberOfSingleMemberEveryDay < todayUsedQuantityOfSingleMember + quantity)
                 {
                     msg = appCodeCouponRuleInfo.promptOfSingleMemberEveryDayLimit;
                     return false;
