@@ -12,8 +12,8 @@ namespace BravaLia.Crm.AppServer {
         /// 检查优惠券是否达到上限。达到上限不能领取优惠券。
         /// </summary>
         public static bool checkCodeCouponLimit(out string msg, DbCommand cmd, int vipId, int quantity, DateTime serverTime, AppReceiveCodeCouponInfo appCodeCouponRuleInfo) {
-            // Returns true only when none of the enabled limits is reached. Each limit with a
-            // value of zero or less is skipped.
+            // Returns true only when issuing quantity more passes none of the enabled limits. Each
+            // limit with a value of zero or less is skipped.
             msg = string.Empty;
             StringBuilder sb = new StringBuilder();
             DbDataReader dr = null;
@@ -44,9 +44,9 @@ namespace BravaLia.Crm.AppServer {
                     ffsl = DbUtils.GetInt(dr, 0);
                 }
                 dr.Close();
-                // The check fails once the count reaches the limit. With a limit of 5 and 5
-                // already issued, the member is refused.
-                if (appCodeCouponRuleInfo.limitNumber <= ffsl) {
+                // The check fails when the count plus quantity would pass the limit. With a limit
+                // of 5, 5 already issued and quantity 1, the member is refused.
+                if (appCodeCouponRuleInfo.limitNumber < ffsl + quantity) {
                     msg = appCodeCouponRuleInfo.promptOfAllLimit;
                     return false;
                 }
@@ -72,7 +72,7 @@ namespace BravaLia.Crm.AppServer {
                     ffsl = DbUtils.GetInt(dr, 0);
                 }
                 dr.Close();
-                if (appCodeCouponRuleInfo.limitNumberOfEveryDay <= ffsl) {
+                if (appCodeCouponRuleInfo.limitNumberOfEveryDay < ffsl + quantity) {
                     msg = appCodeCouponRuleInfo.promptOfEveryDayLimit;
                     return false;
                 } 
@@ -100,7 +100,7 @@ namespace BravaLia.Crm.AppServer {
                     ffsl = DbUtils.GetInt(dr, 0);
                 }
                 dr.Close();
-                if (appCodeCouponRuleInfo.limitNumberOfSingleMember <= ffsl) {
+                if (appCodeCouponRuleInfo.limitNumberOfSingleMember < ffsl + quantity) {
                     msg = appCodeCouponRuleInfo.promptOfSingleMemberLimit;
                     return false;
                 } 
@@ -125,7 +125,7 @@ namespace BravaLia.Crm.AppServer {
                     ffsl = DbUtils.GetInt(dr, 0);
                 }
                 dr.Close();
-                if (appCodeCouponRuleInfo.limitNumberOfSingleMemberEveryDay <= ffsl) {
+                if (appCodeCouponRuleInfo.limitNumberOfSingleMemberEveryDay < ffsl + quantity) {
                     msg = appCodeCouponRuleInfo.promptOfSingleMemberEveryDayLimit;
                     return false;
                 } 
