@@ -1,11 +1,13 @@
 using System;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static WebTests;
 
 // WXHandler.ashx jobs that cross parts, through HTTP after ./start.sh: a member card lookup at the CRM
-// platform (ICrmBLL -> ICrmLib.TelvotixBLL -> CrmStandIn) and a parking fee query (ParkLib's
-// ParkFactory -> KETUO -> ParkStandIn). Settings come from App_Data/settings.sql (BFSYS_APPS, app 610).
+// platform (ICrmBLL -> ICrmLib.TelvotixBLL -> CrmStandIn), a coupon claim issued there
+// (WeChat.receiveCoupon) and a parking fee query (ParkLib's ParkFactory -> KETUO -> ParkStandIn).
+// Settings come from App_Data/settings.sql (BFSYS_APPS, app 610).
 public class WXHandlerJobTests
 {
     // The page's request of one WeChat user (unionid = openid + "u").
@@ -27,6 +29,31 @@ public class WXHandlerJobTests
         Assert.Equal(mobile, (string)d["mobile"]);
         Assert.Equal("普通卡", (string)d["vipTypeName"]);
         Assert.StartsWith((string)m["vipCode"], (string)d["qrCode"]); // VIP.GEVIPQRCODE
+    }
+
+    [Fact]
+    public void CouponWithoutCaps_IsIssuedToMember()
+    {
+        string mobile = "13991" + new Random().Next(100000, 999999);
+        int vipId = (int)Crm("VIP.REGISTER3", new { mobile, vipName = "领券会员", unionid = "oWx991003u" })["data"]["vipId"];
+        Sql("delete from WX_HYKHYXX where UNIONID='oWx991003u'; insert into WX_HYKHYXX(UNIONID,HYID) values('oWx991003u'," + vipId + ");" +
+            "delete from MOBILE_YHQDYD where JLBH=991003; delete from MOBILE_YHQGZ where GZID=991003; delete from MOBILE_YHQGZTEM where GZID=991003;" +
+            "delete from MOBILE_YHQGZITEM_YHQ where GZID=991003; delete from MOBILE_YHQGZ_GROUP where GZID=991003; delete from YHQDEF where YHQID=991003;" +
+            "delete from WX_MDDY where MDID=991003; delete from MOBILE_YHQSQJL where GZID=991003;" +
+            "insert into WX_MDDY(MDID,MDDM,MDMC) values(991003,'M991003','领券店'); insert into YHQDEF(YHQID,YHQMC) values(991003,'领券测试券');" +
+            "insert into MOBILE_YHQDYD(JLBH,GZID,MDID,PUBLICID,STATUS,KSRQ,JSRQ) values(991003,991003,991003,1,2,now()-interval 1 day,now()+interval 1 day);" +
+            "insert into MOBILE_YHQGZ(GZID,GZMC) values(991003,'不限量领券'); insert into MOBILE_YHQGZ_GROUP(GZID,GRPID) values(991003,1);" +
+            // No caps: 0 for the total, per-member, daily and per-member daily counts.
+            "insert into MOBILE_YHQGZTEM(GZID,MDID,YHQID,SYJSRQ,XZCS,XZTS,XZCS_HY,XZTS_HY,XZCS_DAY,XZTS_DAY,XZCS_DAYHY,XZTS_DAYHY,ENDTIME)" +
+            " values(991003,991003,991003,'2099-12-31',0,'已领完',0,'您已领过',0,'今日已领完',0,'您今日已领过',now()+interval 1 day);" +
+            "insert into MOBILE_YHQGZITEM_YHQ(GZID,MDID,YHQID,HYKTYPE,JE) values(991003,991003,991003,1,15)");
+
+        JObject r = PostWx("WeChat.receiveCoupon", Body(new { ruleId = 991003, billId = 991003, couponId = 991003, storeId = 991003 }, "oWx991003"));
+        Assert.Equal(0, (int)r["apiStatus"]);
+        Assert.Equal("1", Scalar("select count(*) from MOBILE_YHQSQJL where GZID=991003 and HYID=" + vipId));
+        JToken coupon = Crm("VIP.GETCOUPON2", new { condType = 1, condValue = vipId.ToString() })["data"]["vipCardCoupons"].Single();
+        Assert.Equal(991003, (int)coupon["couponType"]);
+        Assert.Equal(15.0, (double)coupon["balance"]);
     }
 
     [Fact]
