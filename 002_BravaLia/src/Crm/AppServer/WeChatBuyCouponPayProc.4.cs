@@ -158,6 +158,11 @@ namespace BravaLia.Crm.AppServer
 
                         if (cmd.ExecuteNonQuery() == 0)
                         {
+                            if (quantity > ruleDetail.limitNumber_Day)
+                            {
+                                msg = ruleDetail.limitContent_Day;
+                                return false;
+                            }
                             sb.Length = 0;
                             sb.Append("insert into WX_BUGCODECOUPON_LIMIT_DAY(JLBH,YHQID,XDSL,RQ)");
                             sb.Append(" values(").Append(ruleDetail.billId);
@@ -235,6 +240,11 @@ namespace BravaLia.Crm.AppServer
 
                         if (cmd.ExecuteNonQuery() == 0)
                         {
+                            if (quantity > ruleDetail.limitNumber_VipType)
+                            {
+                                msg = ruleDetail.limitContent_VipType;
+                                return false;
+                            }
                             sb.Length = 0;
                             sb.Append("insert into WX_BUGCODECOUPON_HYKTYPELIMIT(JLBH,YHQID,XDSL,HYKTYPE)");
                             sb.Append(" values(").Append(ruleDetail.billId);
