@@ -1,4 +1,6 @@
 using System;
+using System.Net.Http;
+using System.Text;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static WebTests;
@@ -33,5 +35,32 @@ public class CouponRefundJobTests
         Assert.Equal(0, (int)r["apiStatus"]);
         Assert.Equal("2", Scalar("select STATUS from WX_PAYJL where CODE='" + code + "'"));
         Assert.Equal(0.0, balance());
+    }
+
+    // WeChat Pay refuses the refund (the order was never marked paid there): the order stays paid, not refunded.
+    [Fact]
+    public void RefusedRefund_LeavesOrderPaid()
+    {
+        const string oid = "oRf993052";
+        int vipId = (int)Crm("VIP.REGISTER3", new { mobile = "13993" + new Random().Next(100000, 999999), vipName = "退券会员", unionid = oid + "u" })["data"]["vipId"];
+        Sql("delete from WX_HYKHYXX where UNIONID='oRf993052u'; insert into WX_HYKHYXX(UNIONID,HYID) values('oRf993052u'," + vipId + ");" +
+            "delete from WX_BUGCOUPONDYD where JLBH=993052; delete from WX_BUGCOUPONDYDITEM where JLBH=993052; delete from WX_BUGCOUPONDYDITEM_HYKTYPE where JLBH=993052;" +
+            "delete from WX_BUGCOUPONDYD_MD where JLBH=993052; delete from YHQDEF where YHQID=993052; delete from WX_BUGCOUPON_LIMIT_HY where JLBH=993052;" +
+            "insert into YHQDEF(YHQID,YHQMC) values(993052,'退款测试券');" +
+            "insert into WX_BUGCOUPONDYD(JLBH,STATUS,PUBLICID,KSSJ,JSSJ,MDID,RZMDID) values(993052,2,1,now()-interval 1 day,now()+interval 1 day,1,1);" +
+            "insert into WX_BUGCOUPONDYD_MD(JLBH,MDID) values(993052,1);" +
+            "insert into WX_BUGCOUPONDYDITEM(JLBH,YHQID,PAYMONEY,YHQJE,JSRQ,JSMC,LIMIT1,LIMIT_HY,LIMIT_DAY,ENDTIME) values(993052,993052,990,20,'2099-12-31','20元券',0,2,0,now()-interval 1 hour);" +
+            "insert into WX_BUGCOUPONDYDITEM_HYKTYPE(JLBH,YHQID,HYKTYPE,LIMIT_HYKTYPE) values(993052,993052,1,0)");
+        string body(object data) => Envelope(data, openid: oid, unionid: oid + "u");
+        string code = (string)PostWx("WeChat.submitBuyCouponUnifiedorder", body(new { billId = 993052, storeId = 1, couponId = 993052, quantity = 1, totalMoney = 990, couponMoney = 20 }))["data"]["code"];
+        string notice = CouponPurchaseJobTests.PayXml("appid", AppId, "attach", "1", "bank_type", "CFT", "cash_fee", "990", "fee_type", "CNY", "is_subscribe", "Y",
+            "mch_id", "1900000109", "nonce_str", "n" + code, "openid", oid, "out_trade_no", code, "result_code", "SUCCESS", "return_code", "SUCCESS",
+            "time_end", DateTime.Now.ToString("yyyyMMddHHmmss"), "total_fee", "990", "trade_type", "JSAPI", "transaction_id", "42" + DateTime.Now.ToString("yyyyMMddHHmmssfff"));
+        Http.PostAsync(Base + "WeChatPay.ashx?m_authId=0", new StringContent(notice, Encoding.UTF8, "text/xml")).Wait();
+        Assert.Equal("1", Scalar("select STATUS from WX_PAYJL where CODE='" + code + "'"));
+
+        JObject r = PostWx("WeChat.submitBuyCouponRefundOrder", body(new { code }));
+        Assert.Equal(1, (int)r["apiStatus"]);
+        Assert.Equal("1", Scalar("select STATUS from WX_PAYJL where CODE='" + code + "'"));
     }
 }
