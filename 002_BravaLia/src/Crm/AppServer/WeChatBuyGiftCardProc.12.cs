@@ -118,7 +118,7 @@ namespace BravaLia.Crm.AppServer
                         }
                         //验证支付金额是否一致
                         var faceAmount = weChatActivityGitCardRule.payAmount * 100;
-                        if (!((faceAmount * conditon.quantity) == conditon.totalMoney))
+                        if (!(Math.Round(faceAmount * conditon.quantity) == conditon.totalMoney))
                         {
                             sRetErrMsg = "支付金额有误！页面计算错误！";
 
