@@ -82,8 +82,12 @@ namespace BravaLia.Crm.AppServer
                     strSql.Length = 0;
                     strSql.Append(" select A.YE,A.YXQ,A.CARDNO,A.MDID,B.HYKNAME from WX_MZKXX A,HYKDEF B");
                     strSql.Append(" where A.CARDTYPE=B.HYKTYPE   and A.CARDID=").Append(condition.cardList[i].cardId);
+                    DbUtils.SpellSqlParameter(objConn, strSql, " and A.CARDID in (select CARDID from WX_CARDXX where ", "UNIONID", "=");
+                    strSql.Append(")");
                     objCmd.CommandText = strSql.ToString();
                     CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + objCmd.CommandText + "\r\n");
+                    objCmd.Parameters.Clear();
+                    DbUtils.AddStrInputParameterAndValue(objCmd, 100, "UNIONID", unionid, CrmAppServerPlatform.Config.DbCharSetIsNotChinese);
                     objDataReader = objCmd.ExecuteReader();
                     if (objDataReader.Read())
                     {
@@ -93,6 +97,7 @@ namespace BravaLia.Crm.AppServer
                         dictStoreid.Add(condition.cardList[i].cardId, DbUtils.GetInt(objDataReader, 3));
                     }
                     objDataReader.Close();
+                    objCmd.Parameters.Clear();
                     if (condition.cardList[i].vaildDate != giftCardInfo.vaildDate)
                     {
                         strErr = "赠送礼品卡信息有误，请返回从新选择礼品卡！";
