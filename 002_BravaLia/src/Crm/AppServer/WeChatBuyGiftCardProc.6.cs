@@ -374,6 +374,10 @@ namespace BravaLia.Crm.AppServer
                                     transId = transid - i
                                 };
                                 bool succ = TELVOTIXProc.TransferCashCard(pf, out applicationId, out r_message);
+                                if (!succ)
+                                {
+                                    CrmPubUtils.WriteErrorLog("WeChatSubmitTransferGiftCard:time=" + DateTime.Now.ToString() + "\r\n回退失败：" + pf.vipId + " " + r_message + "\r\n");
+                                }
                             }
 
                         }
@@ -456,7 +460,10 @@ namespace BravaLia.Crm.AppServer
                     storeId = dictStoreid[condition.cardList[i].cardId],
                     transId = transid - i
                 };
-                TELVOTIXProc.TransferCashCard(pf, out applicationId, out r_message);
+                if (!TELVOTIXProc.TransferCashCard(pf, out applicationId, out r_message))
+                {
+                    CrmPubUtils.WriteErrorLog("WeChatSubmitTransferGiftCard:time=" + DateTime.Now.ToString() + "\r\n回退失败：" + pf.vipId + " " + r_message + "\r\n");
+                }
             }
         }
     }
