@@ -327,7 +327,11 @@ namespace BravaLia.Crm.AppServer
 
                             CrmPubUtils.WriteDataSQLLog("time=" + System.DateTime.Now.ToLongTimeString() + "\r\n SQL=" + cmd.CommandText + "\r\n");
 
-                            cmd.ExecuteNonQuery();
+                            if (cmd.ExecuteNonQuery() == 0)
+                            {
+                                err = "礼品卡状态有误，请返回从新选择礼品卡！";
+                                break;//轮询跳出
+                            }
 
                            
 
