@@ -69,4 +69,21 @@ public class GiftCardJobTests
         Assert.Equal(cardId, (int)Wx("WeChat.getGiftCardAccount", B, new { vaildType = 0 })["data"].Single()["cardID"]);
         Assert.Empty(Wx("WeChat.getGiftCardAccount", A, new { vaildType = 0 })["data"]);
     }
+
+    [Fact]
+    public void GiftCardPricedInFractionalYuan_IsOrdered()
+    {
+        const string C = "oGc993003";
+        string mc = "139932" + new Random().Next(10000, 99999);
+        int vc = (int)Crm("VIP.REGISTER3", new { mobile = mc, vipName = "买卡人", unionid = C + "u" })["data"]["vipId"];
+        Sql($"delete from WX_HYKHYXX where UNIONID='{C}u'; insert into WX_HYKHYXX(UNIONID,HYID) values('{C}u',{vc});" +
+            $"insert into HYK_HYXX(HYID,GKID,STATUS) values({vc},{vc},0); insert into HYK_GKDA(GKID,SJHM) values({vc},'{mc}');" +
+            "delete from CARD_GMGZDYD where JLBH=993002; delete from CARD_GMGZDYDITEM where JLBH=993002;" +
+            "insert into CARD_GMGZDYD(JLBH,HYKTYPE,STATUS,PUBLICID,KSRQ,JSRQ) values(993002,993002,2,1,now()-interval 1 day,now()+interval 1 day);" +
+            "insert into CARD_GMGZDYDITEM(JLBH,MZID,`LIMIT`,LIMIT_HY,XZMZ,XZJE,ZSJF,MZJE,YHFS,SFJE,LBID,HYKTYPE) values(993002,993002,'0',2,1,1,0,20,0,19.9,0,993002)");
+
+        JObject r = Wx("WeChat.submitGiftCard", C, new { billId = 993002, faceId = 993002, cardType = 993002, faceAmount = 20, cardTotalMoney = 20, quantity = 1, payAmount = 1990, cardImgId = 1 });
+        Assert.Equal(0, (int)r["apiStatus"]);
+        Assert.Equal("您花费19.9元购买20元礼品卡，点击确认进行支付。", (string)r["data"]["buyNote"]);
+    }
 }
