@@ -692,7 +692,7 @@ namespace BravaLia.Crm.AppServer
 						dbDataReader.Close();
 						pointType = 4;
 					}
-					if (pointRange == 2)
+					else if (pointRange == 2)
 					{
 						dbCommand.Parameters.Clear();
 						sql.Length = 0;
