@@ -81,4 +81,26 @@ public class WXHandlerJobTests
         Assert.Equal(1, (int)r["apiStatus"]);
         Assert.Equal("门店991999停车场信息未定义！", (string)r["info"]);
     }
+
+    [Fact]
+    public void SaleBills_TwentyBillsAllGetTheirArticles()
+    {
+        JToken m = Crm("VIP.REGISTER3", new { mobile = "13992" + new Random().Next(100000, 999999), vipName = "消费会员", unionid = "oWx991003u" })["data"];
+        int vipId = (int)m["vipId"];
+        string sql = "delete from WX_HYKHYXX where UNIONID='oWx991003u'; insert into WX_HYKHYXX(UNIONID,HYID) values('oWx991003u'," + vipId + ");" +
+            "delete from HYK_XFJL where XFJLID between 991301 and 991320; delete from HYK_XFJL_SP where XFJLID between 991301 and 991320;" +
+            "delete from MDDY where MDID=991301; insert into MDDY(MDID,MDMC) values(991301,'消费店');" +
+            "delete from SHSPXX where SHSPID=991301; insert into SHSPXX(SHSPID,SPMC,SHSBID) values(991301,'测试商品',991301);" +
+            "delete from SHSPSB where SHSBID=991301; insert into SHSPSB(SHSBID,SBMC) values(991301,'测试商标');";
+        for (int i = 1; i <= 20; i++)
+            sql += "insert into HYK_XFJL(XFJLID,JLBH,HYID,MDID,SKTNO,XFSJ,JE,JF,STATUS) values(" + (991300 + i) + "," + i + "," + vipId + ",991301,'01','2020-01-10 10:" + (10 + i) + ":00',10,1,1);" +
+                "insert into HYK_XFJL_SP(XFJLID,INX,SHSPID,XSSL,XSJE,JF) values(" + (991300 + i) + ",1,991301,1,10,1);";
+        Sql(sql);
+
+        JObject r = PostWx("WeChat.getVipSaleBillAPP", Body(new { beginDate = "2020-01-01", endDate = "2020-02-01" }, "oWx991003"));
+        Assert.Equal(0, (int)r["apiStatus"]);
+        Assert.Equal(20, ((JArray)r["data"]).Count);
+        foreach (JToken bill in r["data"])
+            Assert.Equal("测试商品", (string)bill["articleItems"][0]["articleName"]);
+    }
 }
