@@ -254,7 +254,7 @@ namespace EVVONEX.Pub
         /// </summary>
         public double AsFloat
         {
-            get { if (param == null || param.Value == null) return 0; else return double.Parse(param.Value.ToString()); }
+            get { if (param == null || param.Value == null || param.Value == DBNull.Value) return 0; else return double.Parse(param.Value.ToString()); }
             set { SetParamValue(DbType.Double, 0, value); }
         }
 
@@ -263,7 +263,7 @@ namespace EVVONEX.Pub
         /// </summary>
         public decimal AsCurrency
         {
-            get { if (param == null || param.Value == null) return 0M; else return decimal.Parse(param.Value.ToString()); }
+            get { if (param == null || param.Value == null || param.Value == DBNull.Value) return 0M; else return decimal.Parse(param.Value.ToString()); }
             set { SetParamValue(DbType.Currency, 0, value); }
         }
 
@@ -272,7 +272,7 @@ namespace EVVONEX.Pub
         /// </summary>
         public decimal AsDecimal
         {
-            get { if (param == null || param.Value == null) return 0M; else return decimal.Parse(param.Value.ToString()); }
+            get { if (param == null || param.Value == null || param.Value == DBNull.Value) return 0M; else return decimal.Parse(param.Value.ToString()); }
             set { SetParamValue(DbType.Decimal, 0, value); }
         }
 
