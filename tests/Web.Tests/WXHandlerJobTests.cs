@@ -103,4 +103,12 @@ public class WXHandlerJobTests
         foreach (JToken bill in r["data"])
             Assert.Equal("测试商品", (string)bill["articleItems"][0]["articleName"]);
     }
+
+    [Fact]
+    public void OpenCard_WithoutDataIsRefused()
+    {
+        JObject r = PostWx("WeChat.openCardAPP", Body(null, "oWx991003"));
+        Assert.Equal(1, (int)r["apiStatus"]);
+        Assert.Equal("非法请求：缺少必要参数data", (string)r["info"]);
+    }
 }

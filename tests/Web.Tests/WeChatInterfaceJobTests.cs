@@ -51,4 +51,12 @@ public class WeChatInterfaceJobTests
         string code = Scalar("select YZM from WX_SENDVERIGYCODE where SJHM='" + mobile + "' and UNIONID='" + Union + "'");
         Assert.Equal(6, code.Length);
     }
+
+    [Fact]
+    public void SellGameRuleById_WithoutSlipIsRefused()
+    {
+        JObject r = PostIf("WeChat.getSellGameBillRuleById", Body(new { }));
+        Assert.Equal(1, (int)r["apiStatus"]);
+        Assert.Equal("非法请求：缺少必要参数 消费小票信息", (string)r["info"]);
+    }
 }
