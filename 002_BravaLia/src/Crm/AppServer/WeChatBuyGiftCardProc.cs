@@ -551,7 +551,6 @@ namespace BravaLia.Crm.AppServer
                 RandomNumberGenerator ra = RandomNumberGenerator.Create();
                 string str3 = NextSecureRandom(ra, 10, 1000).ToString();
                 string str4 = NextSecureRandom(ra, 1000, 5000).ToString();
-                int I = NextSecureRandom(ra, 1, 8);
                 strcode += str3.Substring(0, 2);
                 strcode += str4.Substring(0, 2);
                 strcode += NextSecureRandom(ra, 0, 100).ToString("D2");
@@ -770,7 +769,6 @@ namespace BravaLia.Crm.AppServer
                 RandomNumberGenerator ra = RandomNumberGenerator.Create();
                 string str3 = NextSecureRandom(ra, 10, 1000).ToString();
                 string str4 = NextSecureRandom(ra, 1000, 5000).ToString();
-                int I = NextSecureRandom(ra, 1, 8);
                 strcode += str3.Substring(0, 2);
                 strcode += str4.Substring(0, 2);
                 strcode += NextSecureRandom(ra, 0, 100).ToString("D2");
