@@ -2236,10 +2236,9 @@ namespace BravaLia.Crm.AppServer
                 RandomNumberGenerator rand = RandomNumberGenerator.Create();
                 string rand1 = NextSecureInt(rand, 10, 1000).ToString();
                 string rand2 = NextSecureInt(rand, 1000, 5000).ToString();
-                int startIndex = NextSecureInt(rand, 1, 8);
                 verify_code += rand1.Substring(0, 2);
                 verify_code += rand2.Substring(0, 2);
-                verify_code += mobile.Substring(startIndex, 2);
+                verify_code += NextSecureInt(rand, 0, 100).ToString("D2");
                 if (timestamp < 0) timestamp = 10000;
                 if (DbTimestamp - timestamp > nowVerifyTime)
                 {
@@ -2479,10 +2478,9 @@ namespace BravaLia.Crm.AppServer
                 RandomNumberGenerator rand = RandomNumberGenerator.Create();
                 string rand1 = NextSecureInt(rand, 10, 1000).ToString();
                 string rand2 = NextSecureInt(rand, 1000, 5000).ToString();
-                int startIndex = NextSecureInt(rand, 1, 8);
                 verify_code += rand1.Substring(0, 2);
                 verify_code += rand2.Substring(0, 2);
-                verify_code += mobile.Substring(startIndex, 2);
+                verify_code += NextSecureInt(rand, 0, 100).ToString("D2");
                 if (timestamp < 0) timestamp = 10000;
                 if (DbTimestamp - timestamp > nowVerifyTime)
                 {
