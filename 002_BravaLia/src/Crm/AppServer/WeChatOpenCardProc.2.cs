@@ -47,7 +47,7 @@ namespace BravaLia.Crm.AppServer
                 System.IO.Stream newStream = httpWebRequest.GetRequestStream();
                 newStream.Write(dataarray, 0, dataarray.Length);
                 newStream.Close();
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 //发送请求  
                 WebResponse webResponse = httpWebRequest.GetResponse();
                 newStream = webResponse.GetResponseStream();
