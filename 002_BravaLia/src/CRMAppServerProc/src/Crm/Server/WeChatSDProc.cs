@@ -290,7 +290,7 @@ namespace CRMAppServerProc.src.Crm.Server
 
                         JsApiPay jsApiPay = new JsApiPay();
                         jsApiPay.openid = openid;
-                        jsApiPay.total_fee = (int)(total_money * 100);
+                        jsApiPay.total_fee = (int)Math.Round(total_money * 100);
                         jsApiPay.payBody = "购买付费会员卡";
                         string timeStart = string.Empty;
                         string timeEnd = dt.AddMinutes(30).ToString("yyyyMMddHHmmss");
@@ -884,7 +884,7 @@ namespace CRMAppServerProc.src.Crm.Server
 
                             result.jsApi.appId = wxConfig.appId;
                              
-                            result.prepayId = result.jsApi.package.Substring(10, 10);
+                            result.prepayId = result.jsApi.package.Substring(10);
                             result.code = out_trade_no;
                             timeStart = DateTime.Now.ToString("yyyyMMddHHmmss");
                             timeEnd = DateTime.Now.AddMinutes(4).ToString("yyyyMMddHHmmss");
