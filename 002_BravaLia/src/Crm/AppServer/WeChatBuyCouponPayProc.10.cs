@@ -507,7 +507,7 @@ namespace BravaLia.Crm.AppServer
                             // The prepay id is taken as the 10 characters starting at index 10 of
                             // package. A package shorter than 20 characters throws, and the outer
                             // catch reports a service error.
-                            uSucccess.prepayId = uSucccess.jsApi.package.Substring(10, 10);
+                            uSucccess.prepayId = uSucccess.jsApi.package.Substring(10);
                             uSucccess.code = OUT_TRADE_NO;
 
                             // The 4-minute payment window is computed from the web server's local
