@@ -662,7 +662,7 @@ namespace BravaLia.Crm.AppServer
                         // Takes the ten characters starting at index 10 of the package string as
                         // the prepay id. A package shorter than 20 characters throws here, and the
                         // outer handler turns that into the generic service error.
-                        data.prepayId = data.jsApi.package.Substring(10, 10);
+                        data.prepayId = data.jsApi.package.Substring(10);
 
                         data.code = orderNo;
                         timeStart = DateTime.Now.ToString("yyyyMMddHHmmss");
