@@ -2185,7 +2185,7 @@ namespace BravaLia.Crm.AppServer
                     result.buyNote = "您花费" + payAmount.ToString() + "元购买" + condition.parkMoney.ToString() + "元停车费，点击确认进行支付。";
                     result.jsApi = Newtonsoft.Json.JsonConvert.DeserializeObject<WeChatBuyCouponPayProc.PayJsApiParameters>(cont);
                     result.jsApi.appId = appIdConfig.appId;
-                    result.prepayId = result.jsApi.package.Substring(10, 10);
+                    result.prepayId = result.jsApi.package.Substring(10);
                     result.code = copuseName;
                     timeStart = System.DateTime.Now.ToString("yyyyMMddHHmmss");
                     timeEnd = System.DateTime.Now.AddMinutes(4).ToString("yyyyMMddHHmmss");
