@@ -177,12 +177,16 @@ namespace BravaLia.Crm.AppServer
                         CrmPubUtils.WriteDataSQLLog("time=" + System.DateTime.Now.ToLongTimeString() + "\r\n SQL=" + cmd.CommandText + "\r\n");
                         if (cmd.ExecuteNonQuery() == 0)
                         {
+                            if (quantity > ruleDetail.limitNumber)
+                            {
+                                msg = ruleDetail.limitContent;
+                                return false;
+                            }
                             sb.Length = 0;
                             // First order for this campaign and coupon creates the row with this
                             // quantity as ordered. PAYSL is not set here, so the later XDSL +
                             // PAYSL sums depend on the column defaulting to zero rather than null.
-                            // Nothing compares the quantity with the limit on this path, so a
-                            // first order larger than the limit is still recorded.
+                            // A first quantity above the limit is refused before the insert.
                             sb.Append("insert into WX_BUGCOUPON_LIMIT(JLBH,YHQID,XDSL)");
                             sb.Append(" values(").Append(ruleDetail.billId);
                             sb.Append(" ,").Append(ruleDetail.couponId);
@@ -249,6 +253,11 @@ namespace BravaLia.Crm.AppServer
                         CrmPubUtils.WriteDataSQLLog("time=" + System.DateTime.Now.ToLongTimeString() + "\r\n SQL=" + cmd.CommandText + "\r\n");
                         if (cmd.ExecuteNonQuery() == 0)
                         {
+                            if (quantity > ruleDetail.limitNumber_Day)
+                            {
+                                msg = ruleDetail.limitContent_Day;
+                                return false;
+                            }
                             sb.Length = 0;
                             sb.Append("insert into WX_BUGCOUPON_LIMIT_DAY(JLBH,YHQID,XDSL,RQ)");
                             sb.Append(" values(").Append(ruleDetail.billId);
@@ -315,6 +324,11 @@ namespace BravaLia.Crm.AppServer
                         CrmPubUtils.WriteDataSQLLog("time=" + System.DateTime.Now.ToLongTimeString() + "\r\n SQL=" + cmd.CommandText + "\r\n");
                         if (cmd.ExecuteNonQuery() == 0)
                         {
+                            if (quantity > ruleDetail.limitNumber_VipType)
+                            {
+                                msg = ruleDetail.limitContent_VipType;
+                                return false;
+                            }
                             sb.Length = 0;
                             sb.Append("insert into WX_BUGCOUPON_HYKTYPELIMIT(JLBH,YHQID,XDSL,HYKTYPE)");
                             sb.Append(" values(").Append(ruleDetail.billId);
@@ -378,6 +392,11 @@ namespace BravaLia.Crm.AppServer
                         CrmPubUtils.WriteDataSQLLog("time=" + System.DateTime.Now.ToLongTimeString() + "\r\n SQL=" + cmd.CommandText + "\r\n");
                         if (cmd.ExecuteNonQuery() == 0)
                         {
+                            if (quantity > ruleDetail.limitNumberVip)
+                            {
+                                msg = ruleDetail.limitContentVip;
+                                return false;
+                            }
 
                             sb.Length = 0;
                             sb.Append("insert into WX_BUGCOUPON_LIMIT_HY(JLBH,OPENID,YHQID,XDSL)");
