@@ -51,6 +51,7 @@ namespace BravaLia.Crm.AppServer
                 }
 
                 List<Crm_UpdateCoupon_P> CouponList = new List<Crm_UpdateCoupon_P>();
+                List<int> billIds = new List<int>();
                 sql.Length = 0;
                 sql.Append(" SELECT BILLID,ORDERNO,VIPID,COUPONTYPE,PROMOTIONID,COUPONMONEY,COUPONENDTIME,  ");
                 sql.Append(" STORECODE,CASHIER,BRIEF  FROM WX_ORDERTOCRM  WHERE  1=1   ").Append(DbUtils.GetDbSystemName(conn) == "MYSQL" ? "LIMIT 150" : "AND ROWNUM <=150   ");
@@ -70,6 +71,7 @@ namespace BravaLia.Crm.AppServer
                     vipCouponInfo.cashier = DbUtils.GetString(reader, 8);
                     vipCouponInfo.brief = DbUtils.GetString(reader, 9);
                     CouponList.Add(vipCouponInfo);
+                    billIds.Add(DbUtils.GetInt(reader, 0));
                 }
                 reader.Close();
                 ICrmBLL iCrmI = new ICrmBLL();
@@ -88,8 +90,12 @@ namespace BravaLia.Crm.AppServer
                     sql.Append(" delete from WX_ORDERTOCRM ");
                     sql.Append(" where   ORDERNO = ");
                     DbUtils.SpellSqlParameter(cmd.Connection, sql, "", "ORDERNO");
+                    sql.Append(" and BILLID = ").Append(DbUtils.SpellSqlParameter(cmd.Connection, "BILLID"));
+                    sql.Append(" and COUPONTYPE = ").Append(DbUtils.SpellSqlParameter(cmd.Connection, "COUPONTYPE"));
                     cmd.CommandText = sql.ToString();
                     DbUtils.AddStrInputParameterAndValue(cmd, 60, "ORDERNO", CouponList[j].orderNo, CrmAppServerPlatform.Config.DbCharSetIsNotChinese);
+                    DbUtils.AddIntInputParameterAndValue(cmd, "BILLID", billIds[j]);
+                    DbUtils.AddIntInputParameterAndValue(cmd, "COUPONTYPE", CouponList[j].couponType);
                     cmd.ExecuteNonQuery();
                     cmd.Parameters.Clear();
                 }
