@@ -678,8 +678,12 @@ namespace BravaLia.Crm.AppServer
                 SqlCmd.Length = 0;
                 SqlCmd.Append("delete from WX_ORDERTOCRM where orderno=");
                 SqlCmd.Append(DbUtils.SpellSqlParameter(cmd.Connection, "ORDERNO"));
+                SqlCmd.Append(" and BILLID=").Append(DbUtils.SpellSqlParameter(cmd.Connection, "BILLID"));
+                SqlCmd.Append(" and COUPONTYPE=").Append(DbUtils.SpellSqlParameter(cmd.Connection, "COUPONTYPE"));
                 cmd.CommandText = SqlCmd.ToString();
                 DbUtils.AddStrInputParameterAndValue(cmd, 60, "ORDERNO", value.orderNo);
+                DbUtils.AddIntInputParameterAndValue(cmd, "BILLID", parameter.billId);
+                DbUtils.AddIntInputParameterAndValue(cmd, "COUPONTYPE", value.couponType);
                 if (cmd.ExecuteNonQuery() == 0)
                 {
                     msg = cmd.CommandText + "WX_ORDERTOCRM记录删除失败";
