@@ -4,7 +4,7 @@ using Newtonsoft.Json.Linq;
 using Xunit;
 using static WebTests;
 
-// Services whose statements run on the program's MySQL path (issue 14), through HTTP after ./start.sh:
+// Services whose statements run on the program's MySQL path, through HTTP after ./start.sh:
 // a member's lucky-draw records and the news list of a web-frame node.
 public class SqlJobTests
 {

@@ -4,10 +4,10 @@ using Newtonsoft.Json.Linq;
 using Xunit;
 using static WebTests;
 
-// Issue 20 through HTTP after ./start.sh: card numbers of WeChat.openCardAPP, the day limits of a coupon
+// Through HTTP after ./start.sh: card numbers of WeChat.openCardAPP, the day limits of a coupon
 // package (WeChat.submitBuyCodeCouponPackageUnifiedorder) and the refund of a package whose coupons end on
 // different dates (Crm.submitCouponPackageOrderRefund).
-public class Issue20SlipTests
+public class CardNumberAndPackageJobTests
 {
     [Fact]
     public void OpenCardApp_GivesEachCardItsOwnNumber()

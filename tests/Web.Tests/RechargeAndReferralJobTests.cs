@@ -5,10 +5,10 @@ using Newtonsoft.Json.Linq;
 using Xunit;
 using static WebTests;
 
-// Jobs that issue 17 found giving wrong results: a stored-value recharge paid by WeChat Pay
+// A stored-value recharge paid by WeChat Pay
 // (WeChat.SubmitReCharge, notification to WeChatPay.ashx, VIP.SAVEMONEYTOACCOUNT at the CRM) and
 // the referral code (WeChat.getNewCodeRuleList -> WeChat.submitGetNewCodeRecord).
-public class SlipJobTests
+public class RechargeAndReferralJobTests
 {
     static string Body(object data, string oid) => Envelope(data, openid: oid, unionid: oid + "u");
 

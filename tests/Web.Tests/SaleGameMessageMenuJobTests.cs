@@ -4,9 +4,9 @@ using Newtonsoft.Json.Linq;
 using Xunit;
 using static WebTests;
 
-// Issue 20 through HTTP after ./start.sh: a same-day sales-game rule, the pending template
+// Through HTTP after ./start.sh: a same-day sales-game rule, the pending template
 // messages and the menu of one account.
-public class Issue20SqlTests
+public class SaleGameMessageMenuJobTests
 {
     // The slip link of a sales game: "XFJLID&" encrypted as the program's own DES helper does.
     static string Rpt(int slipId) => PrileDor.DES.DesEncrypt(slipId + "&", "YOUR_KEY");
