@@ -226,7 +226,7 @@ namespace CrmAppServerWeb
             {
                 if1_in.cardno = dataBody.vipNo;
                 // The openid slot of BindCard is filled from ComObj.unionid, so Check_BindCard_In
-                // tests that unionid is present. If an earlier check failed, step 187 was skipped
+                // tests that unionid is present. If an earlier check failed, the assignment above was skipped
                 // and this value comes straight from the request envelope.
                 if1_in.openid = ComObj.unionid;
                 if1_in.phone = dataBody.mobile;
