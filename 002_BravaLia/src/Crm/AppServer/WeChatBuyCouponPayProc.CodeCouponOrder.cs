@@ -504,9 +504,7 @@ namespace BravaLia.Crm.AppServer
                             // appId is overwritten with the configured one.
                             uSucccess.jsApi = JsonConvert.DeserializeObject<PayJsApiParameters>(APISignature);
                             uSucccess.jsApi.appId = wXZFConfig.appId;
-                            // The prepay id is taken as the 10 characters starting at index 10 of
-                            // package. A package shorter than 20 characters throws, and the outer
-                            // catch reports a service error.
+                            // The prepay id is the rest of package after its "prepay_id=" prefix.
                             uSucccess.prepayId = uSucccess.jsApi.package.Substring(10);
                             uSucccess.code = OUT_TRADE_NO;
 

@@ -659,9 +659,7 @@ namespace BravaLia.Crm.AppServer
                         // 添加微信配置中的APPID
                         data.jsApi.appId = m_zfConfig.appId;
 
-                        // Takes the ten characters starting at index 10 of the package string as
-                        // the prepay id. A package shorter than 20 characters throws here, and the
-                        // outer handler turns that into the generic service error.
+                        // The prepay id is the rest of the package string after its "prepay_id=" prefix.
                         data.prepayId = data.jsApi.package.Substring(10);
 
                         data.code = orderNo;
