@@ -61,7 +61,7 @@ namespace PaymentLib.PosCScanB
         /// </summary>
         public string MsgSrcId
         {
-            // QRRefund passes this to CreateBillNo to build the refund bill number.
+            // CScanBUtil.CreateBillNo builds a bill number from this; a refund sends the order's own.
             get { return _msgSrcId; }
             set { _msgSrcId = value; }
         }
