@@ -1,4 +1,3 @@
-using System;
 using System.Data;
 
 namespace EVVONEX.Pub
