@@ -13,7 +13,7 @@ root=$(cd "$(dirname "$0")" && pwd)
 web=$root/003_CrmAppServerWeb
 state=/run/crm-backend
 conf=/etc/nginx/conf.d/crm-backend.conf
-# "Class prefix" pairs for StandIns.exe; the lead extends this list.
+# "Class prefix" pairs for StandIns.exe.
 STANDINS=${STANDINS:-"WeChatApiStandIn http://127.0.0.1:8271/ PayWxStandIn http://127.0.0.1:8241/ CrmStandIn http://127.0.0.1:8261/ SmsSoapStandIn http://127.0.0.1:8281/ ParkStandIn http://127.0.0.1:8221/ SmsMwptStandIn http://127.0.0.1:8285/ PosStandIn http://127.0.0.1:8291/ DmMallStandIn http://127.0.0.1:8292/ ZtStandIn http://127.0.0.1:8293/ CardActivateStandIn http://127.0.0.1:8294/ EStampStandIn http://127.0.0.1:8295/ BfcrmXmlStandIn http://127.0.0.1:8296/"}
 # The user of Web.config's CRMDB/CRMDB_0; Web.config holds this password in PasswordEncryptUtils form.
 DB_USER=crm
