@@ -8,7 +8,6 @@
 // Paths: /yuntuo/..., /jhty/login, /jhty/api, /ketuo/api/wec/<Service>.
 using System;
 using System.Collections.Concurrent;
-using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
