@@ -10,7 +10,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Net;
-using System.Security.Cryptography;
 using System.Text;
 using System.Web;
 using Newtonsoft.Json;
@@ -40,8 +39,6 @@ namespace StandIns
         // Dates stay text, so signed values are checked exactly as they were sent.
         private static JObject Parse(string json) =>
             JsonConvert.DeserializeObject<JObject>(json, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
-        private static string Md5Hex(string s) =>
-            string.Concat(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(s)).Select(b => b.ToString("x2")));
 
         protected override string Handle(HttpListenerRequest request, string body, ref string contentType, ref int status)
         {
@@ -101,7 +98,7 @@ namespace StandIns
         {
             if (q["tn"] == null || !_tokens.ContainsKey(q["tn"])) return JsonConvert.SerializeObject(new { resultCode = 3, message = "token无效" });
             string p = q["p"];
-            if (q["sn"] != Md5Hex(p + JhtySignKey).ToUpper()) return JsonConvert.SerializeObject(new { resultCode = 2, message = "签名错误" });
+            if (q["sn"] != SmsMasStandIn.Md5(p + JhtySignKey).ToUpper()) return JsonConvert.SerializeObject(new { resultCode = 2, message = "签名错误" });
             var req = Parse(p);
             var a = (JObject)req["attributes"];
             string serviceId = (string)req["serviceId"];
@@ -137,7 +134,7 @@ namespace StandIns
             string key = (string)b["key"];
             var signed = b.Properties().Where(x => x.Name != "appId" && x.Name != "key" && x.Value.Type != JTokenType.Null && x.Value.ToString() != "")
                           .OrderBy(x => x.Name, StringComparer.Ordinal).Select(x => x.Name + "=" + x.Value);
-            if ((string)b["appId"] != KetuoAppId || key != Md5Hex(string.Join("&", signed) + "&" + KetuoSecret).ToUpper())
+            if ((string)b["appId"] != KetuoAppId || key != SmsMasStandIn.Md5(string.Join("&", signed) + "&" + KetuoSecret).ToUpper())
                 return Res(1, "签名错误", null);
             Car c;
             switch (service)
