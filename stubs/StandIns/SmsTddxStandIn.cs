@@ -26,11 +26,11 @@ namespace StandIns
             var req = JObject.Parse(doc.SelectSingleNode("//*[local-name()='in0']").InnerText);
             var data = (JObject)req["Data"];
             string operId = (string)data["OperID"], mobile = (string)data["DesMobile"], content = (string)data["Content"], pass;
-            string returnCode = "000000", message = "交易成功", status03 = "03", id = "";
+            string returnCode = "000000", message = "交易成功", returnStatus = "03", id = "";
             if (Accounts.Count > 0 && (operId == null || !Accounts.TryGetValue(operId, out pass) || pass != (string)data["OperPass"]))
-            { returnCode = "100001"; message = "操作员或密码错误"; status03 = "01"; }
+            { returnCode = "100001"; message = "操作员或密码错误"; returnStatus = "01"; }
             else if (string.IsNullOrEmpty(mobile) || string.IsNullOrEmpty(content))
-            { returnCode = "100002"; message = "手机号码或短信内容为空"; status03 = "01"; }
+            { returnCode = "100002"; message = "手机号码或短信内容为空"; returnStatus = "01"; }
             else
                 lock (Received)
                 {
@@ -42,7 +42,7 @@ namespace StandIns
                 ServiceCode = (string)req["ServiceCode"], ChannelId = (string)req["ChannelId"], ExternalReference = (string)req["ExternalReference"],
                 RequestTime = (string)req["RequestTime"], RequestBranchCode = (string)req["RequestBranchCode"], TermType = (string)req["TermType"],
                 TermNo = (string)req["TermNo"], ReturnCode = returnCode, ReturnMessage = message,
-                Data = new { ReturnCode = id, ReturnStatus = status03 } });
+                Data = new { ReturnCode = id, ReturnStatus = returnStatus } });
             return "<?xml version=\"1.0\" encoding=\"utf-8\"?><soapenv:Envelope xmlns:soapenv=\"http://schemas.xmlsoap.org/soap/envelope/\"><soapenv:Body>"
                 + "<ns1:esbRequestResponse xmlns:ns1=\"http://DefaultNamespace\"><esbRequestReturn>" + SecurityElement.Escape(answer)
                 + "</esbRequestReturn></ns1:esbRequestResponse></soapenv:Body></soapenv:Envelope>";
