@@ -265,9 +265,9 @@ namespace StandIns
                     m = Vip(d);
                     var lines = (d["textInfo"] as JArray)?.Select(t => (string)t).ToList() ?? new List<string>();
                     double money = lines.SelectMany(l => Regex.Matches(l, @"\d+(\.\d+)?").Cast<Match>()).Select(x => double.Parse(x.Value)).DefaultIfEmpty(0).Max();
-                    var t0 = new Rec { id = ++_seq, vipId = m.vipId, date = Now, name = lines.FirstOrDefault() ?? "", money = money, cent = Math.Floor(money), code = "T" + _seq, note = S(d, "imageUrl") };
-                    _tickets.Add(t0);
-                    return new { t0.vipId, uploadTime = t0.date, gainCent = t0.cent, saleMoney = money, status = 0, shopName = t0.name, bj_zdjf = 0, ticketNo = t0.code };
+                    var ticket = new Rec { id = ++_seq, vipId = m.vipId, date = Now, name = lines.FirstOrDefault() ?? "", money = money, cent = Math.Floor(money), code = "T" + _seq, note = S(d, "imageUrl") };
+                    _tickets.Add(ticket);
+                    return new { ticket.vipId, uploadTime = ticket.date, gainCent = ticket.cent, saleMoney = money, status = 0, shopName = ticket.name, bj_zdjf = 0, ticketNo = ticket.code };
                 case "VIP.GETPICTUREPOINTRECORD":
                     return new { ticketInfoList = _tickets.Where(t => t.vipId == I(d, "vipId")).Select(t => new { JLBH = t.id, t.vipId, gainCent = t.cent, saleMoney = t.money, ticketNo = t.code, t.status, uploadTime = t.date, shopName = t.name, bj_zdjf = t.status, transTime = t.date, imageUrl = t.note }) };
                 case "VIP.CONFIRMPICTUREPOINT":
@@ -352,11 +352,11 @@ namespace StandIns
                     return new { transId = tr.id };
                 case "VIP.CONFIRMTRANSVIPCARDRECHARGING":
                 case "VIP.CANCELTRANSVIPCARDRECHARGING":
-                    var t1 = _trans.FirstOrDefault(t => t.id == I(d, "transId") && t.status == 0) ?? throw new CrmError("转赠单不存在或已处理");
-                    if (Math.Abs(t1.money - D(d, "transMoney")) > 0.001) throw new CrmError("转赠金额不符");
-                    t1.status = op.StartsWith("VIP.CONFIRM") ? 1 : 2;
-                    if (t1.status == 1) AddCash(One(1, t1.vipId.ToString()), t1.money, "礼品卡转入", t1.store, t1.note);
-                    return t1.status == 1 ? "确认成功" : "取消成功";
+                    var transfer = _trans.FirstOrDefault(t => t.id == I(d, "transId") && t.status == 0) ?? throw new CrmError("转赠单不存在或已处理");
+                    if (Math.Abs(transfer.money - D(d, "transMoney")) > 0.001) throw new CrmError("转赠金额不符");
+                    transfer.status = op.StartsWith("VIP.CONFIRM") ? 1 : 2;
+                    if (transfer.status == 1) AddCash(One(1, transfer.vipId.ToString()), transfer.money, "礼品卡转入", transfer.store, transfer.note);
+                    return transfer.status == 1 ? "确认成功" : "取消成功";
                 case "VIP.RENEWAL":
                 case "VIP.PAYMEMBERSHIP":
                     m = Vip(d);
