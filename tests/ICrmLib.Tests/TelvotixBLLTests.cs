@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ICrmLib;
 using ICrmLib.Model.CashCard;
 using ICrmLib.Model.Cent;
 using ICrmLib.Model.Coupon;

@@ -1,5 +1,4 @@
 using System;
-using NoteLib;
 using StandIns;
 using Xunit;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Net;
 using System.Web;
-using ParkLib;
 using Xunit;
 
 namespace ParkLib.Tests

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 using StandIns;
-using WeiXinApi;
 using Xunit;
 
 namespace WeiXinApi.Tests
