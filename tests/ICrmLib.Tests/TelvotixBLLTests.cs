@@ -95,8 +95,7 @@ namespace ICrmLib.Tests
             Assert.True(Bll().Get_TELVOTIX_CRM_VIP_GETVIPCARNO(new CRM_VIP_INFO_P { unionid = unionid }, out cars, out rMsg), rMsg);
             Assert.Equal("京B88888", Assert.Single(cars.carNoInfos).carNo);
 
-            string res;
-            Assert.True(Bll().SubTELVOTIX_CRM_VIP_CANCELBINGDCARD2(new CRM_VIP_CANCLEBIND_P { mobile = mobile, unionId = unionid }, out res, out rMsg), rMsg);
+            Assert.True(Bll().SubTELVOTIX_CRM_VIP_CANCELBINGDCARD2(new CRM_VIP_CANCLEBIND_P { mobile = mobile, unionId = unionid }, out _, out rMsg), rMsg);
             Assert.False(Bll().Get_TELVOTIX_CRM_VIP_CARDInfo(new CRM_VIP_GETVIPCARD_P { condType = 5, condValue = unionid }, out _, out rMsg));
         }
 
@@ -104,13 +103,12 @@ namespace ICrmLib.Tests
         public void PointsUpdateAndRecords()
         {
             var reg = Register(NewMobile());
-            CRM_VIP_UPDATECENT_R upd;
             string rMsg;
             Assert.True(Bll().Submit_TELVOTIX_CRM_VIP_UPDATECENT(new CRM_VIP_UPDATECENTMSD_P
             {
                 vipId = reg.vipId, updateCent = 100, updateType = 1, storecode = "01", billId = "B1", brief = "签到",
                 updateCentList = new List<UpdateCentType> { new UpdateCentType { pointType = 3, updateCent = 100 } }
-            }, out upd, out rMsg), rMsg);
+            }, out _, out rMsg), rMsg);
             Assert.Equal(3, (int)_f.Crm.Received.Last().Value["updateCentList"][0]["pointType"]);
 
             CRM_VIP_CALCRSALEBILLCENT_WEB_R sale;
@@ -126,7 +124,7 @@ namespace ICrmLib.Tests
             Assert.Equal(new[] { 100.0, 250.0 }, rec.VipScoreItems.Select(i => i.socre));
             Assert.Equal("签到", rec.VipScoreItems[0].brief);
 
-            Assert.False(Bll().Submit_TELVOTIX_CRM_VIP_UPDATECENT(new CRM_VIP_UPDATECENT_P { vipId = reg.vipId, updateCent = -1000 }, out upd, out rMsg));
+            Assert.False(Bll().Submit_TELVOTIX_CRM_VIP_UPDATECENT(new CRM_VIP_UPDATECENT_P { vipId = reg.vipId, updateCent = -1000 }, out _, out rMsg));
             Assert.Equal("积分不足", rMsg);
         }
 
@@ -135,11 +133,10 @@ namespace ICrmLib.Tests
         {
             var reg = Register(NewMobile());
             string rMsg;
-            CRM_VIP_UPDATECOUPON_R upd;
             Assert.True(Bll().Submit_TELVOTIX_CRM_VIP_UPDATECOUPON(new CRM_VIP_UPDATECOUPON_P
             {
                 orderno = "O1", vipId = reg.vipId, couponType = 7, couponMoney = 20, couponEndTime = "2099-01-01", storecode = "01"
-            }, out upd, out rMsg), rMsg);
+            }, out _, out rMsg), rMsg);
             CRM_VIP_GETCOUPON2_R coupons;
             Assert.True(Bll().Get_TELVOTIX_CRM_VIP_GETCOUPON2(new CRM_VIP_GETCOUPON2_P { condType = 1, condValue = reg.vipId.ToString() }, out coupons, out rMsg), rMsg);
             var c = Assert.Single(coupons.vipCardCoupons);
@@ -155,17 +152,16 @@ namespace ICrmLib.Tests
             }, out made, out rMsg), rMsg);
             Assert.Equal(2, made.Count);
 
-            CRM_VIP_INVALIDATECOUPONCODE_R inv;
             var p = new CRM_VIP_INVALIDATECOUPONCODE_P { vipId = reg.vipId };
             p.codeCouponList.Add(new ICrmLib.Model.CouponCode.CodeCouponListInfo { couponCode = made[0].code });
-            Assert.True(Bll().Submit_TELVOTIX_CRM_VIP_INVALIDATECOUPONCODE(p, out inv, out rMsg), rMsg);
+            Assert.True(Bll().Submit_TELVOTIX_CRM_VIP_INVALIDATECOUPONCODE(p, out _, out rMsg), rMsg);
 
             CRM_VIP_GETCOUPONCODE2_R codes;
             Assert.True(Bll().Get_TELVOTIX_CRM_VIP_GETCOUPONCODE2(new CRM_VIP_GETCOUPONCODE2_P { vipId = reg.vipId }, out codes, out rMsg), rMsg);
             Assert.Equal(new[] { 3, 1 }, codes.vipCouponCodes.Select(x => x.status));
             Assert.Equal(10, codes.vipCouponCodes[1].amount);
 
-            Assert.False(Bll().Submit_TELVOTIX_CRM_VIP_INVALIDATECOUPONCODE(p, out inv, out rMsg));
+            Assert.False(Bll().Submit_TELVOTIX_CRM_VIP_INVALIDATECOUPONCODE(p, out _, out rMsg));
             Assert.Equal("券码不可用:" + made[0].code, rMsg);
         }
 
@@ -194,8 +190,7 @@ namespace ICrmLib.Tests
             Assert.True(Bll().GetTELVOTIX_CRM_VIP_GETMEMBERPAYMENTINFO(new CRM_VIP_MEMBERPAY_P { VipType = 1 }, out rules, out rMsg), rMsg);
             Assert.Equal(1, Assert.Single(rules.MemberPayRuleInfoList).vipType);
 
-            MemberPayRuleResponse member;
-            Assert.True(Bll().SubmitTELVOTIX_CRM_VIP_PAYMEMBERSHIP(new CRM_VIP_MEMBERPAYINFO_P { vipId = reg.vipId, payType = 1 }, out member, out rMsg), rMsg);
+            Assert.True(Bll().SubmitTELVOTIX_CRM_VIP_PAYMEMBERSHIP(new CRM_VIP_MEMBERPAYINFO_P { vipId = reg.vipId, payType = 1 }, out _, out rMsg), rMsg);
             CRM_VIPCARD vip;
             Assert.True(Bll().Get_TELVOTIX_CRM_VIP_CARDInfo(new CRM_VIP_GETVIPCARD_P { condType = 1, condValue = reg.vipId.ToString() }, out vip, out rMsg), rMsg);
             Assert.Equal(1, vip.isPremium);
@@ -207,8 +202,7 @@ namespace ICrmLib.Tests
         {
             var reg = Register(NewMobile());
             string rMsg;
-            CRM_VIP_UPDATECENT_R upd;
-            Assert.True(Bll().Submit_TELVOTIX_CRM_VIP_UPDATECENT(new CRM_VIP_UPDATECENT_P { vipId = reg.vipId, updateCent = 300 }, out upd, out rMsg), rMsg);
+            Assert.True(Bll().Submit_TELVOTIX_CRM_VIP_UPDATECENT(new CRM_VIP_UPDATECENT_P { vipId = reg.vipId, updateCent = 300 }, out _, out rMsg), rMsg);
 
             var q = new CRM_VIP_GETPARKTIMEINFO_P { condType = 1, condValue = reg.vipId.ToString(), publicId = 1, storeCode = "01" };
             CRM_VIP_GETPARKTIMEINFO_R info;
@@ -226,8 +220,7 @@ namespace ICrmLib.Tests
             Assert.Equal(1, info.freeParkTimeInfo.surplusHours);
             Assert.Equal(100, info.pointParkTimeInfo.validPoint);
 
-            GET_PARK_CANCELPAYPROC_R cancel;
-            Assert.True(Bll().SubmitTELVOTIX_CRM_PARK_CANCELPAYPROC(new GET_PARK_CANCELPAYPROC_P { orderNo = "bfwx_park1", cancelType = 1 }, out cancel, out rMsg), rMsg);
+            Assert.True(Bll().SubmitTELVOTIX_CRM_PARK_CANCELPAYPROC(new GET_PARK_CANCELPAYPROC_P { orderNo = "bfwx_park1", cancelType = 1 }, out _, out rMsg), rMsg);
             Assert.True(Bll().SubmitTELVOTIX_CRM_VIP_GETPARKTIMEINFO(q, out info, out rMsg), rMsg);
             Assert.Equal(300, info.pointParkTimeInfo.validPoint);
             Assert.Equal(2, info.freeParkTimeInfo.surplusHours);

@@ -295,7 +295,7 @@ namespace NoteLib.Tests
         {
             _base.noteType = NoteType.YUNMAS;
             var ok = Note(_base).Send(new NoteSend { url = Url, phone = "13800138000", TemplateParam = "8899", sign = "sgn1", OutId = "" },
-                out NoteSendout outp, out string msg);
+                out NoteSendout _, out string msg);
             Assert.True(ok, msg);
             var got = Assert.Single(Gateway.Received);
             Assert.Equal("tpl9", got["templateId"]);
