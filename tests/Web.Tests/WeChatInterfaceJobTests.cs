@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Net.Http;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -31,9 +30,7 @@ public class WeChatInterfaceJobTests
         Assert.Equal(vipId + " 1000.00", Scalar("select concat(HYID,' ',SETMONEY) from WX_PAYJL_HYK where CODE='" + code + "'"));
 
         // The stand-in holds the order, unpaid.
-        var q = new System.Collections.Generic.Dictionary<string, string> { { "appid", AppId }, { "mch_id", "1900000109" }, { "out_trade_no", code }, { "nonce_str", "n992" } };
-        q["sign"] = StandIns.PayWxStandIn.Sign(q, PayKey);
-        string xml = Http.PostAsync("http://127.0.0.1:8241/pay/orderquery", new StringContent("<xml>" + string.Concat(q.Select(p => "<" + p.Key + ">" + p.Value + "</" + p.Key + ">")) + "</xml>")).Result.Content.ReadAsStringAsync().Result;
+        string xml = Http.PostAsync("http://127.0.0.1:8241/pay/orderquery", new StringContent(CouponPurchaseJobTests.PayXml("appid", AppId, "mch_id", "1900000109", "out_trade_no", code, "nonce_str", "n992"))).Result.Content.ReadAsStringAsync().Result;
         Assert.Contains("<trade_state><![CDATA[NOTPAY]]></trade_state>", xml);
         Assert.Contains("<total_fee><![CDATA[1000]]></total_fee>", xml);
     }
