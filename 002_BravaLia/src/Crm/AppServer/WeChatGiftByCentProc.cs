@@ -5,7 +5,6 @@ using System.Text;
 using BravaLia.Crm.AppRule;
 using BravaLia.Pub;
 using CRMAppServerProc.src.Crm.Server;
-using EVVONEX.Pub;
 
 namespace BravaLia.Crm.AppServer
 {

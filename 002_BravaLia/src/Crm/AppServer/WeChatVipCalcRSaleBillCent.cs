@@ -4,7 +4,6 @@ using System.Data.Common;
 using System.Text;
 using BravaLia.Crm.Echoss;
 using BravaLia.Pub;
-using EVVONEX.Pub;
 using ICrmLib.Model.Cent;
 
 namespace BravaLia.Crm.AppServer
