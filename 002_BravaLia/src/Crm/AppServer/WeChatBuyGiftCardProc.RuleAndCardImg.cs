@@ -158,7 +158,7 @@ namespace BravaLia.Crm.AppServer
                             giftCardRuleItem.limitNumberContent_HY = BravaLia.Pub.DbUtils.GetString(dbReader, 13, CrmAppServerPlatform.Config.DbCharSetIsNotChinese, 400);
                             giftCardRuleItem.singleMoney = BravaLia.Pub.DbUtils.GetDouble(dbReader, 14);
                             // XZJE is stored on the item, so the header's totalMoney keeps the
-                            // value read from the header row at line 97.
+                            // value read from the header row above.
                             giftCardRuleItem.totalMoney = BravaLia.Pub.DbUtils.GetDouble(dbReader, 15);
                             giftCardRule.item.Add(giftCardRuleItem);
                         }
