@@ -42,7 +42,6 @@ namespace PaymentLib.Tests
                 Assert.Equal(billNo, paid.OrderNumber);
             }
         }
-    
 
         [Fact]
         public void Refund_SendsTheOrdersBillNo()
