@@ -357,28 +357,7 @@ namespace BravaLia.Crm.AppServer
                         dbTrans.Rollback();
                         if (isBuy)
                         {
-                            string applicationId = string.Empty;
-                            string r_message = string.Empty;
-                            for (int i = 0; i < transferCount; i++)
-                            {
-                                storeid = dictStoreid[condition.cardList[i].cardId];
-                                CRM_VIP_CASHCARDTRANSFER_P pf = new CRM_VIP_CASHCARDTRANSFER_P()
-                                {
-                                    vipId = condition.cardList[i].cardId,
-                                    Type = 3,
-                                    procType = 13,
-                                    balance = condition.cardList[i].cardMoney,
-                                    billId = seqno,
-                                    Note = "微信礼品卡转增取消",
-                                    storeId = storeid,
-                                    transId = transid - i
-                                };
-                                bool succ = TELVOTIXProc.TransferCashCard(pf, out applicationId, out r_message);
-                                if (!succ)
-                                {
-                                    CrmPubUtils.WriteErrorLog("WeChatSubmitTransferGiftCard:time=" + DateTime.Now.ToString() + "\r\n回退失败：" + pf.vipId + " " + r_message + "\r\n");
-                                }
-                            }
+                            CancelTransferCards(condition, dictStoreid, seqno, transid, transferCount);
 
                         }
                     }

@@ -343,27 +343,7 @@ namespace BravaLia.Crm.AppServer
                             trans.Rollback();
                             if (isExcuteBfInterface)//执行过则回退数据
                             {
-                                string retStr = string.Empty;
-                                string retItemErr = string.Empty;
-                                for (int i = 0; i < bfDoneCount; i++)
-                                {
-                                    storeId = storedic[condition.cardList[i].cardId];
-
-                                    CRM_VIP_CASHCARDTRANSFER_P cashCardTranInfo = new CRM_VIP_CASHCARDTRANSFER_P();
-                                    cashCardTranInfo.vipId = condition.cardList[i].cardId;
-                                    cashCardTranInfo.Type = (int)BFCardTransferConstDefine.TransType.Canceltransfer;
-                                    cashCardTranInfo.procType = (int)BFCardTransferConstDefine.AmountTransMainType.JZ;
-                                    cashCardTranInfo.balance = condition.cardList[i].cardMoney;
-                                    cashCardTranInfo.billId = transSrollNo1;
-                                    cashCardTranInfo.Note = "微信礼品卡转增取消";
-                                    cashCardTranInfo.storeId = storeId;
-                                    cashCardTranInfo.transId = transSrollNo2 - i;
-                                    bool isSuccess = TELVOTIXProc.TransferCashCard(cashCardTranInfo, out retStr, out retItemErr);
-                                    if (!isSuccess)
-                                    {
-                                        CrmPubUtils.WriteErrorLog("WeChatSubmitTransferGiftCard:" + "time=" + System.DateTime.Now.ToString() + "\r\n回退失败：" + cashCardTranInfo.vipId + " " + retItemErr + "\r\n");
-                                    }
-                                }
+                                CancelSubmitTransferGiftCards(condition, storedic, transSrollNo1, transSrollNo2, bfDoneCount);
                             }
                         }
                         else
