@@ -86,4 +86,35 @@ public class GiftCardJobTests
         Assert.Equal(0, (int)r["apiStatus"]);
         Assert.Equal("您花费19.9元购买20元礼品卡，点击确认进行支付。", (string)r["data"]["buyNote"]);
     }
+
+    // The order's payment reported to the program (WeChat.submitBuyGiftCardPay) when the configured store (MDID 0)
+    // has no store code: no card can be built, and the answer says so.
+    [Fact]
+    public void GiftCardPaySuccess_WithoutStoreCode_IsReportedAsFailure()
+    {
+        const string D = "oGc993004";
+        string md = "139933" + new Random().Next(10000, 99999);
+        int vd = (int)Crm("VIP.REGISTER3", new { mobile = md, vipName = "买卡人", unionid = D + "u" })["data"]["vipId"];
+        Sql($"delete from WX_HYKHYXX where UNIONID='{D}u'; insert into WX_HYKHYXX(UNIONID,HYID) values('{D}u',{vd});" +
+            $"insert into HYK_HYXX(HYID,GKID,STATUS) values({vd},{vd},0); insert into HYK_GKDA(GKID,SJHM) values({vd},'{md}');" +
+            "delete from CARD_GMGZDYD where JLBH=993004; delete from CARD_GMGZDYDITEM where JLBH=993004;" +
+            "insert into CARD_GMGZDYD(JLBH,HYKTYPE,STATUS,PUBLICID,KSRQ,JSRQ) values(993004,993004,2,1,now()-interval 1 day,now()+interval 1 day);" +
+            "insert into CARD_GMGZDYDITEM(JLBH,MZID,`LIMIT`,LIMIT_HY,XZMZ,XZJE,ZSJF,MZJE,YHFS,SFJE,LBID,HYKTYPE) values(993004,993004,'0',2,1,1,0,100,0,99,0,993004)");
+        JObject r = Wx("WeChat.submitGiftCard", D, new { billId = 993004, faceId = 993004, cardType = 993004, faceAmount = 100, cardTotalMoney = 100, quantity = 1, payAmount = 9900, cardImgId = 1 });
+        Assert.Equal(0, (int)r["apiStatus"]);
+        string code = (string)r["data"]["code"];
+        try
+        {
+            Sql("delete from WX_MDDY where MDID=0; delete from MDDY where MDID=0");
+            r = Wx("WeChat.submitBuyGiftCardPay", D, new { code });
+            Assert.Equal(1, (int)r["apiStatus"]);
+            Assert.Equal("发卡门店不存在门店代码！", (string)r["info"]);
+            Assert.Equal("0", Scalar($"select STATUS from CARD_GMJL where CODE='{code}'"));
+        }
+        finally
+        {
+            Sql("delete from WX_MDDY where MDID=0; delete from MDDY where MDID=0;" +
+                "insert into WX_MDDY(MDID,MDDM,MDMC) values(0,'M0','总店'); insert into MDDY(MDID,MDDM,MDMC) values(0,'M0','总店')");
+        }
+    }
 }

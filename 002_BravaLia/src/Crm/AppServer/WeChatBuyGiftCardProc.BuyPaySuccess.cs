@@ -179,6 +179,8 @@ namespace BravaLia.Crm.AppServer
                     if (string.IsNullOrEmpty(storecode))
                     {
                         varError = "发卡门店不存在门店代码！";
+                        AppInterfaceData.apiStatus = 1;
+                        AppInterfaceData.info = varError;
                         return;
                     }
 
@@ -501,13 +503,15 @@ namespace BravaLia.Crm.AppServer
                             bool flag = TELVOTIXProc.BuildGiftCashCardsell(Sellparam, out applyType, out cashCardBuyResult, out varError);
 
                             // The card platform refused the sale. A default message is supplied
-                            // when it gave none, so the tail block still reports apiStatus 1.
+                            // when it gave none, so the failure always carries a message.
                             if (!flag)
                             {
                                 if (string.IsNullOrEmpty(varError))
                                 {
                                     varError = "存礼品卡失败，使用线程退款";
                                 }
+                                AppInterfaceData.apiStatus = 1;
+                                AppInterfaceData.info = varError;
                                 return;
                             }
 
@@ -516,6 +520,8 @@ namespace BravaLia.Crm.AppServer
                             if (cashCardBuyResult.CashCards == null || cashCardBuyResult.CashCards.Count == 0)
                             {
                                 varError = "存礼品卡失败，无卡返回";
+                                AppInterfaceData.apiStatus = 1;
+                                AppInterfaceData.info = varError;
                                 return;
                             }
 
@@ -736,9 +742,9 @@ namespace BravaLia.Crm.AppServer
                 dbConn.Close();
             }
 
-            // Several early returns only set varError without touching AppInterfaceData, such as
-            // the missing store code or a failed card issue. This block runs after the finally and
-            // turns those into apiStatus 1 with the message as info.
+            // A return skips this block, so each early return sets apiStatus and info itself. This
+            // block reports a varError that was left without returning, as apiStatus 1 with the
+            // message as info.
             if (varError.Length > 0)
             {
                 AppInterfaceData.apiStatus = 1;
