@@ -117,4 +117,29 @@ public class GiftCardJobTests
                 "insert into WX_MDDY(MDID,MDDM,MDMC) values(0,'M0','总店'); insert into MDDY(MDID,MDDM,MDMC) values(0,'M0','总店')");
         }
     }
+
+    // An activity gift card ordered (WeChat.submitActivityGiftCard, rePay 0) takes one from the rule's total and
+    // per-member counts; its refund (rePay 1) gives them back.
+    [Fact]
+    public void ActivityGiftCardRefund_GivesBackTheCountsItsOrderTook()
+    {
+        const string E = "oGc993005";
+        Sql("delete from CARD_HDGMGZDYD where JLBH=993005; delete from CARD_KMDEF where KMID=993005;" +
+            $"delete from CARD_LIMIT where JLBH=993005; delete from CARD_LIMIT_HY where JLBH=993005; delete from CARD_GMJL where GZBH=993005;" +
+            "insert into CARD_KMDEF(KMID,KMMC,IMG) values(993005,'活动卡面','card.png');" +
+            "insert into CARD_HDGMGZDYD(JLBH,GZMC,MZJE,YHFS,SFJE,LBID,`LIMIT`,LIMITCONTENT,LIMIT_HY,LIMITCONTENT_HY,HYKTYPE,STATUS,KMID,PUBLICID,KSRQ,JSRQ)" +
+            " values(993005,'活动礼品卡',100,0,99,0,'5','已售完',2,'每人限购2张',993005,2,993005,1,now()-interval 1 day,now()+interval 1 day)");
+        string code = "AG" + DateTime.Now.ToString("yyyyMMddHHmmssfff");
+        Func<string> counts = () => Scalar("select concat_ws('|',(select YFFSL from CARD_LIMIT where JLBH=993005)," +
+            $"(select YFFSL from CARD_LIMIT_HY where JLBH=993005 and UNIONID='{E}u'))");
+
+        JObject r = Wx("WeChat.submitActivityGiftCard", E, new { rePay = 0, billId = 993005, code, payAmount = 9900, quantity = 1, faceAmount = 10000,
+            totalMoney = 9900, cardImgId = 993005, timeStart = DateTime.Now.ToString("yyyyMMddHHmmss"), timeEnd = DateTime.Now.AddMinutes(5).ToString("yyyyMMddHHmmss") });
+        Assert.Equal("下单成功", (string)r["data"]);
+        Assert.Equal("1|1", counts());
+
+        r = Wx("WeChat.submitActivityGiftCard", E, new { rePay = 1, code, reFound = "REFUND" });
+        Assert.Equal("退款成功", (string)r["data"]);
+        Assert.Equal("0|0", counts());
+    }
 }

@@ -137,6 +137,25 @@ namespace BravaLia.Crm.AppServer
 
                         if (conditon.rePay == 1)
                         {
+                            //退款单的活动规则（限制数量）
+                            crmCom.Parameters.Clear();
+                            sb.Length = 0;
+                            sb.Append(" select a.JLBH,a.LIMIT,a.LIMIT_HY from CARD_HDGMGZDYD a,CARD_GMJL b");
+                            sb.Append(" where a.JLBH=b.GZBH and b.CODE=");
+                            DbUtils.SpellSqlParameter(crmCon, sb, "", "CODE", "");
+                            crmCom.CommandText = sb.ToString();
+                            CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + crmCom.CommandText + "\r\n");
+                            DbUtils.AddStrInputParameterAndValue(crmCom, 200, "CODE", conditon.code, CrmAppServerPlatform.Config.DbCharSetIsNotChinese);
+                            crmReader = crmCom.ExecuteReader();
+                            if (crmReader.Read())
+                            {
+                                weChatActivityGitCardRule.billId = DbUtils.GetInt(crmReader, 0);
+                                weChatActivityGitCardRule.limit = DbUtils.GetInt(crmReader, 1);
+                                weChatActivityGitCardRule.onetLimit = DbUtils.GetInt(crmReader, 2);
+                            }
+                            crmReader.Close();
+                            crmCom.Parameters.Clear();
+
                             if (weChatActivityGitCardRule.limit > 0)
                             {
                                 sb.Length = 0;
