@@ -111,4 +111,23 @@ public class WXHandlerJobTests
         Assert.Equal(1, (int)r["apiStatus"]);
         Assert.Equal("非法请求：缺少必要参数data", (string)r["info"]);
     }
+
+    // A coupon of a gift package: the member's own code gets its QR code, a code the member holds no coupon under gets none.
+    [Fact]
+    public void GiftPackageCouponQrCode_OnlyForTheMembersOwnCoupon()
+    {
+        Sql("delete from WX_HYKHYXX where UNIONID='oWx991004u'; insert into WX_HYKHYXX(UNIONID,HYID) values('oWx991004u',991004);" +
+            "delete from BMQDEF where BMQID=991004; insert into BMQDEF(BMQID,BMQMC,PIC) values(991004,'礼包测试券','lb991004.png');" +
+            "delete from YHQCODE where BMQID=991004; insert into YHQCODE(YHQCODE,BMQID,HYID,STATUS,LBID) values('LB991004',991004,991004,1,991004)");
+
+        JObject own = PostWx("WeChat.getCodeCouponGiftQrCode", Body(new { code = "LB991004" }, "oWx991004"));
+        Assert.Equal(0, (int)own["apiStatus"]);
+        Assert.Equal("礼包测试券", (string)own["data"]["codeCouponName"]);
+        Assert.StartsWith("88888888", (string)own["data"]["qrCode"]);
+
+        JObject none = PostWx("WeChat.getCodeCouponGiftQrCode", Body(new { code = "LB991009" }, "oWx991004"));
+        Assert.Equal("1:当前会员无此券号信息", (int)none["apiStatus"] + ":" + (string)none["info"]);
+        Assert.False(none["data"] is JObject);
+    }
+
 }

@@ -1568,11 +1568,16 @@ namespace BravaLia.Crm.AppServer
                 sql.Length = 0;
                 sql.Append("select a.BMQMC,a.PIC from BMQDEF a,YHQCODE b where a.BMQID = b.BMQID  ");
                 sql.Append(" and b.YHQCODE = ").Append(DbUtils.SpellSqlParameter(cmd.Connection, "YHQCODE"));
+                sql.Append(" and (b.UNIONID = ").Append(DbUtils.SpellSqlParameter(cmd.Connection, "UNIONID1"))
+                    .Append(" or b.HYID in (select HYID from WX_HYKHYXX where UNIONID = ")
+                    .Append(DbUtils.SpellSqlParameter(cmd.Connection, "UNIONID2")).Append("))");
                 cmd.CommandText = sql.ToString();
                 CrmPubUtils.WriteDataSQLLog("time=" + System.DateTime.Now.ToLongTimeString() + "\r\n SQL=" +
                                             cmd.CommandText + "\r\n");
                 cmd.Parameters.Clear();
                 DbUtils.AddStrInputParameterAndValue(cmd, 100, "YHQCODE", code ?? string.Empty);
+                DbUtils.AddStrInputParameterAndValue(cmd, 100, "UNIONID1", AppHtml5InterfaceData.unionid ?? string.Empty);
+                DbUtils.AddStrInputParameterAndValue(cmd, 100, "UNIONID2", AppHtml5InterfaceData.unionid ?? string.Empty);
                 reader = cmd.ExecuteReader();
                 if (reader.Read())
                 {
@@ -1585,6 +1590,12 @@ namespace BravaLia.Crm.AppServer
 
                 reader.Close();
                 cmd.Parameters.Clear();
+                if (string.IsNullOrEmpty(result.code))
+                {
+                    AppInterfaceData.apiStatus = 1;
+                    AppInterfaceData.info = "当前会员无此券号信息";
+                    return;
+                }
                 int Time = CrmPubUtils.ConvertDateTimeInt(serverTime);
                 result.qrCode = "88888888" +
                                 CrmEnCryptUtils.DesEncryptCardTrack15(
