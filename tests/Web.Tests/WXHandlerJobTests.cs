@@ -130,4 +130,17 @@ public class WXHandlerJobTests
         Assert.False(none["data"] is JObject);
     }
 
+    // The coupon-purchase services of WXHandler answer a signed request only, with or without data.
+    [Theory]
+    [InlineData("WeChat.getBuyCouponOrderRecords")]
+    [InlineData("WeChat.getPayNo")]
+    [InlineData("WeChat.checkOrder")]
+    public void BuyCouponServices_AnswerSignedRequestsOnly(string service)
+    {
+        object data = service == "WeChat.checkOrder" ? new { code = "wx991005" } : null;
+        JObject wrong = PostWx(service, Envelope(data, Md5("wrong")));
+        Assert.Equal("1:签名失败", (int)wrong["apiStatus"] + ":" + (string)wrong["info"]);
+        JObject signed = PostWx(service, Envelope(data));
+        Assert.NotEqual("签名失败", (string)signed["info"]);
+    }
 }

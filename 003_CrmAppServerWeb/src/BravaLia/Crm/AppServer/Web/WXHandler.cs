@@ -708,6 +708,18 @@ namespace BravaLia.Crm.AppServer.Web
             }
             AppHtml5Interface param = new AppHtml5Interface();
             param = JsonConvert.DeserializeObject<AppHtml5Interface>(reqJsonStr);
+            if (param == null)
+            {
+                errMsg = "非法请求：缺少必要参数";
+            }
+            if (errMsg.Length == 0)
+            {
+                bool bRet = CrmPubUtils.CheckSign(string.Empty, param.timestamp, param.sign, out errMsg);
+                if (!bRet)
+                {
+                    errMsg = "签名失败";
+                }
+            }
 
             if (errMsg.Length > 0)
             {
@@ -743,6 +755,14 @@ namespace BravaLia.Crm.AppServer.Web
             if (errMsg.Length == 0 && data == null)
             {
                 errMsg = "非法请求：缺少必要参数data";
+            }
+            if (errMsg.Length == 0)
+            {
+                bool bRet = CrmPubUtils.CheckSign(data, param.timestamp, param.sign, out errMsg);
+                if (!bRet)
+                {
+                    errMsg = "签名失败";
+                }
             }
             if (errMsg.Length == 0 && string.IsNullOrEmpty(data.code))
             {
@@ -885,6 +905,18 @@ namespace BravaLia.Crm.AppServer.Web
             }
             AppHtml5Interface param = new AppHtml5Interface();
             param = JsonConvert.DeserializeObject<AppHtml5Interface>(reqJsonStr);
+            if (param == null)
+            {
+                errMsg = "非法请求：缺少必要参数";
+            }
+            if (errMsg.Length == 0)
+            {
+                bool bRet = CrmPubUtils.CheckSign(string.Empty, param.timestamp, param.sign, out errMsg);
+                if (!bRet)
+                {
+                    errMsg = "签名失败";
+                }
+            }
 
             if (errMsg.Length > 0)
             {
