@@ -30,7 +30,7 @@ namespace BravaLia.Crm.AppServer
                     // The check and the increment run as one statement, so the cap is tested
                     // against the stored sum rather than a value read earlier. Example: XDSL 3,
                     // PAYSL 2, quantity 2 and cap 6 gives 3 + 2 + 2 = 7 > 6, so no row changes.
-                    sqlText.Append(" and XDSL + PAYSL + ").Append(quantity).Append(" <= ").Append(ruleDetail.limitNumber);
+                    sqlText.Append(" and XDSL + PAYSL + ").Append(quantity).Append(" <= ").Append(ruleDetail.limitNumber_ZS);
                     cmd.CommandText = sqlText.ToString();
                     CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + cmd.CommandText + "\r\n");
                     // Each counter uses the same three steps: a capped increment, then a no-op
@@ -67,7 +67,7 @@ namespace BravaLia.Crm.AppServer
                         }
                         else
                         {
-                            msg = ruleDetail.limitContent;
+                            msg = ruleDetail.limitNumber_ZSTS;
                             return false;
                         }
                     }
@@ -122,7 +122,7 @@ namespace BravaLia.Crm.AppServer
                     sqlText.Length = 0;
                     sqlText.Append("update WX_BUGCOUPONPACKAGE_LIMIT_RQ set XDSL = XDSL + ").Append(quantity).Append(" where JLBH=").Append(ruleDetail.billId);
                     sqlText.Append(" and YHQID=").Append(ruleDetail.couponId);
-                    sqlText.Append(" and XDSL + PAYSL + ").Append(quantity).Append(" <= ").Append(ruleDetail.limitNumber);
+                    sqlText.Append(" and XDSL + PAYSL + ").Append(quantity).Append(" <= ").Append(ruleDetail.limitNumber_Day);
                     cmd.CommandText = sqlText.ToString();
                     CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + cmd.CommandText + "\r\n");
                     if (cmd.ExecuteNonQuery() == 0)
@@ -208,7 +208,7 @@ namespace BravaLia.Crm.AppServer
                     // One row per rule, package, day and OPENID. A null openid is bound as an
                     // empty string, so all such calls share one row.
                     sqlText.Append(" and RQ=").Append(serverTime.ToString("yyyyMMdd"));
-                    sqlText.Append(" and XDSL + PAYSL + ").Append(quantity).Append(" <= ").Append(ruleDetail.limitNumber_Day);
+                    sqlText.Append(" and XDSL + PAYSL + ").Append(quantity).Append(" <= ").Append(ruleDetail.limitNumber);
                     sqlText.Append(" and OPENID = ").Append(DbUtils.SpellSqlParameter(cmd.Connection, "OPENID"));
                     cmd.CommandText = sqlText.ToString();
                     CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + cmd.CommandText + "\r\n");
