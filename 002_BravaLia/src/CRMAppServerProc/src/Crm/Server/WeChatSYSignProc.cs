@@ -455,8 +455,8 @@ namespace CRMAppServerProc.src.Crm.Server
                 DbTransaction tr = MyConn.BeginTransaction();
                 try
                 {
-                    DateTime currentTime= DbUtils.GetDbServerTime(MyCmd);
                     MyCmd.Transaction = tr;
+                    DateTime currentTime= DbUtils.GetDbServerTime(MyCmd);
                     int guestid = 0;
                     int BJ = 0;
                     if (submitData.CompanyId == 0)
