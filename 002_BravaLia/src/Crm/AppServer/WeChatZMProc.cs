@@ -1563,7 +1563,16 @@ namespace BravaLia.Crm.AppServer
                 string sUnionId = AppHtml5InterfaceData.unionid;
                 ICrmBLL myCrmActBLL = new ICrmBLL();
                 bool isOK = false;
-                isOK= myCrmActBLL.GetMessageInfo(constion.jlbh, out getmesage, out errmsg);
+                Messagelist vipMessages = null;
+                isOK = myCrmActBLL.GETMESSAGELIST(vipId, out vipMessages, out errmsg);
+                if (isOK && (vipMessages == null || !vipMessages.mesList.Exists(m => m.JLBH == constion.jlbh)))
+                {
+                    AppInterfaceData.info = errmsg.Length > 0 ? errmsg : "消息不存在";
+                    AppInterfaceData.apiStatus = 1;
+                    return;
+                }
+                if (isOK)
+                    isOK= myCrmActBLL.GetMessageInfo(constion.jlbh, out getmesage, out errmsg);
                 if (!isOK)
                 {
                     AppInterfaceData.info = errmsg;
