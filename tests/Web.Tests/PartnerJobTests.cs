@@ -7,8 +7,9 @@ using Newtonsoft.Json.Linq;
 using Xunit;
 using static WebTests;
 
-// The partner-platform jobs of WeChatInterface.ashx through HTTP after ./start.sh: a member's online orders
-// and duty-free pick-up flights at the TELVOTIX partner platform (BFPLATZTManager -> ZtStandIn).
+// The partner jobs of WeChatInterface.ashx through HTTP after ./start.sh: a member's online orders
+// and duty-free pick-up flights at the TELVOTIX partner platform (BFPLATZTManager -> ZtStandIn), and an
+// alliance merchant's detail with the coupons it offers.
 public class PartnerJobTests
 {
     const string Union = "uZt999001";
@@ -35,5 +36,28 @@ public class PartnerJobTests
         Assert.Equal("HU7005 2030-01-02", u["data"]["flightNo"] + " " + u["data"]["flightDate"]);
         Assert.Equal(2, (int)PostIf("WeChat.GetFlyHistoryInfoForBplateForm", Body(new { idNo, newFlyNo = "HU7005", newFlyTime = "20300102" }))["data"]);
         Assert.Equal("HU7005", (string)PostIf("WeChat.GetFlyInfoForBplateForm", Body(new { idNo }))["data"].Single()["flightNo"]);
+    }
+
+    [Fact]
+    public void AllianceMerchantDetail_OffersItsCodeCouponsPlainCoupon()
+    {
+        const string union = "uLm999002";
+        int vipId = (int)Crm("VIP.REGISTER3", new { mobile = "13999" + new Random().Next(100000, 999999), vipName = "联盟会员", unionid = union })["data"]["vipId"];
+        // Merchant 999002 has code coupon 999002, which stands on coupon 999002; a bill offers that coupon
+        // to card type 1 at the member's store 999002.
+        Sql("delete from WX_HYKHYXX where UNIONID='" + union + "'; insert into WX_HYKHYXX(UNIONID,HYID) values('" + union + "'," + vipId + ");" +
+            "delete from WX_UNION where UNIONID='" + union + "'; insert into WX_UNION(UNIONID,MDID,PUBLICID) values('" + union + "',999002,1);" +
+            "delete from MOBILE_LMSHLXDEF where LXID=999002; insert into MOBILE_LMSHLXDEF(LXID,LXMC) values(999002,'餐饮');" +
+            "delete from MOBILE_LMSHDY where ID=999002; insert into MOBILE_LMSHDY(ID,MC,LXID) values(999002,'联盟店',999002);" +
+            "delete from BMQDEF where BMQID=999002; insert into BMQDEF(BMQID,BMQMC,YHQID,LMSHID) values(999002,'联盟编码券',999002,999002);" +
+            "delete from YHQDEF where YHQID=999002; insert into YHQDEF(YHQID,YHQMC) values(999002,'联盟券');" +
+            "delete from MOBILE_YHQDYD where JLBH=999002; insert into MOBILE_YHQDYD(GZID,JLBH,MDID,JSRQ,PUBLICID,STATUS,KSRQ) values(999002,999002,999002,curdate()+interval 5 day,1,2,curdate()-interval 1 day);" +
+            "delete from MOBILE_YHQGZTEM where GZID=999002; insert into MOBILE_YHQGZTEM(MDID,YHQID,GZID,SYJSRQ,ENDTIME) values(999002,999002,999002,curdate()+interval 30 day,now()-interval 1 hour);" +
+            "delete from MOBILE_YHQGZITEM_YHQ where GZID=999002; insert into MOBILE_YHQGZITEM_YHQ(JE,MDID,YHQID,GZID,HYKTYPE) values(20,999002,999002,999002,1)");
+
+        JObject r = PostIf("WeChat.getAllianceCompanyDetail", Envelope(new { id = 999002 }, openid: "oLm999002", unionid: union));
+        Assert.Equal(0, (int)r["apiStatus"]);
+        JToken coupon = r["data"]["couponList"].Single();
+        Assert.Equal("联盟券 999002 1", coupon["name"] + " " + coupon["billId"] + " " + coupon["status"]);
     }
 }

@@ -366,21 +366,23 @@ namespace BravaLia.Crm.AppServer
 
                     // 商家对应的编码券
                     List<int> codeCouponIds = new List<int>();
+                    List<int> couponIds = new List<int>();
                     // Code coupons are linked to the merchant by LMSHID. This id list feeds both
-                    // code coupon queries below.
+                    // code coupon queries below; the coupon (YHQID) each code coupon stands on
+                    // feeds both plain coupon queries.
                     sql.Length = 0;
-                    sql.Append("SELECT BMQID FROM BMQDEF WHERE LMSHID=").Append(companyId);
+                    sql.Append("SELECT BMQID,YHQID FROM BMQDEF WHERE LMSHID=").Append(companyId);
                     cmd.CommandText = sql.ToString();
                     WriteSqlLog(cmd);
                     reader = cmd.ExecuteReader();
                     while (reader.Read())
                     {
                         codeCouponIds.Add(BravaLia.Pub.DbUtils.GetInt(reader, 0));
+                        couponIds.Add(BravaLia.Pub.DbUtils.GetInt(reader, 1));
                     }
                     reader.Close();
                     cmd.Parameters.Clear();
 
-                    List<int> couponIds = new List<int>();
                     DateTime startTime;
                     DateTime validDate;
 
