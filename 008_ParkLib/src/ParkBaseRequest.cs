@@ -219,7 +219,7 @@ namespace ParkLib
                 //支持的版本为11  
                 request.ProtocolVersion = HttpVersion.Version11;
 
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
             }
             request.Method = "POST";
 
