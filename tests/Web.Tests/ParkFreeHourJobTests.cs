@@ -90,4 +90,20 @@ public class ParkFreeHourJobTests
         var left = Crm("VIP.GETCOUPON2", new { condType = 1, condValue = vipId.ToString() })["data"]["vipCardCoupons"];
         Assert.Equal(3.0, (double)left.Single(c => (int)c["couponType"] == 99806)["balance"]);
     }
+
+    [Fact]
+    public void PointsRuleOfOneStore_AnswersThePointsUsableThere()
+    {
+        // A parking points rule counted at the member's points of the one store (FWFS 2): 100 points
+        // to start, 100 points for 5 yuan; the member has 350 points at store 998101.
+        Sql("delete from HYK_JFDHBL where MDID=998101; delete from HYK_MDJF where HYID=998101;" +
+            "insert into HYK_JFDHBL(JLBH,KSRQ,JSRQ,FWFS,HYKTYPE,QDJF,DHJF,DHJE,LX,STATUS,MDID) values(998101,now()-interval 1 day,now()+interval 1 day,2,1,100,100,5,1,2,998101);" +
+            "insert into HYK_MDJF(HYID,MDID,WCLJF) values(998101,998101,350)");
+
+        JObject r = PostWx("WeChat.findJifenMoney", Envelope(new { VipType = 1, StoreId = 998101, HYID = 998101 }));
+        Assert.Equal(0, (int)r["apiStatus"]);
+        Assert.Equal(998101, (int)r["data"]["jlbh"]);
+        Assert.Equal(300.0, (double)r["data"]["sjdhjf"]);
+        Assert.Equal(15.0, (double)r["data"]["sjdhje"]);
+    }
 }

@@ -992,7 +992,7 @@ namespace BravaLia.Crm.AppServer
                     {
                         sql.Length = 0;
                         sql.Append(" select WCLJF   from HYK_MDJF H  where H.HYID =" + hyid.ToString());
-                        sql.Append("and H.MDID =" + mdid.ToString());
+                        sql.Append(" and H.MDID =" + mdid.ToString());
                         command.CommandText = sql.ToString();
                         CrmPubUtils.WriteDataSQLLog("time=" + System.DateTime.Now.ToLongTimeString()
                             + "\r\n SQL=" + command.CommandText + "\r\n");
