@@ -51,7 +51,7 @@ namespace BravaLia.Crm.AppServer
                     int publicId = AppHtml5InterfaceData.publicid;
                     int vipId = 0;
                     // The member is looked up only on the home page with an openid. Otherwise
-                    // vipId stays 0, so the vipId == -1 test below never passes in this call.
+                    // vipId stays 0 (no member known), so the card-opening promotion below is shown.
                     if (homeType == 1 && !string.IsNullOrEmpty(AppHtml5InterfaceData.openid))
                     {
                         WeChatMemberCardInfo data = null;
@@ -197,7 +197,7 @@ namespace BravaLia.Crm.AppServer
                         bool ret = PromRuleSearcher.LookupPromOpenCardRule(out billHead,out billItem, oraComm, 1, openCardType, currTime, AppHtml5InterfaceData.publicid, 0, AppHtml5InterfaceData.m_authId);
                         if (ret)
                         {
-                            if (vipId == -1)
+                            if (vipId <= 0)
                             {
                                 back.isProm = 1;
                             }
