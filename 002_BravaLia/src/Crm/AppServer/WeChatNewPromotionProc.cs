@@ -110,11 +110,10 @@ namespace BravaLia.Crm.AppServer
                     // AddIntInputParameterAndValue and AddDatetimeInputParameterAndValue.
                     DbUtils.SpellSqlParameter(cnn, strSQL, " where ", "PUBLICID", "=");
 
-                    // Both bounds compare against the server date with the time cut off. Only
-                    // promotions whose start is on or before today and whose end is on or after
-                    // today are read, and only those not flagged by BJ_TY.
+                    // The start compares against the server date with the time cut off. Only
+                    // promotions whose start is on or before today are read, ended ones included,
+                    // and only those not flagged by BJ_TY.
                     DbUtils.SpellSqlParameter(cnn, strSQL, " and ", "KSRQ", "<=", "RQ1");
-                    DbUtils.SpellSqlParameter(cnn, strSQL, " and ", "JSRQ", ">=", "RQ2");
                     strSQL.Append(" and BJ_TY = 0 ");
                     strSQL.Append(" order by INX ");
 
@@ -125,7 +124,6 @@ namespace BravaLia.Crm.AppServer
                     // holds only placeholders and never the bound values.
                     DbUtils.AddIntInputParameterAndValue(cmm, "PUBLICID", Convert.ToString(AppHtml5InterfaceData.publicid));
                     DbUtils.AddDatetimeInputParameterAndValue(cmm, "RQ1", NowTime.Date);
-                    DbUtils.AddDatetimeInputParameterAndValue(cmm, "RQ2", NowTime.Date);
 
                     dr = cmm.ExecuteReader();
 
@@ -140,8 +138,7 @@ namespace BravaLia.Crm.AppServer
                         iValid = 0;
                         // Compares the end date with today. Later gives 1 (current), earlier gives
                         // 2 (past), and equal gives 3 (ending today). For example, an end date of
-                        // tomorrow goes to group 1. Because the query already needs JSRQ >= today,
-                        // group 2 is filled only when the stored end date carries a time of day.
+                        // tomorrow goes to group 1 and one of yesterday to group 2.
                         iCompare = dttime2.CompareTo(NowTime.Date);
                         if (iCompare > 0)
                         {
