@@ -1206,7 +1206,7 @@ namespace BravaLia.Crm.AppServer
                             if (needKJJF > 0)
                             {
                                 WeChatChangeAccoutParameters changeAccoutParam = new WeChatChangeAccoutParameters();
-                                changeAccoutParam.billId = jlbh; changeAccoutParam.storeId = storeId;
+                                changeAccoutParam.billId = seq; changeAccoutParam.storeId = storeId;
                                 changeAccoutParam.serverTime = datetime; changeAccoutParam.vipId = vipId;
                                 changeAccoutParam.vipType = vipType;
                                 changeAccoutParam.WeChatType = (int)Crm.Lib.CrmEnumsLib.WeChatServiceTypeEnumInt.BespeackActive;
