@@ -438,6 +438,7 @@ namespace BravaLia.Crm.AppServer
                     // This inner join requires a matching CITY row, unlike the outer join in
                     // WeChatGetStoreInfo.
                     strSql.Append(" from WX_MDDY A,CITY B where A.CITYID=B.ID and BJ_SHOW=0");
+                    strSql.Append(" and A.PUBLICID=").Append(publicId);
 
                     if (cityid != -1)
                     {
