@@ -59,4 +59,19 @@ public class SaleGameMessageMenuJobTests
         Assert.Equal("会员中心", (string)item["sName"]);
         Assert.Equal("M01", (string)item["sInerCode"]);
     }
+
+    [Fact]
+    public void MenuFuncList_GetAnswerList_AnswersTheAccountsKeywords()
+    {
+        Sql("delete from WX_ASKRESPONDDATA where ASKID=927006; delete from WX_ANSWER where ASKID=927006; delete from WX_ANSWERGZDEF where JLBH=927006;" +
+            "insert into WX_ASKRESPONDDATA(ASKID,ASK,TYPE,STATUS,PUBLICID) values(927006,'停车',1,1,927006);" +
+            "insert into WX_ANSWERGZDEF(JLBH,TYPE) values(927006,'text');" +
+            "insert into WX_ANSWER(GZJLBH,ASKID,ANSWER) values(927006,927006,'首小时免费')");
+
+        JObject r = Post("WeChatInteractiveHandler.ashx?service=WeChat.getMenuFuncList&m_authId=0", "{\"sType\":\"getAnswerList\",\"iPublicId\":927006}");
+        Assert.Equal(0, (int)r["apiStatus"]);
+        JToken item = Assert.Single(r["data"]["keyWord"]);
+        Assert.Equal(927006, (int)item["iAskid"]);
+        Assert.Equal("停车", (string)item["sAsk"]);
+    }
 }
