@@ -438,7 +438,7 @@ namespace BravaLia.Crm.AppServer
                     // This inner join requires a matching CITY row, unlike the outer join in
                     // WeChatGetStoreInfo.
                     strSql.Append(" from WX_MDDY A,CITY B where A.CITYID=B.ID and BJ_SHOW=0");
-                    strSql.Append(" and A.PUBLICID=").Append(publicId);
+                    DbUtils.SpellSqlParameter(_Con, strSql, " and ", "A.PUBLICID", "=", "PUBLICID");
 
                     if (cityid != -1)
                     {
@@ -447,6 +447,7 @@ namespace BravaLia.Crm.AppServer
                     strSql.Append(" order by A.MDID");
                     _Cmd.CommandText = strSql.ToString();
                     CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + _Cmd.CommandText + "\r\n");
+                    DbUtils.AddIntInputParameterAndValue(_Cmd, "PUBLICID", publicId);
                     _Reader = _Cmd.ExecuteReader();
                     while (_Reader.Read())
                     {
