@@ -20,8 +20,8 @@ namespace BravaLia.Crm.WeChatPay
     {
 
         /// <summary>
-        /// Returns null only for an empty BankId. Otherwise it returns a PayBaseInfo even when no
-        /// rows match or the read fails; a failure is logged and leaves the object partly filled.
+        /// Returns null for an empty BankId, and when the read fails (the failure is logged). It
+        /// returns a PayBaseInfo even when no rows match.
         /// </summary>
         public PayBaseInfo GetPayBaseInfo(string BankId, string m_authId)
         {
@@ -42,7 +42,7 @@ namespace BravaLia.Crm.WeChatPay
                 catch (Exception ex)
                 {
                     // A connection failure propagates as MyDbException, unlike query and
-                    // conversion errors below, which are logged and swallowed.
+                    // conversion errors below, which are logged and give null.
                     throw new MyDbException(ex.Message, true);
                 }
                 try
@@ -56,7 +56,7 @@ namespace BravaLia.Crm.WeChatPay
                     dbCmd.Parameters.Clear();
                     _sql.Length = 0;
                     // long.Parse lets only a number into the SQL text. A non-numeric BankId throws
-                    // FormatException, which is logged below.
+                    // FormatException, which is logged below and gives null.
                     _sql.Append(" SELECT ID,NAME,TITLE,VALUE,APPBJ,JMBJ FROM WX_FKFSITEM WHERE ID=").Append(long.Parse(BankId));
                     dbCmd.CommandText = _sql.ToString();
                     CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + dbCmd.CommandText + "\r\n");
@@ -86,13 +86,13 @@ namespace BravaLia.Crm.WeChatPay
                         }
                     }
                     dbReader.Close();
-                    // Reached only when every row was read, so after an error AppPram keeps its
-                    // default.
+                    // Reached only when every row was read; after an error null is returned.
                     payParm.AppPram = appParm_tmp;
                 }
                 catch (Exception ex)
                 {
                     BravaLia.Crm.AppServer.Log_Error.Error("获取支付参数", "GetPayBaseInfo", new object[] { BankId, ex.ToString() });
+                    payParm = null;
                 }
             }
             finally
