@@ -391,8 +391,12 @@ namespace BravaLia.Crm.AppServer
                         int flow_Id = SeqGenerator.GetSeq("CRMDB", "WX_PAYJL_JFSC", 1);
                         int publicid = publicId;
                         //加载微信支付配置参数
+                        // The merchant is the one whose storeId is the caller's public account id,
+                        // the id the order carries as attach and the notification looks up.
                         foreach (var zfConfig in CrmAppServerPlatform.WXZFConfigs)
                         {
+                            if (zfConfig.storeId != publicid)
+                                continue;
                             wxZFConfig.appId = zfConfig.appId;
                             wxZFConfig.KEY = zfConfig.KEY;
                             wxZFConfig.MCHID = zfConfig.MCHID;
