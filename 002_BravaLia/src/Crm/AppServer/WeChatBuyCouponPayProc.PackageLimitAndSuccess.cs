@@ -122,6 +122,7 @@ namespace BravaLia.Crm.AppServer
                     sqlText.Length = 0;
                     sqlText.Append("update WX_BUGCOUPONPACKAGE_LIMIT_RQ set XDSL = XDSL + ").Append(quantity).Append(" where JLBH=").Append(ruleDetail.billId);
                     sqlText.Append(" and YHQID=").Append(ruleDetail.couponId);
+                    sqlText.Append(" and RQ=").Append(serverTime.ToString("yyyyMMdd"));
                     sqlText.Append(" and XDSL + PAYSL + ").Append(quantity).Append(" <= ").Append(ruleDetail.limitNumber_Day);
                     cmd.CommandText = sqlText.ToString();
                     CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + cmd.CommandText + "\r\n");
@@ -130,15 +131,17 @@ namespace BravaLia.Crm.AppServer
                         sqlText.Length = 0;
                         sqlText.Append("update WX_BUGCOUPONPACKAGE_LIMIT_RQ set XDSL = XDSL where JLBH=").Append(ruleDetail.billId);
                         sqlText.Append(" and YHQID=").Append(ruleDetail.couponId);
+                        sqlText.Append(" and RQ=").Append(serverTime.ToString("yyyyMMdd"));
                         cmd.CommandText = sqlText.ToString();
                         CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + cmd.CommandText + "\r\n");
                         if (cmd.ExecuteNonQuery() == 0)
                         {
                             sqlText.Length = 0;
-                            sqlText.Append("insert into WX_BUGCOUPONPACKAGE_LIMIT_RQ(JLBH,YHQID,PAYSL,XDSL)");
+                            sqlText.Append("insert into WX_BUGCOUPONPACKAGE_LIMIT_RQ(JLBH,YHQID,PAYSL,XDSL,RQ)");
                             sqlText.Append(" values(").Append(ruleDetail.billId);
                             sqlText.Append(" ,").Append(ruleDetail.couponId);
                             sqlText.Append(" ,0,").Append(quantity);
+                            sqlText.Append(" ,").Append(serverTime.ToString("yyyyMMdd"));
                             sqlText.Append(")");
                             cmd.CommandText = sqlText.ToString();
                             CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + cmd.CommandText + "\r\n");
