@@ -118,6 +118,33 @@ public class GiftCardJobTests
         }
     }
 
+    // The order's payment reported (WeChat.submitBuyGiftCardPay) when the card platform refuses the sale (it
+    // already built cards for this order code on an earlier attempt whose answer was lost): the answer says so
+    // and the paid order is flagged for refund (STATUS 1), as on an exception.
+    [Fact]
+    public void GiftCardPaySuccess_SaleRefused_FlagsOrderForRefund()
+    {
+        const string F = "oGc993006";
+        string mf = "139934" + new Random().Next(10000, 99999);
+        int vf = (int)Crm("VIP.REGISTER3", new { mobile = mf, vipName = "买卡人", unionid = F + "u" })["data"]["vipId"];
+        Sql($"delete from WX_HYKHYXX where UNIONID='{F}u'; insert into WX_HYKHYXX(UNIONID,HYID) values('{F}u',{vf});" +
+            $"insert into HYK_HYXX(HYID,GKID,STATUS) values({vf},{vf},0); insert into HYK_GKDA(GKID,SJHM) values({vf},'{mf}');" +
+            "delete from CARD_GMGZDYD where JLBH=993006; delete from CARD_GMGZDYDITEM where JLBH=993006;" +
+            "insert into CARD_GMGZDYD(JLBH,HYKTYPE,STATUS,PUBLICID,KSRQ,JSRQ) values(993006,993006,2,1,now()-interval 1 day,now()+interval 1 day);" +
+            "insert into CARD_GMGZDYDITEM(JLBH,MZID,`LIMIT`,LIMIT_HY,XZMZ,XZJE,ZSJF,MZJE,YHFS,SFJE,LBID,HYKTYPE) values(993006,993006,'0',2,1,1,0,100,0,99,0,993006)");
+        JObject r = Wx("WeChat.submitGiftCard", F, new { billId = 993006, faceId = 993006, cardType = 993006, faceAmount = 100, cardTotalMoney = 100, quantity = 1, payAmount = 9900, cardImgId = 1 });
+        Assert.Equal(0, (int)r["apiStatus"]);
+        string code = (string)r["data"]["code"];
+        var items = new[] { new { CardTypeID = 993006, Amount = 100, CardCount = 1 } };
+        int transId = (int)Crm("VIP.PREPAREBUILDGIFTCASHCARD", new { storeCode = "M0", orderBillId = code, billMoney = 100, discMoney = 1, cashCardSellItems = items })["data"]["transId"];
+        Crm("VIP.CONFIRMBUILDGIFTCASHCARD", new { transId, transMoney = 100, discMoney = 1 });
+
+        r = Wx("WeChat.submitBuyGiftCardPay", F, new { code });
+        Assert.Equal(1, (int)r["apiStatus"]);
+        Assert.Contains("该订单已发卡", (string)r["info"]);
+        Assert.Equal("1", Scalar($"select STATUS from CARD_GMJL where CODE='{code}'"));
+    }
+
     // An activity gift card ordered (WeChat.submitActivityGiftCard, rePay 0) takes one from the rule's total and
     // per-member counts; its refund (rePay 1) gives them back.
     [Fact]

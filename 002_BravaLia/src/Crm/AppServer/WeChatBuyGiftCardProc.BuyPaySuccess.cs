@@ -510,6 +510,7 @@ namespace BravaLia.Crm.AppServer
                                 {
                                     varError = "存礼品卡失败，使用线程退款";
                                 }
+                                FlagBuyGiftCardRefund(dbComm, dbTran, condition.code);
                                 AppInterfaceData.apiStatus = 1;
                                 AppInterfaceData.info = varError;
                                 return;
@@ -520,6 +521,7 @@ namespace BravaLia.Crm.AppServer
                             if (cashCardBuyResult.CashCards == null || cashCardBuyResult.CashCards.Count == 0)
                             {
                                 varError = "存礼品卡失败，无卡返回";
+                                FlagBuyGiftCardRefund(dbComm, dbTran, condition.code);
                                 AppInterfaceData.apiStatus = 1;
                                 AppInterfaceData.info = varError;
                                 return;
@@ -655,6 +657,7 @@ namespace BravaLia.Crm.AppServer
                         else
                         {
                             varError = "存礼品卡失败，使用线程退款";
+                            FlagBuyGiftCardRefund(dbComm, dbTran, condition.code);
                             AppInterfaceData.apiStatus = 1;
                             AppInterfaceData.info = varError;
                             return;
@@ -750,6 +753,23 @@ namespace BravaLia.Crm.AppServer
                 AppInterfaceData.apiStatus = 1;
                 AppInterfaceData.info = varError;
             }
+        }
+
+        /// <summary>
+        /// Rolls back what the payment wrote so far and flags the order for refund (STATUS 1), as
+        /// the exception path above does, when no card could be stored for a paid order.
+        /// </summary>
+        private static void FlagBuyGiftCardRefund(DbCommand dbComm, DbTransaction dbTran, string code)
+        {
+            dbTran.Rollback();
+            dbComm.Transaction = null;
+            dbComm.Parameters.Clear();
+            StringBuilder sb = new StringBuilder("update CARD_GMJL set STATUS=1 where CODE=");
+            DbUtils.SpellSqlParameter(dbComm.Connection, sb, "", "CODE", "");
+            dbComm.CommandText = sb.ToString();
+            CrmPubUtils.WriteDataSQLLog("time=" + System.DateTime.Now.ToLongTimeString() + "\r\n SQL=" + dbComm.CommandText + "\r\n");
+            DbUtils.AddStrInputParameterAndValue(dbComm, 100, "CODE", code, CrmAppServerPlatform.Config.DbCharSetIsNotChinese);
+            dbComm.ExecuteNonQuery();
         }
 
     }
