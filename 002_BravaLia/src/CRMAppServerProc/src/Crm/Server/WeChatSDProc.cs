@@ -1942,6 +1942,21 @@ namespace CRMAppServerProc.src.Crm.Server
                         resp.gainPoint = billHeader.TotalGainedCent;
                         resp.validPoint = billHeader.validCent;
                         resp.note = "尊敬的" + resp.vipName + "扫码积分成功，本次积分" + resp.gainPoint.ToString() + "分。如有疑问请联系客服：400-000-0000";
+
+                        //两条记录写入时积分尚未算出，记下远端返回的积分
+                        foreach (string jfTable in new string[] { "CRMBSKJL", "MOBILE_SELLCODE" })
+                        {
+                            mDbcmd.Parameters.Clear();
+                            mCmdTxt.Length = 0;
+                            mCmdTxt.Append("update ").Append(jfTable);
+                            DbUtils.SpellSqlParameter(mDbconn, mCmdTxt, " set JF=", "JF", "");
+                            DbUtils.SpellSqlParameter(mDbconn, mCmdTxt, " where JLBH=", "JLBH", "");
+                            mDbcmd.CommandText = mCmdTxt.ToString();
+                            CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + mDbcmd.CommandText + "\r\n");
+                            DbUtils.AddInputParameterAndValue(mDbcmd, "JF", billHeader.TotalGainedCent);
+                            DbUtils.AddIntInputParameterAndValue(mDbcmd, "JLBH", jfTable == "CRMBSKJL" ? crmbskjl : jylog);
+                            mDbcmd.ExecuteNonQuery();
+                        }
                         wxdbtran.Commit();
                     }
                 }
