@@ -16,7 +16,7 @@ namespace PaymentLib.Tests
             using (var gw = new PayCScanBStandIn { Key = key })
             {
                 gw.Start("http://127.0.0.1:8242/");
-                var pay = new CScanBPay(new CScanBBaseInfo { AppKey = key, MsgSrc = "WWW.TEST.COM", MsgSrcId = "3194", NotifyUrl = "http://127.0.0.1:8242/" });
+                var pay = new CScanBPay(new CScanBBaseInfo { AppKey = key, MsgSrc = "WWW.TEST.COM", MsgSrcId = "3194", QRUrl = "http://127.0.0.1:8242/", PayInfoQueryAddr = "http://127.0.0.1:8242/", NotifyUrl = "http://127.0.0.1:8249/cscanb/notify" });
                 string billNo = CScanBUtil.CreateBillNo("3194");
                 var rq = new RequestQR { Mid = "898340149000005", Tid = "88880001", InstMid = CScanBInstMid.InstMind, BillNo = billNo, BillDate = DateTime.Today, TotalAmount = "880", WalletOption = CScanBWalletOption.SINGLE, billDesc = "停车费" };
 
@@ -50,7 +50,7 @@ namespace PaymentLib.Tests
             using (var gw = new PayCScanBStandIn { Key = key })
             {
                 gw.Start("http://127.0.0.1:8242/");
-                var pay = new CScanBPay(new CScanBBaseInfo { AppKey = key, MsgSrc = "WWW.TEST.COM", MsgSrcId = "3194", NotifyUrl = "http://127.0.0.1:8242/" });
+                var pay = new CScanBPay(new CScanBBaseInfo { AppKey = key, MsgSrc = "WWW.TEST.COM", MsgSrcId = "3194", QRUrl = "http://127.0.0.1:8242/", PayInfoQueryAddr = "http://127.0.0.1:8242/", NotifyUrl = "http://127.0.0.1:8249/cscanb/notify" });
                 string billNo = CScanBUtil.CreateBillNo("3194");
                 pay.RequsetQR(new RequestQR { Mid = "898340149000005", Tid = "88880001", InstMid = CScanBInstMid.InstMind, BillNo = billNo, BillDate = DateTime.Today, TotalAmount = "880", WalletOption = CScanBWalletOption.SINGLE, billDesc = "停车费" });
                 gw.MarkPaid(billNo);

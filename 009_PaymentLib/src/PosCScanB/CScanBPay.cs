@@ -13,8 +13,8 @@ namespace PaymentLib.PosCScanB
         private CScanBBaseInfo _baseinfo;
 
         /// <summary>
-        /// The reference is kept, not copied, and AppKey, MsgSrc, NotifyUrl and MsgSrcId are read
-        /// again on every call, so later changes to info take effect.
+        /// The reference is kept, not copied, and AppKey, MsgSrc, QRUrl, PayInfoQueryAddr and MsgSrcId
+        /// are read again on every call, so later changes to info take effect.
         /// </summary>
         public CScanBPay(CScanBBaseInfo info)
         {
@@ -50,8 +50,9 @@ namespace PaymentLib.PosCScanB
             // last. Any parameter added after this line would travel unsigned.
             parms.Add("sign", CScanBUtil.MakeSign(parms, _baseinfo.AppKey, "UTF-8"));
             string jsonParam = Newtonsoft.Json.JsonConvert.SerializeObject(parms);
-            // Every request goes to NotifyUrl. QRUrl and PayInfoQueryAddr are not used here.
-            string strResult = CScanBUtil.CreateHttpPostRequest(jsonParam, _baseinfo.NotifyUrl);
+            // Requests go to the gateway at QRUrl (a query to PayInfoQueryAddr); NotifyUrl is the
+            // merchant's own address for the gateway's notifications.
+            string strResult = CScanBUtil.CreateHttpPostRequest(jsonParam, _baseinfo.QRUrl);
             // The reply is parsed twice: as a flat string dictionary for the signature check, and
             // again into ResponseInfo for its typed fields.
             Dictionary<string, string> parmsback = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, string>>(strResult);
@@ -104,7 +105,7 @@ namespace PaymentLib.PosCScanB
             parms.Add("requestTimestamp", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
             parms.Add("sign", CScanBUtil.MakeSign(parms, _baseinfo.AppKey, "UTF-8"));
             string jsonParam = Newtonsoft.Json.JsonConvert.SerializeObject(parms);
-            string strResult = CScanBUtil.CreateHttpPostRequest(jsonParam, _baseinfo.NotifyUrl);
+            string strResult = CScanBUtil.CreateHttpPostRequest(jsonParam, _baseinfo.QRUrl);
             Dictionary<string, string> parmsback = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, string>>(strResult);
 
             if (CScanBUtil.CheckSign(parmsback, _baseinfo.AppKey, "UTF-8"))
@@ -147,7 +148,7 @@ namespace PaymentLib.PosCScanB
             parms.Add("requestTimestamp", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
             parms.Add("sign", CScanBUtil.MakeSign(parms, _baseinfo.AppKey, "UTF-8"));
             string jsonParam = Newtonsoft.Json.JsonConvert.SerializeObject(parms);
-            string strResult = CScanBUtil.CreateHttpPostRequest(jsonParam, _baseinfo.NotifyUrl);
+            string strResult = CScanBUtil.CreateHttpPostRequest(jsonParam, _baseinfo.PayInfoQueryAddr);
             // Unlike the other calls, the query reply is read through ParseMultiJsonObject before
             // its signature is checked.
             Dictionary<string, string> parmsback = CScanBUtil.ParseMultiJsonObject(strResult);
@@ -217,7 +218,7 @@ namespace PaymentLib.PosCScanB
             parms.Add("instMid", closeinfo.InstMid);
             parms.Add("sign", CScanBUtil.MakeSign(parms, _baseinfo.AppKey, "UTF-8"));
             string jsonParam = Newtonsoft.Json.JsonConvert.SerializeObject(parms);
-            string strResult = CScanBUtil.CreateHttpPostRequest(jsonParam, _baseinfo.NotifyUrl);
+            string strResult = CScanBUtil.CreateHttpPostRequest(jsonParam, _baseinfo.QRUrl);
             Dictionary<string, string> parmsback = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, string>>(strResult);
 
             if (CScanBUtil.CheckSign(parmsback, _baseinfo.AppKey, "UTF-8"))
@@ -263,7 +264,7 @@ namespace PaymentLib.PosCScanB
             parms.Add("requestTimestamp", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
             parms.Add("sign", CScanBUtil.MakeSign(parms, _baseinfo.AppKey, "UTF-8"));
             string jsonParam = Newtonsoft.Json.JsonConvert.SerializeObject(parms);
-            string strResult = CScanBUtil.CreateHttpPostRequest(jsonParam, _baseinfo.NotifyUrl);
+            string strResult = CScanBUtil.CreateHttpPostRequest(jsonParam, _baseinfo.QRUrl);
             Dictionary<string, string> parmsback = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, string>>(strResult);
 
             if (CScanBUtil.CheckSign(parmsback, _baseinfo.AppKey, "UTF-8"))
