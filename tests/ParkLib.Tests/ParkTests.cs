@@ -55,6 +55,20 @@ namespace ParkLib.Tests
         }
 
         [Fact]
+        public void Yuntuo_ThreePaysInARow_EachAnswers()
+        {
+            for (int i = 1; i <= 3; i++)
+            {
+                string plate = "粤B1001" + (2 + i);
+                Enter(plate);
+                var bill = YuntuoBill(plate, out _, out _);
+                var pay = new PaymentInfo { apiurl = Base + "yuntuo/pay", PlateNo = plate, RecordId = bill.Data.ParkingCode, Amount = 15, PayAmount = 15 };
+                Assert.True(Create(new ParkBase { parkType = ParkType.YUNTUO }).BillPay(pay, out PayfinishInfo done, out _), "pay " + i);
+                Assert.Equal(10000, done.Code);
+            }
+        }
+
+        [Fact]
         public void Yuntuo_UnknownPlate_IsRefused()
         {
             YuntuoBill("粤B99999", out bool ok, out string msg);
