@@ -282,8 +282,11 @@ namespace ParkLib
             billInfo.Code = oo.MessageCode;
             if (billInfo.Code == 200)
             {
-                // A successful entry returns only a message. Data stays null.
+                // A successful entry returns only a message. Data carries the card number sent,
+                // which the exit must send again.
                 billInfo.Message = oo.MessageContent;
+                billInfo.Data = new BillInfo.PayInfooutitem();
+                billInfo.Data.cardId = randomNumber;
                 return true;
             }
             else
@@ -307,13 +310,11 @@ namespace ParkLib
             string defaultKey = _parkBase.appKey;
             string appid = _parkBase.appid;
             string timestamp = Timestamp.GetTimeStamp();
-            // A new random card number is generated for the exit too. It is therefore not the one
-            // used at entry.
-            string randomNumber = RandomNumber.GuidToLongID().ToString();
+            // The exit sends the card number of the entry (its Data.cardId), given in CardNo.
             string temp = "{" +
                       "\"ParkingCode\":\"" + reqBillInfo.ParkCode + "\"," +
                        "\"WatchhouseCode\":\"" + reqBillInfo.WatchhouseCode + "\"," +
-                      "\"CardNo\":\"" + randomNumber + "\"" +
+                      "\"CardNo\":\"" + reqBillInfo.CardNo + "\"" +
                       "}";
 
             string sp = string.Format("param={0}&secret={1}&timestamp={2}", temp, secret, timestamp);

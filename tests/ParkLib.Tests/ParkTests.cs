@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Concurrent;
+using System.Linq;
 using System.Net;
 using System.Web;
 using Xunit;
@@ -150,6 +152,35 @@ namespace ParkLib.Tests
             Assert.True(park.BillPay(pay, out PayfinishInfo done, out _));
             Assert.Equal(0, done.retCode);
             Assert.True(park.findPunitInfo(new FindParkInfoReq { Url = Base + "ketuo/", tradeNo = "1001", orderNo = orderNo }, out _, out _));
+        }
+
+        // The FSZNY car park: keeps each body it is posted and answers MessageCode 200.
+        class FsznyStandIn : StandIns.StandInServer
+        {
+            public readonly ConcurrentQueue<Newtonsoft.Json.Linq.JObject> Received = new ConcurrentQueue<Newtonsoft.Json.Linq.JObject>();
+
+            protected override string Handle(HttpListenerRequest request, string body, ref string contentType, ref int status)
+            {
+                Received.Enqueue(Newtonsoft.Json.Linq.JObject.Parse(body));
+                return "{\"MessageCode\":200,\"MessageContent\":\"ok\",\"JsonParam\":{\"CarNo\":\"\",\"BeginTime\":\"" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "\",\"ActualAmount\":\"0\"}}";
+            }
+        }
+
+        [Fact]
+        public void Fszny_UnlicensedCarOut_SendsTheCardNoOfItsEntry()
+        {
+            using (var gw = new FsznyStandIn())
+            {
+                gw.Start("http://127.0.0.1:8229/");
+                var park = Create(new ParkBase { parkType = ParkType.FSZNY, appid = "fszny1", appKey = "key", appSecret = "secret" });
+                var req = new ReqBillInfo { url = "http://127.0.0.1:8229", ParkCode = "1001", WatchhouseCode = "G1" };
+                Assert.True(park.UnlicensedCarsIn(req, out BillInfo entry, out _));
+                string cardNo = (string)gw.Received.Last()["CardNo"];
+                Assert.Equal(cardNo, entry.Data.cardId);
+                req.CardNo = entry.Data.cardId;
+                Assert.True(park.UnlicensedCarsOut(req, out _, out _));
+                Assert.Equal(cardNo, (string)gw.Received.Last()["CardNo"]);
+            }
         }
     }
 }
