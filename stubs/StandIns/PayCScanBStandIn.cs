@@ -1,5 +1,5 @@
 // Stand-in for the UnionPay C-scan-B (bank QR code) gateway that PaymentLib.PosCScanB.CScanBPay
-// posts to (its NotifyUrl): JSON bodies with msgType bills.getQRCode / bills.query / bills.closeQRCode,
+// posts to (its QRUrl and PayInfoQueryAddr): JSON bodies with msgType bills.getQRCode / bills.query / bills.closeQRCode,
 // signed with MD5 over the sorted k=v&... string followed by the key. It checks the signature it is
 // sent, keeps the bills in memory, answers getQRCode with a QR code, and reports every bill UNPAID
 // until the test's own MarkPaid call. Key: property Key (default from the environment variable CSCANB_KEY).

@@ -70,7 +70,7 @@ namespace PaymentLib.PosCScanB
         /// </summary>
         public string NotifyUrl
         {
-            // CScanBPay posts every request to this address.
+            // The gateway's notifications come to this address; CScanBPay posts no request here.
             get { return _notifyUrl; }
             set { _notifyUrl = value; }
         }
@@ -95,7 +95,7 @@ namespace PaymentLib.PosCScanB
         /// </summary>
         public string QRUrl
         {
-            // CScanBPay does not read this value.
+            // CScanBPay posts its requests here, all but the query (PayInfoQueryAddr).
             get { return _qrURL; }
             set { _qrURL = value; }
         }
