@@ -1,4 +1,6 @@
 using System;
+using System.Net.Http;
+using System.Text;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static WebTests;
@@ -33,4 +35,32 @@ public class MemberJobTests
         Assert.Equal(m["vipId"] + " " + m["vipCode"] + " 994001",
             Scalar("select concat(W.HYID,' ',H.HYK_NO,' ',H.MDID) from WX_HYKHYXX W join HYK_HYXX H on H.HYID=W.HYID where W.UNIONID='" + unionid + "'"));
     }
+
+    // A code card (WeChat.openCodeCard) whose activation went through at the activation service (CardActivateStandIn)
+    // but whose own write fails (here a trigger refuses the WX_CARDLQJL row): the activation is taken back, so the
+    // code is free again for the member it is next given to.
+    [Fact]
+    public void OpenCodeCard_WriteFailure_TakesBackTheActivation()
+    {
+        string n = new Random().Next(100000, 999999).ToString(), openid = "oCode995" + n, unionid = openid + "u", code = "995" + n;
+        Sql("delete from WX_HYKHYXX where UNIONID like 'oCode995%'; delete from HYK_HYXX where HYID=995001;" +
+            "insert into WX_HYKHYXX(UNIONID,HYID) values('" + unionid + "',995001); insert into HYK_HYXX(HYID,HYK_NO) values(995001,'C995001');" +
+            "drop trigger if exists T_CARDLQJL_995; create trigger T_CARDLQJL_995 before insert on WX_CARDLQJL for each row" +
+            " if new.CODE='" + code + "' then signal sqlstate '45000' set message_text='写入失败'; end if");
+        JObject r;
+        try
+        {
+            r = PostWx("WeChat.openCodeCard", Envelope(new { openid, card_id = "pStandInMemberCard0000000001", code }, openid: openid, unionid: unionid));
+        }
+        finally
+        {
+            Sql("drop trigger if exists T_CARDLQJL_995");
+        }
+        Assert.Equal("1 微信处理出错", r["apiStatus"] + " " + r["info"]);
+        Assert.Equal("", Scalar("select ifnull(BINDCODE,'') from WX_HYKHYXX where UNIONID='" + unionid + "'"));
+        string body = "{\"data\":{\"membership_number\":\"C995002\",\"vipID\":995002,\"card_id\":\"pStandInMemberCard0000000001\",\"code\":\"" + code + "\"}}";
+        JObject again = JObject.Parse(Http.PostAsync("http://127.0.0.1:8294/?func=ActivateCard", new StringContent(body, Encoding.UTF8)).Result.Content.ReadAsStringAsync().Result);
+        Assert.Equal("ok", (string)again["result"]);
+    }
+
 }

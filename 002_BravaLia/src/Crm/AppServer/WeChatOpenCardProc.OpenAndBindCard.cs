@@ -2026,14 +2026,14 @@ namespace BravaLia.Crm.AppServer
                                     AppInterfaceData.info = msg;
                                     getException = msg + " " + ex.Message + " " + dbCmd.CommandText;
                                 }
-                                return;
+                                throw;
                             }
                         }
                         catch(Exception ex)
                         {
                             //撤销激活
-                            string url_ = System.Configuration.ConfigurationManager.AppSettings["SendWebMessageUrl"] + "WeChatCardActivate.ashxfunc=unActivateCard";
-                            bool isOk_ = SendHttpPostRequest(out msg, url_, postData, out crmCardId_);
+                            string url_ = System.Configuration.ConfigurationManager.AppSettings["SendWebMessageUrl"] + "?func=unActivateCard";
+                            bool isOk_ = SendHttpPostRequest(out getException, url_, postData, out crmCardId_);
                             if (ex is EVVONEX.Pub.MyDbException)
                             {
                                 AppInterfaceData.apiStatus = 1;
