@@ -63,4 +63,22 @@ public class MemberJobTests
         Assert.Equal("ok", (string)again["result"]);
     }
 
+    // Changing to another card of the same mobile (WeChat.changeCardBySamePhone) when the platform refuses to unbind
+    // the old card (there it is bound to no WeChat user): nothing is changed, here or at the platform.
+    [Fact]
+    public void ChangeCardBySamePhone_StopsWhenCrmRefusesTheUnbind()
+    {
+        string n = new Random().Next(100000, 999999).ToString(), mobile = "13996" + n, openid = "oChg996" + n, unionid = openid + "u";
+        int oldId = (int)Crm("VIP.REGISTER3", new { mobile, vipName = "旧卡会员" })["data"]["vipId"];
+        int newId = (int)Crm("VIP.REGISTER3", new { mobile = "13997" + n, vipName = "新卡会员" })["data"]["vipId"];
+        Crm("VIP.UPDATEVIPINFO", new { vipId = newId, mobile });
+        Sql("delete from WX_HYKHYXX where UNIONID like 'oChg996%'; delete from WX_CHOICEHYK where UNIONID like 'oChg996%';" +
+            "insert into WX_HYKHYXX(UNIONID,HYID) values('" + unionid + "'," + oldId + ")");
+
+        JObject r = PostWx("WeChat.changeCardBySamePhone", Envelope(new { newVipId = newId }, openid: openid, unionid: unionid));
+        Assert.Equal(1, (int)r["apiStatus"]);
+        Assert.Equal("会员解绑失败！", (string)r["info"]);
+        Assert.Equal(oldId.ToString(), Scalar("select group_concat(HYID) from WX_HYKHYXX where UNIONID='" + unionid + "'"));
+        Assert.Equal("", (string)Crm("VIP.GETVIPCARD", new { condType = 1, condValue = newId.ToString() })["data"]["unionid"]);
+    }
 }

@@ -943,6 +943,7 @@ namespace BravaLia.Crm.AppServer
                     AppInterfaceData.info = errorMsg;
                     AppInterfaceData.data = resultData;
                     Log_Error.Error("同手机号的会员卡切换-crm解绑旧卡错误", "WeChatChangeCardBySamePhone", new object[] { vipId, unBindParam, result, errorTemp, errorMsg });
+                    return;
                 }
 
                 cmd.Parameters.Clear();
