@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Net.Http;
 using System.Text;
 using Newtonsoft.Json.Linq;
@@ -62,5 +63,23 @@ public class CouponRefundJobTests
         JObject r = PostWx("WeChat.submitBuyCouponRefundOrder", body(new { code }));
         Assert.Equal(1, (int)r["apiStatus"]);
         Assert.Equal("1", Scalar("select STATUS from WX_PAYJL where CODE='" + code + "'"));
+    }
+
+    // The coupon messages of the mini-program (WeChatInteractiveHandler WeChat.getCouponRecords, publicid 9000 and up):
+    // a template field of value type 1 ("select:COLUMN") takes the column of the message's own WX_SENDYHQMSG row.
+    [Fact]
+    public void AppCouponMessage_FillsFieldsFromTheMessageRow()
+    {
+        Sql("delete from WX_SENDYHQMSG where JLBH=993061; delete from WECHAT_ACTIVITY where ID=993061; delete from WECHAT_MESSAGETEMPLATE where ID=993061;" +
+            "delete from WECHAT_MESSAGETEMPLATE_DETAIL where ID in (993061,993062,993063); delete from WECHAT_ACTIVITY_DETAIL_C where ACTIVITYID=993061;" +
+            "insert into WX_SENDYHQMSG(ACTIVITYID,JLBH,MDID,OPENID,SENDTIME,FORMID,BJ_TX) values(993061,993061,7,'oMsg993061',now()-interval 1 hour,'form993061',0);" +
+            "insert into WECHAT_ACTIVITY(ID,MESSAGETEMPLATEID,ACTIVITYURL) values(993061,993061,'pages/coupon');" +
+            "insert into WECHAT_MESSAGETEMPLATE(ID,TEMPLATEID) values(993061,'tpl993061');" +
+            "insert into WECHAT_MESSAGETEMPLATE_DETAIL(ID,COLVALUETYPE,COLNAMETYPE_T,COLNAMETYPE) values(993061,0,'keyword1','k1'),(993062,1,'keyword2','k2'),(993063,1,'keyword3','k3');" +
+            "insert into WECHAT_ACTIVITY_DETAIL_C(ACTIVITYID,MESSAGETEMPLATEDETAILID,COLVALUE) values(993061,993061,'领券成功'),(993061,993062,'select:OPENID'),(993061,993063,'select:MDID')");
+        JObject r = Post("WeChatInteractiveHandler.ashx?service=WeChat.getCouponRecords&m_authId=0", "{\"publicid\":9001}");
+        Assert.Equal(0, (int)r["apiStatus"]);
+        JToken data = JObject.Parse((string)r["data"].First(m => (int)m["jlbh"] == 993061)["poststr"])["data"];
+        Assert.Equal("领券成功 oMsg993061 7", data["keyword1"]["value"] + " " + data["keyword2"]["value"] + " " + data["keyword3"]["value"]);
     }
 }

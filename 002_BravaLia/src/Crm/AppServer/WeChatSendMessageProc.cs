@@ -857,8 +857,19 @@ namespace BravaLia.Crm.AppServer
                                 int jindex = sendinfodata[j].value.IndexOf(":");
                                 string clowname = sendinfodata[j].value.Substring(jindex + 1, sendinfodata[j].value.Length - jindex - 1);
                                 string tablename = sendinfodata[j].value.Substring(0, jindex);
-                                tmpSQL.Append("select A.DATA_TYPE  from user_tab_columns A where TABLE_NAME = 'WX_SENDYHQMSG' and A.COLUMN_NAME ='").Append(clowname.ToUpper()).Append("'");
-
+                                tmpSQL.Length = 0;
+                                if (DbUtils.GetDbSystemName(dbConnection) == "MYSQL")
+                                {
+                                    tmpSQL.Append("select case A.DATA_TYPE when 'int' then 'NUMBER' else upper(A.DATA_TYPE) end from information_schema.COLUMNS A where A.TABLE_SCHEMA = database() and A.TABLE_NAME = 'WX_SENDYHQMSG' and A.COLUMN_NAME =");
+                                    DbUtils.SpellSqlParameter(dbConnection, tmpSQL, "", "COLUMN_NAME", "");
+                                    DbUtils.AddStrInputParameterAndValue(dbCommand, 200, "COLUMN_NAME", clowname);
+                                }
+                                else
+                                {
+                                    tmpSQL.Append("select A.DATA_TYPE  from user_tab_columns A where TABLE_NAME = 'WX_SENDYHQMSG' and A.COLUMN_NAME ='").Append(clowname.ToUpper()).Append("'");
+                                }
+                                dbCommand.CommandText = tmpSQL.ToString();
+                                CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + dbCommand.CommandText + "\r\n");
                                 dbReader = dbCommand.ExecuteReader();
                                 if (dbReader.Read())
                                 {
