@@ -90,4 +90,29 @@ public class CardNumberAndPackageJobTests
         Assert.Equal("992012:2099-12-30:0,992013:2099-12-31:0", coupons());
         Assert.Equal("2", Scalar("select STATUS from WX_PAYJL where CODE='" + code + "'"));
     }
+
+    // A package whose first coupon the member has partly spent cannot be taken back whole: the refund stops there,
+    // even when the member's other coupons cover the package's total and the next coupon could be taken back.
+    [Fact]
+    public void PackageRefund_StopsAtACouponThatCannotBeTakenBack()
+    {
+        Package(992031, "insert into QBDY_ITEM(QBID,QID,QLX,JE,KSRQ,JSRQ) values(992031,992032,1,20,now(),'2099-12-30'),(992031,992033,1,30,now(),'2099-12-31');",
+            "0,0,0,'','','',0,''");
+        const string oid = "oPk992031";
+        int vipId = Member(oid, "CoPk992031");
+        JObject r = Order(992031, oid, 50);
+        Assert.Equal(0, (int)r["apiStatus"]);
+        string code = (string)r["data"]["code"];
+        GiftCardJobTests.Paid(code, oid, "990");
+        Crm("VIP.UPDATECOUPON", new { vipId, couponType = 992032, couponEndTime = "2099-12-30", couponMoney = -5 });
+        Crm("VIP.UPDATECOUPON", new { vipId, couponType = 992034, couponEndTime = "2099-12-29", couponMoney = 10 });
+        Func<string> coupons = () => string.Join(",", Crm("VIP.GETCOUPON2", new { condType = 1, condValue = vipId.ToString() })["data"]["vipCardCoupons"]
+            .Select(c => c["couponType"] + ":" + (double)c["balance"]));
+
+        JObject back = Post("CrmHandler.ashx?service=Crm.submitCouponPackageOrderRefund&m_authId=0",
+            "{\"data\":{\"code\":\"" + code + "\",\"totalMoney\":990,\"cardNo\":\"CoPk992031\"}}");
+        Assert.Equal(1, (int)back["apiStatus"]);
+        Assert.Equal("992032:15,992033:30,992034:10", coupons());
+        Assert.Equal("1", Scalar("select STATUS from WX_PAYJL where CODE='" + code + "'"));
+    }
 }

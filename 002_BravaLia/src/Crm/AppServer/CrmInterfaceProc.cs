@@ -1823,8 +1823,8 @@ namespace BravaLia.Crm.AppServer
                             }
 
                         // Each coupon in the package goes back through ProcBackCouponCrm with its
-                        // own amount. b and msg are overwritten on each pass, so the msg left by
-                        // the last call is the one checked after the loop.
+                        // own amount. The first failure stops the loop and leaves its text in msg,
+                        // which is checked after the loop.
                         bool b = true;
                         //退券
                         for (int i = 0; i < qbqList.Count; i++)
@@ -1835,6 +1835,8 @@ namespace BravaLia.Crm.AppServer
                             0,
                             seqCLJLId, cljlid, shopId, serverTime, qbqList[i].jsrq, mddm, qbqList[i].je, cmd, noPayment.code);
                             Log_BllProc.Info("微信退款-钱买电子券微信退券", "CrmSubmitBuyCouponOrderRefund-PromProc.ProcBackCouponCrm", new object[] { AppHtml5InterfaceData, b, msg });
+                            if (!b)
+                                break;
                         }
 
                     }
