@@ -1,6 +1,6 @@
 // Stand-in for the WeChat member-card activation service at Web.config SendWebMessageUrl that
 // WeChatOpenCardProc.WeChatOpenCodeCard calls: POST <url>?func=ActivateCard (and, when its own write
-// fails, <url>WeChatCardActivate.ashxfunc=unActivateCard) with {"data":{membership_number, vipID,
+// fails, <url>?func=unActivateCard) with {"data":{membership_number, vipID,
 // card_id, code}}. It activates the card code for the member on the one card CardId (Web.config card_id)
 // and keeps it: a code already activated for another member is refused "会员id不匹配". It answers
 // {"result":"ok"} or {"result":"false","errCode":"FAIL","errMessage":..}.
