@@ -1235,6 +1235,8 @@ namespace BravaLia.Crm.AppServer
                 int kk = 0;
                 for (kk = 0; kk < CrmAppServerPlatform.WXZFConfigs.Count; kk++)
                 {
+                    if (dotype == (int)CrmHtml5Interface.WeChatInterfaceType.InterfaceType_BuyCouponPackageSubmit_Type && CrmAppServerPlatform.WXZFConfigs[kk].storeId != puborid)
+                        continue;
                     localZFConfig.appId = CrmAppServerPlatform.WXZFConfigs[kk].appId;
                     localZFConfig.KEY = CrmAppServerPlatform.WXZFConfigs[kk].KEY;
                     localZFConfig.MCHID = CrmAppServerPlatform.WXZFConfigs[kk].MCHID;

@@ -57,6 +57,8 @@ namespace BravaLia.Crm.AppServer
                     BravaLia.Crm.WeChatPay.WxPayConfig.WXZFConfig WXZFConfig = new BravaLia.Crm.WeChatPay.WxPayConfig.WXZFConfig();
                     foreach (var item in CrmAppServerPlatform.WXZFConfigs)
                     {
+                        if (item.storeId != publicid)
+                            continue;
                         WXZFConfig.appId = item.appId;
                         WXZFConfig.KEY = item.KEY;
                         WXZFConfig.MCHID = item.MCHID;

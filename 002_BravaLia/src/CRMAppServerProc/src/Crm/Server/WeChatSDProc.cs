@@ -272,6 +272,8 @@ namespace CRMAppServerProc.src.Crm.Server
 
                     foreach (var config in CrmAppServerPlatform.WXZFConfigs)
                     {
+                        if (config.storeId != publicid)
+                            continue;
                         ConfigInstance.appId = config.appId;
                         ConfigInstance.KEY = config.KEY;
                         ConfigInstance.MCHID = config.MCHID;
