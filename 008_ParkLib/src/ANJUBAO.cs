@@ -236,22 +236,24 @@ namespace ParkLib
                     billInfo.Data.PageCount = Convert.ToInt32(findParkRes.data.pageCount);
                     billInfo.Data.Count = Convert.ToInt32(findParkRes.data.count);
                     BillInfo.PayInfooutitem.BillInfoout billInfoout = new BillInfo.PayInfooutitem.BillInfoout();
-                    // The list is created empty, so the copy loop below never runs and result is
-                    // always returned empty.
+                    // Each entry record of the reply is copied; a reply without a list leaves
+                    // result empty.
                     billInfo.Data.result = new List<BillInfo.PayInfooutitem.BillInfoout>();
-                    for (int i = 0; i < billInfo.Data.result.Count; i++)
+                    for (int i = 0; findParkRes.data.result != null && i < findParkRes.data.result.Count; i++)
                     {
-                        billInfoout.cardId = billInfo.Data.result[i].cardId;
-                        billInfoout.cardSnId = billInfo.Data.result[i].cardSnId;
-                        billInfoout.cardType = billInfo.Data.result[i].cardType;
-                        billInfoout.carNo = billInfo.Data.result[i].carNo;
-                        billInfoout.doorName = billInfo.Data.result[i].doorName;
-                        billInfoout.filePath = billInfo.Data.result[i].filePath;
-                        billInfoout.id = billInfo.Data.result[i].id;
-                        billInfoout.inTime = billInfo.Data.result[i].inTime;
-                        billInfoout.ltdCode = billInfo.Data.result[i].ltdCode;
-                        billInfoout.parkCode = billInfo.Data.result[i].parkCode;
-                        billInfoout.parkName = billInfo.Data.result[i].parkName;
+                        billInfoout = new BillInfo.PayInfooutitem.BillInfoout();
+                        billInfoout.cardId = findParkRes.data.result[i].cardId;
+                        billInfoout.cardSnId = findParkRes.data.result[i].cardSnId;
+                        billInfoout.cardType = findParkRes.data.result[i].cardType;
+                        billInfoout.carNo = findParkRes.data.result[i].carNo;
+                        billInfoout.doorName = findParkRes.data.result[i].doorName;
+                        billInfoout.filePath = findParkRes.data.result[i].filePath;
+                        billInfoout.id = findParkRes.data.result[i].id;
+                        billInfoout.inTime = findParkRes.data.result[i].inTime;
+                        billInfoout.ltdCode = findParkRes.data.result[i].ltdCode;
+                        billInfoout.parkCode = findParkRes.data.result[i].parkCode;
+                        billInfoout.parkName = findParkRes.data.result[i].parkName;
+                        billInfo.Data.result.Add(billInfoout);
                     }
                     rMsg = findParkRes.message;
                     return true;

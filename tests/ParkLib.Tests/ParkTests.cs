@@ -154,6 +154,25 @@ namespace ParkLib.Tests
             Assert.True(park.findPunitInfo(new FindParkInfoReq { Url = Base + "ketuo/", tradeNo = "1001", orderNo = orderNo }, out _, out _));
         }
 
+        // The ANJUBAO car park: answers every lookup with two entry records.
+        class AnjubaoStandIn : StandIns.StandInServer
+        {
+            protected override string Handle(HttpListenerRequest request, string body, ref string contentType, ref int status)
+                => "{\"status\":true,\"code\":\"0\",\"message\":\"ok\",\"data\":{\"page\":\"1\",\"pageSize\":\"10\",\"pageCount\":\"1\",\"count\":\"2\","
+                    + "\"result\":[{\"id\":\"7\"},{\"id\":\"8\"}]}}";
+        }
+
+        [Fact]
+        public void Anjubao_GetBillInfo_ReturnsEntryRecords()
+        {
+            using (new AnjubaoStandIn().Start("http://127.0.0.1:8228/"))
+            {
+                var req = new ReqBillInfo { url = "http://127.0.0.1:8228/", PlateNo = "粤B40001", CurPage = 1, PageSize = 10 };
+                Assert.True(Create(new ParkBase { parkType = ParkType.ANJUBAO, Key = "key" }).GetBillInfo(req, out BillInfo bill, out _));
+                Assert.Equal(new[] { "7", "8" }, bill.Data.result.Select(r => r.id));
+            }
+        }
+
         // The FSZNY car park: keeps each body it is posted and answers MessageCode 200.
         class FsznyStandIn : StandIns.StandInServer
         {
