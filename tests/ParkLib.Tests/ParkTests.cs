@@ -154,6 +154,14 @@ namespace ParkLib.Tests
             Assert.True(park.findPunitInfo(new FindParkInfoReq { Url = Base + "ketuo/", tradeNo = "1001", orderNo = orderNo }, out _, out _));
         }
 
+        [Fact]
+        public void Ketuo_ThreeBillsInARow_EachAnswers()
+        {
+            Enter("粤B30003");
+            for (int i = 1; i <= 3; i++)
+                Assert.True(Ketuo().GetBillInfo(new PaymentInfo { apiurl = Base + "ketuo/", ParkCode = "1001", PlateNo = "粤B30003" }, out _, out _), "bill " + i);
+        }
+
         // The ANJUBAO car park: answers every lookup with two entry records.
         class AnjubaoStandIn : StandIns.StandInServer
         {
