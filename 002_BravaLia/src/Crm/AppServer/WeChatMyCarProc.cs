@@ -2174,7 +2174,7 @@ namespace BravaLia.Crm.AppServer
                     AppPram2.Add("Out_trade_no", copuseName);
                     AppPram2.Add("Productid", "1");
                     AppPram2.Add("Spbill_create_ip", "");
-                    AppPram2.Add("Total_fee", payAmount.ToString());
+                    AppPram2.Add("Total_fee", condition.payAmount.ToString());
                     AppPram2.Add("Trade_type", "JSAPI");
                     AppPram2.Add("Openid", AppHtml5InterfaceData.openid);
                     AppPram2.Add("notify_url", appIdConfig.WechatPayUrl + "/WeChatPayInformation.ashx");
@@ -2218,6 +2218,7 @@ namespace BravaLia.Crm.AppServer
                     if (condition.payAmount > 0) { 
                     PromProc.ProSetPayInformation(out AppInterfaceData, cpay, command);
                     if (AppInterfaceData.apiStatus>0) emsg=AppInterfaceData.info;
+                    AppInterfaceData.data = result;
                         }
 
 
