@@ -81,4 +81,17 @@ public class MemberJobTests
         Assert.Equal(oldId.ToString(), Scalar("select group_concat(HYID) from WX_HYKHYXX where UNIONID='" + unionid + "'"));
         Assert.Equal("", (string)Crm("VIP.GETVIPCARD", new { condType = 1, condValue = newId.ToString() })["data"]["unionid"]);
     }
+
+    // A WeChat user who has bound one card binds another of their cards (WeChat.bindCard): the second card is bound too.
+    [Fact]
+    public void BindCard_SecondCardOfABoundWeChatUser_IsBound()
+    {
+        string n = new Random().Next(100000, 999999).ToString(), mobile = "13998" + n, openid = "oBnd998" + n, unionid = openid + "u";
+        JToken v = Crm("VIP.REGISTER3", new { mobile, vipName = "第二张卡" })["data"];
+        Sql("delete from WX_HYKHYXX where UNIONID like 'oBnd998%'; insert into WX_HYKHYXX(UNIONID,HYID) values('" + unionid + "',998001)");
+
+        JObject r = PostWx("WeChat.bindCard", Envelope(new { vipNo = (string)v["vipCode"], mobile, openid, unionid }, openid: openid, unionid: unionid));
+        Assert.Equal("0 微信绑卡成功！", r["apiStatus"] + " " + r["data"]);
+        Assert.Equal("1", Scalar("select count(*) from WX_HYKHYXX where UNIONID='" + unionid + "' and HYID=" + v["vipId"]));
+    }
 }

@@ -108,6 +108,7 @@ namespace BravaLia.Crm.AppServer
                 sqlSelect.Length = 0;
                 sqlSelect.Append("select 1 from WX_HYKHYXX where UNIONID=");
                 BravaLia.Pub.DbUtils.SpellSqlParameter(conn, sqlSelect, "", "UNIONID", "");
+                sqlSelect.Append(" and HYID=").Append(cardInfo.vipId);
                 cmd.CommandText = sqlSelect.ToString();
                 BravaLia.Pub.DbUtils.AddStrInputParameterAndValue(cmd, 100, "UNIONID", AppHtml5InterfaceData.unionid);
                 CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + cmd.CommandText + "\r\n");
