@@ -77,7 +77,7 @@ namespace BravaLia.Crm.AppServer
                 else if (payType == 1)
                 {
                     sqlText.Length = 0;
-                    sqlText.Append(" update WX_BUGCOUPONPACKAGE_LIMIT set PAYSL  = PAYSL  + ").Append(quantity);
+                    sqlText.Append(" update WX_BUGCOUPONPACKAGE_LIMIT set PAYSL  = PAYSL  + ").Append(quantity).Append(",XDSL = XDSL - ").Append(quantity);
                     sqlText.Append(" where JLBH=").Append(ruleDetail.billId);
                     sqlText.Append(" and YHQID=").Append(ruleDetail.couponId);
                     cmd.CommandText = sqlText.ToString();
@@ -159,7 +159,7 @@ namespace BravaLia.Crm.AppServer
                 else if (payType == 1)
                 {
                     sqlText.Length = 0;
-                    sqlText.Append(" update WX_BUGCOUPONPACKAGE_LIMIT_RQ set PAYSL  = PAYSL  + ").Append(quantity);
+                    sqlText.Append(" update WX_BUGCOUPONPACKAGE_LIMIT_RQ set PAYSL  = PAYSL  + ").Append(quantity).Append(",XDSL = XDSL - ").Append(quantity);
                     sqlText.Append(" where JLBH=").Append(ruleDetail.billId);
                     sqlText.Append(" and YHQID=").Append(ruleDetail.couponId);
                     // RQ is the server date as yyyyMMdd, so daily counters roll over at server
