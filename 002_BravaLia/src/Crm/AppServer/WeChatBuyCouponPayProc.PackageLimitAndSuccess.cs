@@ -149,7 +149,7 @@ namespace BravaLia.Crm.AppServer
                         }
                         else
                         {
-                            msg = ruleDetail.limitContent;
+                            msg = ruleDetail.limitContent_Day;
                             return false;
                         }
                     }
@@ -190,7 +190,7 @@ namespace BravaLia.Crm.AppServer
                         }
                         else
                         {
-                            msg = ruleDetail.limitContent;
+                            msg = ruleDetail.limitContent_Day;
                             return false;
                         }
                     }
@@ -249,7 +249,7 @@ namespace BravaLia.Crm.AppServer
                         }
                         else
                         {
-                            msg = ruleDetail.limitContent_Day;
+                            msg = ruleDetail.limitContent;
                             return false;
                         }
                     }
@@ -302,7 +302,7 @@ namespace BravaLia.Crm.AppServer
                         }
                         else
                         {
-                            msg = ruleDetail.limitContent_Day;
+                            msg = ruleDetail.limitContent;
                             return false;
                         }
                     }
