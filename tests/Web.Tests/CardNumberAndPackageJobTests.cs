@@ -70,6 +70,16 @@ public class CardNumberAndPackageJobTests
     }
 
     [Fact]
+    public void PackageMemberDayLimit_RefusesWithItsOwnText()
+    {
+        Package(992004, "insert into QBDY_ITEM(QBID,QID,QLX,JE,KSRQ,JSRQ) values(992004,992004,1,20,now(),'2099-12-31');",
+            "1,0,100,'每人每日限购1个','','每日限购100个',0,''");
+        Member("oPk992004", "CoPk992004");
+        GiftCardJobTests.Paid((string)Order(992004, "oPk992004", 20)["data"]["code"], "oPk992004", "990");
+        Assert.Equal("每人每日限购1个", (string)Order(992004, "oPk992004", 20)["info"]);
+    }
+
+    [Fact]
     public void PackageRefund_TakesBackCouponsOfEachEndDate()
     {
         Package(992011, "insert into QBDY_ITEM(QBID,QID,QLX,JE,KSRQ,JSRQ) values(992011,992012,1,20,now(),'2099-12-30'),(992011,992013,1,30,now(),'2099-12-31');",

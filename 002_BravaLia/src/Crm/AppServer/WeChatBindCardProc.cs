@@ -108,9 +108,11 @@ namespace BravaLia.Crm.AppServer
                 sqlSelect.Length = 0;
                 sqlSelect.Append("select 1 from WX_HYKHYXX where UNIONID=");
                 BravaLia.Pub.DbUtils.SpellSqlParameter(conn, sqlSelect, "", "UNIONID", "");
-                sqlSelect.Append(" and HYID=").Append(cardInfo.vipId);
+                sqlSelect.Append(" and HYID=");
+                BravaLia.Pub.DbUtils.SpellSqlParameter(conn, sqlSelect, "", "HYID", "");
                 cmd.CommandText = sqlSelect.ToString();
                 BravaLia.Pub.DbUtils.AddStrInputParameterAndValue(cmd, 100, "UNIONID", AppHtml5InterfaceData.unionid);
+                BravaLia.Pub.DbUtils.AddIntInputParameterAndValue(cmd, "HYID", cardInfo.vipId);
                 CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + cmd.CommandText + "\r\n");
                 dr = cmd.ExecuteReader();
                 if (dr.Read())

@@ -646,7 +646,7 @@ namespace BravaLia.Crm.AppServer
                 rd.Close();
                 if (payQuantity_Day + quantity > ruleDetail.limitNumber_Day)
                 {
-                    msg = ruleDetail.limitContent;
+                    msg = ruleDetail.limitContent_Day;
                     return false;
                 }
             }
@@ -681,7 +681,7 @@ namespace BravaLia.Crm.AppServer
                 ruleDetail.limitRest_Day = ruleDetail.limitNumber - payQuantity_O;
                 if (payQuantity_O + quantity > ruleDetail.limitNumber)
                 {
-                    msg = ruleDetail.limitContent_Day;
+                    msg = ruleDetail.limitContent;
                     return false;
                 }
             }
