@@ -7,7 +7,8 @@ using static WebTests;
 
 // A stored-value recharge paid by WeChat Pay
 // (WeChat.SubmitReCharge, notification to WeChatPay.ashx, VIP.SAVEMONEYTOACCOUNT at the CRM) and
-// the referral code (WeChat.getNewCodeRuleList -> WeChat.submitGetNewCodeRecord).
+// the referral code (WeChat.getNewCodeRuleList -> WeChat.submitGetNewCodeRecord), and the reservation
+// list (WeChat.getReservationListMC).
 public class RechargeAndReferralJobTests
 {
     static string Body(object data, string oid) => Envelope(data, openid: oid, unionid: oid + "u");
@@ -53,5 +54,20 @@ public class RechargeAndReferralJobTests
         JObject r = PostWx("WeChat.submitGetNewCodeRecord", Body(new { newCode = qrCode }, "oSlp992009"));
         Assert.Equal(0, (int)r["apiStatus"]);
         Assert.Equal(vipId + "|" + qrCode, Scalar("select concat_ws('|',HYID,LXM) from MOBLE_CARD_LXHYMJL where UNIONID='oSlp992009u'"));
+    }
+
+    // The reservations of one category list only the caller's account's activities.
+    [Fact]
+    public void ReservationListOfCategory_OnlyTheAccountsActivities()
+    {
+        Member("oRes929201");
+        Sql("delete from HDFLDEF where HDFLID=929201; delete from MOBILE_YDFWDEF where ID in (929201,929202);" +
+            "insert into HDFLDEF(HDFLID,HDFLMC,BJ_TY) values(929201,'讲座',0);" +
+            "insert into MOBILE_YDFWDEF(ID,MC,HDFLID,STATUS,KSRQ,JSRQ,PUBLICID) values" +
+            "(929201,'本号讲座',929201,2,now(),now()+interval 9 day,1),(929202,'他号讲座',929201,2,now(),now()+interval 9 day,2)");
+
+        JObject r = PostWx("WeChat.getReservationListMC", Body(new { id = 929201 }, "oRes929201"));
+        Assert.Equal(0, (int)r["apiStatus"]);
+        Assert.Equal(929201, (int)Assert.Single(r["data"]["reservationList"])["id"]);
     }
 }

@@ -344,6 +344,10 @@ namespace BravaLia.Crm.AppServer
                         strSql.Append("select ID,IMG,YYTM,ADDRESS,MC,KSRQ,JSRQ,HDKSSJ,HDJSSJ ,KJJF,XZRS from MOBILE_YDFWDEF A ,HDFLDEF B   ");
                         strSql.Append(" where A.HDFLID=B.HDFLID and status=2  and A.HDFLID=" + id.ToString());
                         DbUtils.SpellSqlParameter(dbConn, strSql, " and ", "JSRQ", ">=", "RQ2");
+                        if (AppHtml5InterfaceData.publicid != (int)CrmEnumsLib.WxAppLogGourpidEnum.Media)
+                        {
+                            strSql.Append(" AND A.PUBLICID=").Append(AppHtml5InterfaceData.publicid);
+                        }
                         strSql.Append(" order by KSRQ asc ");
                         DbCmd.CommandText = strSql.ToString();
                         CrmPubUtils.WriteDataSQLLog("time=" + System.DateTime.Now.ToLongTimeString() + "\r\n SQL=" + DbCmd.CommandText + "\r\n");
@@ -354,6 +358,10 @@ namespace BravaLia.Crm.AppServer
                         strSql.Append("select ID,IMG,YYTM,ADDRESS,MC,KSRQ,JSRQ,HDKSSJ,HDJSSJ, KJJF,XZRS from MOBILE_YDFWDEF A ,HDFLDEF B   ");
                         strSql.Append(" where A.HDFLID=B.HDFLID and status=2  and A.HDFLID=" + id.ToString());
                         DbUtils.SpellSqlParameter(dbConn, strSql, " and ", "JSRQ", ">=", "RQ2");
+                        if (AppHtml5InterfaceData.publicid != (int)CrmEnumsLib.WxAppLogGourpidEnum.Media)
+                        {
+                            strSql.Append(" AND A.PUBLICID=").Append(AppHtml5InterfaceData.publicid);
+                        }
                         strSql.Append(" order by KSRQ desc ");
                         DbCmd.CommandText = strSql.ToString();
                         CrmPubUtils.WriteDataSQLLog("time=" + System.DateTime.Now.ToLongTimeString() + "\r\n SQL=" + DbCmd.CommandText + "\r\n");
