@@ -7,8 +7,8 @@ using static WebTests;
 
 // A stored-value recharge paid by WeChat Pay
 // (WeChat.SubmitReCharge, notification to WeChatPay.ashx, VIP.SAVEMONEYTOACCOUNT at the CRM) and
-// the referral code (WeChat.getNewCodeRuleList -> WeChat.submitGetNewCodeRecord), and the reservation
-// list (WeChat.getReservationListMC).
+// the referral code (WeChat.getNewCodeRuleList -> WeChat.submitGetNewCodeRecord), and the reservations
+// (WeChat.getReservationListMC, WeChat.getReservationStatus).
 public class RechargeAndReferralJobTests
 {
     static string Body(object data, string oid) => Envelope(data, openid: oid, unionid: oid + "u");
@@ -69,5 +69,19 @@ public class RechargeAndReferralJobTests
         JObject r = PostWx("WeChat.getReservationListMC", Body(new { id = 929201 }, "oRes929201"));
         Assert.Equal(0, (int)r["apiStatus"]);
         Assert.Equal(929201, (int)Assert.Single(r["data"]["reservationList"])["id"]);
+    }
+
+    // Two more persons where another booking already holds two of the three places: refused.
+    [Fact]
+    public void ReservationStatus_CountsBookedPersonsAgainstTheLimit()
+    {
+        Member("oRes929203");
+        Sql("delete from MOBILE_YDFWDEF where ID=929203; delete from MOBILE_YDFWJL where ID=929203;" +
+            "insert into MOBILE_YDFWDEF(ID,MC,STATUS,TYPE,XZRS,KJJF) values(929203,'亲子活动',2,1,3,0);" +
+            "insert into MOBILE_YDFWJL(JLBH,ID,HYID,STATUS,BJ_CJ,CJRS,UNIONID) values(929203,929203,1,1,0,2,'oRes929204u')");
+
+        JObject r = PostWx("WeChat.getReservationStatus", Body(new { id = 929203, number = 2, storeId = 1 }, "oRes929203"));
+        Assert.Equal("1 预约人数已达上限", r["apiStatus"] + " " + r["info"]);
+        Assert.Equal("2", Scalar("select sum(CJRS) from MOBILE_YDFWJL where ID=929203"));
     }
 }

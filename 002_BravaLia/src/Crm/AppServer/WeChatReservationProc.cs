@@ -1141,7 +1141,7 @@ namespace BravaLia.Crm.AppServer
                     rd.Close();
                     DbCmd.Parameters.Clear();
                     strSql.Length = 0;
-                    strSql.Append(" select count(1) from MOBILE_YDFWJL where STATUS=1 and ID=").Append(infoId);
+                    strSql.Append(" select sum(CJRS) from MOBILE_YDFWJL where STATUS=1 and ID=").Append(infoId);
                     DbCmd.CommandText = strSql.ToString();
                     CrmPubUtils.WriteDataSQLLog("time=" + System.DateTime.Now.ToLongTimeString() + "\r\n SQL=" + DbCmd.CommandText + "\r\n");
                     rd = DbCmd.ExecuteReader();
