@@ -4,7 +4,7 @@ using Newtonsoft.Json.Linq;
 using Xunit;
 using static WebTests;
 
-// Through HTTP after ./start.sh: a same-day sales-game rule, the pending template
+// Through HTTP after ./start.sh: a same-day sales-game rule, a sales game's honor list, the pending template
 // messages and the menu of one account.
 public class SaleGameMessageMenuJobTests
 {
@@ -73,5 +73,19 @@ public class SaleGameMessageMenuJobTests
         JToken item = Assert.Single(r["data"]["keyWord"]);
         Assert.Equal(927006, (int)item["iAskid"]);
         Assert.Equal("停车", (string)item["sAsk"]);
+    }
+
+    // A winner whose stored phone is shorter than a mobile number is listed with it.
+    [Fact]
+    public void HonorList_WinnerWithShortPhone_IsListed()
+    {
+        Sql("delete from WX_XFLPFFJL where JLBH=929205; delete from MOBILE_LPZDEF_YHQ where LBID=929205; delete from HYK_HYXX where HYID=929205; delete from HYK_GKDA where GKID=929205;" +
+            "insert into WX_XFLPFFJL(JLBH,HYID,LBID,DJSJ,UNIONID) values(929205,929205,929205,now(),'oHon929205u');" +
+            "insert into MOBILE_LPZDEF_YHQ(LBID,LBMC) values(929205,'一等奖'); insert into HYK_GKDA(GKID,SJHM) values(929205,'6543210');" +
+            "insert into HYK_HYXX(HYID,HYK_NO,HY_NAME,GKID) values(929205,'C929205','张三',929205)");
+
+        JObject r = PostWx("WeChat.getSaleGameHonorList", Envelope(new { billId = 929205, count = 0 }));
+        Assert.Equal(0, (int)r["apiStatus"]);
+        Assert.Equal("6543210", (string)Assert.Single(r["data"]["honorList"])["mobile"]);
     }
 }

@@ -1582,7 +1582,7 @@ namespace BravaLia.Crm.AppServer
                                 strCouponNo = oCardInfo.honorCode.Substring(0, iPos) + "****" + oCardInfo.honorCode.Substring(iPos + 4);
                                 oCardInfo.honorCode = strCouponNo;
                             }
-                            if (!string.IsNullOrEmpty(oCardInfo.mobile) && oCardInfo.mobile.Length > 1)
+                            if (!string.IsNullOrEmpty(oCardInfo.mobile) && oCardInfo.mobile.Length >= 11)
                             {
                                 oCardInfo.mobile = oCardInfo.mobile.Substring(0, 3) + "****" + oCardInfo.mobile.Substring(7, 4);
                             }
