@@ -8,7 +8,7 @@ using static WebTests;
 // A stored-value recharge paid by WeChat Pay
 // (WeChat.SubmitReCharge, notification to WeChatPay.ashx, VIP.SAVEMONEYTOACCOUNT at the CRM) and
 // the referral code (WeChat.getNewCodeRuleList -> WeChat.submitGetNewCodeRecord), and the reservations
-// (WeChat.getReservationListMC, WeChat.getReservationStatus).
+// (WeChat.getReservationListMC, WeChat.getReservationStatus, WeChat.subscribeReservation).
 public class RechargeAndReferralJobTests
 {
     static string Body(object data, string oid) => Envelope(data, openid: oid, unionid: oid + "u");
@@ -83,5 +83,17 @@ public class RechargeAndReferralJobTests
         JObject r = PostWx("WeChat.getReservationStatus", Body(new { id = 929203, number = 2, storeId = 1 }, "oRes929203"));
         Assert.Equal("1 预约人数已达上限", r["apiStatus"] + " " + r["info"]);
         Assert.Equal("2", Scalar("select sum(CJRS) from MOBILE_YDFWJL where ID=929203"));
+    }
+
+    // Following an activity records the member with it.
+    [Fact]
+    public void SubscribeReservation_RecordsTheMember()
+    {
+        int vipId = Member("oRes929207");
+        Sql("delete from WX_YYHD_LOVE where ID=929207");
+
+        JObject r = PostWx("WeChat.subscribeReservation", Body(new { id = 929207, action = "confirm" }, "oRes929207"));
+        Assert.Equal(0, (int)r["apiStatus"]);
+        Assert.Equal(vipId.ToString(), Scalar("select HYID from WX_YYHD_LOVE where ID=929207 and UNIONID='oRes929207u'"));
     }
 }

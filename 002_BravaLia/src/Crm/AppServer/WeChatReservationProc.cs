@@ -1697,6 +1697,7 @@ namespace BravaLia.Crm.AppServer
                 WeChatMemberCardInfo MemberCardInfoData = null;
                 PromProc.FindVipBaseInformation(out AppInterfaceData, out MemberCardInfoData, AppHtml5InterfaceData, DbCmd);
                 if (AppInterfaceData.apiStatus > (int)Crm.Lib.CrmEnumsLib.AppApiStatusEnum.OK) return;
+                vipId = MemberCardInfoData.vipId;
                 unionid = AppHtml5InterfaceData.unionid;
                 //获取当前时间
                 DateTime dt = DbUtils.GetDbServerTime(DbCmd);
