@@ -7,7 +7,8 @@ using static WebTests;
 
 // A stored-value recharge paid by WeChat Pay
 // (WeChat.SubmitReCharge, notification to WeChatPay.ashx, VIP.SAVEMONEYTOACCOUNT at the CRM) and
-// the referral code (WeChat.getNewCodeRuleList -> WeChat.submitGetNewCodeRecord).
+// the referral code (WeChat.getNewCodeRuleList -> WeChat.submitGetNewCodeRecord), and the reservations
+// (WeChat.getReservationListMC, WeChat.getReservationStatus, WeChat.subscribeReservation).
 public class RechargeAndReferralJobTests
 {
     static string Body(object data, string oid) => Envelope(data, openid: oid, unionid: oid + "u");
@@ -53,5 +54,46 @@ public class RechargeAndReferralJobTests
         JObject r = PostWx("WeChat.submitGetNewCodeRecord", Body(new { newCode = qrCode }, "oSlp992009"));
         Assert.Equal(0, (int)r["apiStatus"]);
         Assert.Equal(vipId + "|" + qrCode, Scalar("select concat_ws('|',HYID,LXM) from MOBLE_CARD_LXHYMJL where UNIONID='oSlp992009u'"));
+    }
+
+    // The reservations of one category list only the caller's account's activities.
+    [Fact]
+    public void ReservationListOfCategory_OnlyTheAccountsActivities()
+    {
+        Member("oRes929201");
+        Sql("delete from HDFLDEF where HDFLID=929201; delete from MOBILE_YDFWDEF where ID in (929201,929202);" +
+            "insert into HDFLDEF(HDFLID,HDFLMC,BJ_TY) values(929201,'讲座',0);" +
+            "insert into MOBILE_YDFWDEF(ID,MC,HDFLID,STATUS,KSRQ,JSRQ,PUBLICID) values" +
+            "(929201,'本号讲座',929201,2,now(),now()+interval 9 day,1),(929202,'他号讲座',929201,2,now(),now()+interval 9 day,2)");
+
+        JObject r = PostWx("WeChat.getReservationListMC", Body(new { id = 929201 }, "oRes929201"));
+        Assert.Equal(0, (int)r["apiStatus"]);
+        Assert.Equal(929201, (int)Assert.Single(r["data"]["reservationList"])["id"]);
+    }
+
+    // Two more persons where another booking already holds two of the three places: refused.
+    [Fact]
+    public void ReservationStatus_CountsBookedPersonsAgainstTheLimit()
+    {
+        Member("oRes929203");
+        Sql("delete from MOBILE_YDFWDEF where ID=929203; delete from MOBILE_YDFWJL where ID=929203;" +
+            "insert into MOBILE_YDFWDEF(ID,MC,STATUS,TYPE,XZRS,KJJF) values(929203,'亲子活动',2,1,3,0);" +
+            "insert into MOBILE_YDFWJL(JLBH,ID,HYID,STATUS,BJ_CJ,CJRS,UNIONID) values(929203,929203,1,1,0,2,'oRes929204u')");
+
+        JObject r = PostWx("WeChat.getReservationStatus", Body(new { id = 929203, number = 2, storeId = 1 }, "oRes929203"));
+        Assert.Equal("1 预约人数已达上限", r["apiStatus"] + " " + r["info"]);
+        Assert.Equal("2", Scalar("select sum(CJRS) from MOBILE_YDFWJL where ID=929203"));
+    }
+
+    // Following an activity records the member with it.
+    [Fact]
+    public void SubscribeReservation_RecordsTheMember()
+    {
+        int vipId = Member("oRes929207");
+        Sql("delete from WX_YYHD_LOVE where ID=929207");
+
+        JObject r = PostWx("WeChat.subscribeReservation", Body(new { id = 929207, action = "confirm" }, "oRes929207"));
+        Assert.Equal(0, (int)r["apiStatus"]);
+        Assert.Equal(vipId.ToString(), Scalar("select HYID from WX_YYHD_LOVE where ID=929207 and UNIONID='oRes929207u'"));
     }
 }

@@ -344,6 +344,10 @@ namespace BravaLia.Crm.AppServer
                         strSql.Append("select ID,IMG,YYTM,ADDRESS,MC,KSRQ,JSRQ,HDKSSJ,HDJSSJ ,KJJF,XZRS from MOBILE_YDFWDEF A ,HDFLDEF B   ");
                         strSql.Append(" where A.HDFLID=B.HDFLID and status=2  and A.HDFLID=" + id.ToString());
                         DbUtils.SpellSqlParameter(dbConn, strSql, " and ", "JSRQ", ">=", "RQ2");
+                        if (AppHtml5InterfaceData.publicid != (int)CrmEnumsLib.WxAppLogGourpidEnum.Media)
+                        {
+                            strSql.Append(" AND A.PUBLICID=").Append(AppHtml5InterfaceData.publicid);
+                        }
                         strSql.Append(" order by KSRQ asc ");
                         DbCmd.CommandText = strSql.ToString();
                         CrmPubUtils.WriteDataSQLLog("time=" + System.DateTime.Now.ToLongTimeString() + "\r\n SQL=" + DbCmd.CommandText + "\r\n");
@@ -354,6 +358,10 @@ namespace BravaLia.Crm.AppServer
                         strSql.Append("select ID,IMG,YYTM,ADDRESS,MC,KSRQ,JSRQ,HDKSSJ,HDJSSJ, KJJF,XZRS from MOBILE_YDFWDEF A ,HDFLDEF B   ");
                         strSql.Append(" where A.HDFLID=B.HDFLID and status=2  and A.HDFLID=" + id.ToString());
                         DbUtils.SpellSqlParameter(dbConn, strSql, " and ", "JSRQ", ">=", "RQ2");
+                        if (AppHtml5InterfaceData.publicid != (int)CrmEnumsLib.WxAppLogGourpidEnum.Media)
+                        {
+                            strSql.Append(" AND A.PUBLICID=").Append(AppHtml5InterfaceData.publicid);
+                        }
                         strSql.Append(" order by KSRQ desc ");
                         DbCmd.CommandText = strSql.ToString();
                         CrmPubUtils.WriteDataSQLLog("time=" + System.DateTime.Now.ToLongTimeString() + "\r\n SQL=" + DbCmd.CommandText + "\r\n");
@@ -1133,7 +1141,7 @@ namespace BravaLia.Crm.AppServer
                     rd.Close();
                     DbCmd.Parameters.Clear();
                     strSql.Length = 0;
-                    strSql.Append(" select count(1) from MOBILE_YDFWJL where STATUS=1 and ID=").Append(infoId);
+                    strSql.Append(" select sum(CJRS) from MOBILE_YDFWJL where STATUS=1 and ID=").Append(infoId);
                     DbCmd.CommandText = strSql.ToString();
                     CrmPubUtils.WriteDataSQLLog("time=" + System.DateTime.Now.ToLongTimeString() + "\r\n SQL=" + DbCmd.CommandText + "\r\n");
                     rd = DbCmd.ExecuteReader();
@@ -1689,6 +1697,7 @@ namespace BravaLia.Crm.AppServer
                 WeChatMemberCardInfo MemberCardInfoData = null;
                 PromProc.FindVipBaseInformation(out AppInterfaceData, out MemberCardInfoData, AppHtml5InterfaceData, DbCmd);
                 if (AppInterfaceData.apiStatus > (int)Crm.Lib.CrmEnumsLib.AppApiStatusEnum.OK) return;
+                vipId = MemberCardInfoData.vipId;
                 unionid = AppHtml5InterfaceData.unionid;
                 //获取当前时间
                 DateTime dt = DbUtils.GetDbServerTime(DbCmd);
