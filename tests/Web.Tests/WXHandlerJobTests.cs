@@ -143,4 +143,38 @@ public class WXHandlerJobTests
         JObject signed = PostWx(service, Envelope(data));
         Assert.NotEqual("签名失败", (string)signed["info"]);
     }
+
+    // A member of card type 1 and a point-exchange bill `id` of the publicid-1 account, running today.
+    static void PointBill(string oid, string sql)
+    {
+        int vipId = (int)Crm("VIP.REGISTER3", new { mobile = "13991" + new Random().Next(100000, 999999), vipName = "兑换会员", unionid = oid + "u" })["data"]["vipId"];
+        Sql("delete from WX_HYKHYXX where UNIONID='" + oid + "u'; insert into WX_HYKHYXX(UNIONID,HYID) values('" + oid + "u'," + vipId + ");" +
+            "insert into HYKDEF(HYKTYPE,HYKNAME) select 1,'普通卡' from dual where not exists(select 1 from HYKDEF where HYKTYPE=1);" + sql);
+    }
+
+    // A gift the point-exchange rule does not hold is answered as no rule, in both gift detail services.
+    [Fact]
+    public void GiftByCentDetail_GiftNotInRuleIsNoRule()
+    {
+        PointBill("oWx991011", "delete from WX_JFFLLPDYD where JLBH=991011; delete from WX_JFFLLPGZ_LP_HYK where GZID=991011;" +
+            "insert into WX_JFFLLPDYD(JLBH,GZID,STATUS,PUBLICID,KSRQ,JSRQ,MDID,JLBH_NEW) values(991011,991011,2,1,now()-interval 1 day,now()+interval 1 day,1,0);" +
+            "insert into WX_JFFLLPGZ_LP_HYK(GZID,LPID,HYKTYPE,LPJF) values(991011,991012,1,10)");
+        foreach (string service in new[] { "WeChat.getGiftByCentDetail", "WeChat.getGiftByCentDetailMC" })
+        {
+            JObject r = PostWx(service, Body(new { billId = 991011, giftId = 991013, storeid = -1 }, "oWx991011"));
+            Assert.Equal("1:没有可兑换规则!", (int)r["apiStatus"] + ":" + (string)r["info"]);
+        }
+    }
+
+    // A coupon the points-for-coupon rule does not hold is answered as no rule.
+    [Fact]
+    public void CouponByQuotaCentDetail_CouponNotInRuleIsNoRule()
+    {
+        PointBill("oWx991021", "delete from WX_JFHQGZDY where JLBH=991021; delete from WX_JFHQGZDYITEM_KLX where JLBH=991021; delete from WX_MDDY where MDID=991021;" +
+            "insert into WX_MDDY(MDID,MDMC,MDMC_SHOW) values(991021,'兑券店','兑券店');" +
+            "insert into WX_JFHQGZDY(JLBH,GZMC,STATUS,PUBLICID,KSRQ,JSRQ,MDID) values(991021,'积分兑券',2,1,now()-interval 1 day,now()+interval 1 day,991021);" +
+            "insert into WX_JFHQGZDYITEM_KLX(JLBH,HYKTYPE,TYPE,QID,JF) values(991021,1,1,991022,10)");
+        JObject r = PostWx("WeChat.getCouponByQuotaCentDetail", Body(new { billId = 991021, couponId = 991023, couponType = 1 }, "oWx991021"));
+        Assert.Equal("1:没有可兑换规则!", (int)r["apiStatus"] + ":" + (string)r["info"]);
+    }
 }

@@ -742,7 +742,8 @@ namespace BravaLia.Crm.AppServer
                     // FindRulItem selects the gift within the rule. The processing mode from the
                     // rule header is then copied onto that item.
                     PromBill = RuleBill.FindRulItem(GiftId);
-                    PromBill.iCLFS = RuleBill.iCLFS;
+                    if (PromBill != null)
+                        PromBill.iCLFS = RuleBill.iCLFS;
                 }
             }
             else
@@ -818,7 +819,8 @@ namespace BravaLia.Crm.AppServer
                 if (RuleBill != null)
                 {
                     PromBill = RuleBill.FindRulItem(GiftId);
-                    PromBill.iCLFS = RuleBill.iCLFS;
+                    if (PromBill != null)
+                        PromBill.iCLFS = RuleBill.iCLFS;
                 }
             }
             else
@@ -953,7 +955,8 @@ namespace BravaLia.Crm.AppServer
                 if (RuleBill != null)
                 {
                     PromBill = RuleBill.FindRulItem(couponId, couponType);
-                    PromBill.iCLFS = RuleBill.iCLFS;
+                    if (PromBill != null)
+                        PromBill.iCLFS = RuleBill.iCLFS;
                 }
             }
             else
