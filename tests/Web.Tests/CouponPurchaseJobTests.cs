@@ -65,4 +65,19 @@ public class CouponPurchaseJobTests
         Assert.Equal(20.0, (double)coupon["balance"]);
         Assert.Equal("2099-12-31", (string)coupon["couponEndTime"]);
     }
+
+    // WeChat.submitBuyCodeCoupon: the bill's money cap (LIMITMONEY in fen) counts the yuan fraction of the order's
+    // total money (fen): 9 yuan used, 1.50 more passes a cap of 10 yuan.
+    [Fact]
+    public void BuyCodeCoupon_MoneyCapCountsTheFraction()
+    {
+        int vipId = (int)Crm("VIP.REGISTER3", new { mobile = "13995" + new Random().Next(100000, 999999), vipName = "限额会员", unionid = "oWx995011u" })["data"]["vipId"];
+        Sql("delete from WX_HYKHYXX where UNIONID='oWx995011u'; insert into WX_HYKHYXX(UNIONID,HYID) values('oWx995011u'," + vipId + ");" +
+            "delete from BUYCOUPONGZ_COUPON where JLBH=995011; delete from BUYCOUPONGZ_LIMIT where JLBH=995011;" +
+            "insert into BUYCOUPONGZ_COUPON(JLBH,HYKTYPE,YHQID,MDID,JE,DHJE,JSMC,JSRQ,LIMITMONEY,LIMITCONTENT) values(995011,1,995011,1,20,9.9,'20元券','2099-12-31',1000,'已达限额');" +
+            "insert into BUYCOUPONGZ_LIMIT(JLBH,HYKTYPE,MDID,YHQID,SENDMONEY,DJJE) values(995011,1,1,995011,9,0)");
+        JObject r = PostWx("WeChat.submitBuyCodeCoupon", Envelope(new { rePay = 0, billId = 995011, storeId = 1, couponId = 995011, code = "C995011", totalMoney = 150,
+            timeStart = "20300101000000", timeEnd = "20300101001000" }, openid: "oWx995011", unionid: "oWx995011u"));
+        Assert.Equal("1:已达限额", (int)r["apiStatus"] + ":" + (string)r["info"]);
+    }
 }

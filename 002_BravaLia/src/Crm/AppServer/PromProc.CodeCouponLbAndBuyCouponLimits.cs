@@ -258,10 +258,9 @@ namespace BravaLia.Crm.AppServer
 			msg = string.Empty;
 			StringBuilder stringBuilder = new StringBuilder();
 			DbDataReader dbDataReader = null;
-			// couponMoney is divided as an int before widening to double, so the fraction is
-			// dropped: 1999 becomes 19, not 19.99. conformBuyCouponLimit uses the same division,
-			// so both compare like units.
-			double num = couponMoney / 100;
+			// couponMoney (fen) is divided as a double, so the fraction is kept: 1999 becomes
+			// 19.99 yuan, compared in yuan like the caps below.
+			double num = couponMoney / 100.0;
 			if (BuyCouponRuleItem.limitMoney > 0L)
 			{
 				int num2 = 0;
