@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Net.Http;
 using System.Text;
 using Newtonsoft.Json.Linq;
@@ -67,5 +68,27 @@ public class SettingsJobTests
         Assert.Equal(token, (string)d["access_token"]);
         Assert.Equal("tk998", (string)d["ticket"]);
         Assert.Equal("wc998", (string)d["ticket_wxcard"]);
+    }
+
+    // Two accounts whose public id and auth id run together into the same digits (1 and 23, 12 and 3) keep their own token.
+    [Fact]
+    public void AccessToken_KeptPerAccount()
+    {
+        string web = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../003_CrmAppServerWeb/");
+        string[] files = { "XMLFile123.xml", "XMLFile1_23.xml", "XMLFile12_3.xml" };
+        foreach (string f in files)
+            File.Copy(web + "XMLFile10.xml", web + f, true);
+        try
+        {
+            foreach (string[] a in new[] { new[] { "1", "23" }, new[] { "12", "3" } })
+                Assert.Equal(0, (int)Post("WeChatInteractiveHandler.ashx?service=WeChat.submitAccessToken&m_authId=" + a[1], "{\"publicId\":\"" + a[0] +
+                    "\",\"access_token\":\"tok" + a[0] + "_" + a[1] + "\",\"ticket\":\"\",\"tokenVaildTime\":\"7200\",\"ticket_wxcard\":\"\"}")["apiStatus"]);
+            Assert.Equal("tok1_23", (string)Post("WeChatInteractiveHandler.ashx?service=WeChat.getAccessToken&m_authId=23", "1")["data"]["access_token"]);
+        }
+        finally
+        {
+            foreach (string f in files)
+                File.Delete(web + f);
+        }
     }
 }

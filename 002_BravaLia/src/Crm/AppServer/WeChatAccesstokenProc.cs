@@ -78,12 +78,12 @@ namespace BravaLia.Crm.AppServer
                     lock (lockobj)
                     {
 
-                        // The cache file name joins the account id and the auth id with no
-                        // separator, so account 1 with auth id "23" and account 12 with auth id
-                        // "3" map to the same file. The file must already exist with an xml root
+                        // The cache file name sets an auth id other than "0" off from the account
+                        // id with "_" (XMLFile1_23.xml, XMLFile12_3.xml); auth id "0" keeps the
+                        // name XMLFile<publicId>0.xml. The file must already exist with an xml root
                         // holding Access_Token, Access_YouXRQ, ticket and ticket_wxcard; otherwise
                         // the read throws and the outer catch reports an error.
-                        String fileName = HttpContext.Current.Server.MapPath("~/XMLFile" + iPublicId.ToString() + m_authId + ".xml");
+                        String fileName = HttpContext.Current.Server.MapPath("~/XMLFile" + iPublicId.ToString() + (m_authId == "0" ? "" : "_") + m_authId + ".xml");
                         StreamReader reader = new StreamReader(fileName, Encoding.UTF8);
                         XmlDocument xmlDoc = new XmlDocument();
                         xmlDoc.Load(reader);
@@ -278,7 +278,7 @@ namespace BravaLia.Crm.AppServer
                             {
                                 // The file must already exist, because only its nodes are updated.
                                 // A missing file throws, and the database update is rolled back.
-                                String fileName = HttpContext.Current.Server.MapPath("~/XMLFile" + condition.publicId + m_authId+ ".xml");
+                                String fileName = HttpContext.Current.Server.MapPath("~/XMLFile" + condition.publicId + (m_authId == "0" ? "" : "_") + m_authId+ ".xml");
                                 StreamReader reader = new StreamReader(fileName, Encoding.UTF8);
                                 XmlDocument xmlDoc = new XmlDocument();
                                 xmlDoc.Load(reader);
