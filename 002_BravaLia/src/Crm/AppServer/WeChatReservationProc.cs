@@ -346,7 +346,7 @@ namespace BravaLia.Crm.AppServer
                         DbUtils.SpellSqlParameter(dbConn, strSql, " and ", "JSRQ", ">=", "RQ2");
                         if (AppHtml5InterfaceData.publicid != (int)CrmEnumsLib.WxAppLogGourpidEnum.Media)
                         {
-                            strSql.Append(" AND A.PUBLICID=").Append(AppHtml5InterfaceData.publicid);
+                            DbUtils.SpellSqlParameter(dbConn, strSql, " AND ", "A.PUBLICID", "=", "PUBLICID");
                         }
                         strSql.Append(" order by KSRQ asc ");
                         DbCmd.CommandText = strSql.ToString();
@@ -360,13 +360,15 @@ namespace BravaLia.Crm.AppServer
                         DbUtils.SpellSqlParameter(dbConn, strSql, " and ", "JSRQ", ">=", "RQ2");
                         if (AppHtml5InterfaceData.publicid != (int)CrmEnumsLib.WxAppLogGourpidEnum.Media)
                         {
-                            strSql.Append(" AND A.PUBLICID=").Append(AppHtml5InterfaceData.publicid);
+                            DbUtils.SpellSqlParameter(dbConn, strSql, " AND ", "A.PUBLICID", "=", "PUBLICID");
                         }
                         strSql.Append(" order by KSRQ desc ");
                         DbCmd.CommandText = strSql.ToString();
                         CrmPubUtils.WriteDataSQLLog("time=" + System.DateTime.Now.ToLongTimeString() + "\r\n SQL=" + DbCmd.CommandText + "\r\n");
                         DbUtils.AddDatetimeInputParameterAndValue(DbCmd, "RQ2", dt.Date.AddYears(-1));
                     }
+                    if (AppHtml5InterfaceData.publicid != (int)CrmEnumsLib.WxAppLogGourpidEnum.Media)
+                        DbUtils.AddIntInputParameterAndValue(DbCmd, "PUBLICID", AppHtml5InterfaceData.publicid);
                 }
                 rd = DbCmd.ExecuteReader();
                 while (rd.Read())
