@@ -169,4 +169,30 @@ public class GiftCardJobTests
         Assert.Equal("退款成功", (string)r["data"]);
         Assert.Equal("0|0", counts());
     }
+
+    // Gift cards of 100 built at the CRM platform's gift-card service for an order, their ids.
+    static int[] PlatformCards(int count)
+    {
+        var items = new[] { new { CardTypeID = 993007, Amount = 100, CardCount = count } };
+        int transId = (int)Crm("VIP.PREPAREBUILDGIFTCASHCARD", new { storeCode = "M0", orderBillId = "PC" + DateTime.Now.ToString("yyyyMMddHHmmssfff"),
+            billMoney = 100 * count, discMoney = 0, cashCardSellItems = items })["data"]["transId"];
+        return Crm("VIP.CONFIRMBUILDGIFTCASHCARD", new { transId, transMoney = 100 * count, discMoney = 0 })["data"]["CashCards"].Select(c => (int)c["CardId"]).ToArray();
+    }
+
+    // The job that gives back the cards of a transfer not taken within a day (WeChat.AutoTask) goes on past a record
+    // it cannot close (already cancelled).
+    [Fact]
+    public void TransferAutoBack_GoesOnPastARecordItCannotClose()
+    {
+        int card = PlatformCards(1)[0];
+        Crm("VIP.CASHCARDTRANSFER", new { vipId = card, Type = 1, balance = 100, billId = 993072 });
+        Sql("delete from WX_MZKXX where CARDID in (select CARDID from CARD_ZZJLITEM where JLBH in (993071,993072)); delete from CARD_ZZJLITEM where JLBH in (993071,993072);" +
+            "delete from CARD_ZZJL where JLBH in (993071,993072); delete from CARD_ZZJL_LS where JLBH in (993071,993072);" +
+            $"insert into WX_MZKXX(CARDID,YE,MDID,STATUS) values(993071,100,0,-2),({card},100,0,-2); insert into CARD_ZZJLITEM(JLBH,CARDID) values(993071,993071),(993072,{card});" +
+            "insert into CARD_ZZJL(JLBH,STATUS,SJHM) values(993071,3,'13800138000'),(993072,0,'13800138000');" +
+            "insert into CARD_ZZJL_LS(JLBH,ZSSJ) values(993071,now()-interval 2 day),(993072,now()-interval 2 day)");
+
+        PostWx("WeChat.AutoTask", Envelope(new { }));
+        Assert.Equal("4", Scalar("select STATUS from CARD_ZZJL where JLBH=993072"));
+    }
 }

@@ -490,7 +490,7 @@ namespace BravaLia.Crm.AppServer
                                     sRetErrMsg = "转增自动回退,记录更新异常！";
                                     bFlg = false;
                                     crmTran.Rollback();
-                                    break;
+                                    continue;
                                 }
 
                                 crmCom.Parameters.Clear();
