@@ -179,6 +179,23 @@ public class GiftCardJobTests
         return Crm("VIP.CONFIRMBUILDGIFTCASHCARD", new { transId, transMoney = 100 * count, discMoney = 0 })["data"]["CashCards"].Select(c => (int)c["CardId"]).ToArray();
     }
 
+    // A transfer of two cards taken (WeChat.submitChangeTransferGiftCard, type 1) when the platform refuses the second:
+    // the first, already taken at the platform, is put back in the transfer there as it is here.
+    [Fact]
+    public void TransferTaken_SecondCardRefused_PutsFirstBackInTransfer()
+    {
+        int[] c = PlatformCards(2);
+        Crm("VIP.CASHCARDTRANSFER", new { vipId = c[0], Type = 1, balance = 100, billId = 993073 });
+        Sql("delete from WX_MZKXX where CARDID in (select CARDID from CARD_ZZJLITEM where JLBH=993073); delete from CARD_ZZJLITEM where JLBH=993073;" +
+            $"delete from CARD_ZZJL where JLBH=993073; insert into WX_MZKXX(CARDID,YE,MDID,STATUS) values({c[0]},100,0,-2),({c[1]},100,0,-2);" +
+            $"insert into CARD_ZZJLITEM(JLBH,CARDID) values(993073,{c[0]}),(993073,{c[1]}); insert into CARD_ZZJL(JLBH,STATUS) values(993073,0)");
+
+        JObject r = Wx("WeChat.submitChangeTransferGiftCard", B, new { seq = 993073, type = 1, returnMessage = "谢谢" });
+        Assert.Equal(1, (int)r["apiStatus"]);
+        Assert.Equal("-2", Scalar($"select STATUS from WX_MZKXX where CARDID={c[0]}"));
+        Assert.Equal(-2, (int)Crm("VIP.GETCASHCARDLIST", new { vipIdList = new[] { new { vipID = c[0] } } })["data"]["cardList"].Single()["Status"]);
+    }
+
     // The job that gives back the cards of a transfer not taken within a day (WeChat.AutoTask) goes on past a record
     // it cannot close (already cancelled).
     [Fact]

@@ -449,6 +449,31 @@ namespace BravaLia.Crm.AppServer
             }
         }
 
+        /// <summary>
+        /// 回退已执行P层接口的接收、拒绝或取消：按原转赠单重新转出，卡回到转赠中
+        /// </summary>
+        private static void RedoTransferOutGiftCards(List<GiftCardInfo> cardList, Dictionary<int, int> storedic, int billId, int transSrollNo2, int count)
+        {
+            string retStr = string.Empty;
+            string retItemErr = string.Empty;
+            for (int i = 0; i < count; i++)
+            {
+                CRM_VIP_CASHCARDTRANSFER_P cashCardTranInfo = new CRM_VIP_CASHCARDTRANSFER_P();
+                cashCardTranInfo.vipId = cardList[i].cardId;
+                cashCardTranInfo.Type = 1;
+                cashCardTranInfo.procType = (int)BFCardTransferConstDefine.AmountTransMainType.JZ;
+                cashCardTranInfo.balance = cardList[i].cardMoney;
+                cashCardTranInfo.billId = billId;
+                cashCardTranInfo.Note = "微信礼品卡转增回退";
+                cashCardTranInfo.storeId = storedic[cardList[i].cardId];
+                cashCardTranInfo.transId = transSrollNo2 - i;
+                if (!TELVOTIXProc.TransferCashCard(cashCardTranInfo, out retStr, out retItemErr))
+                {
+                    CrmPubUtils.WriteErrorLog("WeChatSubmitChangeTransferGiftCardType:" + "time=" + System.DateTime.Now.ToString() + "\r\n回退失败：" + cashCardTranInfo.vipId + " " + retItemErr + "\r\n");
+                }
+            }
+        }
+
         #region 微信转赠礼品卡
         /// <summary>
         /// 接收、拒绝或取消转赠礼品卡
@@ -600,6 +625,7 @@ namespace BravaLia.Crm.AppServer
 
                     //获取发送的序号
                     int transSrollNo2 = 0;
+                    int bfDoneCount = 0;//已执行P层接口的卡数
                     if (cardList != null && cardList.Count > 0)
                     {
                         transSrollNo2 = SeqGenerator.GetSeq("CRMDB", "CARD_ZZJL_ITEM", cardList.Count);
@@ -676,6 +702,7 @@ namespace BravaLia.Crm.AppServer
                                     }
                                     break;//轮询跳出
                                 }
+                                bfDoneCount = i + 1;
 
                                 if (condition.type == 1)
                                 {
@@ -758,11 +785,13 @@ namespace BravaLia.Crm.AppServer
                         if (err.Length > 0)
                         {
                             trans.Rollback();
+                            RedoTransferOutGiftCards(cardList, storedic, condition.seq, transSrollNo2, bfDoneCount);
                             
                         }
                         else
                         {
                             trans.Commit();
+                            bfDoneCount = 0;//已提交，不再回退
 
                             AppInterfaceData.apiStatus = 0;
                             AppInterfaceData.data = "转增成功！";
@@ -844,6 +873,7 @@ namespace BravaLia.Crm.AppServer
                     catch
                         (Exception ex)
                     {
+                        RedoTransferOutGiftCards(cardList, storedic, condition.seq, transSrollNo2, bfDoneCount);
                         trans.Rollback();
 
                         err = "微信服务处理出错";
