@@ -118,7 +118,7 @@ namespace BravaLia.Crm.AppServer
                 SendShortCode.Content = TMP_MESSAGE;
                 SendShortCode.messageType = 1;
 
-                isSuccess = bll.SendVerifycode(SendShortCode, out apiErrorInfo);
+                isSuccess = bll.SendVerifycode(SendShortCode, out API_RESULT);
                 if (isSuccess) {
                 }
                 else {
