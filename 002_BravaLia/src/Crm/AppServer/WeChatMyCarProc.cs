@@ -1011,7 +1011,7 @@ namespace BravaLia.Crm.AppServer
                     {
                         int timecount = 0;
                         double ljfdh = lsjfdhMax - zfcs_card_1;
-                        while (ljfdh > 0 && zfcs_card_1 > 0)
+                        while (ljfdh >= 0 && zfcs_card_1 > 0)
                         {
 
                             timecount++;
