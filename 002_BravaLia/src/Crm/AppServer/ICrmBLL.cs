@@ -2887,11 +2887,17 @@ namespace BravaLia.Crm.AppServer
                 new ICrmLib.Model.vipCard.UpdateCardType_P();
             param.vipId = vipId;
             ICrmLib.TelvotixBLL bll = new ICrmLib.TelvotixBLL(ApiBaseUrl, ApiAppSecret);
-            // The CRM response is not returned. Callers see resultCrmInfo as null.
+            // The CRM response is returned in resultCrmInfo when the call succeeds.
             result = bll.SubmitTELVOTIX_CRM_VIP_UPDATEVIPTYPE_LJ(param, out resCrm, out rMsg);
             if (!result)
             {
                 return result;
+            }
+            if (resCrm != null)
+            {
+                resultCrmInfo = new UpdateVipCardTypeResp_R();
+                resultCrmInfo.vipCode = resCrm.vipCode;
+                resultCrmInfo.vipCardTypeName = resCrm.vipCardTypeName;
             }
 
             return result;
