@@ -94,4 +94,28 @@ public class MemberJobTests
         Assert.Equal("0 微信绑卡成功！", r["apiStatus"] + " " + r["data"]);
         Assert.Equal("1", Scalar("select count(*) from WX_HYKHYXX where UNIONID='" + unionid + "' and HYID=" + v["vipId"]));
     }
+
+    // A referred sign-up (recommandId) while the running referral rule has no reward items (no MOBILE_CARD_LXGZDY rows):
+    // the card is opened and chosen all the same, through WeChat.openCard and WeChat.openAndBindCard.
+    [Fact]
+    public void OpenCard_ReferralRuleWithoutItems_KeepsTheSignUp()
+    {
+        Sql("delete from MOBLIE_CARD_LXDYD where JLBH=999310; delete from MOBILE_CARD_LXGZDY where JLBH=999310; delete from WX_HYKHYXX where UNIONID like 'oLx931%'; delete from WX_CHOICEHYK where UNIONID like 'oLx931%';" +
+            "delete from WX_MDDY where MDID=931001; insert into WX_MDDY(MDID,MDDM,MDMC) values(931001,'M931001','拉新店');" +
+            "insert into MOBLIE_CARD_LXDYD(JLBH,STATUS,KSRQ,JSRQ,YHQID,MDID,SYJSRQ,BZ) values(999310,2,now()-interval 1 day,now()+interval 1 day,0,1,'2099-12-31','拉新')");
+        try
+        {
+            foreach (string service in new[] { "WeChat.openCard", "WeChat.openAndBindCard" })
+            {
+                string n = new Random().Next(100000, 999999).ToString(), mobile = "13931" + n, openid = "oLx931" + n, unionid = openid + "u";
+                JObject r = PostWx(service, Envelope(new { mobile, openid, unionid, vipName = "被推荐会员", name = "被推荐会员", storeId = 931001, recommandId = 931000 }, openid: openid, unionid: unionid));
+                Assert.Equal(service + " 0", service + " " + r["apiStatus"]);
+                Assert.Equal("1", Scalar("select count(*) from WX_CHOICEHYK where UNIONID='" + unionid + "'"));
+            }
+        }
+        finally
+        {
+            Sql("delete from MOBLIE_CARD_LXDYD where JLBH=999310");
+        }
+    }
 }

@@ -815,7 +815,6 @@ namespace BravaLia.Crm.AppServer
                                     }
                                     dr.Close();
                                     wxrulebillItem_ = weChatRuleBill.item[0];
-                                }
                                 #region 分享发劵
                                 //微信分享发劵次数
                                 sql.Length = 0;
@@ -927,6 +926,7 @@ namespace BravaLia.Crm.AppServer
                                     }
                                 }
                                 #endregion
+                                }
                             }
                         }
                     }
@@ -1542,7 +1542,6 @@ namespace BravaLia.Crm.AppServer
                                     }
                                     dr.Close();
                                     wxrulebillItem_ = weChatRuleBill.item[0];
-                                }
                                 #region 分享发劵
                                 //微信分享发劵次数
                                 sql.Length = 0;
@@ -1670,6 +1669,7 @@ namespace BravaLia.Crm.AppServer
                                     }
                                 }
                                 #endregion
+                                }
                             }
                         }
                     }
