@@ -3258,6 +3258,7 @@ namespace BravaLia.Crm.AppServer
                         if (string.IsNullOrEmpty(strIDNO_))
                         {
                             CrmPubUtils.WriteErrorLog("WeChatHYxxMobileENC:sjhm=" + headerMobile_ + ",sjhmjm=" + strIDNO_ + "\r\n" + getMsg + "\r\n");
+                            continue;
                         }
                         //写入新的数据
                         dbCmd.Parameters.Clear();
