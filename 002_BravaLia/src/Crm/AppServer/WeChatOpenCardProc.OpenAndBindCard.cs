@@ -333,7 +333,7 @@ namespace BravaLia.Crm.AppServer
                     sql.Append(" and A.STATUS>=0 order by HYK_NO");
                     dbCmd.CommandText = sql.ToString();
                     CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + dbCmd.CommandText + "\r\n");
-                    DbUtils.AddStrInputParameterAndValue(dbCmd, 60, "SJHM", submitData.refereeMobile);
+                    DbUtils.AddStrInputParameterAndValue(dbCmd, 60, "SJHM", CrmEnCryptUtils.EncSJHM(submitData.refereeMobile, dbCmd));
                     dr = dbCmd.ExecuteReader();
                     if (dr.Read())
                     {
@@ -638,7 +638,7 @@ namespace BravaLia.Crm.AppServer
                             DbUtils.AddStrInputParameterAndValue(dbCmd, 40, "DJRMC", CrmAppServerPlatform.Config.username, CrmAppServerPlatform.Config.DbCharSetIsNotChinese);
                             DbUtils.AddDatetimeInputParameterAndValue(dbCmd, "GXSJ", dateTime);
                             DbUtils.AddStrInputParameterAndValue(dbCmd, 40, "GXRMC", CrmAppServerPlatform.Config.username, CrmAppServerPlatform.Config.DbCharSetIsNotChinese);
-                            DbUtils.AddStrInputParameterAndValue(dbCmd, 60, "SJHM", cardMobile_);
+                            DbUtils.AddStrInputParameterAndValue(dbCmd, 60, "SJHM", cardEncMobile_);
                             DbUtils.AddStrInputParameterAndValue(dbCmd, 20, "SFZBH", submitData.IDNumber);
                             if (submitData.birthDay != null && submitData.birthDay.Length > 0)
                             {
@@ -1239,7 +1239,7 @@ namespace BravaLia.Crm.AppServer
                     sql.Append(" and A.STATUS>=0 order by HYK_NO");
                     dbCmd.CommandText = sql.ToString();
                     CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + dbCmd.CommandText + "\r\n");
-                    DbUtils.AddStrInputParameterAndValue(dbCmd, 60, "SJHM", submitData.refereeMobile);
+                    DbUtils.AddStrInputParameterAndValue(dbCmd, 60, "SJHM", CrmEnCryptUtils.EncSJHM(submitData.refereeMobile, dbCmd));
                     dr = dbCmd.ExecuteReader();
                     if (dr.Read())
                     {
@@ -2820,7 +2820,7 @@ namespace BravaLia.Crm.AppServer
                 sql.Append(" and A.STATUS>=0 order by HYK_NO");
                 dbCmd.CommandText = sql.ToString();
                 CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + dbCmd.CommandText + "\r\n");
-                DbUtils.AddStrInputParameterAndValue(dbCmd, 60, "SJHM", submitData.mobile);
+                DbUtils.AddStrInputParameterAndValue(dbCmd, 60, "SJHM", CrmEnCryptUtils.EncSJHM(submitData.mobile, dbCmd));
                 dr = dbCmd.ExecuteReader();
                 if (dr.Read())
                 {
