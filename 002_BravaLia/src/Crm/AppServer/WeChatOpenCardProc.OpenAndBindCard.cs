@@ -333,7 +333,7 @@ namespace BravaLia.Crm.AppServer
                     sql.Append(" and A.STATUS>=0 order by HYK_NO");
                     dbCmd.CommandText = sql.ToString();
                     CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + dbCmd.CommandText + "\r\n");
-                    DbUtils.AddStrInputParameterAndValue(dbCmd, 60, "SJHM", submitData.refereeMobile);
+                    DbUtils.AddStrInputParameterAndValue(dbCmd, 60, "SJHM", CrmEnCryptUtils.EncSJHM(submitData.refereeMobile, dbCmd));
                     dr = dbCmd.ExecuteReader();
                     if (dr.Read())
                     {
@@ -638,7 +638,7 @@ namespace BravaLia.Crm.AppServer
                             DbUtils.AddStrInputParameterAndValue(dbCmd, 40, "DJRMC", CrmAppServerPlatform.Config.username, CrmAppServerPlatform.Config.DbCharSetIsNotChinese);
                             DbUtils.AddDatetimeInputParameterAndValue(dbCmd, "GXSJ", dateTime);
                             DbUtils.AddStrInputParameterAndValue(dbCmd, 40, "GXRMC", CrmAppServerPlatform.Config.username, CrmAppServerPlatform.Config.DbCharSetIsNotChinese);
-                            DbUtils.AddStrInputParameterAndValue(dbCmd, 60, "SJHM", cardMobile_);
+                            DbUtils.AddStrInputParameterAndValue(dbCmd, 60, "SJHM", cardEncMobile_);
                             DbUtils.AddStrInputParameterAndValue(dbCmd, 20, "SFZBH", submitData.IDNumber);
                             if (submitData.birthDay != null && submitData.birthDay.Length > 0)
                             {
@@ -815,7 +815,6 @@ namespace BravaLia.Crm.AppServer
                                     }
                                     dr.Close();
                                     wxrulebillItem_ = weChatRuleBill.item[0];
-                                }
                                 #region 分享发劵
                                 //微信分享发劵次数
                                 sql.Length = 0;
@@ -927,6 +926,7 @@ namespace BravaLia.Crm.AppServer
                                     }
                                 }
                                 #endregion
+                                }
                             }
                         }
                     }
@@ -1239,7 +1239,7 @@ namespace BravaLia.Crm.AppServer
                     sql.Append(" and A.STATUS>=0 order by HYK_NO");
                     dbCmd.CommandText = sql.ToString();
                     CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + dbCmd.CommandText + "\r\n");
-                    DbUtils.AddStrInputParameterAndValue(dbCmd, 60, "SJHM", submitData.refereeMobile);
+                    DbUtils.AddStrInputParameterAndValue(dbCmd, 60, "SJHM", CrmEnCryptUtils.EncSJHM(submitData.refereeMobile, dbCmd));
                     dr = dbCmd.ExecuteReader();
                     if (dr.Read())
                     {
@@ -1542,7 +1542,6 @@ namespace BravaLia.Crm.AppServer
                                     }
                                     dr.Close();
                                     wxrulebillItem_ = weChatRuleBill.item[0];
-                                }
                                 #region 分享发劵
                                 //微信分享发劵次数
                                 sql.Length = 0;
@@ -1670,6 +1669,7 @@ namespace BravaLia.Crm.AppServer
                                     }
                                 }
                                 #endregion
+                                }
                             }
                         }
                     }
@@ -2820,7 +2820,7 @@ namespace BravaLia.Crm.AppServer
                 sql.Append(" and A.STATUS>=0 order by HYK_NO");
                 dbCmd.CommandText = sql.ToString();
                 CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + dbCmd.CommandText + "\r\n");
-                DbUtils.AddStrInputParameterAndValue(dbCmd, 60, "SJHM", submitData.mobile);
+                DbUtils.AddStrInputParameterAndValue(dbCmd, 60, "SJHM", CrmEnCryptUtils.EncSJHM(submitData.mobile, dbCmd));
                 dr = dbCmd.ExecuteReader();
                 if (dr.Read())
                 {
@@ -3258,6 +3258,7 @@ namespace BravaLia.Crm.AppServer
                         if (string.IsNullOrEmpty(strIDNO_))
                         {
                             CrmPubUtils.WriteErrorLog("WeChatHYxxMobileENC:sjhm=" + headerMobile_ + ",sjhmjm=" + strIDNO_ + "\r\n" + getMsg + "\r\n");
+                            continue;
                         }
                         //写入新的数据
                         dbCmd.Parameters.Clear();
