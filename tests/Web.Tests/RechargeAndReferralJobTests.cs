@@ -42,6 +42,16 @@ public class RechargeAndReferralJobTests
         Assert.Equal(110.0, (double)Crm("VIP.GETCASHCARD", new { condType = 1, condValue = vipId.ToString() })["data"]["OpeningBalance"]);
     }
 
+    // A paid member card of 99.90 yuan: its payment record holds the amount in fen, as the order sent to WeChat Pay.
+    [Fact]
+    public void PaidCard_FractionalPrice_PaymentRecordInFen()
+    {
+        Member("oSlp992011");
+        JObject r = PostWx("WeChat.SubmitChargeVipUnifiedorder", Body(new { totalMoney = 99.9, payType = 1, giftId = 0 }, "oSlp992011"));
+        Assert.Equal(0, (int)r["apiStatus"]);
+        Assert.Equal("9990.00", Scalar("select JE from WX_PAYJL where CODE='" + (string)r["data"]["code"] + "'"));
+    }
+
     [Fact]
     public void ReferralCode_FromRuleList_IsRecordedByNewVisitor()
     {

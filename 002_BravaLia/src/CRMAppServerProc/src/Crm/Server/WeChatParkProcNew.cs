@@ -137,7 +137,7 @@ namespace CRMAppServerProc.src.Crm.Server
                 //建立连接
                 WebRequest webRequest = WebRequest.Create(postUrl);
                 webRequest.Method = "POST";
-                byte[] PostData = Encoding.GetEncoding("GB2312").GetBytes(postData);
+                byte[] PostData = Encoding.UTF8.GetBytes(postData);
                 webRequest.ContentType = "application/json;charset=utf-8";
                 webRequest.ContentLength = PostData.Length;
                 Stream stream = webRequest.GetRequestStream();
@@ -214,7 +214,7 @@ namespace CRMAppServerProc.src.Crm.Server
                 //建立连接
                 WebRequest webRequest = WebRequest.Create(postUrl);
                 webRequest.Method = "POST";
-                byte[] PostData = Encoding.GetEncoding("GB2312").GetBytes(postData);
+                byte[] PostData = Encoding.UTF8.GetBytes(postData);
                 webRequest.ContentType = "application/json;charset=utf-8";
                 webRequest.ContentLength = PostData.Length;
                 webRequest.Headers.Add("user", parkingUser);

@@ -330,7 +330,7 @@ namespace CRMAppServerProc.src.Crm.Server
 
                         mConformPay.timeEnd = timeEnd;
                         mConformPay.timeStart = timeStart;
-                        mConformPay.totalMoney = (int)(condition.totalMoney);
+                        mConformPay.totalMoney = (int)Math.Round(total_money * 100);
                         mConformPay.vipType = vipType;
                         mConformPay.cardCode = cardcode;
                         mConformPay.rePay = 1;
@@ -803,6 +803,7 @@ namespace CRMAppServerProc.src.Crm.Server
                                     JObject jo = JObject.Parse(strGoods);
 
                                     string result3 = SubmitExchangeGiftToDM(info);
+                                    if (string.IsNullOrEmpty(result3) || (string)JObject.Parse(result3)["code"] != "0") mErrInfo = "兑换礼品失败，请稍后重试！";
                                 }
                             }
                         }
