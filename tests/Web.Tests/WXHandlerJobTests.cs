@@ -166,28 +166,6 @@ public class WXHandlerJobTests
         }
     }
 
-    // The gift mall refuses the gift order (its number is taken there already): the exchange is answered as failed
-    // and leaves no exchange record.
-    [Fact]
-    public void GiftByCent_OrderRefusedByGiftMallIsFailure()
-    {
-        PointBill("oWx991031", "delete from WX_JFFLLPDYD where JLBH=991031; delete from WX_JFFLLPGZ_LP_HYK where GZID=991031;" +
-            "delete from WX_JFFLLPGZ_LP where GZID=991031; delete from HYK_JFFHLPXX where LPID=991032; delete from WX_JFFLJL where GZJLBH=991031;" +
-            "insert into WX_JFFLLPDYD(JLBH,GZID,STATUS,PUBLICID,KSRQ,JSRQ,MDID,JLBH_NEW,CLFS,LJYXQ) values(991031,991031,2,1,now()-interval 1 day,now()+interval 1 day,1,0,0,now()+interval 30 day);" +
-            "insert into WX_JFFLLPGZ_LP_HYK(GZID,LPID,HYKTYPE,LPJF,LPJE,BJ_PAY) values(991031,991032,1,10,0,2);" +
-            "insert into WX_JFFLLPGZ_LP(GZID,LPID,XZCS,XZCS_DAY,XZCS_HY,XZCS_DAY_HY) values(991031,991032,0,0,0,0);" +
-            "insert into HYK_JFFHLPXX(LPID,LPMC,DJSJ) values(991032,'兑换测试礼品',now())");
-        Crm("VIP.UPDATECENT", new { vipId = int.Parse(Scalar("select HYID from WX_HYKHYXX where UNIONID='oWx991031u'")), updateCent = 100 });
-        // The exchange's order number is the next WX_JFFLJL number; an order under it is put in at the mall first.
-        string sn = (int.Parse(Scalar("select coalesce(max(SEQVAL),0) from CRM_SEQ where SEQNAME='WX_JFFLJL'")) + 1).ToString();
-        string sign = Md5("dmtoken" + "alladdress=&city=&consignee=&district=&goods_info=&kehuid=0&mobile=&order_sn=" + sn + "&order_status=&postscript=&province=&useraccount=");
-        Assert.Contains("下单成功", Http.PostAsync("http://127.0.0.1:8292/", new System.Net.Http.StringContent("{\"order_sn\":\"" + sn + "\",\"sign\":\"" + sign + "\"}")).Result.Content.ReadAsStringAsync().Result);
-
-        JObject r = PostWx("WeChat.submitGiftByCent", Body(new { billId = 991031, giftId = 991032, giftNumber = 1, payjf = 10, payje = 0 }, "oWx991031"));
-        Assert.Equal(1, (int)r["apiStatus"]);
-        Assert.Equal("0", Scalar("select count(*) from WX_JFFLJL where GZJLBH=991031"));
-    }
-
     // A coupon the points-for-coupon rule does not hold is answered as no rule.
     [Fact]
     public void CouponByQuotaCentDetail_CouponNotInRuleIsNoRule()

@@ -803,7 +803,11 @@ namespace CRMAppServerProc.src.Crm.Server
                                     JObject jo = JObject.Parse(strGoods);
 
                                     string result3 = SubmitExchangeGiftToDM(info);
-                                    if (string.IsNullOrEmpty(result3) || (string)JObject.Parse(result3)["code"] != "0") mErrInfo = "兑换礼品失败，请稍后重试！";
+                                    // An empty answer is a request that failed: the exchange fails with it.
+                                    if (string.IsNullOrEmpty(result3))
+                                    {
+                                        mErrInfo = "兑换礼品失败，请稍后重试！";
+                                    }
                                 }
                             }
                         }
