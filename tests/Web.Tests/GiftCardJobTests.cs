@@ -2,6 +2,9 @@ using System;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using MySqlConnector;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static WebTests;
@@ -143,6 +146,41 @@ public class GiftCardJobTests
         Assert.Equal(1, (int)r["apiStatus"]);
         Assert.Contains("该订单已发卡", (string)r["info"]);
         Assert.Equal("1", Scalar($"select STATUS from CARD_GMJL where CODE='{code}'"));
+    }
+
+    // Two reports of one order's payment (WeChat.submitBuyGiftCardPay) handled at once, both past the unpaid check (the
+    // order's row is held locked until the first waits to mark it paid and the second, refused by the card platform
+    // because the first built the cards, waits to flag it for refund): the order stays paid, not flagged for refund.
+    [Fact]
+    public void GiftCardPaySuccess_TwoReportsAtOnce_OrderStaysPaid()
+    {
+        const string G = "oGc993077";
+        string mg = "139935" + new Random().Next(10000, 99999);
+        int vg = (int)Crm("VIP.REGISTER3", new { mobile = mg, vipName = "买卡人", unionid = G + "u" })["data"]["vipId"];
+        Sql($"delete from WX_HYKHYXX where UNIONID='{G}u'; insert into WX_HYKHYXX(UNIONID,HYID) values('{G}u',{vg});" +
+            $"insert into HYK_HYXX(HYID,GKID,STATUS) values({vg},{vg},0); insert into HYK_GKDA(GKID,SJHM) values({vg},'{mg}');" +
+            "delete from CARD_GMGZDYD where JLBH=993077; delete from CARD_GMGZDYDITEM where JLBH=993077;" +
+            "insert into CARD_GMGZDYD(JLBH,HYKTYPE,STATUS,PUBLICID,KSRQ,JSRQ) values(993077,993077,2,1,now()-interval 1 day,now()+interval 1 day);" +
+            "insert into CARD_GMGZDYDITEM(JLBH,MZID,`LIMIT`,LIMIT_HY,XZMZ,XZJE,ZSJF,MZJE,YHFS,SFJE,LBID,HYKTYPE) values(993077,993077,'0',2,1,1,0,100,0,99,0,993077)");
+        JObject r = Wx("WeChat.submitGiftCard", G, new { billId = 993077, faceId = 993077, cardType = 993077, faceAmount = 100, cardTotalMoney = 100, quantity = 1, payAmount = 9900, cardImgId = 1 });
+        string code = (string)r["data"]["code"];
+        Action<int> waiting = n => Assert.True(SpinWait.SpinUntil(() => Scalar("select count(*) from information_schema.PROCESSLIST where INFO like 'update CARD_GMJL%'") == n.ToString(), 30000));
+
+        Task<JObject> first, second;
+        using (var conn = new MySqlConnection("Server=127.0.0.1;Port=3306;Database=crmdb;User ID=crm;Password=CrmDb2024pw;CharSet=utf8mb4"))
+        {
+            conn.Open();
+            MySqlTransaction hold = conn.BeginTransaction();
+            new MySqlCommand($"select STATUS from CARD_GMJL where CODE='{code}' for update", conn, hold).ExecuteScalar();
+            first = Task.Run(() => Wx("WeChat.submitBuyGiftCardPay", G, new { code }));
+            waiting(1);
+            second = Task.Run(() => Wx("WeChat.submitBuyGiftCardPay", G, new { code }));
+            waiting(2);
+            hold.Commit();
+        }
+        Assert.Equal("存卡成功", (string)first.Result["data"]);
+        Assert.Contains("该订单已发卡", (string)second.Result["info"]);
+        Assert.Equal("2", Scalar($"select STATUS from CARD_GMJL where CODE='{code}'"));
     }
 
     // An activity gift card ordered (WeChat.submitActivityGiftCard, rePay 0) takes one from the rule's total and

@@ -628,7 +628,9 @@ namespace BravaLia.Crm.AppServer
 
                             }
                             // Marks the order paid with STATUS=2 and the payment time. It matches
-                            // on both CODE and JLBH, so only the row read at the start is changed.
+                            // on both CODE and JLBH, so only the row read at the start is changed,
+                            // and only while no other handler has marked it paid; otherwise all is
+                            // rolled back as for an order that is not unpaid.
                             dbComm.Parameters.Clear();
                             sb.Length = 0;
                             sb.Append("update CARD_GMJL  ");
@@ -637,11 +639,15 @@ namespace BravaLia.Crm.AppServer
                             sb.Append(" where CODE=");
                             DbUtils.SpellSqlParameter(dbConn, sb, "", "CODE", "");
                             sb.Append(" and JLBH=").Append(c_jlbh);
+                            sb.Append(" and STATUS<>2");
                             dbComm.CommandText = sb.ToString();
                             CrmPubUtils.WriteDataSQLLog("time=" + System.DateTime.Now.ToLongTimeString() + "\r\n SQL=" + dbComm.CommandText + "\r\n");
                             DbUtils.AddDatetimeInputParameterAndValue(dbComm, "FKSJ", curDateTime);
                             DbUtils.AddStrInputParameterAndValue(dbComm, 100, "CODE", condition.code, CrmAppServerPlatform.Config.DbCharSetIsNotChinese);
-                            dbComm.ExecuteNonQuery();
+                            if (dbComm.ExecuteNonQuery() == 0)
+                            {
+                                varError = "该单号状态不是未支付！";
+                            }
 
                             // Removes the order's CARD_GMJL_CL row in the same transaction as the
                             // status change, so both happen together or not at all.
@@ -689,6 +695,7 @@ namespace BravaLia.Crm.AppServer
                         sb.Append("update CARD_GMJL set STATUS=1 ");
                         sb.Append(" where CODE=");
                         DbUtils.SpellSqlParameter(dbConn, sb, "", "CODE", "");
+                        sb.Append(" and STATUS=0");
                         dbComm.CommandText = sb.ToString();
                         CrmPubUtils.WriteDataSQLLog("time=" + System.DateTime.Now.ToLongTimeString() + "\r\n SQL=" + dbComm.CommandText + "\r\n");
                         DbUtils.AddStrInputParameterAndValue(dbComm, 100, "CODE", condition.code, CrmAppServerPlatform.Config.DbCharSetIsNotChinese);
@@ -757,7 +764,8 @@ namespace BravaLia.Crm.AppServer
 
         /// <summary>
         /// Rolls back what the payment wrote so far and flags the order for refund (STATUS 1), as
-        /// the exception path above does, when no card could be stored for a paid order.
+        /// the exception path above does, when no card could be stored for a paid order. An order
+        /// that another handler has meanwhile marked paid (STATUS 2) keeps its status.
         /// </summary>
         private static void FlagBuyGiftCardRefund(DbCommand dbComm, DbTransaction dbTran, string code)
         {
@@ -766,6 +774,7 @@ namespace BravaLia.Crm.AppServer
             dbComm.Parameters.Clear();
             StringBuilder sb = new StringBuilder("update CARD_GMJL set STATUS=1 where CODE=");
             DbUtils.SpellSqlParameter(dbComm.Connection, sb, "", "CODE", "");
+            sb.Append(" and STATUS=0");
             dbComm.CommandText = sb.ToString();
             CrmPubUtils.WriteDataSQLLog("time=" + System.DateTime.Now.ToLongTimeString() + "\r\n SQL=" + dbComm.CommandText + "\r\n");
             DbUtils.AddStrInputParameterAndValue(dbComm, 100, "CODE", code, CrmAppServerPlatform.Config.DbCharSetIsNotChinese);
