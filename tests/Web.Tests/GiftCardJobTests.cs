@@ -250,4 +250,22 @@ public class GiftCardJobTests
         PostWx("WeChat.AutoTask", Envelope(new { }));
         Assert.Equal("4", Scalar("select STATUS from CARD_ZZJL where JLBH=993072"));
     }
+
+    // The same job when the platform refuses the second card of a transfer (its balance here is not the platform's): the
+    // first, already given back at the platform, is put back in the transfer there as it stays here.
+    [Fact]
+    public void TransferAutoBack_SecondCardRefused_PutsFirstBackInTransfer()
+    {
+        int[] c = PlatformCards(2);
+        foreach (int id in c) Crm("VIP.CASHCARDTRANSFER", new { vipId = id, Type = 1, balance = 100, billId = 993078 });
+        Sql("delete from WX_MZKXX where CARDID in (select CARDID from CARD_ZZJLITEM where JLBH=993078); delete from CARD_ZZJLITEM where JLBH=993078;" +
+            "delete from CARD_ZZJL where JLBH=993078; delete from CARD_ZZJL_LS where JLBH=993078;" +
+            $"insert into WX_MZKXX(CARDID,YE,MDID,STATUS) values({c[0]},100,0,-2),({c[1]},50,0,-2); insert into CARD_ZZJLITEM(JLBH,CARDID) values(993078,{c[0]}),(993078,{c[1]});" +
+            "insert into CARD_ZZJL(JLBH,STATUS,SJHM) values(993078,0,'13800138000'); insert into CARD_ZZJL_LS(JLBH,ZSSJ) values(993078,now()-interval 2 day)");
+
+        PostWx("WeChat.AutoTask", Envelope(new { }));
+        Sql("delete from CARD_ZZJL_LS where JLBH=993078");
+        Assert.Equal("0|-2", Scalar($"select concat_ws('|',(select STATUS from CARD_ZZJL where JLBH=993078),(select STATUS from WX_MZKXX where CARDID={c[0]}))"));
+        Assert.Equal(-2, (int)Crm("VIP.GETCASHCARDLIST", new { vipIdList = new[] { new { vipID = c[0] } } })["data"]["cardList"].Single()["Status"]);
+    }
 }

@@ -426,6 +426,9 @@ namespace BravaLia.Crm.AppServer
                         bFlg = true;
                         sRetErrMsg = string.Empty;
                         transId = SeqGenerator.GetSeq("CRMDB", "CARD_ZZJL_ITEM", 1);
+                        int bfDoneCount = 0;//已执行P层接口的卡数
+                        List<GiftCardInfo> liGiftCard = new List<GiftCardInfo>();
+                        Dictionary<int, int> dcMdId = new Dictionary<int, int>();
                         DateTime djsj = BravaLia.Pub.DbUtils.GetDbServerTime(crmCom);
                         DbTransaction crmTran = crmCon.BeginTransaction();
                         try
@@ -438,8 +441,6 @@ namespace BravaLia.Crm.AppServer
                             CrmPubUtils.WriteDataSQLLog("time=" + DateTime.Now.ToLongTimeString() + "\r\n SQL=" + crmCom.CommandText + "\r\n");
                             crmCom.ExecuteNonQuery();
                             //退回储值状态修正
-                            List<GiftCardInfo> liGiftCard = new List<GiftCardInfo>();
-                            Dictionary<int, int> dcMdId = new Dictionary<int, int>();
 
                             sb.Length = 0;
                             sb.Append(" select b.STATUS,b.CARDID,b.CARDNO,B.YE,B.MDID from CARD_ZZJLITEM a,WX_MZKXX b where a.CARDID=b.CARDID and a.JLBH=").Append(liJlbh[i]);
@@ -535,6 +536,7 @@ namespace BravaLia.Crm.AppServer
                                         }
                                         break;
                                     }
+                                    bfDoneCount = j + 1;
 
                                     crmCom.Parameters.Clear();
                                     sb.Length = 0;
@@ -547,6 +549,7 @@ namespace BravaLia.Crm.AppServer
                             if (bFlg)
                             {
                                 crmTran.Commit();
+                                bfDoneCount = 0;//已提交，不再回退
                                 Log_BllProc.Info("转赠未领取礼品卡自动回退-成功", "WeChatTransfertAutoBack", "JLBH=" + liJlbh[i].ToString());
                                 var cnfig = CrmPubUtils.GetWechatBfconfig(crmCom);
                                 SendShortCode sc1 = new SendShortCode();
@@ -566,11 +569,13 @@ namespace BravaLia.Crm.AppServer
                             else
                             {
                                 crmTran.Rollback();
+                                RedoTransferOutGiftCards(liGiftCard, dcMdId, liJlbh[i], transId, bfDoneCount);
                                 Log_BllProc.Info("转赠未领取礼品卡自动回退-失败", "WeChatTransfertAutoBack", "JLBH=" + liJlbh[i].ToString(), sRetErrMsg);
                             }
                         }
                         catch (Exception Err)
                         {
+                            RedoTransferOutGiftCards(liGiftCard, dcMdId, liJlbh[i], transId, bfDoneCount);
                             crmTran.Rollback();
 
                             var sSqlErr = string.Empty;
