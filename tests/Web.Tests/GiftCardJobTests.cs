@@ -167,7 +167,7 @@ public class GiftCardJobTests
         Action<int> waiting = n => Assert.True(SpinWait.SpinUntil(() => Scalar("select count(*) from information_schema.PROCESSLIST where INFO like 'update CARD_GMJL%'") == n.ToString(), 30000));
 
         Task<JObject> first, second;
-        using (var conn = new MySqlConnection("Server=127.0.0.1;Port=3306;Database=crmdb;User ID=crm;Password=CrmDb2024pw;CharSet=utf8mb4"))
+        using (var conn = new MySqlConnection(Db))
         {
             conn.Open();
             MySqlTransaction hold = conn.BeginTransaction();

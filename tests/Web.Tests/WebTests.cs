@@ -21,7 +21,7 @@ public class WebTests
             return BitConverter.ToString(md5.ComputeHash(Encoding.UTF8.GetBytes(s))).Replace("-", "");
     }
 
-    const string Db = "Server=127.0.0.1;Port=3306;Database=crmdb;User ID=crm;Password=CrmDb2024pw;CharSet=utf8mb4";
+    internal const string Db = "Server=127.0.0.1;Port=3306;Database=crmdb;User ID=crm;Password=CrmDb2024pw;CharSet=utf8mb4";
 
     internal static void Sql(string sql)
     {
