@@ -101,6 +101,23 @@ public class CardNumberAndPackageJobTests
         Assert.Equal("2", Scalar("select STATUS from WX_PAYJL where CODE='" + code + "'"));
     }
 
+    // The platform refuses the package's first coupon (it would take the member's balance of that coupon below zero):
+    // the payment stops there and is not recorded, though the next coupon could be issued.
+    [Fact]
+    public void PackagePaid_FirstCouponRefused_IsNotRecordedAsSuccess()
+    {
+        Package(992041, "insert into QBDY_ITEM(QBID,QID,QLX,JE,KSRQ,JSRQ) values(992041,992042,1,-20,now(),'2099-12-30'),(992041,992043,1,30,now(),'2099-12-31');",
+            "0,0,0,'','','',0,''");
+        const string oid = "oPk992041";
+        int vipId = Member(oid, "CoPk992041");
+        JObject r = Order(992041, oid, 10);
+        Assert.Equal(0, (int)r["apiStatus"]);
+        string code = (string)r["data"]["code"];
+        GiftCardJobTests.Paid(code, oid, "990");
+        Assert.Equal("0", Scalar("select STATUS from WX_PAYJL where CODE='" + code + "'"));
+        Assert.DoesNotContain(Crm("VIP.GETCOUPON2", new { condType = 1, condValue = vipId.ToString() })["data"]["vipCardCoupons"], c => (int)c["couponType"] == 992043);
+    }
+
     // A package whose first coupon the member has partly spent cannot be taken back whole: the refund stops there,
     // even when the member's other coupons cover the package's total and the next coupon could be taken back.
     [Fact]

@@ -567,6 +567,12 @@ namespace BravaLia.Crm.AppServer
                             WeChatBillPrimaryKey bk;
                             PromProc.GetPromPrimaryKey(item, out bk);
                             PromProc.SetPromGift(out msg, cmd, item, bk, ca);
+                            // The first account failure stops the loop, as a store failure does,
+                            // so the next item's call does not overwrite its message.
+                            if (!string.IsNullOrEmpty(msg))
+                            {
+                                return;
+                            }
                         }
                         else
                         {
