@@ -88,4 +88,19 @@ public class SaleGameMessageMenuJobTests
         Assert.Equal(0, (int)r["apiStatus"]);
         Assert.Equal("6543210", (string)Assert.Single(r["data"]["honorList"])["mobile"]);
     }
+
+    // An unclaimed prize won two days ago is expired only once its claim date (LJYXQ) has passed.
+    [Fact]
+    public void MySaleGamePrizeList_UnclaimedPrize_ExpiresByItsClaimDate()
+    {
+        Sql("delete from WX_XFLPFFJL where UNIONID='oPrz929301u'; delete from MOBILE_JCDEF where JC='929301'; delete from MOBILE_LPZDEF_YHQ where LBID=929301; delete from MDDY where MDID=929301;" +
+            "insert into MOBILE_JCDEF(JC,MC) values('929301','一等奖'); insert into MOBILE_LPZDEF_YHQ(LBID,LBMC) values(929301,'礼品'); insert into MDDY(MDID,MDMC) values(929301,'游戏店');" +
+            "insert into WX_XFLPFFJL(JYBH,JLBH,JC,LBID,MDID,STATUS,UNIONID,DJSJ,LJYXQ) values" +
+            "(929302,929301,929301,929301,929301,0,'oPrz929301u',now()-interval 2 day,curdate()+interval 5 day)," +
+            "(929301,929301,929301,929301,929301,0,'oPrz929301u',now()-interval 2 day,curdate()-interval 1 day)");
+
+        JObject r = PostWx("WeChat.getMySaleGamePrizeList", Envelope(new { }, openid: "oPrz929301", unionid: "oPrz929301u"));
+        Assert.Equal(0, (int)r["apiStatus"]);
+        Assert.Equal(new[] { "929302:0", "929301:1" }, r["data"]["unprizeList"].Select(p => p["seqId"] + ":" + p["expireBj"]));
+    }
 }

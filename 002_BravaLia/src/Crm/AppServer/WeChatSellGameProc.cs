@@ -2195,7 +2195,7 @@ namespace BravaLia.Crm.AppServer
                         }
                         else
                         {
-                            oCardInfo.expireBj = (DateTime.Compare(dtServerTime.Date, dtPrizeTime.Date) == 0 ? 0 : 1);
+                            oCardInfo.expireBj = (DateTime.Compare(dtServerTime.Date, oCardInfo.prizeValidDate) > 0 ? 1 : 0);
                         }
                         if (iStatus == 0)
                         {
