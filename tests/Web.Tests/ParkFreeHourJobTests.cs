@@ -105,18 +105,10 @@ public class ParkFreeHourJobTests
         Assert.Equal(998101, (int)r["data"]["jlbh"]);
         Assert.Equal(300.0, (double)r["data"]["sjdhjf"]);
         Assert.Equal(15.0, (double)r["data"]["sjdhje"]);
-    }
 
-    [Fact]
-    public void PointsExactlyThreeUnits_AnswersAllThreeUnits()
-    {
-        // The same rule (100 points to start, 100 points for 5 yuan); the member has exactly 300 points.
-        Sql("delete from HYK_JFDHBL where MDID=998102; delete from HYK_MDJF where HYID=998102;" +
-            "insert into HYK_JFDHBL(JLBH,KSRQ,JSRQ,FWFS,HYKTYPE,QDJF,DHJF,DHJE,LX,STATUS,MDID) values(998102,now()-interval 1 day,now()+interval 1 day,2,1,100,100,5,1,2,998102);" +
-            "insert into HYK_MDJF(HYID,MDID,WCLJF) values(998102,998102,300)");
-
-        JObject r = PostWx("WeChat.findJifenMoney", Envelope(new { VipType = 1, StoreId = 998102, HYID = 998102 }));
-        Assert.Equal(0, (int)r["apiStatus"]);
+        // Exactly 300 points: the last whole unit counts too.
+        Sql("update HYK_MDJF set WCLJF=300 where HYID=998101");
+        r = PostWx("WeChat.findJifenMoney", Envelope(new { VipType = 1, StoreId = 998101, HYID = 998101 }));
         Assert.Equal(300.0, (double)r["data"]["sjdhjf"]);
         Assert.Equal(15.0, (double)r["data"]["sjdhje"]);
     }
